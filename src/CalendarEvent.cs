@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CalendarEvent : ScriptableObject {
+	// Settings
+	public Sprite icon;
+	public CalendarEventType calendarEventType;
+	public string title;
+}

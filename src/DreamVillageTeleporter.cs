@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DreamVillageTeleporter : MonoBehaviour
+{
+    void TeleportBackFromDreamVillage()
+    {
+        GraveyardManager.Instance.TeleportBackFromDreamVillage();
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class MHResolution
+{
+    public int width;
+    public int height;
+}

@@ -1,0 +1,32 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PooledResource : MonoBehaviour
+{
+	
+	public float lifeTime = 1;
+
+	void Start ()
+	{
+		StartCoroutine (delayedDeactivate ());
+	}
+
+	public void ResetResource ()
+	{
+		ParticleSystem[] partSystems = GetComponentsInChildren<ParticleSystem> ();
+		foreach (ParticleSystem ps in partSystems) {
+			ps.Clear ();
+			ps.Play ();
+		}
+		StartCoroutine (delayedDeactivate ());
+	}
+
+	IEnumerator delayedDeactivate ()
+	{
+		WaitForSeconds delay = new WaitForSeconds (lifeTime);
+		yield return delay;
+
+		gameObject.SetActive (false);
+	}
+}
