@@ -8,7 +8,7 @@ using NodeCanvas.BehaviourTrees;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class ArenaObjectSync : NetworkBehaviour
+public partial class ArenaObjectSync : NetworkBehaviour
 {
     [SyncVar(hook = "SetPosition")]
     public Vector3 pos;

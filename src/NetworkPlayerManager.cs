@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class NetworkPlayerManager : NetworkBehaviour
+public partial class NetworkPlayerManager : NetworkBehaviour
 {
 	[SyncVar(hook = "OnChangeSlot")] public int slot = -1;
 			

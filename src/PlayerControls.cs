@@ -5,7 +5,7 @@ using UnityEngine;
 using Rewired;
 using System;
 
-public class PlayerControls : BaseMovementManager
+public partial class PlayerControls : BaseMovementManager
 {
   public PlayerData pData;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class PlayerSync : NetworkBehaviour
+public partial class PlayerSync : NetworkBehaviour
 {
 	[SyncVar] public int classIndex;
 	[SyncVar(hook = "ChangeSlot")] public int playerSlot;

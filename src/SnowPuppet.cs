@@ -8,7 +8,7 @@ using UnityEngine.Networking;
 using NodeCanvas.Framework;
 using ParadoxNotion;
 
-public class SnowPuppet : NetworkBehaviour
+public partial class SnowPuppet : NetworkBehaviour
 {
 	public BaseMovementManager Owner { get; set; }
 

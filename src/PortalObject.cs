@@ -1,0 +1,58 @@
+// The portal at the end of an adventure map: using it completes the location and leads to camp, or back to the world map.
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class PortalObject : InteractableObject
+{
+	public bool goToCamp = true;
+	// Set by the adventure map test scene; the portal then only reports the dummy's arrival.
+	public AdventureMapTest amt;
+
+	bool used;
+
+	protected override void OnTriggerEnter2D(Collider2D other)
+	{
+		// The test scene's dummy player arrives by walking in.
+		if (amt != null && other.GetComponent<PlayerControls>() != null)
+		{
+			amt.OnDummyArrived();
+			return;
+		}
+		base.OnTriggerEnter2D(other);
+	}
+
+	public override void OnInteractSuccessful(GameObject interactor)
+	{
+		if (amt != null)
+		{
+			amt.OnDummyArrived();
+			return;
+		}
+		if (used)
+			return;
+		used = true;
+		base.OnInteractSuccessful(interactor);
+
+		if (GameSync.instance != null && GameSync.IsServer() && interactor != null && interactor.GetComponent<PlayerControls>() == GameSync.instance.localPlayerObj)
+		{
+			NetworkIdentity id = GetComponent<NetworkIdentity>();
+			GameSync.instance.localPlayerObj.CallRpcPortalInteraction(gameObject, interactor, id != null ? id.assetId : new NetworkHash128());
+		}
+
+		if (WorldMapManager.instance)
+			WorldMapManager.instance.CompleteCurrentLocation();
+
+		if (goToCamp)
+		{
+			if (GameSync.IsServerOrOffline())
+			{
+				WorldMapManager.adventureMapInfo = null;
+				GameManager.LoadLevel(GameManager.campLevelToLoad, string.Empty);
+			}
+		}
+		else
+		{
+			EventManager.AddEvent(new EventData(EventDataType.WorldMap, EventEndTrigger.Immediate));
+		}
+	}
+}

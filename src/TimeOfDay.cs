@@ -1,0 +1,2 @@
+// Half of a calendar day.
+public enum TimeOfDay { Day, Night }

@@ -1,0 +1,2 @@
+// The tribe's resource stats that choices can require.
+public enum TribeStat { Faith, Food, Health, Respect, Wealth }

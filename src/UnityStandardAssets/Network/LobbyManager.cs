@@ -1,0 +1,241 @@
+/*
+ * The online lobby's network manager. It switches the lobby panels, keeps the hosting/loading flags
+ * the menus set, starts the host once the lobby panel opens for a hosting player, joins a game by
+ * address, and on the server hands each lobby player's data to the game player through the LobbyHook.
+ * Matchmaking and joining report their failures through the info panel.
+ */
+using System.Collections;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.Match;
+using UnityEngine.UI;
+
+namespace UnityStandardAssets.Network
+{
+    public class LobbyManager : NetworkLobbyManager
+    {
+        public static LobbyManager s_Singleton;
+        public static int localPlayerSlot = -1;
+
+        public LobbyInfoPanel infoPanel;
+        public LobbyTopPanel topPanel;
+        public RectTransform mainMenuPanel;
+        public RectTransform lobbyPanel;
+        public RectTransform onlineLoadPanel;
+        public Text statusInfo;
+        public Text hostInfo;
+
+        public LobbyPlayer lobbyPlayerNoSavePrefab;
+        public LobbyPlayer lobbyPlayerFromSavePrefab;
+        public string offlineSceneName = "Disconnected";
+        public string defaultOnlineScene = "TitleScreen";
+        public string onlineLoadScene = "TitleScreen";
+
+        public bool isMatchmaking;
+        public bool isHosting;
+        public bool isLoadingGame;
+        public bool errorShown;
+
+        public delegate void BackButtonDelegate();
+        public BackButtonDelegate backDelegate;
+
+        private RectTransform currentPanel;
+
+        private new void Awake()
+        {
+            base.Awake();
+            if (singleton == this)
+            {
+                s_Singleton = this;
+                backDelegate = SimpleBackClbk;
+            }
+        }
+
+        public void ChangeTo(RectTransform newPanel)
+        {
+            if (currentPanel != null)
+            {
+                currentPanel.gameObject.SetActive(false);
+            }
+            if (newPanel != null)
+            {
+                newPanel.gameObject.SetActive(true);
+            }
+            currentPanel = newPanel;
+
+            if (newPanel == mainMenuPanel)
+            {
+                backDelegate = SimpleBackClbk;
+                SetServerInfo("Offline", "None");
+                isMatchmaking = false;
+            }
+            else if (newPanel != null && newPanel == lobbyPanel && isHosting)
+            {
+                // The menu sets the lobby player prefab after switching panels, so host on the next frame.
+                StartCoroutine(StartHostNextFrame());
+            }
+        }
+
+        IEnumerator StartHostNextFrame()
+        {
+            yield return null;
+            if (isHosting && currentPanel == lobbyPanel && !NetworkServer.active)
+            {
+                StartHost();
+            }
+        }
+
+        public void GoBackButton()
+        {
+            if (backDelegate != null)
+            {
+                backDelegate();
+            }
+        }
+
+        public void SimpleBackClbk()
+        {
+            ChangeTo(mainMenuPanel);
+        }
+
+        public void StopServerClbk()
+        {
+            StopServer();
+            ChangeTo(mainMenuPanel);
+        }
+
+        public void StopHostClbk()
+        {
+            ResetLobbyManager();
+            ChangeTo(mainMenuPanel);
+        }
+
+        // Back to the state the lobby starts in: no server, client or match, and no lobby players.
+        public void ResetLobbyManager()
+        {
+            offlineScene = string.Empty;
+            if (NetworkServer.active)
+            {
+                StopHost();
+            }
+            else if (client != null)
+            {
+                StopClient();
+            }
+            StopMatchMaker();
+            if (LobbyPlayerList._instance != null)
+            {
+                LobbyPlayerList._instance.RemoveAllPlayers();
+            }
+            isHosting = false;
+            isMatchmaking = false;
+            isLoadingGame = false;
+            errorShown = false;
+            backDelegate = SimpleBackClbk;
+        }
+
+        // The lobby's buttons answer to the local player's slot.
+        public void updateButtonsSlot()
+        {
+            foreach (AnimatedButton button in GetComponentsInChildren<AnimatedButton>(true))
+            {
+                button.selectedPlayerNumber = localPlayerSlot + 1;
+            }
+        }
+
+        public void showRelaunchConfirmationDialogue()
+        {
+            gameObject.SetActive(true);
+            ChangeTo(null);
+            infoPanel.Display(ScriptLocalization.Get("Title/RelaunchOnlineGame"), ScriptLocalization.Get("General/Yes"), ScriptLocalization.Get("General/No"), RelaunchClbk, null);
+        }
+
+        // Ends the online session (the reset then takes its offline path) so a new one can be started.
+        void RelaunchClbk()
+        {
+            GameSync.gameState = GameSync.GameState.OFFLINE;
+            GameManager.Instance.Reset(false);
+        }
+
+        public void DisconnectEveryone()
+        {
+            GameSync.gameState = GameSync.GameState.OFFLINE;
+            if (NetworkServer.active)
+            {
+                StopHost();
+            }
+            else
+            {
+                StopClient();
+            }
+        }
+
+        // Only the loopback host in this process can be reached, so the address is always this machine.
+        public void UpdateServerAddress()
+        {
+            networkAddress = "localhost";
+            LobbyWaitingText.roomCode = networkAddress;
+        }
+
+        public void JoinGameOnIP(string address)
+        {
+            isHosting = false;
+            networkAddress = address;
+            ChangeTo(lobbyPanel);
+            SetServerInfo("Connecting...", networkAddress);
+            StartClient();
+        }
+
+        public void SetServerInfo(string status, string host)
+        {
+            if (statusInfo != null)
+            {
+                statusInfo.text = status;
+            }
+            if (hostInfo != null)
+            {
+                hostInfo.text = host;
+            }
+        }
+
+        public override void OnStartHost()
+        {
+            backDelegate = StopHostClbk;
+            SetServerInfo("Hosting", networkAddress);
+        }
+
+        public override void OnClientDisconnect(NetworkConnection conn)
+        {
+            base.OnClientDisconnect(conn);
+            ChangeTo(mainMenuPanel);
+            if (!errorShown)
+            {
+                errorShown = true;
+                infoPanel.Display(ScriptLocalization.Get("Title/JoinMatchFailed"), "OK", null);
+            }
+        }
+
+        public override void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
+        {
+            base.OnMatchCreate(success, extendedInfo, matchInfo);
+            if (!success)
+            {
+                Debug.LogWarning("Could not create match: " + extendedInfo);
+                StopMatchMaker();
+                ChangeTo(mainMenuPanel);
+                infoPanel.Display(ScriptLocalization.Get("Title/CreateMatchFailed"), "OK", null);
+            }
+        }
+
+        public override bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer)
+        {
+            LobbyHook hook = GetComponent<LobbyHook>();
+            if (hook != null)
+            {
+                hook.OnLobbyServerSceneLoadedForPlayer(this, lobbyPlayer, gamePlayer);
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+/*
+ * A player in the online lobby: the name and class chosen there and the party slot the class
+ * select assigns. It enters the lobby player list when its client joins and leaves it when destroyed.
+ */
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace UnityStandardAssets.Network
+{
+    public class LobbyPlayer : NetworkLobbyPlayer
+    {
+        public string playerName = "";
+        public int playerClassIndex;
+
+        public int CharacterSlot { get; set; }
+
+        public override void OnClientEnterLobby()
+        {
+            CharacterSlot = slot;
+            if (string.IsNullOrEmpty(playerName))
+            {
+                playerName = "Player " + (slot + 1);
+            }
+            if (LobbyPlayerList._instance != null)
+            {
+                LobbyPlayerList._instance.AddPlayer(this);
+            }
+        }
+
+        public void OnReadyClicked()
+        {
+            SendReadyToBeginMessage();
+        }
+
+        private void OnDestroy()
+        {
+            if (LobbyPlayerList._instance != null)
+            {
+                LobbyPlayerList._instance.RemovePlayer(this);
+            }
+        }
+    }
+}

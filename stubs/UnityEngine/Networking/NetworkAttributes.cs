@@ -1,0 +1,35 @@
+// Stand-in for UNET's attributes and constants (Command, ClientRpc, SyncVar, MsgType, Channels, NetworkCRC), written for this build: see README.
+using System;
+
+namespace UnityEngine.Networking
+{
+	[AttributeUsage(AttributeTargets.Method)]
+	public class CommandAttribute : Attribute { public int channel = Channels.DefaultReliable; }
+
+	[AttributeUsage(AttributeTargets.Method)]
+	public class ClientRpcAttribute : Attribute { public int channel = Channels.DefaultReliable; }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class SyncVarAttribute : Attribute { public string hook; }
+
+	public class MsgType
+	{
+		public const short ObjectDestroy = 1;
+		public const short Rpc = 2;
+		public const short Owner = 4;
+		public const short Command = 5;
+		public const short SyncList = 9;
+	}
+
+	public class Channels
+	{
+		public const int DefaultReliable = 0;
+		public const int DefaultUnreliable = 1;
+	}
+
+	public class NetworkCRC
+	{
+		internal static readonly System.Collections.Generic.Dictionary<string, int> scripts = new System.Collections.Generic.Dictionary<string, int>();
+		public static void RegisterBehaviour(string name, int channel) { scripts[name] = channel; }
+	}
+}

@@ -1,0 +1,132 @@
+// Stand-in for UNET's NetworkManager, written for this build: see README. Starts a loopback host (server + local client in this process); a client of another machine never connects.
+using System.Collections;
+using UnityEngine.Networking.Match;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.Networking
+{
+	public class NetworkManager : MonoBehaviour
+	{
+		public static NetworkManager singleton;
+		public string offlineScene = "";
+		public string networkAddress = "localhost";
+		public int networkPort = 7777;
+		public bool isNetworkActive;
+		public NetworkClient client;
+		public NetworkMatch matchMaker;
+		public MatchInfo matchInfo;
+
+		protected void Awake()
+		{
+			if (singleton != null && singleton != this) { Destroy(gameObject); return; }
+			singleton = this;
+			DontDestroyOnLoad(gameObject);
+		}
+
+		public NetworkClient StartHost()
+		{
+			if (NetworkServer.active) { Debug.LogError("StartHost: a server is already running."); return null; }
+			NetworkServer.Listen();
+			isNetworkActive = true;
+			client = NetworkClient.ConnectLocalServer();
+			NetworkServer.SpawnObjects();
+			OnStartHost();
+			OnClientConnect(client.connection);
+			return client;
+		}
+
+		public bool StartServer()
+		{
+			if (NetworkServer.active) return false;
+			NetworkServer.Listen();
+			isNetworkActive = true;
+			NetworkServer.SpawnObjects();
+			return true;
+		}
+
+		public NetworkClient StartClient()
+		{
+			client = new NetworkClient();
+			client.Connect(networkAddress, networkPort);
+			isNetworkActive = true;
+			if (!client.isConnected) OnClientDisconnect(client.connection);
+			return client;
+		}
+
+		public void StopHost()
+		{
+			StopServer();
+			StopClient();
+		}
+
+		public void StopServer()
+		{
+			if (!NetworkServer.active) return;
+			NetworkServer.Shutdown();
+			isNetworkActive = false;
+			LoadOfflineScene();
+		}
+
+		public void StopClient()
+		{
+			if (client != null) client.Disconnect();
+			client = null;
+			isNetworkActive = false;
+			LoadOfflineScene();
+		}
+
+		void LoadOfflineScene()
+		{
+			if (!string.IsNullOrEmpty(offlineScene) && SceneManager.GetActiveScene().name != offlineScene) SceneManager.LoadScene(offlineScene);
+		}
+
+		public void ServerChangeScene(string newSceneName)
+		{
+			SceneManager.LoadScene(newSceneName);
+			StartCoroutine(WaitForScene(newSceneName));
+		}
+
+		IEnumerator WaitForScene(string sceneName)
+		{
+			while (SceneManager.GetActiveScene().name != sceneName) yield return null;
+			OnServerSceneChanged(sceneName);
+		}
+
+		public void StartMatchMaker()
+		{
+			if (matchMaker == null) matchMaker = gameObject.AddComponent<NetworkMatch>();
+		}
+
+		public void StopMatchMaker()
+		{
+			if (matchMaker != null) Destroy(matchMaker);
+			matchMaker = null;
+			matchInfo = null;
+		}
+
+		public virtual void OnStartHost() { }
+
+		// The client is connected: it becomes ready and asks the server for its player.
+		public virtual void OnClientConnect(NetworkConnection conn)
+		{
+			conn.isReady = true;
+			if (NetworkServer.localClientActive) OnServerAddPlayer(NetworkServer.localConnection, 0);
+		}
+
+		public virtual void OnClientDisconnect(NetworkConnection conn) { StopClient(); }
+
+		public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
+		{
+			Debug.LogWarning("OnServerAddPlayer: this manager has no player to create for connection " + conn.connectionId);
+		}
+
+		public virtual void OnServerSceneChanged(string sceneName) { NetworkServer.SpawnObjects(); }
+
+		public virtual void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
+		{
+			if (!success) return;
+			this.matchInfo = matchInfo;
+			StartHost();
+		}
+	}
+}

@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine's UnityEngine.UI controls (Selectable, Button, InputField, Dropdown), written for this build: see README.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color disabledColor { get; set; }
+	}
+
+	// Controls hold their state and raise their events; nothing is drawn and no input is read.
+	public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+	{
+		bool selected;
+		public bool interactable { get; set; } = true;
+		public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
+
+		// Interactable when it is and no enabled CanvasGroup above it (up to one ignoring its parents) forbids it.
+		public virtual bool IsInteractable()
+		{
+			if (!interactable) return false;
+			for (Transform t = transform; t != null; t = t.parent)
+				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+					if (g.enabled && !g.interactable) return false;
+			return true;
+		}
+
+		public virtual void OnSelect(BaseEventData eventData) => selected = true;
+		public virtual void OnDeselect(BaseEventData eventData) => selected = false;
+	}
+
+	public class Button : Selectable
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+	}
+
+	public class InputField : Selectable
+	{
+		public class SubmitEvent : UnityEvent<string> { }
+		public string text { get; set; } = "";
+		public bool isFocused { get; private set; }
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+		public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
+		public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(text); }
+	}
+
+	public class Dropdown : Selectable
+	{
+		public class DropdownEvent : UnityEvent<int> { }
+		int current;
+		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+		public int value { get => current; set { if (value == current) return; current = value; onValueChanged.Invoke(value); } }
+	}
+}
