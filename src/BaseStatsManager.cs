@@ -1025,7 +1025,7 @@ public class BaseStatsManager: MonoBehaviour
 
     private void Update()
     {
-        if (allowEnergyCharge && PlayerManager.GetGlobalInputAccess() == GlobalInputAccess.NONE)
+        if (allowEnergyCharge && PlayerManager.GetGlobalInputAccess() == InputAccess.AllowAll)
         {
             energyCharge += Time.deltaTime * stats.EnergyRecoveryRate * stats.MaxEnergy * 0.1f;
             if (energyCharge >= 1.0f || energyCharge <= -1.0f)

@@ -107,6 +107,6 @@ public class BossPhaseAttack : MonoBehaviour
         info.CalcKnockback();
         ProjectileLogic projectile = (ProjectileLogic)GameObject.Instantiate(projectilePrefab, position, transform.rotation);
         projectile.transform.parent = SceneParent.InstanceTransform;
-        projectile.ShootProjectile(direction, info);
+        projectile.ShootProjectile(direction, info, null);
     }
 }

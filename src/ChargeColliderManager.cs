@@ -68,7 +68,7 @@ public class ChargeColliderManager : MonoBehaviour
 
     void Update()
     {
-        if (PlayerManager.GetGlobalInputAccess() != GlobalInputAccess.Full)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
         {
             return;
         }

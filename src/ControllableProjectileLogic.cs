@@ -64,7 +64,7 @@ public class ControllableProjectileLogic : ProjectileLogic
 
     protected override void Update()
     {
-        if (PlayerManager.GetGlobalInputAccess() != GlobalInputAccess.Full)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
         {
             return;
         }

@@ -351,7 +351,7 @@ public static class ControllerManager
     private static bool IsPlayerSlotLocal(int playerSlot)
     {
         PlayerData playerData = PlayerManager.GetPlayerInSlot(playerSlot);
-        if (GameSync.gameState == GameSync.GameState.MainMenu)
+        if (GameSync.gameState == GameSync.GameState.OFFLINE)
         {
             return true;
         }

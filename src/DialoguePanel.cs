@@ -1036,7 +1036,7 @@ public class DialoguePanel : BasePanel {
 				}
 			}
 
-			if (majorityResponse.nodeLinkType == LinkType.localLink) {
+			if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
 				if (responseList.Count == 1) {
 					StartCoroutine (ShowButtonSelectionThenNextNode (majorityResponse.localLinkedNodeID, 0.0f));
 				} else {

@@ -29,7 +29,7 @@ public class DruidControls : PlayerControls
     protected override void Update()
     {
         base.Update();
-        if (!baseStats.stats.dead && IsTransformed && inputAccess == InputAccess.Full)
+        if (!baseStats.stats.dead && IsTransformed && inputAccess == InputAccess.AllowAll)
         {
             transformationTimer += Time.deltaTime;
             if (transformationTimer > transformationInfo.timer)

@@ -1432,7 +1432,7 @@ public class GameManager : MonoBehaviour
         if (GameSync.instance)
         {
             waitingForSync = true;
-            GameSync.instance.StartSyncOperation();
+            GameSync.instance.StartSyncOperation(null);
 
             yield return new WaitForSeconds(0.1f);
 

@@ -9,7 +9,7 @@ public class GradientShadowMaker : MonoBehaviour {
 	public float shadowLength = 2f;
 	// Use this for initialization
 	void Start () {
-		if(CalendarLogic.timeOfDay == CalendarLogic.TimeOfDay.Night)
+		if(CalendarLogic.timeOfDay == TimeOfDay.Night)
 		{
 			transform.localPosition = new Vector3(0f, 0f, 0f);
 			transform.position = new Vector3(transform.position.x, transform.position.y, 10f);

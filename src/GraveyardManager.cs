@@ -430,6 +430,7 @@ public class GraveyardManager : MonoBehaviour
     }
   }
 
+  private void LevelLoadComplete() { LevelLoadComplete(true); }
   private void LevelLoadComplete(bool addCallback = true)
   {
     GameManager.Instance.OnLevelLoadComplete -= LevelLoadComplete;
@@ -784,7 +785,7 @@ public class GraveyardManager : MonoBehaviour
     var gameInput = GameManager.playerInput[playerSlot];
 
     if (gameInput.MenuInput.Cancel &&
-      PlayerManager.GetGlobalInputAccess() == InputAccess.Default &&
+      PlayerManager.GetGlobalInputAccess() == InputAccess.AllowAll &&
           !GraveyardCanvas.Instance.isShowingDetails &&
           !detailPanelCanceledThisFrame &&
           PlayerManager.GetRawPlayerInSlot(playerSlot).playerClassData == wispClassData

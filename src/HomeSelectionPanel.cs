@@ -50,7 +50,7 @@ public class HomeSelectionPanel : BasePanel
             LobbyManager.s_Singleton.offlineScene = "Disconnected";
         }
 
-        if (GameSync.gameState != STATE.NONE)
+        if (GameSync.gameState != GameSync.GameState.OFFLINE)
         {
             LoadNextScene lns = FindObjectOfType<LoadNextScene>();
             if (lns != null)

@@ -19,7 +19,7 @@ public class HomeTownButton : MonoBehaviour
     public void OnEnable()
     {
         unlocked = EventFlagManager.GetMetaFlag(EventFlagManager.GetHomeTownFlagName(homeTown).ToString()) == 1;
-        if(homeTown == HomeTown.None)
+        if(homeTown == HomeTown.HomeDesert)
         {
             unlocked = true;
             EventFlagManager.SetMetaFlagNoPlaythroughUnlock(EventFlagManager.GetHomeTownFlagName(homeTown).ToString(), 1);

@@ -40,7 +40,7 @@ public class InnerStormProjectileLogic : ProjectileLogic
 
     void FixedUpdate()
 	{
-        if (PlayerManager.GetGlobalInputAccess() != GlobalInputAccess.None)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
             return;
 
         if (approachTarget != null)

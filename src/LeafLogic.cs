@@ -20,7 +20,7 @@ public class LeafLogic : MonoBehaviour
 	
 	void Update ()
 	{
-        if (PlayerManager.GetGlobalInputAccess() != GlobalInputAccess.None)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
             return;
 
         spriteChild.transform.Rotate(new Vector3(0f, 0f, 720f)*Time.deltaTime);

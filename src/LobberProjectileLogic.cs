@@ -53,7 +53,7 @@ public class LobberProjectileLogic : ProjectileLogic
         float height = Mathf.Abs(-6 * p * (1 - p)) * Mathf.Pow(0.5f, rep);
         lifter.localPosition = new Vector3(0, height, 0);
 
-        if (PlayerManager.GetGlobalInputAccess() != GlobalInputAccess.None)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
             GetComponent<Rigidbody2D>().velocity = Vector3.zero;
         else
             GetComponent<Rigidbody2D>().velocity = forcedVelocity;

@@ -660,7 +660,7 @@ public class MapGenerator : MonoBehaviour
                     // Any other type, such as start, end, deadend or themedRoute, is never a loop
                     // target.
                     if ((mapGenData.mapNodes[j].nodeType != NodeType.side && mapGenData.mapNodes[j].nodeType != NodeType.main &&
-                        mapGenData.mapNodes[j].nodeType != NodeType.mapEvent && mapGenData.mapNodes[j].nodeType != NodeType.Blank))
+                        mapGenData.mapNodes[j].nodeType != NodeType.mapEvent && mapGenData.mapNodes[j].nodeType != NodeType.empty))
                         continue;
 
                     float distance = Vector2.Distance(mapGenData.mapNodes[i].position, mapGenData.mapNodes[j].position);
@@ -861,7 +861,7 @@ public class MapGenerator : MonoBehaviour
                         // Blank and side nodes are ignored; any other node keeps decorations
                         // outside 70% of its radius. Example: a radius 10 node keeps them at least
                         // 7 units from its centre.
-                        if (mapGenData.mapNodes[i].nodeType != NodeType.Blank && mapGenData.mapNodes[i].nodeType != NodeType.side &&
+                        if (mapGenData.mapNodes[i].nodeType != NodeType.empty && mapGenData.mapNodes[i].nodeType != NodeType.side &&
                             Vector2.Distance(newPos, mapGenData.mapNodes[i].position) < mapGenData.mapNodes[i].radius * 0.7f)
                         {
                             tooClose = true;
@@ -934,8 +934,8 @@ public class MapGenerator : MonoBehaviour
             // Each end is pulled inward by a third of its node's radius unless that node is Blank.
             // Example: a radius 12 start node moves the first tile 4 units along the path from its
             // centre.
-            start += dirRaw * (mapGenData.mapPaths[i].connectingNodes[0].nodeType == NodeType.Blank ? 0 : (mapGenData.mapPaths[i].connectingNodes[0].radius / 3));
-            end -= dirRaw * (mapGenData.mapPaths[i].connectingNodes[1].nodeType == NodeType.Blank ? 0 : (mapGenData.mapPaths[i].connectingNodes[1].radius / 3));
+            start += dirRaw * (mapGenData.mapPaths[i].connectingNodes[0].nodeType == NodeType.empty ? 0 : (mapGenData.mapPaths[i].connectingNodes[0].radius / 3));
+            end -= dirRaw * (mapGenData.mapPaths[i].connectingNodes[1].nodeType == NodeType.empty ? 0 : (mapGenData.mapPaths[i].connectingNodes[1].radius / 3));
             float distance = Vector2.Distance(start, end);
 
             // Example: 30 units of trimmed path give floor(30 / 0.72) = 41 steps; a remainder
@@ -952,7 +952,7 @@ public class MapGenerator : MonoBehaviour
                     // Steps inside 60% of any non-Blank node's radius are skipped, leaving node
                     // interiors untouched.
                     if (Vector2.Distance(mapGenData.mapNodes[j].position, position) < mapGenData.mapNodes[j].radius * 0.6f &&
-                    mapGenData.mapNodes[j].nodeType != NodeType.Blank)
+                    mapGenData.mapNodes[j].nodeType != NodeType.empty)
                     {
                         tooClose = true;
                         break;
@@ -1512,7 +1512,7 @@ public class MapGenerator : MonoBehaviour
         foreach (MapNode node in mapGenData.mapNodes)
         {
             // Start, end, themed-route and deadend nodes never get side branches.
-            if (node.nodeType == NodeType.Blank || node.nodeType == NodeType.main || node.nodeType == NodeType.mapEvent)
+            if (node.nodeType == NodeType.empty || node.nodeType == NodeType.main || node.nodeType == NodeType.mapEvent)
             {
                 spawnLocations.Add(node);
             }

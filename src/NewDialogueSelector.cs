@@ -128,7 +128,7 @@ public class NewDialogueSelector : InteractableObject
             IsBeingUsed = false;
             if (showInteractPanel)
             {
-                UIManager.CloseInteractPanel();
+                UIManager.CloseInteractPanel(interactor.GetComponent<PlayerControls>().playerNumber);
             }
 		}
 		else if (GameSync.instance == null || GameSync.instance.localPlayerObj == interactor.GetComponent<PlayerControls>())

@@ -15,7 +15,7 @@ public class OrbitingChakramLogic : HomingChakramLogic {
 	protected override void Update()
 	{
 
-		if(PlayerManager.GetGlobalInputAccess() != InputAccess.OPEN)
+		if(PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
 		{
 			return;
 		}

@@ -78,7 +78,7 @@ public partial class PlayerControls : BaseMovementManager
 
         PlayerSpawnedOnThisClient();
 
-        if (IsLocalBmm && CameraManager.Instance.mode == CameraMode.Standard)
+        if (IsLocalBmm && CameraManager.Instance.mode == CameraMode.Tracking)
         {
             CameraManager.Instance.trackingTarget.position = transform.position;
             CameraManager.Instance.TeleportToTarget(CameraManager.Instance.trackingTarget);
@@ -1107,7 +1107,7 @@ public partial class PlayerControls : BaseMovementManager
     }
   }
 
-  public void TimedInputBlock (float duration, bool usePreviousState = true, InputAccess _newInputAccess = InputAccess.None) {
+  public void TimedInputBlock (float duration, bool usePreviousState = true, InputAccess _newInputAccess = InputAccess.AllowAll) {
     if (usePreviousState) {
       newInputAccess = inputAccess;
     } else {

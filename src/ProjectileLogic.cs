@@ -165,7 +165,7 @@ public class ProjectileLogic : MonoBehaviour
     protected virtual void Update()
     {
         // While input is locked, spinning, scaling and lifetime all stop.
-        if (PlayerManager.GetGlobalInputAccess() != InputAccess.OPEN)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
         {
             return;
         }

@@ -31,12 +31,12 @@ public class SnowdancerControls : PlayerControls
 		this.baseStats.allowEnergyCharge = false;
 		this.baseStats.isInvulnerable = true;
 		base.gameObject.layer = LayerMask.NameToLayer("PlayerEvasion");
-		this.Nudge(((float)this.FacingDirection * 1f), this.dashTimer, 0f);
+		this.Nudge((this.FacingDirection * 1f), this.dashTimer, 0f);
 	}
 
 	protected override void FixedUpdate()
 	{
-		if (inputAccess == InputAccess.Local)
+		if (inputAccess == InputAccess.AllowAll)
 		{
 			bool wasDancing = this.snowDanceTime > 0f;
 			this.snowDanceTime = Mathf.Max(0f, this.snowDanceTime - Time.deltaTime);
@@ -66,7 +66,7 @@ public class SnowdancerControls : PlayerControls
 				if (this.slideSoundTimer <= 0f)
 				{
 					this.slideSoundTimer += 0.8f;
-					CharacterSkill characterSkill = BasicSkillInfo.GetCharacterSkill(this, "snowdancer_snowdance");
+					BasicSkillInfo characterSkill = BasicSkillInfo.GetCharacterSkill(this, "snowdancer_snowdance");
 					characterSkill.PlaySound(this, "slide");
 				}
 				if (this.UseDanceKnockback)

@@ -78,7 +78,7 @@ public class SpawnedObject : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (PlayerManager.GetGlobalInputAccess() != InputAccess.OPEN)
+        if (PlayerManager.GetGlobalInputAccess() != InputAccess.AllowAll)
         {
             return;
         }

@@ -83,6 +83,8 @@ namespace UnityEngine
 
 		// ---- the fixed step ----
 
+		// Solid colliders closer than this still touch (so a resting contact stays, as in the engine).
+		const float ContactOffset = 0.01f;
 		struct Pair { public Collider2D a, b; public bool trigger; public Vector2 normal, point; }
 		static Dictionary<long, Pair> touching = new Dictionary<long, Pair>();
 
@@ -105,7 +107,7 @@ namespace UnityEngine
 				for (int oj = oi + 1; oj < n; oj++)
 				{
 					int j = order[oj];
-					if (shapes[j].MinX > shapes[i].MaxX) break;
+					if (shapes[j].MinX > shapes[i].MaxX + ContactOffset) break;
 					Rigidbody2D bi = bodies[i], bj = bodies[j];
 					if (bi == null && bj == null) continue;
 					if (bi != null && bi == bj) continue;
@@ -114,9 +116,10 @@ namespace UnityEngine
 					if (!trigger && !di && !dj) continue;
 					int a = i, b = j;
 					if (cols[a].physId > cols[b].physId) { a = j; b = i; }
-					if (!Overlap(shapes[a], shapes[b], out Vector2 normal, out float depth, out Vector2 point)) continue;
+					Overlap(shapes[a], shapes[b], out Vector2 normal, out float depth, out Vector2 point);
+					if (depth <= (trigger ? 0f : -ContactOffset)) continue;
 					now[Key(cols[a], cols[b])] = new Pair { a = cols[a], b = cols[b], trigger = trigger, normal = normal, point = point };
-					if (!trigger) Separate(bodies[a], bodies[b], normal, depth);
+					if (!trigger && depth > 0f) Separate(bodies[a], bodies[b], normal, depth);
 				}
 			}
 

@@ -1,0 +1,36 @@
+// A skill in use on a character; deactivating it ends the skill it came from.
+public class ActiveSkill : ActiveEffect
+{
+	public BasicSkillInfo skillObj;
+
+	public ActiveSkill() {}
+
+	public ActiveSkill(string id)
+	{
+		this.id = id;
+	}
+
+	// a skill that lasts a fixed number of seconds
+	public ActiveSkill(string id, int duration) : this(id)
+	{
+		this.timer = this.duration = duration;
+		useTimer = true;
+	}
+
+	public override void Deactivate(BaseMovementManager bmm)
+	{
+		Finish(bmm, null);
+	}
+
+	public virtual void Deactivate(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
+	{
+		Finish(bmm, aggregateData);
+	}
+
+	private void Finish(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData)
+	{
+		if(skillObj != null && bmm != null)
+			skillObj.DeactivateSkill(bmm, aggregateData);
+		base.Deactivate(bmm);
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// One cooking ingredient; its type is what saves and recipes refer to.
+public class CookingIngredient : ScriptableObject
+{
+	public enum IngredientType { NONE, ICE }
+
+	public IngredientType type;
+	public Sprite image;
+}

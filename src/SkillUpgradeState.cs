@@ -1,0 +1,2 @@
+// State of a skill upgrade slot in the shop.
+public enum SkillUpgradeState { NotAvailable, Available, Purchased }

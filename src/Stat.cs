@@ -1,0 +1,2 @@
+// A player attribute.
+public enum Stat { Agility, Charm, Endurance, Faith, Intellect, Spirit, Strength }
