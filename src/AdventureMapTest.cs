@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MonsterLove.StateMachine;
 using UnityEngine.SceneManagement;
 
 [Serializable]

@@ -11,7 +11,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Rewired;
 using UnityEngine.Networking;
 
 

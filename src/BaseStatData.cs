@@ -1,5 +1,4 @@
 using UnityEngine;
-using Logik;
 using System;
 
 [Serializable]
@@ -134,7 +133,7 @@ public class BaseStatData
 	[Newtonsoft.Json.JsonIgnore]
 	public int MaxEnergy
 	{
-		get { return (int)(maxEnergy * (1f + tempMaxEnergyModifier)); }
+		get { return (int)((maxEnergy + tempMaxEnergy) * (1f + tempMaxEnergyModifier)); }
 		set { maxEnergy = value; }
 	}
 	[Newtonsoft.Json.JsonIgnore]public int PhysAttack { get { return (int)((basePhysAttack + tempPhysAttack)*(1+tempPhysAttackModifier)); } }

@@ -73,6 +73,7 @@ public class BeamSkill : AttackSkillInfo
     public override ActiveSkill ActivateSkill(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
     {
         ActiveSkill activeSkill = base.ActivateSkill(bmm, aggregateData);
+        if (activeSkill == null) return null;
         RemoteCall.Send(WitchBeamRefreshRemotely, bmm.gameObject, id, false, Vector2.zero);
         activeSkill.tick = timer;
         return activeSkill;

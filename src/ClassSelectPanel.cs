@@ -260,7 +260,7 @@ public class ClassSelectPanel : MonoBehaviour {
 
 	public void ShowBlockedNameError() {
 		StopCoroutine("ShowBlockedNameErrorCoroutine");
-		StartCoroutine(ShowBlockedNameErrorCoroutine());
+		StartCoroutine("ShowBlockedNameErrorCoroutine");
 	}
 
 	private IEnumerator ShowBlockedNameErrorCoroutine() {

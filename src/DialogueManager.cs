@@ -261,9 +261,9 @@ public class DialogueManager : MonoBehaviour
 
             Trait resultTrait;
 
-            if (File.Exists(Application.dataPath + "ModData/Traits/" + node.resultTraitID + ".txt"))
+            if (File.Exists(Application.dataPath + "/ModData/Traits/" + node.resultTraitID + ".txt"))
             {
-                resultTrait = JSONParser.LoadJSONFile<Trait>(Application.dataPath + "ModData/Traits/" + node.resultTraitID + ".txt");
+                resultTrait = JSONParser.LoadJSONFile<Trait>(Application.dataPath + "/ModData/Traits/" + node.resultTraitID + ".txt");
             }
             else
             {
@@ -295,9 +295,9 @@ public class DialogueManager : MonoBehaviour
 
                             Trait combinedTrait;
 
-                            if (File.Exists(Application.dataPath + "ModData/Traits/" + resultTrait.traitCombine[i].resultTrait + ".txt"))
+                            if (File.Exists(Application.dataPath + "/ModData/Traits/" + resultTrait.traitCombine[i].resultTrait + ".txt"))
                             {
-                                combinedTrait = JSONParser.LoadJSONFile<Trait>(Application.dataPath + "ModData/Traits/" + resultTrait.traitCombine[i].resultTrait + ".txt");
+                                combinedTrait = JSONParser.LoadJSONFile<Trait>(Application.dataPath + "/ModData/Traits/" + resultTrait.traitCombine[i].resultTrait + ".txt");
                             }
                             else
                             {

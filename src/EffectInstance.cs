@@ -7,6 +7,7 @@ public class EffectInstance : MonoBehaviour
         ICY_SURFACE,
         SPLIT_ICE_HIT,
         SPLIT_ICE_HIT_SHATTERED,
+        ModularArmor,
     }
 
     public Type type;

@@ -2,7 +2,6 @@ using System;
 using I2.Loc;
 using System.Collections.Generic;
 using UnityEngine;
-using MetaSaveData;
 
 public class EndGameManager : MonoBehaviour {
 

@@ -1,4 +1,3 @@
-using Rewired;
 using UnityEngine;
 
 public class EndOfGameButtonSpriteSwapper : ButtonSpriteSwapper

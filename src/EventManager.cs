@@ -36,7 +36,7 @@ public class EventManager : MonoBehaviour
 		if (eventData == null) return "null";
 		string result = "" + eventData.eventDataType;
 
-		if (eventData.eventDataType == EventDataType.Dialogue)
+		if (eventData.eventDataType == EventDataType.Dialogue && eventData.newDialogueGraphInfo != null)
 			result += " " + eventData.newDialogueGraphInfo.dialogueGraphId;
 
 		return result;
@@ -154,6 +154,7 @@ public class EventManager : MonoBehaviour
 					currentEvent.dialogueSourceTarget);
 				Debug.Log("Processing Dialogue event from queue: " + currentEvent.newDialogueGraphInfo.name);
 			}
+			else DialogueManager.ShowFirstNode();
 			break;
 
 		case EventDataType.LegacyAnimation:

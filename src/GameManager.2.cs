@@ -1,4 +1,3 @@
-using Rewired;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityStandardAssets.Network;
-using NodeCanvas.DialogueTrees;
 using DeltaDNA;
 using PrefabEvolution;
 using I2.Loc;

@@ -1,8 +1,6 @@
-using EasyAudioManager;
 using Rewired;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired;
 using UnityTest;
 
 public interface IRarity

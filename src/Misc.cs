@@ -1,12 +1,10 @@
 /*
- * Shared enums for creatures, endings, classes, towns, familiars and other game choices, plus
- * small serializable structs for map coordinates, palette swaps and named backgrounds. Enums
+ * Shared enums for endings, classes, towns, familiars and other game choices, plus
+ * small serializable structs for palette swaps and named backgrounds. Enums
  * without explicit values are numbered from 0 in declared order.
  */
 using UnityEngine;
 
-[System.Serializable]
-public enum CreatureType {BASICENEMY, PLAYER, SPECIALENEMY, BOSSENEMY, FAMILIAR, ARENAOBJECT}
 [System.Serializable]
 public enum EndingType {BasicWin, BasicFail, AdvancedWin, AdvancedFail, RealFinal, RealFinalBad, Charmed};
 public enum PlayerClass {Spellblade, Ritualist, Druid, Witch, Songweaver, SunCultist, Snowdancer}
@@ -21,17 +19,6 @@ public enum Note {C, D, E, F, G, A, B}
 /// </summary>
 public enum ChoiceMode { Dominant = 1, Democratic = 2 }
 public enum FamiliarType {NONE, WISP, BLACKCAT, BABYBOAR, BIGBOAR, FOXBROWN, FOXWHITE, FOXGREY, CATBLACKWHITE, FOXRED, CATBABAYAGABLACK, CATWHITE, CATORANGE, CATGREY, GRYPHON, LION, JERBOA, KEET, YAK, URSABEARCUB, DUCK, TOAD, CAMEL, SNAKE, KEETBROWN, PHOENIX, YETI, JERBOAWHITE, REDSHROOM, DOG, SNOWMONKEY}
-
-/// <summary>
-/// Sent over the network as two packed uints, x first; negative values survive the round trip
-/// through the casts.
-/// </summary>
-[System.Serializable]
-public struct MapCoordinate
-    {
-        public int x;
-        public int y;
-    }
 
 [System.Serializable]
 public struct PaletteSwap 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Rewired;
 using System.Collections.Generic;
 using System.Collections;
 

@@ -488,14 +488,14 @@ public partial class PlayerControls
         SendRPCInternal(writer, 1, "RpcShowWorldMap");
     }
 
-    public void CallCmdWorldMapSelectSpot(int playerNumber, MapCoordinate spot, bool cancelSelection)
+    public void CallCmdWorldMapSelectSpot(int playerNumber, MapCoordinate spot, bool revertPrevious)
     {
         if (!CheckOnClient("Command function CmdWorldMapSelectSpot called on server.")) return;
-        if (isServer) { CmdWorldMapSelectSpot(playerNumber, spot, cancelSelection); return; }
+        if (isServer) { CmdWorldMapSelectSpot(playerNumber, spot, revertPrevious); return; }
         NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdWorldMapSelectSpot);
         writer.WritePackedUInt32((uint)playerNumber);
         Unity.GeneratedNetworkCode._WriteMapCoordinate_None(writer, spot);
-        writer.Write(cancelSelection);
+        writer.Write(revertPrevious);
         SendCommandInternal(writer, 1, "CmdWorldMapSelectSpot");
     }
 

@@ -14,7 +14,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using QuestSequencing;
 using Newtonsoft.Json;
 
 /// <summary>

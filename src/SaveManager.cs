@@ -4,10 +4,7 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sony.PS4.SavedGame.SaveLoad;
 
-using Sony.Vita.SavedGame.SaveLoad;
-using UI.MainPause;
 using System.Globalization;
 
 public class SaveManager : MonoBehaviour

@@ -3,7 +3,6 @@ using UnityEngine.Audio;
 using System;
 using System.Collections.Generic;
 using I2.Loc;
-using MonsterLove.StateMachine;
 
 public class SettingsManager : MonoBehaviour
 {

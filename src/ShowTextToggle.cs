@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2.Loc;
 using UnityEngine.UI;
 
 public class ShowTextToggle : MonoBehaviour

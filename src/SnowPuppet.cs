@@ -5,8 +5,6 @@
  */
 using UnityEngine;
 using UnityEngine.Networking;
-using NodeCanvas.Framework;
-using ParadoxNotion;
 
 public partial class SnowPuppet : NetworkBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Rewired;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

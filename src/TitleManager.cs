@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rewired;
 using Multiplayer = UnityStandardAssets.Network;
-using I2.Loc;
 
 public class TitleManager : MonoBehaviour
 {

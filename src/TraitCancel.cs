@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2;
 
 [System.Serializable]
 public class TraitCancel : IValidator {

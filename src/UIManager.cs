@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Linq;
-using Rewired;
 using UnityEngine.SceneManagement;
-using ArabicSupport;
 
 public class UIManager : MonoBehaviour {
 	// We can support more player input but right now, we only have UI panels for 4.
@@ -1130,7 +1128,7 @@ public class UIManager : MonoBehaviour {
 		Instance.HideStatPanels ();
 
 		Instance.worldMapManager.gameObject.SetActive(true);
-		Instance.CurrentPanel = Instance.worldMapPanelPrefab.GetComponent<WorldMapManager>();
+		Instance.CurrentPanel = Instance.worldMapManager;
 		PlayerManager.SetGlobalInputAccess(InputAccess.OnlyMenu);
 
 		CalendarLogic.CheckForFinalDay();

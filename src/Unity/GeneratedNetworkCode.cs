@@ -10,7 +10,6 @@
 using System;
 using UnityEngine.Networking;
 using UnityEngine;
-using UnityEngine.Networking.NetworkSystem;
 
 namespace Unity
 {
@@ -336,7 +335,7 @@ namespace Unity
         /// </summary>
         public static void _WriteStructSyncCampResults_GameSync(NetworkWriter writer, GameSync.SyncCampResults value)
         {
-            ushort count = value.Count;
+            ushort count = (ushort)value.Count;
             writer.Write(count);
             for (ushort i = 0; i < count; i++)
             {
@@ -362,7 +361,7 @@ namespace Unity
         /// </summary>
         public static void _WriteStructSyncWorldMapCursorPos_GameSync(NetworkWriter writer, GameSync.SyncWorldMapCursorPos value)
         {
-            ushort count = value.Count;
+            ushort count = (ushort)value.Count;
             writer.Write(count);
             for (ushort i = 0; i < count; i++)
             {

@@ -3,7 +3,6 @@
  * meaning no skill is running.
  */
 using UnityEngine;
-using NodeCanvas.Variables;
 
 namespace NodeCanvas.Actions
 {

@@ -2,7 +2,6 @@
  * A NodeCanvas Movement action for agents with a BaseMovementManager; running it does no work.
  */
 using UnityEngine;
-using NodeCanvas.Framework;
 using ParadoxNotion.Design;
 
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 
-using UnityStandardAssets.CrossPlatformInput;
-using Rewired;
 
 namespace UnityStandardAssets.Network
 {
