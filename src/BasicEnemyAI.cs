@@ -420,7 +420,7 @@ public class BasicEnemyAI : BaseMovementManager
             }
             activeEffects.RemoveAll(a => a != null && a.id == ae.id);
             activeEffects.Add(ae);
-            currentSkillID = id;
+            currentSkillID = newSkill.id;
             currentSkill = newSkill;
 
             return true;
