@@ -10,6 +10,18 @@ public class BootTest
 	public void BootsFromTheLoadingScreenToTheGraveyard()
 	{
 		Engine.Reset();
+		// The game's statics as a freshly started program has them (other tests in this process may have changed them).
+		GameManager.levelToLoad = "";
+		GameManager.lastLoadedLevel = "";
+		GameManager.LevelIsLoading = false;
+		GameManager.loadingSceneDirectly = true;
+		GameManager.waitingForSync = false;
+		GameSync.instance = null;
+		foreach (UnityEngine.Networking.NetworkClient client in UnityEngine.Networking.NetworkClient.allClients.ToArray()) client.Disconnect();
+		UnityEngine.Networking.NetworkServer.Reset();
+		GameSync.gameState = GameSync.GameState.OFFLINE;
+		CalendarLogic.timeOfDay = TimeOfDay.Night;
+		ConstellationPanel.EndGameMode = false;
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "BootTest");
 		if (Directory.Exists(dir)) Directory.Delete(dir, true);
 		PlayerHost.Host.Prepare(dir);
