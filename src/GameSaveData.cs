@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 // One saved run, written as JSON by SaveManager.
+[System.Serializable]
 public class GameSaveData
 {
 	public string townSceneName;
