@@ -17,8 +17,6 @@ public class BootTest
 		GameManager.loadingSceneDirectly = true;
 		GameManager.waitingForSync = false;
 		GameSync.instance = null;
-		foreach (UnityEngine.Networking.NetworkClient client in UnityEngine.Networking.NetworkClient.allClients.ToArray()) client.Disconnect();
-		UnityEngine.Networking.NetworkServer.Reset();
 		GameSync.gameState = GameSync.GameState.OFFLINE;
 		CalendarLogic.timeOfDay = TimeOfDay.Night;
 		ConstellationPanel.EndGameMode = false;

@@ -42,7 +42,6 @@ public class EndOnlineTests
 	static string Fresh(string name)
 	{
 		Engine.Reset();
-		NetworkServer.Reset();
 		GameSync.instance = null;
 		GameSync.gameState = GameSync.GameState.OFFLINE;
 		GameManager.waitingForSync = false;

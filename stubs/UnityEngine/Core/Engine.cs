@@ -98,6 +98,8 @@ namespace UnityEngine
 			SceneManagement.SceneManager.ResetState();
 			Debug.ResetState();
 			Screen.ResetState();
+			Networking.NetworkClient.ResetState();
+			Networking.NetworkServer.Reset();
 			Resetting?.Invoke();
 		}
 

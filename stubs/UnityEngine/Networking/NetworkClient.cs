@@ -22,6 +22,13 @@ namespace UnityEngine.Networking
 
 		internal static NetworkClient LocalClient => s_Clients.Find(c => c.m_Local && c.isConnected);
 
+		// Engine.Reset: a fresh process has no clients.
+		internal static void ResetState()
+		{
+			foreach (NetworkClient c in s_Clients) c.connection?.Disconnect();
+			s_Clients.Clear();
+		}
+
 		internal static NetworkClient ConnectLocalServer()
 		{
 			NetworkClient client = new NetworkClient { m_Local = true };
