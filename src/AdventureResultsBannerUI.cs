@@ -11,7 +11,11 @@ public class AdventureResultsBannerUI : MonoBehaviour
 	public void UpdateInfo()
 	{
 		if (locationText != null)
-			locationText.text = GameManager.lastLoadedLevel;
+		{
+			// The party's world-map hex is the location just played; without a world map, the scene's name.
+			WorldMapHexInfo hex = WorldMapManager.instance != null ? WorldMapManager.instance.GetCurrentLocation() : null;
+			locationText.text = hex != null && !string.IsNullOrEmpty(hex.locationName) ? hex.locationName : GameManager.lastLoadedLevel;
+		}
 		if (dayText != null)
 			dayText.text = CalendarLogic.GetDate().ToString();
 		if (animator == null)

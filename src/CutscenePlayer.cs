@@ -8,7 +8,6 @@ public class CutscenePlayer : MonoBehaviour
 	public static CutscenePlayer Instance;
 
 	public bool moviePlaying;
-	public string currentMovie = "";
 	public GameObject moviePanel;
 	public GameObject blackScreen;
 	public Animator animator;
@@ -57,7 +56,6 @@ public class CutscenePlayer : MonoBehaviour
 	void Play(string movieName, GameObject target, string method, bool canSkip)
 	{
 		StopAllCoroutines();
-		currentMovie = movieName;
 		callbackTarget = target;
 		callbackMethod = method;
 		skippable = canSkip;

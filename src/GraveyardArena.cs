@@ -1,4 +1,5 @@
-// The graveyard's arena: open once the party has played in the snow; the newest one is currentGraveyardArena.
+// The graveyard's arena: open once the party has played in the snow; the newest one is currentGraveyardArena. An arena
+// that starts after the meta data has loaded sets itself open or closed at once; a graveyard reset waits for the next load.
 using UnityEngine;
 
 public class GraveyardArena : MonoBehaviour
@@ -12,6 +13,12 @@ public class GraveyardArena : MonoBehaviour
 	void Awake()
 	{
 		currentGraveyardArena = this;
+	}
+
+	void Start()
+	{
+		if (metaDataLoaded)
+			OnMetaDataLoaded();
 	}
 
 	void OnDestroy()

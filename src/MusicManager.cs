@@ -48,8 +48,6 @@ public class MusicManager : MonoBehaviour
 			targetVolume = 0f;
 		}
 
-		internal bool IsPlaying { get { return source != null && source.isPlaying; } }
-
 		internal void Tick(float dt)
 		{
 			if (source == null)

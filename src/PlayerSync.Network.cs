@@ -1,36 +1,9 @@
-// PlayerSync network members: sync-var properties and serialization, command/RPC ids, registration, Invoke handlers and Call wrappers.
+// PlayerSync network members: sync-var serialization, command/RPC ids, registration, Invoke handlers and Call wrappers.
 using UnityEngine;
 using UnityEngine.Networking;
 
 public partial class PlayerSync
 {
-    public int NetworkclassIndex
-    {
-        get { return classIndex; }
-        set { SetSyncVar(value, ref classIndex, 1u); }
-    }
-
-    public int NetworkplayerSlot
-    {
-        get { return playerSlot; }
-        set
-        {
-            if (NetworkServer.localClientActive && !syncVarHookGuard)
-            {
-                syncVarHookGuard = true;
-                ChangeSlot(value);
-                syncVarHookGuard = false;
-            }
-            SetSyncVar(value, ref playerSlot, 2u);
-        }
-    }
-
-    public string NetworkplayerName
-    {
-        get { return playerName; }
-        set { SetSyncVar(value, ref playerName, 4u); }
-    }
-
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
         if (forceAll)

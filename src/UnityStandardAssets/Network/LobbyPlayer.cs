@@ -27,11 +27,6 @@ namespace UnityStandardAssets.Network
             }
         }
 
-        public void OnReadyClicked()
-        {
-            SendReadyToBeginMessage();
-        }
-
         private void OnDestroy()
         {
             if (LobbyPlayerList._instance != null)

@@ -7,11 +7,8 @@ namespace UnityStandardAssets.Network
 {
     public class LobbyTopPanel : MonoBehaviour
     {
-        public bool isVisible = true;
-
         public void ToggleVisibility(bool visible)
         {
-            isVisible = visible;
             foreach (Transform child in transform)
             {
                 child.gameObject.SetActive(visible);

@@ -71,6 +71,5 @@ namespace Rewired
 	{
 		public ControllerType controllerType { get; }
 		public int controllerId { get; }
-		public ControllerStatusChangedEventArgs(ControllerType controllerType, int controllerId) { this.controllerType = controllerType; this.controllerId = controllerId; }
 	}
 }

@@ -106,19 +106,17 @@ namespace Rewired
 		public AxisRange axisRange;
 		public Pole axisContribution;
 		public KeyCode keyboardKey;
-		public ModifierKeyFlags modifierKeyFlags;
-		public bool invert;
 
 		public ElementAssignment(int elementIdentifierId, int actionId, Pole axisContribution)
-			: this(elementIdentifierId, KeyCode.None, actionId, AxisRange.Positive, axisContribution, false) { }
+			: this(elementIdentifierId, KeyCode.None, actionId, AxisRange.Positive, axisContribution) { }
 		public ElementAssignment(KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution)
-			: this((int)keyboardKey, keyboardKey, actionId, AxisRange.Positive, axisContribution, false) { this.modifierKeyFlags = modifierKeyFlags; }
+			: this((int)keyboardKey, keyboardKey, actionId, AxisRange.Positive, axisContribution) { }
 		public ElementAssignment(int elementIdentifierId, int actionId, bool invert)
-			: this(elementIdentifierId, KeyCode.None, actionId, AxisRange.Full, Pole.Positive, invert) { }
-		ElementAssignment(int elementId, KeyCode key, int actionId, AxisRange range, Pole pole, bool invert)
+			: this(elementIdentifierId, KeyCode.None, actionId, AxisRange.Full, Pole.Positive) { }
+		ElementAssignment(int elementId, KeyCode key, int actionId, AxisRange range, Pole pole)
 		{
 			elementMapId = -1; elementIdentifierId = elementId; keyboardKey = key; this.actionId = actionId; axisRange = range;
-			axisContribution = pole; this.invert = invert; modifierKeyFlags = ModifierKeyFlags.None;
+			axisContribution = pole;
 		}
 	}
 

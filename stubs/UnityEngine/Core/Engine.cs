@@ -24,7 +24,7 @@ namespace UnityEngine
 		internal static bool inFixed;
 		static double fixedAccum;
 
-		internal enum Wait { Frame, Seconds, Realtime, EndOfFrame, Fixed, Routine, Async }
+		internal enum Wait { Frame, Seconds, EndOfFrame, Routine, Async }
 		internal sealed class Inv { public MonoBehaviour owner; public string method; public double due; public float rate; public int frame; }
 
 		public static GameObject NewPrefab(string name)
@@ -57,17 +57,15 @@ namespace UnityEngine
 				{
 					ForEachLive("FixedUpdate");
 					try { Physics2D.Step(Time.fixedDeltaTime); } catch (Exception e) { Debug.LogException(e); }
-					ResumeWhere(c => c.kind == Wait.Fixed);
 				}
 				finally { inFixed = false; }
 			}
 			RunStarts();
 			ForEachLive("Update");
 			int f = Time.frameCount;
-			double now = Time.timeAsDouble, real = Time.unscaledTimeAsDouble;
+			double now = Time.timeAsDouble;
 			ResumeWhere(c => c.frame < f && (c.kind == Wait.Frame
 				|| (c.kind == Wait.Seconds && now >= c.until - 1e-6)
-				|| (c.kind == Wait.Realtime && real >= c.until - 1e-6)
 				|| (c.kind == Wait.Async && ((AsyncOperation)c.waitOn).isDone)));
 			RunInvokes();
 			foreach (AsyncOperation op in asyncOps.ToList()) { try { op.Tick(); } catch (Exception e) { Debug.LogException(e); } }
@@ -377,9 +375,7 @@ namespace UnityEngine
 				switch (y)
 				{
 					case WaitForSeconds w: c.kind = Wait.Seconds; c.until = Time.timeAsDouble + w.seconds; return;
-					case WaitForSecondsRealtime w: c.kind = Wait.Realtime; c.until = Time.unscaledTimeAsDouble + w.seconds; return;
 					case WaitForEndOfFrame _: c.kind = Wait.EndOfFrame; return;
-					case WaitForFixedUpdate _: c.kind = Wait.Fixed; return;
 					case Coroutine r:
 						if (r.done) continue;
 						c.kind = Wait.Routine; c.waitOn = r; r.waiters.Add(c); return;

@@ -18,10 +18,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
-		public GameObject(string name, params Type[] components) : this(name, false)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool raw)
 		{
 			this.name = name;
@@ -34,7 +30,6 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public int layer { get; set; }
 		public string tag { get => tagField; set => tagField = value ?? "Untagged"; }
-		public bool CompareTag(string t) => tagField == t;
 		public bool activeSelf => activeSelfField;
 		public bool activeInHierarchy => !destroyed && activeSelfField && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
 		internal bool Live => activeInHierarchy && !isAsset;
@@ -124,8 +119,6 @@ namespace UnityEngine
 			if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver && activeInHierarchy)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
@@ -134,14 +127,6 @@ namespace UnityEngine
 			if (!any && options == SendMessageOptions.RequireReceiver && activeInHierarchy)
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			for (Transform t = _transform; t != null; t = t.parent) any |= Engine.Send(t.gameObject, methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver && activeInHierarchy)
-				Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-		}
-
 		static IEnumerable<GameObject> LiveObjects() => Engine.gameObjects.Where(g => g.Live && !g.destroyed);
 		public static GameObject Find(string name)
 		{

@@ -16,8 +16,6 @@ namespace UnityEngine
 		string _name = "";
 
 		public virtual string name { get => _name; set => _name = value; }
-		public int GetInstanceID() => id;
-
 		static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 		public static bool operator ==(Object a, Object b) { bool an = IsNull(a), bn = IsNull(b); return an || bn ? an && bn : ReferenceEquals(a, b); }
 		public static bool operator !=(Object a, Object b) => !(a == b);
@@ -52,7 +50,6 @@ namespace UnityEngine
 			return (Object[])arr;
 		}
 
-		public static Object Instantiate(Object original) => Clone(original, null, null, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation, null);
 		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, position, rotation, null);

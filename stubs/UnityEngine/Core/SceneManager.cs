@@ -14,9 +14,7 @@ namespace UnityEngine.SceneManagement
 	{
 		internal string sceneName;
 		public string name => sceneName;
-		public int buildIndex => sceneName == null ? -1 : SceneManager.BuildIndex(sceneName);
 		public bool isLoaded => sceneName != null && SceneManager.loaded.Contains(sceneName);
-		public bool IsValid() => sceneName != null;
 		public override string ToString() => sceneName;
 	}
 
@@ -24,7 +22,6 @@ namespace UnityEngine.SceneManagement
 	{
 		public static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
 		public static readonly List<string> buildScenes = new List<string>();
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		internal static readonly List<string> loaded = new List<string>();
 		static string active = "";
 		internal static string creating;
@@ -99,13 +96,12 @@ namespace UnityEngine.SceneManagement
 			if (mode == LoadSceneMode.Single)
 				foreach (MonoBehaviour mb in Engine.behaviours.ToList())
 					if (!mb.destroyed && mb.go.Live) Engine.CallNamed(mb, "OnLevelWasLoaded", index, out bool _);
-			try { sceneLoaded?.Invoke(new Scene { sceneName = name }, mode); } catch (Exception e) { Debug.LogException(e); }
 		}
 
 		internal static void ResetState()
 		{
 			sceneBuilders.Clear(); buildScenes.Clear(); loaded.Clear(); pending.Clear();
-			sceneLoaded = null; active = ""; creating = null;
+			active = ""; creating = null;
 		}
 
 		sealed class SceneLoad : AsyncOperation

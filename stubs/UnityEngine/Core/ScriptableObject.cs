@@ -29,7 +29,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(data, skip, data.Length - skip);
 			}
 		}
-		public byte[] bytes => data;
 		public override string ToString() => text;
 	}
 }

@@ -3,20 +3,17 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		static double t, ut, levelStart;
+		static double t, levelStart;
 		static float dt, udt;
 		static float scale = 1f;
 		public static float time => (float)t;
 		public static float deltaTime => Engine.inFixed ? fixedDeltaTime : dt;
 		public static float fixedDeltaTime { get; set; } = 1f / 60f;
 		public static float unscaledDeltaTime => udt;
-		public static float unscaledTime => (float)ut;
-		public static float realtimeSinceStartup => (float)ut;
 		public static int frameCount { get; private set; }
 		public static float timeSinceLevelLoad => (float)(t - levelStart);
 		public static float timeScale { get => scale; set => scale = value < 0f ? 0f : value; }
 		internal static double timeAsDouble => t;
-		internal static double unscaledTimeAsDouble => ut;
 
 		internal static void BeginFrame(float frame)
 		{
@@ -24,9 +21,8 @@ namespace UnityEngine
 			udt = frame;
 			dt = frame * scale;
 			t += dt;
-			ut += udt;
 		}
 		internal static void LevelLoaded() => levelStart = t;
-		internal static void Reset() { t = ut = levelStart = 0; dt = udt = 0f; scale = 1f; fixedDeltaTime = 1f / 60f; frameCount = 0; }
+		internal static void Reset() { t = levelStart = 0; dt = udt = 0f; scale = 1f; fixedDeltaTime = 1f / 60f; frameCount = 0; }
 	}
 }

@@ -14,9 +14,7 @@ namespace UnityEngine.Networking
 
 	public class MsgType
 	{
-		public const short ObjectDestroy = 1;
 		public const short Rpc = 2;
-		public const short Owner = 4;
 		public const short Command = 5;
 		public const short SyncList = 9;
 	}
@@ -24,7 +22,6 @@ namespace UnityEngine.Networking
 	public class Channels
 	{
 		public const int DefaultReliable = 0;
-		public const int DefaultUnreliable = 1;
 	}
 
 	public class NetworkCRC

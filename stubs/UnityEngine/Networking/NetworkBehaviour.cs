@@ -33,7 +33,6 @@ namespace UnityEngine.Networking
 		public bool hasAuthority => Identity.hasAuthority;
 		public NetworkInstanceId netId => Identity.netId;
 		public NetworkConnection connectionToClient => Identity.connectionToClient;
-		public NetworkConnection connectionToServer => Identity.connectionToServer;
 
 		protected uint syncVarDirtyBits => m_DirtyBits;
 		protected bool syncVarHookGuard { get; set; }

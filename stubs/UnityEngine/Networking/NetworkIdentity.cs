@@ -8,7 +8,7 @@ namespace UnityEngine.Networking
 		[SerializeField] NetworkHash128 m_AssetId;
 		[NonSerialized] NetworkInstanceId m_NetId;
 		[NonSerialized] bool m_IsServer, m_IsClient, m_IsLocalPlayer, m_HasAuthority;
-		[NonSerialized] NetworkConnection m_ConnectionToClient, m_ConnectionToServer;
+		[NonSerialized] NetworkConnection m_ConnectionToClient;
 		[NonSerialized] internal short playerControllerId = -1;
 
 		public NetworkInstanceId netId => m_NetId;
@@ -18,7 +18,6 @@ namespace UnityEngine.Networking
 		public bool isLocalPlayer => m_IsLocalPlayer;
 		public bool hasAuthority => m_HasAuthority;
 		public NetworkConnection connectionToClient => m_ConnectionToClient;
-		public NetworkConnection connectionToServer => m_ConnectionToServer;
 
 		internal void OnSpawn(NetworkInstanceId id, bool withLocalClient)
 		{
@@ -39,13 +38,11 @@ namespace UnityEngine.Networking
 			m_HasAuthority = conn == null || local;
 			if (!local) return;
 			m_IsLocalPlayer = true;
-			m_ConnectionToServer = NetworkClient.LocalClient != null ? NetworkClient.LocalClient.connection : null;
 		}
 
 		internal void ClearOwner()
 		{
 			m_IsLocalPlayer = false;
-			m_ConnectionToServer = null;
 		}
 
 		internal void SetAssetId(NetworkHash128 id) { m_AssetId = id; }

@@ -6,8 +6,6 @@ namespace UnityEngine.Networking
 		public NetworkInstanceId(uint value) { Value = value; }
 		public uint Value { get; }
 		public bool IsEmpty() => Value == 0;
-		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.Value == b.Value;
-		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.Value != b.Value;
 		public override bool Equals(object obj) => obj is NetworkInstanceId other && other.Value == Value;
 		public override int GetHashCode() => (int)Value;
 		public override string ToString() => Value.ToString();

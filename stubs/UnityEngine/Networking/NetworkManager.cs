@@ -1,5 +1,4 @@
 // Stand-in for UNET's NetworkManager, written for this build: see README. Starts a loopback host (server + local client in this process); a client of another machine never connects.
-using System.Collections;
 using UnityEngine.Networking.Match;
 using UnityEngine.SceneManagement;
 
@@ -80,17 +79,7 @@ namespace UnityEngine.Networking
 			if (!string.IsNullOrEmpty(offlineScene) && SceneManager.GetActiveScene().name != offlineScene) SceneManager.LoadScene(offlineScene);
 		}
 
-		public void ServerChangeScene(string newSceneName)
-		{
-			SceneManager.LoadScene(newSceneName);
-			StartCoroutine(WaitForScene(newSceneName));
-		}
 
-		IEnumerator WaitForScene(string sceneName)
-		{
-			while (SceneManager.GetActiveScene().name != sceneName) yield return null;
-			OnServerSceneChanged(sceneName);
-		}
 
 		public void StartMatchMaker()
 		{
@@ -120,7 +109,6 @@ namespace UnityEngine.Networking
 			Debug.LogWarning("OnServerAddPlayer: this manager has no player to create for connection " + conn.connectionId);
 		}
 
-		public virtual void OnServerSceneChanged(string sceneName) { NetworkServer.SpawnObjects(); }
 
 		public virtual void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo)
 		{

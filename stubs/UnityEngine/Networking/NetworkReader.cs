@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
 		public short ReadInt16() => m_Reader.ReadInt16();
 		public ushort ReadUInt16() => m_Reader.ReadUInt16();
 		public int ReadInt32() => m_Reader.ReadInt32();
-		public uint ReadUInt32() => m_Reader.ReadUInt32();
 		public float ReadSingle() => m_Reader.ReadSingle();
 		public string ReadString() => Encoding.UTF8.GetString(ReadBytesAndSize());
 		public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());

@@ -19,7 +19,6 @@ namespace UnityEngine.Networking
 		public void Write(short value) => m_Writer.Write(value);
 		public void Write(ushort value) => m_Writer.Write(value);
 		public void Write(int value) => m_Writer.Write(value);
-		public void Write(uint value) => m_Writer.Write(value);
 		public void Write(float value) => m_Writer.Write(value);
 		public void Write(string value) => WriteBytesFull(value == null ? null : Encoding.UTF8.GetBytes(value));
 		public void Write(Vector2 v) { Write(v.x); Write(v.y); }

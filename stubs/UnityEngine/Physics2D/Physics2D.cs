@@ -9,8 +9,7 @@ namespace UnityEngine
 {
 	public static partial class Physics2D
 	{
-		public const int IgnoreRaycastLayer = 1 << 2;
-		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		public const int DefaultRaycastLayers = ~(1 << 2);
 		public const int AllLayers = ~0;
 
 		internal struct Shape

@@ -6,22 +6,17 @@ namespace UnityEngine
 	// Holds what it is given and plays no sound; isPlaying is true from Play until Stop.
 	public class AudioSource : Behaviour
 	{
-		bool playing, paused;
+		bool playing;
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public float time { get; set; }
-		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool isPlaying => playing && !paused;
+		public bool isPlaying => playing;
 
-		public void Play() { playing = true; paused = false; time = 0f; }
+		public void Play() { playing = true; time = 0f; }
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
-		public void Stop() { playing = false; paused = false; time = 0f; }
-		public void Pause() => paused = true;
-		public void UnPause() => paused = false;
+		public void Stop() { playing = false; time = 0f; }
 	}
 
 	public class AudioClip : Object
@@ -39,5 +34,4 @@ namespace UnityEngine.Audio
 		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
 	}
 
-	public class AudioMixerGroup : Object { }
 }

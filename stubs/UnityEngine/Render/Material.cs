@@ -17,21 +17,9 @@ namespace UnityEngine
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public int[] triangles { get; set; } = new int[0];
-		public Vector3[] normals { get; private set; } = new Vector3[0];
 		public Bounds bounds { get; private set; }
 
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[vertices.Length];
-			for (int i = 0; i + 2 < triangles.Length; i += 3)
-			{
-				Vector3 a = vertices[triangles[i]], b = vertices[triangles[i + 1]], c = vertices[triangles[i + 2]];
-				Vector3 f = Vector3.Cross(b - a, c - a);
-				n[triangles[i]] += f; n[triangles[i + 1]] += f; n[triangles[i + 2]] += f;
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			normals = n;
-		}
+		public void RecalculateNormals() { }
 
 		public void RecalculateBounds()
 		{

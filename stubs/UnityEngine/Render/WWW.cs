@@ -15,7 +15,6 @@ namespace UnityEngine
 		byte[] data = new byte[0];
 		string err;
 
-		public WWW(string url) : this(url, null) { }
 		public WWW(string url, WWWForm form) { Task.Run(() => Send(url, form)); }
 
 		async Task Send(string url, WWWForm form)
@@ -32,7 +31,6 @@ namespace UnityEngine
 			done = true;
 		}
 
-		public bool isDone => done;
 		public string error => done ? err : null;
 		public byte[] bytes => done ? data : new byte[0];
 		public string text => Encoding.UTF8.GetString(bytes);

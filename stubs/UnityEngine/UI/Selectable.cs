@@ -13,7 +13,6 @@ namespace UnityEngine.UI
 	// Controls hold their state and raise their events; nothing is drawn and no input is read.
 	public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
 	{
-		bool selected;
 		public bool interactable { get; set; } = true;
 		public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
 
@@ -27,8 +26,8 @@ namespace UnityEngine.UI
 			return true;
 		}
 
-		public virtual void OnSelect(BaseEventData eventData) => selected = true;
-		public virtual void OnDeselect(BaseEventData eventData) => selected = false;
+		public virtual void OnSelect(BaseEventData eventData) { }
+		public virtual void OnDeselect(BaseEventData eventData) { }
 	}
 
 	public class Button : Selectable
@@ -50,9 +49,6 @@ namespace UnityEngine.UI
 
 	public class Dropdown : Selectable
 	{
-		public class DropdownEvent : UnityEvent<int> { }
-		int current;
-		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-		public int value { get => current; set { if (value == current) return; current = value; onValueChanged.Invoke(value); } }
+		public int value { get; set; }
 	}
 }
