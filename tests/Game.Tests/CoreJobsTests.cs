@@ -56,7 +56,7 @@ public class CoreJobsTests
 		return g;
 	}
 
-	static GameManager NewGameManager(GameMode mode)
+	internal static GameManager NewGameManager(GameMode mode)
 	{
 		var root = new GameObject("GameManager");
 		root.SetActive(false);

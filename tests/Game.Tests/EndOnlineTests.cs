@@ -876,30 +876,7 @@ public class EndOnlineTests
 	// The GameManager object as the loading scene holds it, awake and through the first part of its Start.
 	static GameManager BootedGame(GameMode mode)
 	{
-		var root = new GameObject("GameManager");
-		root.SetActive(false);
-		GameObject settings = Child(root, "SettingsManager");
-		Child(root, "SFXManager").AddComponent<AudioBankManager>();
-		GameObject players = Child(root, "PlayerManager");
-		GameObject cooking = Child(root, "CookingManager");
-		players.SetActive(false);
-		cooking.SetActive(false);
-		GameManager gm = root.AddComponent<GameManager>();
-		GameVersion version = ScriptableObject.CreateInstance<GameVersion>();
-		version.versionNumber = "1.2.3";
-		gm.gameVersion = version;
-		gm.mode = mode;
-		GameObject rewired = Engine.NewPrefab("Rewired Input Manager");
-		rewired.AddComponent<Rewired.InputManager>();
-		gm.inputManager = rewired;
-		gm.cookingManagerInstance = cooking;
-		gm.playerManagerInstance = players;
-		SettingsManager sm = settings.AddComponent<SettingsManager>();
-		sm.masterMixer = new UnityEngine.Audio.AudioMixer();
-		sm.languages = new List<string> { "English" };
-		sm.resolutions = new[] { new MHResolution { width = 1920, height = 1080 } };
-		players.AddComponent<PlayerManager>().defaultPlayerClasses = new List<int>();
-		root.SetActive(true);
+		GameManager gm = CoreJobsTests.NewGameManager(mode);
 		Engine.Step();
 		gm.StopAllCoroutines();
 		return gm;
