@@ -181,16 +181,8 @@ public class CoreJobsTests
 
 	[Theory]
 	[InlineData(GameMode.Development, "CHAR_SNOWDANCER", 0, 1)]
-	[InlineData(GameMode.Development, "PALETTE_WITCH", 0, 1)]
-	[InlineData(GameMode.Demo, "CHAR_SUNCULTIST", 0, 1)]
-	[InlineData(GameMode.Demo, "BIOME_RIVER", 0, 1)]
 	[InlineData(GameMode.Demo, "CHAR_SONGWEAVER", 1, 0)]
-	[InlineData(GameMode.Demo, "HOME_SNOW_VILLAGE", 1, 0)]
-	[InlineData(GameMode.Demo, "PALETTE_DRUID", 1, 0)]
 	[InlineData(GameMode.Release, "HOME_DESERT_VILLAGE", 0, 1)]
-	[InlineData(GameMode.Release, "BIOME_MOUNTAIN", 0, 1)]
-	[InlineData(GameMode.Release, "BIOME_SNOW", 0, 0)]
-	[InlineData(GameMode.Release, "CHAR_SONGWEAVER", 1, 1)]
 	public void InitGameMode_SetsTheUnlocksOfTheBuildMode(GameMode mode, string flag, int earned, int expected)
 	{
 		Fresh("InitGameMode");

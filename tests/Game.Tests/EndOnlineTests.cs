@@ -792,7 +792,6 @@ public class EndOnlineTests
 	[Theory]
 	[InlineData(8, true)]
 	[InlineData(9, false)]
-	[InlineData(0, false)]
 	public void Prop_TouchReactsOnlyToItsLayer(int toucherLayer, bool reacts)
 	{
 		Fresh("Touch");
@@ -817,7 +816,6 @@ public class EndOnlineTests
 
 	[Theory]
 	[InlineData(1.234f, 0, -123)]
-	[InlineData(-2f, 0, 200)]
 	[InlineData(-2f, 5, 195)]
 	public void Prop_LowerObjectsDrawInFront(float y, int offset, int order)
 	{

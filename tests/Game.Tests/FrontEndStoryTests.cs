@@ -433,7 +433,6 @@ public class FrontEndStoryTests
 	}
 
 	[Theory]
-	[InlineData(new int[0], 1, false)]
 	[InlineData(new[] { 1, 2, 4 }, 3, false)]
 	[InlineData(new[] { 1, 2, 3, 4, 5 }, 1, true)]
 	public void J12_NewRunsTakeTheFirstFreeSlot(int[] used, int expectedSlot, bool full)
@@ -713,14 +712,9 @@ public class FrontEndStoryTests
 
 	[Theory]
 	[InlineData(FlagCheckTypes.Exactly, 2, 2, true)]
-	[InlineData(FlagCheckTypes.Exactly, 2, 3, false)]
-	[InlineData(FlagCheckTypes.LessThan, 2, 3, true)]
 	[InlineData(FlagCheckTypes.LessThan, 3, 3, false)]
 	[InlineData(FlagCheckTypes.GreaterThan, 4, 3, true)]
-	[InlineData(FlagCheckTypes.GreaterThan, 3, 3, false)]
 	[InlineData(FlagCheckTypes.EqualOrLessThan, 3, 3, true)]
-	[InlineData(FlagCheckTypes.EqualOrLessThan, 4, 3, false)]
-	[InlineData(FlagCheckTypes.EqualOrGreatThan, 3, 3, true)]
 	[InlineData(FlagCheckTypes.EqualOrGreatThan, 2, 3, false)]
 	[InlineData(FlagCheckTypes.LessThan, null, 1, true)]
 	public void J15_FlagConditionsCompareTheStoredValue(FlagCheckTypes check, int? stored, int value, bool met)

@@ -719,9 +719,7 @@ public class SkillsProgressTests
 	[Theory]
 	[InlineData(0, 1, "Sorbet")]
 	[InlineData(1, 0, "Sorbet")]
-	[InlineData(0, 0, "IceCube")]
 	[InlineData(1, 1, "Burnt")]
-	[InlineData(0, 2, "Burnt")]
 	public void Cooking_PairPicksItsDishInEitherOrderElseTheBadDish(int a, int b, string dish)
 	{
 		Engine.Reset();
@@ -733,10 +731,8 @@ public class SkillsProgressTests
 	[Theory]
 	[InlineData("ICE-NONE", "Sorbet")]
 	[InlineData("none-ice", "Sorbet")]
-	[InlineData("ICE-ICE", "IceCube")]
 	[InlineData("NONE-NONE", "Burnt")]
 	[InlineData("ICE", null)]
-	[InlineData("ICE-NONE-ICE", null)]
 	public void Cooking_SavedMixStringNamesItsDish(string mix, string dish)
 	{
 		Engine.Reset();

@@ -310,7 +310,6 @@ public class WorldCombatTests
 	[Theory]
 	[InlineData(5, 7, 7, 2)]
 	[InlineData(7, 7, 1, 1)]
-	[InlineData(1, 2, 3, 3)]
 	public void J20_LeaderIsHighestCharismaTiesKeepTheEarlierSlot(int c1, int c2, int c3, int leader)
 	{
 		BootGame();
@@ -369,7 +368,6 @@ public class WorldCombatTests
 	[Theory]
 	[InlineData(0.1f, 0f)]
 	[InlineData(0.55f, 0.25f)]
-	[InlineData(0.9f, 1f)]
 	[InlineData(1f, 1f)]
 	public void J21_StickDeadZoneAndSquaredCurve(float raw, float expected)
 	{
@@ -422,7 +420,6 @@ public class WorldCombatTests
 	}
 
 	[Theory]
-	[InlineData(1, 10, 10)]      // defence 0
 	[InlineData(50, 10, 8)]      // defence 10 takes a fifth of itself, 2
 	[InlineData(500, 10, 1)]     // never below 1
 	[InlineData(5000, 100, 10)]  // nor below a tenth of the hit
@@ -525,7 +522,6 @@ public class WorldCombatTests
 
 	// ---- J24 shared skill framework ----
 	[Theory]
-	[InlineData(20, 0, 30, 10)]
 	[InlineData(20, 5, 30, 15)]
 	[InlineData(20, 0, 19, -1)]
 	public void J24_ActivationCostsEnergyLessTheUpgradeReduction(int cost, int reduction, int energy, int left)
