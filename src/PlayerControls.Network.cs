@@ -142,253 +142,231 @@ public partial class PlayerControls
         NetworkCRC.RegisterBehaviour("PlayerControls", 0);
     }
 
-    static bool CheckOnServer(string error)
-    {
-        if (!NetworkServer.active) Debug.LogError(error);
-        return NetworkServer.active;
-    }
-
-    static bool CheckOnClient(string error)
-    {
-        if (!NetworkClient.active) Debug.LogError(error);
-        return NetworkClient.active;
-    }
-
-    NetworkWriter CreateWriter(short msgType, int id)
-    {
-        var writer = new NetworkWriter();
-        writer.Write((short)0);
-        writer.Write(msgType);
-        writer.WritePackedUInt32((uint)id);
-        writer.Write(GetComponent<NetworkIdentity>().netId);
-        return writer;
-    }
-
     protected static void InvokeCmdCmdPropagateInput(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdPropagateInput called on client.")) ((PlayerControls)obj).CmdPropagateInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdPropagateInput called on client.")) ((PlayerControls)obj).CmdPropagateInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
     }
 
     protected static void InvokeCmdCmdPropagateDamage(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdPropagateDamage called on client.")) ((PlayerControls)obj).CmdPropagateDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdPropagateDamage called on client.")) ((PlayerControls)obj).CmdPropagateDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
     }
 
     protected static void InvokeRpcRpcPropagateDamage(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcPropagateDamage called on server.")) ((PlayerControls)obj).RpcPropagateDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcPropagateDamage called on server.")) ((PlayerControls)obj).RpcPropagateDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
     }
 
     protected static void InvokeCmdCmdPropagateLavaGiantKneeDamage(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdPropagateLavaGiantKneeDamage called on client.")) ((PlayerControls)obj).CmdPropagateLavaGiantKneeDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdPropagateLavaGiantKneeDamage called on client.")) ((PlayerControls)obj).CmdPropagateLavaGiantKneeDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
     }
 
     protected static void InvokeRpcRpcPropagateLavaGiantKneeDamage(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcPropagateLavaGiantKneeDamage called on server.")) ((PlayerControls)obj).RpcPropagateLavaGiantKneeDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcPropagateLavaGiantKneeDamage called on server.")) ((PlayerControls)obj).RpcPropagateLavaGiantKneeDamage(Unity.GeneratedNetworkCode._ReadDamageData_None(reader), reader.ReadNetworkIdentity());
     }
 
     protected static void InvokeCmdCmdSyncHealthAndEnergy(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSyncHealthAndEnergy called on client.")) ((PlayerControls)obj).CmdSyncHealthAndEnergy((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSyncHealthAndEnergy called on client.")) ((PlayerControls)obj).CmdSyncHealthAndEnergy((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSyncHealthAndEnergy(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcSyncHealthAndEnergy called on server.")) ((PlayerControls)obj).RpcSyncHealthAndEnergy((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcSyncHealthAndEnergy called on server.")) ((PlayerControls)obj).RpcSyncHealthAndEnergy((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdSyncDeath(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSyncDeath called on client.")) ((PlayerControls)obj).CmdSyncDeath(reader.ReadGameObject(), Unity.GeneratedNetworkCode._ReadDamageData_None(reader));
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSyncDeath called on client.")) ((PlayerControls)obj).CmdSyncDeath(reader.ReadGameObject(), Unity.GeneratedNetworkCode._ReadDamageData_None(reader));
     }
 
     protected static void InvokeCmdCmdSetWorldMapCursorPos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSetWorldMapCursorPos called on client.")) ((PlayerControls)obj).CmdSetWorldMapCursorPos((int)reader.ReadPackedUInt32(), reader.ReadVector2());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSetWorldMapCursorPos called on client.")) ((PlayerControls)obj).CmdSetWorldMapCursorPos((int)reader.ReadPackedUInt32(), reader.ReadVector2());
     }
 
     protected static void InvokeCmdCmdPortalInteraction(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdPortalInteraction called on client.")) ((PlayerControls)obj).CmdPortalInteraction(reader.ReadGameObject(), reader.ReadGameObject(), reader.ReadNetworkHash128());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdPortalInteraction called on client.")) ((PlayerControls)obj).CmdPortalInteraction(reader.ReadGameObject(), reader.ReadGameObject(), reader.ReadNetworkHash128());
     }
 
     protected static void InvokeRpcRpcPortalInteraction(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcPortalInteraction called on server.")) ((PlayerControls)obj).RpcPortalInteraction(reader.ReadGameObject(), reader.ReadGameObject(), reader.ReadNetworkHash128());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcPortalInteraction called on server.")) ((PlayerControls)obj).RpcPortalInteraction(reader.ReadGameObject(), reader.ReadGameObject(), reader.ReadNetworkHash128());
     }
 
     protected static void InvokeCmdCmdShowWorldMap(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdShowWorldMap called on client.")) ((PlayerControls)obj).CmdShowWorldMap();
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdShowWorldMap called on client.")) ((PlayerControls)obj).CmdShowWorldMap();
     }
 
     protected static void InvokeRpcRpcShowWorldMap(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcShowWorldMap called on server.")) ((PlayerControls)obj).RpcShowWorldMap();
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcShowWorldMap called on server.")) ((PlayerControls)obj).RpcShowWorldMap();
     }
 
     protected static void InvokeCmdCmdWorldMapSelectSpot(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdWorldMapSelectSpot called on client.")) ((PlayerControls)obj).CmdWorldMapSelectSpot((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadMapCoordinate_None(reader), reader.ReadBoolean());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdWorldMapSelectSpot called on client.")) ((PlayerControls)obj).CmdWorldMapSelectSpot((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadMapCoordinate_None(reader), reader.ReadBoolean());
     }
 
     protected static void InvokeRpcRpcWorldMapSelectSpot(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcWorldMapSelectSpot called on server.")) ((PlayerControls)obj).RpcWorldMapSelectSpot((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadMapCoordinate_None(reader), reader.ReadBoolean());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcWorldMapSelectSpot called on server.")) ((PlayerControls)obj).RpcWorldMapSelectSpot((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadMapCoordinate_None(reader), reader.ReadBoolean());
     }
 
     protected static void InvokeCmdCmdSpawnProjectileOnClients(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSpawnProjectileOnClients called on client.")) ((PlayerControls)obj).CmdSpawnProjectileOnClients(Unity.GeneratedNetworkCode._ReadNetProjectileData_PlayerControls(reader));
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSpawnProjectileOnClients called on client.")) ((PlayerControls)obj).CmdSpawnProjectileOnClients(Unity.GeneratedNetworkCode._ReadNetProjectileData_PlayerControls(reader));
     }
 
     protected static void InvokeRpcRpcSpawnProjectileOnClients(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcSpawnProjectileOnClients called on server.")) ((PlayerControls)obj).RpcSpawnProjectileOnClients(Unity.GeneratedNetworkCode._ReadNetProjectileData_PlayerControls(reader));
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcSpawnProjectileOnClients called on server.")) ((PlayerControls)obj).RpcSpawnProjectileOnClients(Unity.GeneratedNetworkCode._ReadNetProjectileData_PlayerControls(reader));
     }
 
     protected static void InvokeCmdCmdStartCamp(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdStartCamp called on client.")) ((PlayerControls)obj).CmdStartCamp(Unity.GeneratedNetworkCode._ReadArrayString_None(reader));
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdStartCamp called on client.")) ((PlayerControls)obj).CmdStartCamp(Unity.GeneratedNetworkCode._ReadArrayString_None(reader));
     }
 
     protected static void InvokeRpcRpcStartCamp(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcStartCamp called on server.")) ((PlayerControls)obj).RpcStartCamp(Unity.GeneratedNetworkCode._ReadArrayString_None(reader));
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcStartCamp called on server.")) ((PlayerControls)obj).RpcStartCamp(Unity.GeneratedNetworkCode._ReadArrayString_None(reader));
     }
 
     protected static void InvokeCmdCmdSelectCampActivity(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSelectCampActivity called on client.")) ((PlayerControls)obj).CmdSelectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSelectCampActivity called on client.")) ((PlayerControls)obj).CmdSelectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
     }
 
     protected static void InvokeRpcRpcSelectCampActivity(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcSelectCampActivity called on server.")) ((PlayerControls)obj).RpcSelectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcSelectCampActivity called on server.")) ((PlayerControls)obj).RpcSelectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
     }
 
     protected static void InvokeCmdCmdUnselectCampActivity(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdUnselectCampActivity called on client.")) ((PlayerControls)obj).CmdUnselectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdUnselectCampActivity called on client.")) ((PlayerControls)obj).CmdUnselectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
     }
 
     protected static void InvokeRpcRpcUnselectCampActivity(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcUnselectCampActivity called on server.")) ((PlayerControls)obj).RpcUnselectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcUnselectCampActivity called on server.")) ((PlayerControls)obj).RpcUnselectCampActivity((int)reader.ReadPackedUInt32(), reader.ReadString());
     }
 
     protected static void InvokeCmdCmdAllPlayersSpawnedOnThisClient(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdAllPlayersSpawnedOnThisClient called on client.")) ((PlayerControls)obj).CmdAllPlayersSpawnedOnThisClient();
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdAllPlayersSpawnedOnThisClient called on client.")) ((PlayerControls)obj).CmdAllPlayersSpawnedOnThisClient();
     }
 
     protected static void InvokeRpcRpcHideLoadingPanelEverywhere(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcHideLoadingPanelEverywhere called on server.")) ((PlayerControls)obj).RpcHideLoadingPanelEverywhere();
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcHideLoadingPanelEverywhere called on server.")) ((PlayerControls)obj).RpcHideLoadingPanelEverywhere();
     }
 
     protected static void InvokeCmdCmdStartSyncOperation(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdStartSyncOperation called on client.")) ((PlayerControls)obj).CmdStartSyncOperation((int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdStartSyncOperation called on client.")) ((PlayerControls)obj).CmdStartSyncOperation((int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdEndSyncOperation(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdEndSyncOperation called on client.")) ((PlayerControls)obj).CmdEndSyncOperation((int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdEndSyncOperation called on client.")) ((PlayerControls)obj).CmdEndSyncOperation((int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdSmashObject(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSmashObject called on client.")) ((PlayerControls)obj).CmdSmashObject(reader.ReadGameObject());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSmashObject called on client.")) ((PlayerControls)obj).CmdSmashObject(reader.ReadGameObject());
     }
 
     protected static void InvokeRpcRpcSmashObject(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcSmashObject called on server.")) ((PlayerControls)obj).RpcSmashObject(reader.ReadGameObject());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcSmashObject called on server.")) ((PlayerControls)obj).RpcSmashObject(reader.ReadGameObject());
     }
 
     protected static void InvokeCmdCmdAwardSelected(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdAwardSelected called on client.")) ((PlayerControls)obj).CmdAwardSelected((int)reader.ReadPackedUInt32(), reader.ReadString(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdAwardSelected called on client.")) ((PlayerControls)obj).CmdAwardSelected((int)reader.ReadPackedUInt32(), reader.ReadString(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcAwardSelected(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcAwardSelected called on server.")) ((PlayerControls)obj).RpcAwardSelected((int)reader.ReadPackedUInt32(), reader.ReadString(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcAwardSelected called on server.")) ((PlayerControls)obj).RpcAwardSelected((int)reader.ReadPackedUInt32(), reader.ReadString(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdInitializeServerDialogue(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdInitializeServerDialogue called on client.")) ((PlayerControls)obj).CmdInitializeServerDialogue(reader.ReadString(), reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), reader.ReadGameObject(), reader.ReadNetworkHash128());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdInitializeServerDialogue called on client.")) ((PlayerControls)obj).CmdInitializeServerDialogue(reader.ReadString(), reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), reader.ReadGameObject(), reader.ReadNetworkHash128());
     }
 
     protected static void InvokeRpcRpcInitializeServerDialogue(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcInitializeServerDialogue called on server.")) ((PlayerControls)obj).RpcInitializeServerDialogue(reader.ReadString(), reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), reader.ReadGameObject(), reader.ReadNetworkHash128());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcInitializeServerDialogue called on server.")) ((PlayerControls)obj).RpcInitializeServerDialogue(reader.ReadString(), reader.ReadBoolean(), (int)reader.ReadPackedUInt32(), reader.ReadGameObject(), reader.ReadNetworkHash128());
     }
 
     protected static void InvokeCmdCmdNetDialogueShowNextNode(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdNetDialogueShowNextNode called on client.")) ((PlayerControls)obj).CmdNetDialogueShowNextNode(reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdNetDialogueShowNextNode called on client.")) ((PlayerControls)obj).CmdNetDialogueShowNextNode(reader.ReadString());
     }
 
     protected static void InvokeRpcRpcNetDialogueShowNextNode(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcNetDialogueShowNextNode called on server.")) ((PlayerControls)obj).RpcNetDialogueShowNextNode(reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcNetDialogueShowNextNode called on server.")) ((PlayerControls)obj).RpcNetDialogueShowNextNode(reader.ReadString());
     }
 
     protected static void InvokeRpcRpcCloseDialogue(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcCloseDialogue called on server.")) ((PlayerControls)obj).RpcCloseDialogue(reader.ReadString());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcCloseDialogue called on server.")) ((PlayerControls)obj).RpcCloseDialogue(reader.ReadString());
     }
 
     protected static void InvokeRpcRpcOpenArena(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcOpenArena called on server.")) ((PlayerControls)obj).RpcOpenArena(reader.ReadVector2());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcOpenArena called on server.")) ((PlayerControls)obj).RpcOpenArena(reader.ReadVector2());
     }
 
     protected static void InvokeRpcRpcCloseArena(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcCloseArena called on server.")) ((PlayerControls)obj).RpcCloseArena(reader.ReadVector2());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcCloseArena called on server.")) ((PlayerControls)obj).RpcCloseArena(reader.ReadVector2());
     }
 
     protected static void InvokeCmdCmdHandleArenaEvent(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdHandleArenaEvent called on client.")) ((PlayerControls)obj).CmdHandleArenaEvent(reader.ReadVector2(), (RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdHandleArenaEvent called on client.")) ((PlayerControls)obj).CmdHandleArenaEvent(reader.ReadVector2(), (RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcHandleArenaEvent(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcHandleArenaEvent called on server.")) ((PlayerControls)obj).RpcHandleArenaEvent(reader.ReadVector2(), (RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcHandleArenaEvent called on server.")) ((PlayerControls)obj).RpcHandleArenaEvent(reader.ReadVector2(), (RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdSpawnEffectPrefab(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdSpawnEffectPrefab called on client.")) ((PlayerControls)obj).CmdSpawnEffectPrefab((EffectInstance.Type)reader.ReadInt32(), reader.ReadVector3(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdSpawnEffectPrefab called on client.")) ((PlayerControls)obj).CmdSpawnEffectPrefab((EffectInstance.Type)reader.ReadInt32(), reader.ReadVector3(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcSpawnEffectPrefab(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcSpawnEffectPrefab called on server.")) ((PlayerControls)obj).RpcSpawnEffectPrefab((EffectInstance.Type)reader.ReadInt32(), reader.ReadVector3(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcSpawnEffectPrefab called on server.")) ((PlayerControls)obj).RpcSpawnEffectPrefab((EffectInstance.Type)reader.ReadInt32(), reader.ReadVector3(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdRemoteCall2Integers(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdRemoteCall2Integers called on client.")) ((PlayerControls)obj).CmdRemoteCall2Integers((RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdRemoteCall2Integers called on client.")) ((PlayerControls)obj).CmdRemoteCall2Integers((RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeRpcRpcRemoteCall2Integers(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcRemoteCall2Integers called on server.")) ((PlayerControls)obj).RpcRemoteCall2Integers((RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcRemoteCall2Integers called on server.")) ((PlayerControls)obj).RpcRemoteCall2Integers((RPCType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
 
     public void CallCmdPropagateInput(int _playerSlot, PlayerInput input)
     {
-        if (!CheckOnClient("Command function CmdPropagateInput called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdPropagateInput called on server.")) return;
         if (isServer) { CmdPropagateInput(_playerSlot, input); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdPropagateInput);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdPropagateInput);
         writer.WritePackedUInt32((uint)_playerSlot);
         Unity.GeneratedNetworkCode._WritePlayerInput_None(writer, input);
         SendCommandInternal(writer, 1, "CmdPropagateInput");
@@ -396,9 +374,9 @@ public partial class PlayerControls
 
     public void CallCmdPropagateDamage(DamageData damage, NetworkIdentity networkId)
     {
-        if (!CheckOnClient("Command function CmdPropagateDamage called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdPropagateDamage called on server.")) return;
         if (isServer) { CmdPropagateDamage(damage, networkId); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdPropagateDamage);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdPropagateDamage);
         Unity.GeneratedNetworkCode._WriteDamageData_None(writer, damage);
         writer.Write(networkId);
         SendCommandInternal(writer, 2, "CmdPropagateDamage");
@@ -406,8 +384,8 @@ public partial class PlayerControls
 
     public void CallRpcPropagateDamage(DamageData damage, NetworkIdentity networkId)
     {
-        if (!CheckOnServer("RPC Function RpcPropagateDamage called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcPropagateDamage);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcPropagateDamage called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcPropagateDamage);
         Unity.GeneratedNetworkCode._WriteDamageData_None(writer, damage);
         writer.Write(networkId);
         SendRPCInternal(writer, 2, "RpcPropagateDamage");
@@ -415,9 +393,9 @@ public partial class PlayerControls
 
     public void CallCmdPropagateLavaGiantKneeDamage(DamageData damage, NetworkIdentity networkId)
     {
-        if (!CheckOnClient("Command function CmdPropagateLavaGiantKneeDamage called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdPropagateLavaGiantKneeDamage called on server.")) return;
         if (isServer) { CmdPropagateLavaGiantKneeDamage(damage, networkId); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdPropagateLavaGiantKneeDamage);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdPropagateLavaGiantKneeDamage);
         Unity.GeneratedNetworkCode._WriteDamageData_None(writer, damage);
         writer.Write(networkId);
         SendCommandInternal(writer, 1, "CmdPropagateLavaGiantKneeDamage");
@@ -425,8 +403,8 @@ public partial class PlayerControls
 
     public void CallRpcPropagateLavaGiantKneeDamage(DamageData damage, NetworkIdentity networkId)
     {
-        if (!CheckOnServer("RPC Function RpcPropagateLavaGiantKneeDamage called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcPropagateLavaGiantKneeDamage);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcPropagateLavaGiantKneeDamage called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcPropagateLavaGiantKneeDamage);
         Unity.GeneratedNetworkCode._WriteDamageData_None(writer, damage);
         writer.Write(networkId);
         SendRPCInternal(writer, 1, "RpcPropagateLavaGiantKneeDamage");
@@ -434,9 +412,9 @@ public partial class PlayerControls
 
     public void CallCmdSyncHealthAndEnergy(int playerSlot, int health, int energy)
     {
-        if (!CheckOnClient("Command function CmdSyncHealthAndEnergy called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSyncHealthAndEnergy called on server.")) return;
         if (isServer) { CmdSyncHealthAndEnergy(playerSlot, health, energy); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSyncHealthAndEnergy);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSyncHealthAndEnergy);
         writer.WritePackedUInt32((uint)playerSlot);
         writer.WritePackedUInt32((uint)health);
         writer.WritePackedUInt32((uint)energy);
@@ -445,8 +423,8 @@ public partial class PlayerControls
 
     public void CallRpcSyncHealthAndEnergy(int playerSlot, int health, int energy)
     {
-        if (!CheckOnServer("RPC Function RpcSyncHealthAndEnergy called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcSyncHealthAndEnergy);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcSyncHealthAndEnergy called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcSyncHealthAndEnergy);
         writer.WritePackedUInt32((uint)playerSlot);
         writer.WritePackedUInt32((uint)health);
         writer.WritePackedUInt32((uint)energy);
@@ -455,9 +433,9 @@ public partial class PlayerControls
 
     public void CallCmdSyncDeath(GameObject deadCreature, DamageData damageData)
     {
-        if (!CheckOnClient("Command function CmdSyncDeath called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSyncDeath called on server.")) return;
         if (isServer) { CmdSyncDeath(deadCreature, damageData); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSyncDeath);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSyncDeath);
         writer.Write(deadCreature);
         Unity.GeneratedNetworkCode._WriteDamageData_None(writer, damageData);
         SendCommandInternal(writer, 1, "CmdSyncDeath");
@@ -465,8 +443,8 @@ public partial class PlayerControls
 
     public void CallRpcPortalInteraction(GameObject portalObject, GameObject interactor, NetworkHash128 netHash)
     {
-        if (!CheckOnServer("RPC Function RpcPortalInteraction called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcPortalInteraction);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcPortalInteraction called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcPortalInteraction);
         writer.Write(portalObject);
         writer.Write(interactor);
         writer.Write(netHash);
@@ -475,24 +453,24 @@ public partial class PlayerControls
 
     public void CallCmdShowWorldMap()
     {
-        if (!CheckOnClient("Command function CmdShowWorldMap called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdShowWorldMap called on server.")) return;
         if (isServer) { CmdShowWorldMap(); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdShowWorldMap);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdShowWorldMap);
         SendCommandInternal(writer, 1, "CmdShowWorldMap");
     }
 
     public void CallRpcShowWorldMap()
     {
-        if (!CheckOnServer("RPC Function RpcShowWorldMap called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcShowWorldMap);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcShowWorldMap called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcShowWorldMap);
         SendRPCInternal(writer, 1, "RpcShowWorldMap");
     }
 
     public void CallCmdWorldMapSelectSpot(int playerNumber, MapCoordinate spot, bool revertPrevious)
     {
-        if (!CheckOnClient("Command function CmdWorldMapSelectSpot called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdWorldMapSelectSpot called on server.")) return;
         if (isServer) { CmdWorldMapSelectSpot(playerNumber, spot, revertPrevious); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdWorldMapSelectSpot);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdWorldMapSelectSpot);
         writer.WritePackedUInt32((uint)playerNumber);
         Unity.GeneratedNetworkCode._WriteMapCoordinate_None(writer, spot);
         writer.Write(revertPrevious);
@@ -501,8 +479,8 @@ public partial class PlayerControls
 
     public void CallRpcWorldMapSelectSpot(int playerNumber, MapCoordinate spot, bool cancelSelection)
     {
-        if (!CheckOnServer("RPC Function RpcWorldMapSelectSpot called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcWorldMapSelectSpot);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcWorldMapSelectSpot called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcWorldMapSelectSpot);
         writer.WritePackedUInt32((uint)playerNumber);
         Unity.GeneratedNetworkCode._WriteMapCoordinate_None(writer, spot);
         writer.Write(cancelSelection);
@@ -511,43 +489,43 @@ public partial class PlayerControls
 
     public void CallCmdSpawnProjectileOnClients(NetProjectileData data)
     {
-        if (!CheckOnClient("Command function CmdSpawnProjectileOnClients called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSpawnProjectileOnClients called on server.")) return;
         if (isServer) { CmdSpawnProjectileOnClients(data); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSpawnProjectileOnClients);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSpawnProjectileOnClients);
         Unity.GeneratedNetworkCode._WriteNetProjectileData_PlayerControls(writer, data);
         SendCommandInternal(writer, 2, "CmdSpawnProjectileOnClients");
     }
 
     public void CallRpcSpawnProjectileOnClients(NetProjectileData data)
     {
-        if (!CheckOnServer("RPC Function RpcSpawnProjectileOnClients called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcSpawnProjectileOnClients);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcSpawnProjectileOnClients called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcSpawnProjectileOnClients);
         Unity.GeneratedNetworkCode._WriteNetProjectileData_PlayerControls(writer, data);
         SendRPCInternal(writer, 2, "RpcSpawnProjectileOnClients");
     }
 
     public void CallCmdStartCamp(string[] campChoices)
     {
-        if (!CheckOnClient("Command function CmdStartCamp called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdStartCamp called on server.")) return;
         if (isServer) { CmdStartCamp(campChoices); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdStartCamp);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdStartCamp);
         Unity.GeneratedNetworkCode._WriteArrayString_None(writer, campChoices);
         SendCommandInternal(writer, 1, "CmdStartCamp");
     }
 
     public void CallRpcStartCamp(string[] campChoices)
     {
-        if (!CheckOnServer("RPC Function RpcStartCamp called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcStartCamp);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcStartCamp called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcStartCamp);
         Unity.GeneratedNetworkCode._WriteArrayString_None(writer, campChoices);
         SendRPCInternal(writer, 1, "RpcStartCamp");
     }
 
     public void CallCmdSelectCampActivity(int playerSlot, string activityName)
     {
-        if (!CheckOnClient("Command function CmdSelectCampActivity called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSelectCampActivity called on server.")) return;
         if (isServer) { CmdSelectCampActivity(playerSlot, activityName); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSelectCampActivity);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSelectCampActivity);
         writer.WritePackedUInt32((uint)playerSlot);
         writer.Write(activityName);
         SendCommandInternal(writer, 1, "CmdSelectCampActivity");
@@ -555,8 +533,8 @@ public partial class PlayerControls
 
     public void CallRpcSelectCampActivity(int playerSlot, string activityName)
     {
-        if (!CheckOnServer("RPC Function RpcSelectCampActivity called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcSelectCampActivity);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcSelectCampActivity called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcSelectCampActivity);
         writer.WritePackedUInt32((uint)playerSlot);
         writer.Write(activityName);
         SendRPCInternal(writer, 1, "RpcSelectCampActivity");
@@ -564,9 +542,9 @@ public partial class PlayerControls
 
     public void CallCmdUnselectCampActivity(int playerNumber, string activityName)
     {
-        if (!CheckOnClient("Command function CmdUnselectCampActivity called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdUnselectCampActivity called on server.")) return;
         if (isServer) { CmdUnselectCampActivity(playerNumber, activityName); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdUnselectCampActivity);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdUnselectCampActivity);
         writer.WritePackedUInt32((uint)playerNumber);
         writer.Write(activityName);
         SendCommandInternal(writer, 1, "CmdUnselectCampActivity");
@@ -574,8 +552,8 @@ public partial class PlayerControls
 
     public void CallRpcUnselectCampActivity(int playerNumber, string activityName)
     {
-        if (!CheckOnServer("RPC Function RpcUnselectCampActivity called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcUnselectCampActivity);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcUnselectCampActivity called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcUnselectCampActivity);
         writer.WritePackedUInt32((uint)playerNumber);
         writer.Write(activityName);
         SendRPCInternal(writer, 1, "RpcUnselectCampActivity");
@@ -583,59 +561,59 @@ public partial class PlayerControls
 
     public void CallCmdAllPlayersSpawnedOnThisClient()
     {
-        if (!CheckOnClient("Command function CmdAllPlayersSpawnedOnThisClient called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdAllPlayersSpawnedOnThisClient called on server.")) return;
         if (isServer) { CmdAllPlayersSpawnedOnThisClient(); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdAllPlayersSpawnedOnThisClient);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdAllPlayersSpawnedOnThisClient);
         SendCommandInternal(writer, 1, "CmdAllPlayersSpawnedOnThisClient");
     }
 
     public void CallRpcHideLoadingPanelEverywhere()
     {
-        if (!CheckOnServer("RPC Function RpcHideLoadingPanelEverywhere called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcHideLoadingPanelEverywhere);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcHideLoadingPanelEverywhere called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcHideLoadingPanelEverywhere);
         SendRPCInternal(writer, 1, "RpcHideLoadingPanelEverywhere");
     }
 
     public void CallCmdStartSyncOperation(int playerSlot)
     {
-        if (!CheckOnClient("Command function CmdStartSyncOperation called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdStartSyncOperation called on server.")) return;
         if (isServer) { CmdStartSyncOperation(playerSlot); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdStartSyncOperation);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdStartSyncOperation);
         writer.WritePackedUInt32((uint)playerSlot);
         SendCommandInternal(writer, 1, "CmdStartSyncOperation");
     }
 
     public void CallCmdEndSyncOperation(int playerSlot)
     {
-        if (!CheckOnClient("Command function CmdEndSyncOperation called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdEndSyncOperation called on server.")) return;
         if (isServer) { CmdEndSyncOperation(playerSlot); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdEndSyncOperation);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdEndSyncOperation);
         writer.WritePackedUInt32((uint)playerSlot);
         SendCommandInternal(writer, 1, "CmdEndSyncOperation");
     }
 
     public void CallCmdSmashObject(GameObject obj)
     {
-        if (!CheckOnClient("Command function CmdSmashObject called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSmashObject called on server.")) return;
         if (isServer) { CmdSmashObject(obj); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSmashObject);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSmashObject);
         writer.Write(obj);
         SendCommandInternal(writer, 1, "CmdSmashObject");
     }
 
     public void CallRpcSmashObject(GameObject obj)
     {
-        if (!CheckOnServer("RPC Function RpcSmashObject called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcSmashObject);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcSmashObject called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcSmashObject);
         writer.Write(obj);
         SendRPCInternal(writer, 1, "RpcSmashObject");
     }
 
     public void CallCmdAwardSelected(int playerNumber, string awardTitle, int kills, int deaths)
     {
-        if (!CheckOnClient("Command function CmdAwardSelected called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdAwardSelected called on server.")) return;
         if (isServer) { CmdAwardSelected(playerNumber, awardTitle, kills, deaths); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdAwardSelected);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdAwardSelected);
         writer.WritePackedUInt32((uint)playerNumber);
         writer.Write(awardTitle);
         writer.WritePackedUInt32((uint)kills);
@@ -645,8 +623,8 @@ public partial class PlayerControls
 
     public void CallRpcAwardSelected(int playerNumber, string awardTitle, int kills, int deaths)
     {
-        if (!CheckOnServer("RPC Function RpcAwardSelected called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcAwardSelected);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcAwardSelected called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcAwardSelected);
         writer.WritePackedUInt32((uint)playerNumber);
         writer.Write(awardTitle);
         writer.WritePackedUInt32((uint)kills);
@@ -656,9 +634,9 @@ public partial class PlayerControls
 
     public void CallCmdInitializeServerDialogue(string dialogueID, bool restoreCameraModeOnFinished, int playerSlot, GameObject _sourceTarget, NetworkHash128 netHash)
     {
-        if (!CheckOnClient("Command function CmdInitializeServerDialogue called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdInitializeServerDialogue called on server.")) return;
         if (isServer) { CmdInitializeServerDialogue(dialogueID, restoreCameraModeOnFinished, playerSlot, _sourceTarget, netHash); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdInitializeServerDialogue);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdInitializeServerDialogue);
         writer.Write(dialogueID);
         writer.Write(restoreCameraModeOnFinished);
         writer.WritePackedUInt32((uint)playerSlot);
@@ -669,8 +647,8 @@ public partial class PlayerControls
 
     public void CallRpcInitializeServerDialogue(string dialogueID, bool restoreCameraModeOnFinished, int playerSlot, GameObject _sourceTarget, NetworkHash128 netHash)
     {
-        if (!CheckOnServer("RPC Function RpcInitializeServerDialogue called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcInitializeServerDialogue);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcInitializeServerDialogue called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcInitializeServerDialogue);
         writer.Write(dialogueID);
         writer.Write(restoreCameraModeOnFinished);
         writer.WritePackedUInt32((uint)playerSlot);
@@ -681,49 +659,49 @@ public partial class PlayerControls
 
     public void CallCmdNetDialogueShowNextNode(string nodeID)
     {
-        if (!CheckOnClient("Command function CmdNetDialogueShowNextNode called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdNetDialogueShowNextNode called on server.")) return;
         if (isServer) { CmdNetDialogueShowNextNode(nodeID); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdNetDialogueShowNextNode);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdNetDialogueShowNextNode);
         writer.Write(nodeID);
         SendCommandInternal(writer, 1, "CmdNetDialogueShowNextNode");
     }
 
     public void CallRpcNetDialogueShowNextNode(string nodeID)
     {
-        if (!CheckOnServer("RPC Function RpcNetDialogueShowNextNode called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcNetDialogueShowNextNode);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcNetDialogueShowNextNode called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcNetDialogueShowNextNode);
         writer.Write(nodeID);
         SendRPCInternal(writer, 1, "RpcNetDialogueShowNextNode");
     }
 
     public void CallRpcCloseDialogue(string dialogueID)
     {
-        if (!CheckOnServer("RPC Function RpcCloseDialogue called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcCloseDialogue);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcCloseDialogue called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcCloseDialogue);
         writer.Write(dialogueID);
         SendRPCInternal(writer, 1, "RpcCloseDialogue");
     }
 
     public void CallRpcOpenArena(Vector2 position)
     {
-        if (!CheckOnServer("RPC Function RpcOpenArena called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcOpenArena);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcOpenArena called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcOpenArena);
         writer.Write(position);
         SendRPCInternal(writer, 1, "RpcOpenArena");
     }
 
     public void CallRpcCloseArena(Vector2 position)
     {
-        if (!CheckOnServer("RPC Function RpcCloseArena called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcCloseArena);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcCloseArena called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcCloseArena);
         writer.Write(position);
         SendRPCInternal(writer, 1, "RpcCloseArena");
     }
 
     public void CallRpcHandleArenaEvent(Vector2 position, RPCType type, int arg1, int arg2)
     {
-        if (!CheckOnServer("RPC Function RpcHandleArenaEvent called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcHandleArenaEvent);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcHandleArenaEvent called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcHandleArenaEvent);
         writer.Write(position);
         writer.Write((int)type);
         writer.WritePackedUInt32((uint)arg1);
@@ -733,9 +711,9 @@ public partial class PlayerControls
 
     public void CallCmdSpawnEffectPrefab(EffectInstance.Type effectType, Vector3 effectPos, int ownerPlayerSlot)
     {
-        if (!CheckOnClient("Command function CmdSpawnEffectPrefab called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdSpawnEffectPrefab called on server.")) return;
         if (isServer) { CmdSpawnEffectPrefab(effectType, effectPos, ownerPlayerSlot); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdSpawnEffectPrefab);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdSpawnEffectPrefab);
         writer.Write((int)effectType);
         writer.Write(effectPos);
         writer.WritePackedUInt32((uint)ownerPlayerSlot);
@@ -744,8 +722,8 @@ public partial class PlayerControls
 
     public void CallRpcSpawnEffectPrefab(EffectInstance.Type effectType, Vector3 effectPos, int ownerPlayerSlot)
     {
-        if (!CheckOnServer("RPC Function RpcSpawnEffectPrefab called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcSpawnEffectPrefab);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcSpawnEffectPrefab called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcSpawnEffectPrefab);
         writer.Write((int)effectType);
         writer.Write(effectPos);
         writer.WritePackedUInt32((uint)ownerPlayerSlot);
@@ -754,9 +732,9 @@ public partial class PlayerControls
 
     public void CallCmdRemoteCall2Integers(RPCType type, int arg1, int arg2)
     {
-        if (!CheckOnClient("Command function CmdRemoteCall2Integers called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdRemoteCall2Integers called on server.")) return;
         if (isServer) { CmdRemoteCall2Integers(type, arg1, arg2); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdRemoteCall2Integers);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdRemoteCall2Integers);
         writer.Write((int)type);
         writer.WritePackedUInt32((uint)arg1);
         writer.WritePackedUInt32((uint)arg2);
@@ -765,8 +743,8 @@ public partial class PlayerControls
 
     public void CallRpcRemoteCall2Integers(RPCType type, int arg1, int arg2)
     {
-        if (!CheckOnServer("RPC Function RpcRemoteCall2Integers called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcRemoteCall2Integers);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcRemoteCall2Integers called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcRemoteCall2Integers);
         writer.Write((int)type);
         writer.WritePackedUInt32((uint)arg1);
         writer.WritePackedUInt32((uint)arg2);

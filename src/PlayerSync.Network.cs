@@ -53,52 +53,30 @@ public partial class PlayerSync
         NetworkCRC.RegisterBehaviour("PlayerSync", 0);
     }
 
-    static bool CheckOnServer(string error)
-    {
-        if (!NetworkServer.active) Debug.LogError(error);
-        return NetworkServer.active;
-    }
-
-    static bool CheckOnClient(string error)
-    {
-        if (!NetworkClient.active) Debug.LogError(error);
-        return NetworkClient.active;
-    }
-
-    NetworkWriter CreateWriter(short msgType, int id)
-    {
-        var writer = new NetworkWriter();
-        writer.Write((short)0);
-        writer.Write(msgType);
-        writer.WritePackedUInt32((uint)id);
-        writer.Write(GetComponent<NetworkIdentity>().netId);
-        return writer;
-    }
-
     protected static void InvokeCmdCmdPropagateInput(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdPropagateInput called on client.")) ((PlayerSync)obj).CmdPropagateInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdPropagateInput called on client.")) ((PlayerSync)obj).CmdPropagateInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
     }
 
     protected static void InvokeRpcRpcReceiveInput(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnClient("RPC RpcReceiveInput called on server.")) ((PlayerSync)obj).RpcReceiveInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
+        if (Unity.NetworkCalls.CheckOnClient("RPC RpcReceiveInput called on server.")) ((PlayerSync)obj).RpcReceiveInput((int)reader.ReadPackedUInt32(), Unity.GeneratedNetworkCode._ReadPlayerInput_None(reader));
     }
 
     protected static void InvokeCmdCmdStartSyncOperation(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdStartSyncOperation called on client.")) ((PlayerSync)obj).CmdStartSyncOperation((int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdStartSyncOperation called on client.")) ((PlayerSync)obj).CmdStartSyncOperation((int)reader.ReadPackedUInt32());
     }
 
     protected static void InvokeCmdCmdEndSyncOperation(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (CheckOnServer("Command CmdEndSyncOperation called on client.")) ((PlayerSync)obj).CmdEndSyncOperation((int)reader.ReadPackedUInt32());
+        if (Unity.NetworkCalls.CheckOnServer("Command CmdEndSyncOperation called on client.")) ((PlayerSync)obj).CmdEndSyncOperation((int)reader.ReadPackedUInt32());
     }
 
     public void CallRpcReceiveInput(int _playerSlot, PlayerInput input)
     {
-        if (!CheckOnServer("RPC Function RpcReceiveInput called on client.")) return;
-        NetworkWriter writer = CreateWriter(MsgType.Rpc, kRpcRpcReceiveInput);
+        if (!Unity.NetworkCalls.CheckOnServer("RPC Function RpcReceiveInput called on client.")) return;
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Rpc, kRpcRpcReceiveInput);
         writer.WritePackedUInt32((uint)_playerSlot);
         Unity.GeneratedNetworkCode._WritePlayerInput_None(writer, input);
         SendRPCInternal(writer, 1, "RpcReceiveInput");
@@ -106,18 +84,18 @@ public partial class PlayerSync
 
     public void CallCmdStartSyncOperation(int playerSlot)
     {
-        if (!CheckOnClient("Command function CmdStartSyncOperation called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdStartSyncOperation called on server.")) return;
         if (isServer) { CmdStartSyncOperation(playerSlot); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdStartSyncOperation);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdStartSyncOperation);
         writer.WritePackedUInt32((uint)playerSlot);
         SendCommandInternal(writer, 1, "CmdStartSyncOperation");
     }
 
     public void CallCmdEndSyncOperation(int playerSlot)
     {
-        if (!CheckOnClient("Command function CmdEndSyncOperation called on server.")) return;
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdEndSyncOperation called on server.")) return;
         if (isServer) { CmdEndSyncOperation(playerSlot); return; }
-        NetworkWriter writer = CreateWriter(MsgType.Command, kCmdCmdEndSyncOperation);
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdEndSyncOperation);
         writer.WritePackedUInt32((uint)playerSlot);
         SendCommandInternal(writer, 1, "CmdEndSyncOperation");
     }
