@@ -82,24 +82,31 @@ public class SkillsProgressTests
 	// A hero as the class prefab builds it; its own Start/Update stay off so tests drive it alone.
 	static PlayerControls Hero(string name, Vector3 pos)
 	{
+		PlayerControls pc = Creature<PlayerControls>(name, "Player", CreatureType.PLAYER, pos);
+		pc.enabled = false;
+		pc.GetComponent<BaseStatsManager>().enabled = false;
+		return pc;
+	}
+
+	// A creature on the layer of its tag, with the body, stats and controller (T) its prefab gives it.
+	static T Creature<T>(string name, string tag, CreatureType type, Vector3 pos) where T : Component
+	{
 		var g = new GameObject(name);
 		g.SetActive(false);
-		g.tag = "Player";
-		g.layer = LayerMask.NameToLayer("Player");
+		g.tag = tag;
+		g.layer = LayerMask.NameToLayer(tag);
 		g.transform.position = pos;
 		g.AddComponent<SpriteRenderer>();
 		g.AddComponent<Rigidbody2D>();
 		g.AddComponent<CircleCollider2D>();
 		g.AddComponent<Animator>();
 		BaseStatsManager bsm = g.AddComponent<BaseStatsManager>();
-		bsm.creatureType = CreatureType.PLAYER;
+		bsm.creatureType = type;
 		bsm.frozenFX = Engine.NewPrefab("FrozenFX");
 		bsm.frozenExplosion = Engine.NewPrefab("FrozenExplosion");
-		PlayerControls pc = g.AddComponent<PlayerControls>();
+		T controller = g.AddComponent<T>();
 		g.SetActive(true);
-		pc.enabled = false;
-		bsm.enabled = false;
-		return pc;
+		return controller;
 	}
 
 	// Something that can be hit: a collider on the Enemy layer with a probe.
@@ -311,22 +318,7 @@ public class SkillsProgressTests
 	// ---- J32 Enemy AI ----
 	static BasicEnemyAI Enemy(Vector3 pos)
 	{
-		var g = new GameObject("Enemy");
-		g.SetActive(false);
-		g.tag = "Enemy";
-		g.layer = LayerMask.NameToLayer("Enemy");
-		g.transform.position = pos;
-		g.AddComponent<SpriteRenderer>();
-		g.AddComponent<Rigidbody2D>();
-		g.AddComponent<CircleCollider2D>();
-		g.AddComponent<Animator>();
-		BaseStatsManager bsm = g.AddComponent<BaseStatsManager>();
-		bsm.creatureType = CreatureType.ENEMY;
-		bsm.frozenFX = Engine.NewPrefab("FrozenFX");
-		bsm.frozenExplosion = Engine.NewPrefab("FrozenExplosion");
-		BasicEnemyAI ai = g.AddComponent<BasicEnemyAI>();
-		g.SetActive(true);
-		return ai;
+		return Creature<BasicEnemyAI>("Enemy", "Enemy", CreatureType.ENEMY, pos);
 	}
 
 	static void EnemyWorld()
