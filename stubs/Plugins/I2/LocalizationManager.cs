@@ -1,6 +1,6 @@
 // Stand-in for I2 Localization's LocalizationManager, ScriptLocalization and Localize (I2.Loc), written for this build: see README.
 // The language source is the data file Resources/I2Languages.json: {"languages":[{"name","code"}...],"terms":{term:{code:text}}}.
-// A term with no translation in the current language comes back as the term itself.
+// A term with no translation in the current language comes back empty.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -56,7 +56,7 @@ namespace I2.Loc
 			string text;
 			if (term != null && Data.terms.TryGetValue(term, out row) && current != null && row.TryGetValue(current.code, out text) && !string.IsNullOrEmpty(text))
 				return text;
-			return term;
+			return string.Empty;
 		}
 	}
 

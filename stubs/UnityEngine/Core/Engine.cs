@@ -62,6 +62,8 @@ namespace UnityEngine
 			}
 			RunStarts();
 			ForEachLive("Update");
+			Animator.live.RemoveAll(a => a.destroyed);
+			foreach (Animator a in Animator.live.ToArray()) a.Tick();
 			int f = Time.frameCount;
 			double now = Time.timeAsDouble;
 			ResumeWhere(c => c.frame < f && (c.kind == Wait.Frame
@@ -135,7 +137,7 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<(Type, string), MethodInfo[]> named = new Dictionary<(Type, string), MethodInfo[]>();
-		static MethodInfo FindWithArg(Type t, string name, object arg)
+		static MethodInfo[] Candidates(Type t, string name)
 		{
 			if (!named.TryGetValue((t, name), out MethodInfo[] cands))
 			{
@@ -144,6 +146,12 @@ namespace UnityEngine
 					cands = x.GetMethods(All).Where(mi => mi.Name == name && !mi.IsGenericMethodDefinition).ToArray();
 				named[(t, name)] = cands;
 			}
+			return cands;
+		}
+
+		static MethodInfo FindWithArg(Type t, string name, object arg)
+		{
+			MethodInfo[] cands = Candidates(t, name);
 			MethodInfo one = cands.FirstOrDefault(mi => mi.GetParameters().Length == 1
 				&& (arg == null ? !mi.GetParameters()[0].ParameterType.IsValueType : mi.GetParameters()[0].ParameterType.IsInstanceOfType(arg)));
 			MethodInfo zero = cands.FirstOrDefault(mi => mi.GetParameters().Length == 0);
@@ -184,6 +192,27 @@ namespace UnityEngine
 				if (r is IEnumerator e && mb) StartRoutine(mb, e, null);
 			}
 			return any;
+		}
+
+		// An animation event: the receiver's parameter type chooses which of the event's parameters it gets.
+		internal static void SendEvent(GameObject g, AnimationEvent e)
+		{
+			if (g.destroyed || !g.activeInHierarchy) return;
+			foreach (Component c in g.components.ToArray())
+			{
+				if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
+				MethodInfo m = Candidates(mb.GetType(), e.functionName).FirstOrDefault(mi => mi.GetParameters().Length <= 1);
+				if (m == null) continue;
+				object arg = null;
+				if (m.GetParameters().Length == 1)
+				{
+					Type p = m.GetParameters()[0].ParameterType;
+					arg = p == typeof(int) ? e.intParameter : p == typeof(float) ? e.floatParameter : p == typeof(string) ? e.stringParameter
+						: p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter;
+				}
+				object r = Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { arg });
+				if (r is IEnumerator en && mb) StartRoutine(mb, en, null);
+			}
 		}
 
 		// ---- lifecycle ----

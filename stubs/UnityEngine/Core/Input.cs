@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's legacy Input and KeyCode (scripting API), written for this build: see README.
 // Host/test API: Input.SetKey(key, down), Input.SetMouseButton(button, down), Input.SetMousePosition(pos),
-// GetKeyDown/Up (and mouse Down/Up) are true for the one frame after the change.
+// GetKeyDown/Up (and mouse Down/Up) are true for the one frame after the change; Input.Type(text): the characters typed
+// for the next frame (inputString: "\b" is Backspace, "\n" Return).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,6 +31,7 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>();
 		static Vector3 mouse;
+		static string typed = "", nextTyped = "";
 
 		public static void SetKey(KeyCode key, bool isDown)
 		{
@@ -38,6 +40,8 @@ namespace UnityEngine
 		}
 		public static void SetMouseButton(int button, bool isDown) => SetKey(KeyCode.Mouse0 + button, isDown);
 		public static void SetMousePosition(Vector3 position) => mouse = position;
+		public static void Type(string text) => nextTyped += text;
+		public static string inputString => typed;
 
 		public static bool GetKey(KeyCode key) => held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -51,11 +55,14 @@ namespace UnityEngine
 			down.Clear(); up.Clear();
 			down.UnionWith(nextDown); up.UnionWith(nextUp);
 			nextDown.Clear(); nextUp.Clear();
+			typed = nextTyped;
+			nextTyped = "";
 		}
 		internal static void Reset()
 		{
 			held.Clear(); down.Clear(); up.Clear(); nextDown.Clear(); nextUp.Clear();
 			mouse = Vector3.zero;
+			typed = nextTyped = "";
 		}
 	}
 }

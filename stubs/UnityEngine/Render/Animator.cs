@@ -4,15 +4,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	// Holds parameter values and the state last played; no controller graph is run (there are no transitions).
+	// Holds parameter values and the state last entered. Play, SetTrigger or SetBool(name, true) of a name that names a clip of
+	// the controller (given by the host) enters that state; its events are sent to the GameObject once their time has passed,
+	// once per play. There is no controller graph (no transitions).
 	public class Animator : Behaviour
 	{
 		[Serializable]
 		class Param { public string name; public AnimatorControllerParameterType type; public float f; public int i; public bool b; }
 
+		internal static readonly List<Animator> live = new List<Animator>();
 		List<Param> values = new List<Param>();
 		string state = "";
-		float stateStart;
+		AnimationClip clip;
+		float stateStart, sent = -1f;
+
+		public Animator() { live.Add(this); }
 
 		public float speed { get; set; } = 1f;
 		public bool logWarnings { get; set; } = true;
@@ -26,9 +32,9 @@ namespace UnityEngine
 			return p;
 		}
 
-		public void SetBool(string name, bool value) => Get(name, AnimatorControllerParameterType.Bool, true).b = value;
+		public void SetBool(string name, bool value) { Get(name, AnimatorControllerParameterType.Bool, true).b = value; if (value) Enter(name, false); }
 		public bool GetBool(string name) => Get(name, 0, false)?.b ?? false;
-		public void SetTrigger(string name) => Get(name, AnimatorControllerParameterType.Trigger, true).b = true;
+		public void SetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger, true).b = true; Enter(name, false); }
 		public void ResetTrigger(string name) => Get(name, AnimatorControllerParameterType.Trigger, true).b = false;
 		public void SetFloat(string name, float value) => Get(name, AnimatorControllerParameterType.Float, true).f = value;
 		public float GetFloat(string name) => Get(name, 0, false)?.f ?? 0f;
@@ -37,21 +43,45 @@ namespace UnityEngine
 
 		public AnimatorControllerParameter[] parameters => values.ConvertAll(v => new AnimatorControllerParameter { name = v.name, type = v.type }).ToArray();
 
-		public void Play(string stateName) { state = stateName; stateStart = Time.time; }
+		public void Play(string stateName) => Enter(stateName, true);
 		public bool IsInTransition(int layerIndex) => false;
 
-		// A state's length is unknown here; time runs at one length per second times speed since it was played.
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(state, (Time.time - stateStart) * speed);
+		void Enter(string name, bool always)
+		{
+			AnimationClip c = runtimeAnimatorController == null ? null
+				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && x.name == name);
+			if (c == null && !always) return;
+			state = name;
+			clip = c;
+			stateStart = Time.time;
+			sent = -1f;
+		}
+
+		float Elapsed => (Time.time - stateStart) * speed;
+
+		// Called by the frame loop after Update: sends the events of the current clip whose time has passed.
+		internal void Tick()
+		{
+			if (clip == null || !enabled || destroyed || !gameObject.activeInHierarchy) return;
+			AnimationClip c = clip;
+			float now = Mathf.Min(Elapsed, c.length), from = sent;
+			sent = now;
+			foreach (AnimationEvent e in c.events)
+				if (e.time > from && e.time <= now + 1e-5f && clip == c) Engine.SendEvent(gameObject, e);
+		}
+
+		// Time runs at one length per second times speed since the state was entered, or from the length of its clip.
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+			=> new AnimatorStateInfo(state, clip?.tag, clip != null && clip.length > 0f ? Elapsed / clip.length : Elapsed);
 	}
 
 	public struct AnimatorStateInfo
 	{
-		readonly string name;
+		readonly string name, tag;
 		public float normalizedTime { get; }
-		internal AnimatorStateInfo(string name, float normalizedTime) { this.name = name ?? ""; this.normalizedTime = normalizedTime; }
+		internal AnimatorStateInfo(string name, string tag, float normalizedTime) { this.name = name ?? ""; this.tag = tag ?? ""; this.normalizedTime = normalizedTime; }
 		public bool IsName(string n) => n == name || n == "Base Layer." + name;
-		// States carry no tags here, so only the empty tag matches.
-		public bool IsTag(string tag) => string.IsNullOrEmpty(tag);
+		public bool IsTag(string t) => t == tag;
 	}
 
 	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
@@ -62,9 +92,30 @@ namespace UnityEngine
 		public AnimatorControllerParameterType type;
 	}
 
-	public class RuntimeAnimatorController : Object { }
+	// The host gives a controller its clips.
+	public class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+	}
 	public class AnimatorOverrideController : RuntimeAnimatorController { }
-	public class AnimationClip : Object { }
+
+	// A clip: its name is the state it plays, its length in seconds, its events; tag is the tag that the editor gives its state.
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+		public string tag;
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public class AnimationEvent
+	{
+		public string functionName;
+		public float time;
+		public int intParameter;
+		public float floatParameter;
+		public string stringParameter;
+		public Object objectReferenceParameter;
+	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
