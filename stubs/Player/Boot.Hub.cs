@@ -137,6 +137,7 @@ namespace PlayerHost
 			csp.infoPanel = info;
 			csp.blockedNamesText = new TextAsset("");
 			tm.csp = csp;
+			AddLobby(canvas, tm);
 
 			input.SetActive(true);
 			ui.SetActive(true);
