@@ -78,7 +78,7 @@ public class KeyBindingPanel : BasePanel
 		{
 			keybindingPlayerPanels[j].CloseWindow();
 		}
-		if (GameManager.Instance != null)
+		if (GraveyardManager.Instance != null)
 		{
 			graveyardOptionsPanel.ShowWindow();
 		}

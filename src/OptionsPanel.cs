@@ -1,5 +1,6 @@
 // The options menu: volume, resolution, vertical sync, full screen, difficulty and language rows, a key-binding button
-// and a back button, driven by the system menu input. Changes apply at once; leaving saves them.
+// and a back button, driven by the system menu input. Changes apply at once; leaving saves them. The hub locks the players
+// to menus before it opens its options, so leaving them there gives the players their input back.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -134,6 +135,8 @@ public class OptionsPanel : BasePanel
 	{
 		if (SettingsManager.instance != null)
 			SettingsManager.Save();
+		if (GraveyardManager.Instance != null)
+			PlayerManager.SetGlobalInputAccess(InputAccess.AllowAll);
 		CloseWindow();
 	}
 }

@@ -702,10 +702,9 @@ public class CoreJobsTests
 			p.keybindingSelectors.Add(sel);
 			p.animatedButtons.Add(sel);
 		}
-		OptionsPanel options = UiPanel<OptionsPanel>("Options");
 		SetField(kb, "keybindingPlayerPanels", new[] { p });
-		SetField(kb, "optionsPanel", options);
-		SetField(kb, "graveyardOptionsPanel", options);
+		SetField(kb, "optionsPanel", UiPanel<OptionsPanel>("Options"));
+		SetField(kb, "graveyardOptionsPanel", UiPanel<OptionsPanel>("GraveyardOptions"));
 		kb.ShowWindow();
 		return p;
 	}
@@ -759,6 +758,9 @@ public class CoreJobsTests
 			Assert.False(p.isBeingEdited);
 			Tap(KeyCode.Escape);
 			Assert.False(p.gameObject.activeInHierarchy);
+			// Outside the hub, closing goes back to the level's options.
+			Assert.NotNull(GameObject.Find("Options"));
+			Assert.Null(GameObject.Find("GraveyardOptions"));
 
 			Input.SetKey(KeyCode.E, true);
 			Engine.Step();

@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 		public Color disabledColor { get; set; }
 	}
 
-	// Controls hold their state and raise their events; nothing is drawn and no input is read.
+	// Controls hold their state and raise their events; nothing is drawn, and only a focused InputField reads input (the typed text).
 	public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
 	{
 		public bool interactable { get; set; } = true;
@@ -43,8 +43,25 @@ namespace UnityEngine.UI
 		public bool isFocused { get; private set; }
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
-		public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
+		int focusFrame;
+		bool replaceText;
+
+		// Focusing selects the whole text, so the first typed character replaces it; the characters typed in the frame that focused it are not taken.
+		public void ActivateInputField() { if (IsActive() && IsInteractable() && !isFocused) { isFocused = replaceText = true; focusFrame = Time.frameCount; } }
 		public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(text); }
+
+		// While focused it takes the frame's typed characters: Backspace deletes, Return ends the editing.
+		void Update()
+		{
+			if (!isFocused || Time.frameCount == focusFrame) return;
+			foreach (char c in Input.inputString)
+			{
+				if (c == '\n' || c == '\r') { DeactivateInputField(); return; }
+				if (replaceText) text = "";
+				replaceText = false;
+				text = c != '\b' ? text + c : text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
+			}
+		}
 	}
 
 	public class Dropdown : Selectable
