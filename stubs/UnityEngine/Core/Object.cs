@@ -120,7 +120,8 @@ namespace UnityEngine
 		{
 			for (Type t = src.GetType(); t != null && t != stop && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					f.SetValue(dst, CopyValue(f.GetValue(src), map));
+					if (!f.IsInitOnly) // a readonly field is not serialized: the copy keeps its own (a collider's physics id)
+						f.SetValue(dst, CopyValue(f.GetValue(src), map));
 		}
 
 		static object CopyValue(object v, Dictionary<object, object> map)
