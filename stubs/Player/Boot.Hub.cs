@@ -35,12 +35,12 @@ namespace PlayerHost
 			ground.AddComponent<BoxCollider2D>();
 			dream.AddComponent<BoxCollider2D>().isTrigger = true;
 			// The hub's spots: the title menu's Load Game, New Game and Online, the options, the exit, and a hero's revive statue.
-			Spot(sceneParent, "LoadGameStatue", -2.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
+			Spot(sceneParent, "LoadGameStatue", -1.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
 			Spot(sceneParent, "NewGameStatue", 1.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "New Game", GraveyardManager.GraveyardMenuTarget.NewGame);
-			Spot(sceneParent, "OnlineStatue", 5.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
-			Spot(sceneParent, "OptionsStatue", -2.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
-			Spot(sceneParent, "ExitGameStatue", 5.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
-			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 3.5f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
+			Spot(sceneParent, "OnlineStatue", 4.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
+			Spot(sceneParent, "OptionsStatue", -1.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
+			Spot(sceneParent, "ExitGameStatue", 4.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
+			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 3f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
 			Constellation constellation = statue.gameObject.AddComponent<Constellation>();
 			constellation.metaFlag = MetaFlag.CONSTELLATION_ROSE;
 			constellation.hasDynamicData = true;
@@ -66,7 +66,6 @@ namespace PlayerHost
 			BoxCollider2D startZone = manager.AddComponent<BoxCollider2D>();
 			startZone.isTrigger = true;
 			startZone.offset = start.transform.localPosition;
-			startZone.size = new Vector2(3f, 2f);
 			GraveyardManager gy = manager.AddComponent<GraveyardManager>();
 			gy.startPosition = start.transform;
 			gy.reviveFXPrefab = ReviveFXPrefab();

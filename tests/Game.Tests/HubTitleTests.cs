@@ -44,4 +44,32 @@ public class HubTitleTests
 		Assert.NotNull(PlayerManager.GetPlayerInSlot(0));
 		Assert.Null(PlayerManager.GetPlayerInSlot(1));
 	}
+
+	static void Hold(KeyCode key, int frames)
+	{
+		Input.SetKey(key, true);
+		Engine.RunFrames(frames);
+		Input.SetKey(key, false);
+		Engine.RunFrames(5);
+	}
+
+	[Fact]
+	public void TheHubsOptionsSaveAVolumeAndGiveTheWispItsControlBack()
+	{
+		BootAndJoin("options");
+		PlayerControls wisp = PlayerManager.GetPlayerInSlot(0).controls;
+		Hold(KeyCode.W, 20);
+		Press(KeyCode.Escape);
+		OptionsPanel options = UIManager.Instance.pausePanel.graveyardOptionsPanel;
+		Assert.True(options.gameObject.activeSelf);
+
+		Press(KeyCode.A);
+		Press(KeyCode.Escape);
+
+		Assert.False(options.gameObject.activeSelf);
+		Assert.Equal(-4.8f, PlayerPrefs.GetFloat("Master_Volume"), 3);
+		float y = wisp.transform.position.y;
+		Hold(KeyCode.S, 10);
+		Assert.True(wisp.transform.position.y < y - 0.5f);
+	}
 }
