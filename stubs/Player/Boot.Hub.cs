@@ -155,7 +155,8 @@ namespace PlayerHost
 
 		// ---- scene "TitleScreen" ----
 		// The title menu brings its own UI canvas and Rewired input manager (the hub's were destroyed by GameManager.Reset_Internal),
-		// a camera, the menu buttons (chosen by name) and the class select panel; its class selector columns are not built yet.
+		// a camera, the menu buttons (chosen by name), the load panel with its save slots, the class select panel with a column per
+		// player, and the home-town vote that follows it.
 		public static void BuildTitleScreen()
 		{
 			GameObject input = Object.Instantiate(RewiredPrefab());
@@ -173,34 +174,59 @@ namespace PlayerHost
 			GameObject waiting = Child(select, "WaitingText", true);
 			GameObject countdown = Child(select, "CountdownText", true);
 			GameObject info = Child(select, "InfoPanel", true);
+			info.AddComponent<Canvas>();
+			info.SetActive(false);
 			select.SetActive(false);
 
 			TitleManager tm = canvas.AddComponent<TitleManager>();
 			canvas.AddComponent<AudioBankManager>();
+			tm.titleMusic = canvas.AddComponent<AudioSource>();
+			tm.titleBG = canvas.AddComponent<AudioSource>();
 			tm.titlePanel = title;
 			tm.loadPanel = load;
 			tm.devMode = dev;
 			tm.buttons = new List<AnimatedButton>();
-			foreach (string name in new[] { "Load Game", "New Game", "Online", "Options", "Feedback", "Exit Game" })
-			{
-				GameObject b = Child(title, name, true);
-				b.AddComponent<Image>();
-				b.AddComponent<Animator>();
-				tm.buttons.Add(b.AddComponent<AnimatedButton>());
-			}
-			for (int i = 0; i < tm.buttons.Count; i++)
-			{
-				tm.buttons[i].upTarget = i > 0 ? tm.buttons[i - 1] : null;
-				tm.buttons[i].downTarget = i + 1 < tm.buttons.Count ? tm.buttons[i + 1] : null;
-			}
+			Column(tm.buttons, System.Array.ConvertAll(new[] { "Load Game", "New Game", "Online", "Options", "Feedback", "Exit Game" },
+				name => (AnimatedButton)MenuButton<AnimatedButton>(title, name)));
 			tm.newGameButtonAnimator = tm.buttons[1].GetComponent<Animator>();
+			tm.openingCutscene = "Opening";
+			tm.openingCutsceneFR = "OpeningFR";
+			tm.desertIntroLevel = "DesertIntro";
+			tm.mountainIntroLevel = "MountainIntro";
+			tm.forestIntroLevel = "ForestIntro";
+			tm.riverIntroLevel = "RiverIntro";
+			tm.snowIntroLevel = "SnowIntro";
+			tm.homeSelectPanel = HomeSelectPanelPrefab();
+
+			LoadGamePanel lgp = load.AddComponent<LoadGamePanel>();
+			Set(lgp, "tm", tm);
+			var slots = new SaveSlot[SaveManager.MAX_SAVES];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				GameObject g = Child(load, "SaveSlot" + (i + 1), true);
+				g.AddComponent<Animator>();
+				SaveSlot slot = slots[i] = g.AddComponent<SaveSlot>();
+				slot.emptyLabel = Child(g, "NewGame", true);
+				slot.locationText = Child(g, "Location", true).AddComponent<Text>();
+				slot.dateText = Child(g, "Date", true).AddComponent<Text>();
+				for (int n = 0; n < 4; n++)
+				{
+					slot.playerNameTexts.Add(Child(g, "Player" + (n + 1), true).AddComponent<Text>());
+					slot.joinPrompts.Add(Child(g, "JoinPrompt" + (n + 1), true));
+				}
+			}
+			Set(lgp, "slots", slots);
+
 			ClassSelectPanel csp = select.AddComponent<ClassSelectPanel>();
 			csp.tm = tm;
-			csp.classSelectors = new ClassSelector[0];
+			csp.classSelectors = new ClassSelector[4];
+			for (int i = 0; i < 4; i++)
+				csp.classSelectors[i] = ClassColumn(select, i);
 			csp.waitingText = waiting.AddComponent<Text>();
 			csp.countdownText = countdown.AddComponent<Text>();
 			csp.infoPanel = info;
-			csp.blockedNamesText = new TextAsset("");
+			// The names a player may not take (a placeholder list).
+			csp.blockedNamesText = new TextAsset("Admin\nModerator\nServer");
 			tm.csp = csp;
 			AddLobby(canvas, tm);
 
@@ -208,6 +234,74 @@ namespace PlayerHost
 			ui.SetActive(true);
 			cam.SetActive(true);
 			canvas.SetActive(true);
+		}
+
+		// A player's column: join message, portrait, class name/type/description with arrows, the name field (section 2), five palette
+		// buttons (section 3) and the confirm button with its ready text (section 4).
+		static ClassSelector ClassColumn(GameObject panel, int slot)
+		{
+			GameObject g = Child(panel, "ClassSelector" + (slot + 1), true);
+			g.AddComponent<Animator>();
+			ClassSelector cs = g.AddComponent<ClassSelector>();
+			cs.joinGameMsg = Child(g, "JoinGame", true);
+			cs.portrait = Child(g, "Portrait", true).AddComponent<Image>();
+			cs.characterSprite = Child(g, "Character", true).AddComponent<Image>();
+			cs.PlayerNumberImage = Child(g, "PlayerNumber", true).AddComponent<Image>();
+			cs.sections = new GameObject[5];
+			for (int i = 0; i < 5; i++)
+				cs.sections[i] = Child(g, "Section" + i, true);
+			cs.inputTypeText = Child(cs.sections[0], "InputType", true).AddComponent<Text>();
+			cs.className = Child(cs.sections[1], "ClassName", true).AddComponent<Text>();
+			cs.classType = Child(cs.sections[1], "ClassType", true).AddComponent<Text>();
+			cs.classDesc = Child(cs.sections[1], "ClassDesc", true).AddComponent<Text>();
+			cs.arrows = new[] { Child(cs.sections[1], "LeftArrow", true).AddComponent<Image>(), Child(cs.sections[1], "RightArrow", true).AddComponent<Image>() };
+			cs.playerName = Child(cs.sections[2], "InputField", true).AddComponent<InputField>();
+			cs.playerName.onEndEdit.AddListener(cs.OnNameEntered);
+			for (int i = 0; i < 5; i++)
+			{
+				GameObject b = Child(cs.sections[3], "Palette" + (i + 1), true);
+				UI_PaletteColor pc = b.AddComponent<UI_PaletteColor>();
+				pc.index = i;
+				pc.image = b.AddComponent<Image>();
+				b.AddComponent<Shadow>();
+				b.AddComponent<CustomButtonHandler>();
+				pc.cursor = Child(b, "Cursor", true).AddComponent<Image>();
+				cs.paletteColors.Add(pc);
+			}
+			cs.confirmButton = Child(cs.sections[4], "ConfirmButton", true);
+			cs.confirmButton.AddComponent<Image>();
+			cs.confirmButton.AddComponent<Button>();
+			cs.confirmButton.AddComponent<CanvasGroup>();
+			cs.readyText = Child(cs.sections[4], "ReadyText", true);
+			return cs;
+		}
+
+		// The home-town vote: a button per home town, four player cursors.
+		static GameObject HomeSelectPanelPrefab()
+		{
+			GameObject p = UiPrefab("HomeSelectionPanel");
+			HomeSelectionPanel hsp = p.AddComponent<HomeSelectionPanel>();
+			var buttons = new List<AnimatedButton>();
+			foreach (HomeTown town in System.Enum.GetValues(typeof(HomeTown)))
+			{
+				AnimatedButton b = MenuButton<AnimatedButton>(p, town.ToString());
+				b.allowMultipleSelection = true;
+				HomeTownButton htb = b.gameObject.AddComponent<HomeTownButton>();
+				htb.homeTown = town;
+				htb.BG_banner = Child(b.gameObject, "Banner", true).AddComponent<Image>();
+				htb.descriptionText = Child(b.gameObject, "Description", true).AddComponent<Text>();
+				htb.villageImage = Child(b.gameObject, "Village", true).AddComponent<Image>();
+				htb.villageImageBG = Child(b.gameObject, "VillageBG", true).AddComponent<Image>();
+				htb.villageName = Child(b.gameObject, "Name", true).AddComponent<Text>();
+				htb.villageName.text = town.ToString().Substring(4);
+				htb.lockedTextColor = Color.gray;
+				hsp.hometownButtons.Add(htb);
+				buttons.Add(b);
+			}
+			Column(hsp.animatedButtons, buttons.ToArray());
+			for (int i = 0; i < 4; i++)
+				hsp.playerCursors.Add(Child(p, "Cursor" + (i + 1), true).AddComponent<Image>());
+			return p;
 		}
 
 		// ---- the UI canvas's menus ----

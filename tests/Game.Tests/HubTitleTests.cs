@@ -72,4 +72,32 @@ public class HubTitleTests
 		Hold(KeyCode.S, 10);
 		Assert.True(wisp.transform.position.y < y - 0.5f);
 	}
+
+	static void PressTimes(KeyCode key, int times) { for (int i = 0; i < times; i++) Press(key); }
+
+	[Fact]
+	public void ClassSelect_FromJoinToReady_RefusesALockedClass()
+	{
+		BootAndJoin("classes");
+		Hold(KeyCode.W, 25);
+		Press(KeyCode.E, 120);
+		ClassSelectPanel csp = Object.FindObjectOfType<ClassSelectPanel>();
+		Press(KeyCode.E);
+		Press(KeyCode.Return);
+		ClassSelector one = csp.classSelectors[0], two = csp.classSelectors[1];
+		Assert.True(one.Joined && two.Joined);
+
+		Press(KeyCode.A);
+		Assert.False(PlayerManager.Instance.playerClassDataList[one.classIndex].isAvailable);
+		PressTimes(KeyCode.E, 4);
+		Assert.False(one.Confirmed);
+		PressTimes(KeyCode.D, 3);
+		PressTimes(KeyCode.E, 4);
+		PressTimes(KeyCode.Return, 4);
+
+		Assert.True(one.Confirmed && two.Confirmed);
+		Assert.Equal(2, one.classIndex);
+		Engine.RunFrames(240);
+		Assert.NotNull(Object.FindObjectOfType<HomeSelectionPanel>());
+	}
 }
