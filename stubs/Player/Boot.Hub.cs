@@ -40,7 +40,7 @@ namespace PlayerHost
 			Spot(sceneParent, "OnlineStatue", 4.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
 			Spot(sceneParent, "OptionsStatue", -1.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
 			Spot(sceneParent, "ExitGameStatue", 4.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
-			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 3f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
+			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
 			Constellation constellation = statue.gameObject.AddComponent<Constellation>();
 			constellation.metaFlag = MetaFlag.CONSTELLATION_ROSE;
 			constellation.hasDynamicData = true;
