@@ -35,11 +35,11 @@ namespace PlayerHost
 			ground.AddComponent<BoxCollider2D>();
 			dream.AddComponent<BoxCollider2D>().isTrigger = true;
 			// The hub's spots: the title menu's Load Game, New Game and Online, the options, the exit, and a hero's revive statue.
-			Spot(sceneParent, "LoadGameStatue", -1.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
+			Spot(sceneParent, "LoadGameStatue", -2.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
 			Spot(sceneParent, "NewGameStatue", 1.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "New Game", GraveyardManager.GraveyardMenuTarget.NewGame);
-			Spot(sceneParent, "OnlineStatue", 4.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
-			Spot(sceneParent, "OptionsStatue", -1.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
-			Spot(sceneParent, "ExitGameStatue", 4.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
+			Spot(sceneParent, "OnlineStatue", 5.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
+			Spot(sceneParent, "OptionsStatue", -2.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
+			Spot(sceneParent, "ExitGameStatue", 5.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
 			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
 			Constellation constellation = statue.gameObject.AddComponent<Constellation>();
 			constellation.metaFlag = MetaFlag.CONSTELLATION_ROSE;
