@@ -1,9 +1,36 @@
-// PlayerSync network members: sync-var serialization, command/RPC ids, registration, Invoke handlers and Call wrappers.
+// PlayerSync network members: sync-var properties and serialization, command/RPC ids, registration, Invoke handlers and Call wrappers.
 using UnityEngine;
 using UnityEngine.Networking;
 
 public partial class PlayerSync
 {
+    public int NetworkclassIndex
+    {
+        get { return classIndex; }
+        set { SetSyncVar(value, ref classIndex, 1u); }
+    }
+
+    public int NetworkplayerSlot
+    {
+        get { return playerSlot; }
+        set
+        {
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                ChangeSlot(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref playerSlot, 2u);
+        }
+    }
+
+    public string NetworkplayerName
+    {
+        get { return playerName; }
+        set { SetSyncVar(value, ref playerName, 4u); }
+    }
+
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
         if (forceAll)
@@ -71,6 +98,16 @@ public partial class PlayerSync
     protected static void InvokeCmdCmdEndSyncOperation(NetworkBehaviour obj, NetworkReader reader)
     {
         if (Unity.NetworkCalls.CheckOnServer("Command CmdEndSyncOperation called on client.")) ((PlayerSync)obj).CmdEndSyncOperation((int)reader.ReadPackedUInt32());
+    }
+
+    public void CallCmdPropagateInput(int _playerSlot, PlayerInput input)
+    {
+        if (!Unity.NetworkCalls.CheckOnClient("Command function CmdPropagateInput called on server.")) return;
+        if (isServer) { CmdPropagateInput(_playerSlot, input); return; }
+        NetworkWriter writer = Unity.NetworkCalls.CreateWriter(this, MsgType.Command, kCmdCmdPropagateInput);
+        writer.WritePackedUInt32((uint)_playerSlot);
+        Unity.GeneratedNetworkCode._WritePlayerInput_None(writer, input);
+        SendCommandInternal(writer, 1, "CmdPropagateInput");
     }
 
     public void CallRpcReceiveInput(int _playerSlot, PlayerInput input)

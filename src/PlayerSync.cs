@@ -52,7 +52,7 @@ public partial class PlayerSync : NetworkBehaviour
 	
 	public void ChangeSlot(int newSlot)
 	{
-		playerSlot = newSlot;
+		NetworkplayerSlot = newSlot;
 		gameObject.name = "PlayerSync_" + playerSlot.ToString();
 	}
 	
@@ -78,7 +78,7 @@ public partial class PlayerSync : NetworkBehaviour
 		Debug.Log("Propagating local input!");
 		if(isLocalPlayer)
 		{
-			CmdPropagateInput(playerSlot, GameManager.playerInput[playerSlot]);
+			CallCmdPropagateInput(playerSlot, GameManager.playerInput[playerSlot]);
 		}
 		else
 		{
@@ -100,7 +100,7 @@ public partial class PlayerSync : NetworkBehaviour
 			return;
 		}
 		Debug.Log("Received input on server for player slot: " + _playerSlot + " confirmation: " + input.ConfirmPressed + " cancel: " + input.CancelPressed);
-		RpcReceiveInput(_playerSlot, input);
+		CallRpcReceiveInput(_playerSlot, input);
 	}
 	
 	[ClientRpc(channel = 1)]

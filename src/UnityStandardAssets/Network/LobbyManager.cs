@@ -171,10 +171,10 @@ namespace UnityStandardAssets.Network
             }
         }
 
-        // Only the loopback host in this process can be reached, so the address is always this machine.
+        // The room code is this machine's address.
         public void UpdateServerAddress()
         {
-            networkAddress = "localhost";
+            networkAddress = UnityEngine.Network.player.ipAddress;
             LobbyWaitingText.roomCode = networkAddress;
         }
 

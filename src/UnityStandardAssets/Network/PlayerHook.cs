@@ -14,9 +14,9 @@ namespace UnityStandardAssets.Network
 			if(!LobbyManager.s_Singleton.isLoadingGame) 
 			{
 				Debug.Log("PlayerHook for player "+lobby.playerName);
-				player.playerName = lobby.playerName;
-				player.classIndex = lobby.playerClassIndex;
-				player.playerSlot = lobby.CharacterSlot;
+				player.NetworkplayerName = lobby.playerName;
+				player.NetworkclassIndex = lobby.playerClassIndex;
+				player.NetworkplayerSlot = lobby.CharacterSlot;
 			}
 			else
 			{
@@ -26,9 +26,9 @@ namespace UnityStandardAssets.Network
 				
 				Debug.Log ("PlayerHook for player "+pData.playerName);
 
-				player.playerName = pData.playerName;
-				player.classIndex = PlayerManager.Instance.playerClassDataList.FindIndex(x => x.playerClass == pData.playerClass);
-				player.playerSlot = save.selectedIndex;
+				player.NetworkplayerName = pData.playerName;
+				player.NetworkclassIndex = PlayerManager.Instance.playerClassDataList.FindIndex(x => x.playerClass == pData.playerClass);
+				player.NetworkplayerSlot = save.selectedIndex;
 			}
 			player.Init();
 		}

@@ -15,8 +15,12 @@ namespace UnityEngine.Networking
 	public class MsgType
 	{
 		public const short Rpc = 2;
+		public const short ObjectSpawn = 3;
 		public const short Command = 5;
+		public const short UpdateVars = 8;
 		public const short SyncList = 9;
+		public const short AddPlayer = 37;
+		public const short LobbyReadyToBegin = 43;
 	}
 
 	public class Channels

@@ -63,30 +63,35 @@ namespace UnityEngine.Networking
 			if (!list.Exists(i => i.type == type)) list.Add(new Invoker { type = type, handler = func });
 		}
 
-		// The server hands the RPC to every client; in this loopback host that is the local client only.
+		// The server hands the RPC to every client: the local one here, a peer as bytes.
 		protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
 		{
 			if (!isServer) { Debug.LogWarning("ClientRpc " + rpcName + " called on un-spawned object: " + name); return; }
 			byte[] bytes = Finish(writer);
+			NetworkServer.SendToReady(bytes);
 			NetworkClient local = NetworkClient.LocalClient;
 			if (local == null) return;
 			local.CountIn(bytes.Length);
 			Deliver(s_Rpcs, bytes, rpcName);
 		}
 
-		// A client sends the command to the server; one reaches it only when the server runs in this process.
+		// A client sends the command to the server; one reaches it only when the server runs in this process. A peer's goes as bytes.
 		protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
 		{
-			NetworkClient client = NetworkClient.LocalClient;
+			NetworkClient client = NetworkClient.acting ?? NetworkClient.LocalClient;
 			if (client == null) { Debug.LogError("Command " + cmdName + " sent with no client connected to a server."); return; }
+			if (client == NetworkClient.acting) { client.Send(writer); return; }
 			byte[] bytes = Finish(writer);
 			client.CountOut(bytes.Length);
 			if (NetworkServer.active) Deliver(s_Commands, bytes, cmdName);
 		}
 
+		internal static void DeliverCommand(byte[] bytes) => Deliver(s_Commands, bytes, "command");
+
 		internal static void SendSyncListInternal(NetworkWriter writer)
 		{
 			byte[] bytes = Finish(writer);
+			NetworkServer.SendToReady(bytes);
 			NetworkClient local = NetworkClient.LocalClient;
 			if (local != null) local.CountIn(bytes.Length);
 		}

@@ -1,4 +1,4 @@
-// Stand-in for UNET's NetworkConnection, written for this build: see README. Only the in-process connection between the loopback host's server and client exists.
+// Stand-in for UNET's NetworkConnection, written for this build: see README. The connections between the loopback host's server and the clients in this process.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -9,6 +9,7 @@ namespace UnityEngine.Networking
 		public string address;
 		public bool isConnected;
 		public bool isReady;
+		internal NetworkClient peer;
 		internal readonly Dictionary<short, NetworkIdentity> players = new Dictionary<short, NetworkIdentity>();
 
 		internal NetworkConnection(int connectionId, string address)

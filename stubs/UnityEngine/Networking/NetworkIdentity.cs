@@ -8,15 +8,17 @@ namespace UnityEngine.Networking
 		[SerializeField] NetworkHash128 m_AssetId;
 		[NonSerialized] NetworkInstanceId m_NetId;
 		[NonSerialized] bool m_IsServer, m_IsClient, m_IsLocalPlayer, m_HasAuthority;
-		[NonSerialized] NetworkConnection m_ConnectionToClient;
+		[NonSerialized] NetworkConnection m_ConnectionToClient, m_PlayerOf;
 		[NonSerialized] internal short playerControllerId = -1;
 
 		public NetworkInstanceId netId => m_NetId;
 		public NetworkHash128 assetId => m_AssetId;
 		public bool isServer => m_IsServer && NetworkServer.active;
-		public bool isClient => m_IsClient;
-		public bool isLocalPlayer => m_IsLocalPlayer;
-		public bool hasAuthority => m_HasAuthority;
+		// In a peer's own process (NetworkClient.Act) the peer has every spawned object; its own player is its local player.
+		static NetworkClient Peer => NetworkClient.acting;
+		public bool isClient => Peer != null ? !m_NetId.IsEmpty() : m_IsClient;
+		public bool isLocalPlayer => Peer != null ? m_PlayerOf != null && m_PlayerOf == Peer.connection : m_IsLocalPlayer;
+		public bool hasAuthority => Peer != null ? m_ConnectionToClient != null && m_ConnectionToClient == Peer.connection : m_HasAuthority;
 		public NetworkConnection connectionToClient => m_ConnectionToClient;
 
 		internal void OnSpawn(NetworkInstanceId id, bool withLocalClient)
@@ -32,7 +34,7 @@ namespace UnityEngine.Networking
 
 		internal void SetOwner(NetworkConnection conn, short controllerId)
 		{
-			m_ConnectionToClient = conn;
+			m_ConnectionToClient = m_PlayerOf = conn;
 			playerControllerId = controllerId;
 			bool local = conn != null && conn == NetworkServer.localConnection;
 			m_HasAuthority = conn == null || local;
@@ -43,6 +45,7 @@ namespace UnityEngine.Networking
 		internal void ClearOwner()
 		{
 			m_IsLocalPlayer = false;
+			m_PlayerOf = null;
 		}
 
 		internal void SetAssetId(NetworkHash128 id) { m_AssetId = id; }
@@ -55,18 +58,23 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
-		// The server writes the changed sync vars of its objects for the remote clients (none in this loopback host) after the frame's updates.
+		// After the frame's updates the server sends the changed sync vars of its objects to the peers: netId, then each behaviour's OnSerialize.
 		void LateUpdate()
 		{
 			if (!isServer) return;
-			foreach (NetworkBehaviour b in GetComponents<NetworkBehaviour>())
+			NetworkBehaviour[] behaviours = GetComponents<NetworkBehaviour>();
+			if (Array.TrueForAll(behaviours, b => b.DirtyBits == 0)) return;
+			NetworkWriter writer = NetworkServer.NewMessage(MsgType.UpdateVars);
+			writer.Write(m_NetId);
+			bool wrote = false;
+			foreach (NetworkBehaviour b in behaviours)
 			{
-				if (b.DirtyBits == 0) continue;
-				NetworkWriter writer = new NetworkWriter();
-				writer.WritePackedUInt32(m_NetId.Value);
-				b.OnSerialize(writer, false);
+				wrote |= b.OnSerialize(writer, false);
 				b.ClearAllDirtyBits();
 			}
+			if (!wrote) return;
+			writer.FinishMessage();
+			NetworkServer.SendToReady(writer.ToArray());
 		}
 
 		void OnDestroy()

@@ -1,4 +1,6 @@
-// Stand-in for UNET's NetworkManager, written for this build: see README. Starts a loopback host (server + local client in this process); a client of another machine never connects.
+// Stand-in for UNET's NetworkManager, written for this build: see README. Starts a loopback host (server + local client in this process);
+// a client connects only to a server in this process; the server changes scene for everyone.
+using System.Collections;
 using UnityEngine.Networking.Match;
 using UnityEngine.SceneManagement;
 
@@ -25,7 +27,7 @@ namespace UnityEngine.Networking
 		public NetworkClient StartHost()
 		{
 			if (NetworkServer.active) { Debug.LogError("StartHost: a server is already running."); return null; }
-			NetworkServer.Listen();
+			NetworkServer.Listen(networkPort);
 			isNetworkActive = true;
 			client = NetworkClient.ConnectLocalServer();
 			NetworkServer.SpawnObjects();
@@ -37,7 +39,7 @@ namespace UnityEngine.Networking
 		public bool StartServer()
 		{
 			if (NetworkServer.active) return false;
-			NetworkServer.Listen();
+			NetworkServer.Listen(networkPort);
 			isNetworkActive = true;
 			NetworkServer.SpawnObjects();
 			return true;
@@ -94,6 +96,23 @@ namespace UnityEngine.Networking
 		}
 
 		public virtual void OnStartHost() { }
+		public virtual void OnServerConnect(NetworkConnection conn) { }
+
+		// The server loads the scene; once it is loaded its networked objects are spawned and OnServerSceneChanged runs.
+		public virtual void ServerChangeScene(string newSceneName)
+		{
+			SceneManager.LoadScene(newSceneName);
+			StartCoroutine(WhenSceneLoaded(newSceneName));
+		}
+
+		IEnumerator WhenSceneLoaded(string sceneName)
+		{
+			while (SceneManager.GetActiveScene().name != sceneName) yield return null;
+			NetworkServer.SpawnObjects();
+			OnServerSceneChanged(sceneName);
+		}
+
+		public virtual void OnServerSceneChanged(string sceneName) { }
 
 		// The client is connected: it becomes ready and asks the server for its player.
 		public virtual void OnClientConnect(NetworkConnection conn)

@@ -1,0 +1,124 @@
+// The start: the title screen's online lobby (the LobbyManager object, its panels and the lobby and game player prefabs), as the
+// editor's scene and prefabs would hold them, and the start program's own lines for a second peer (see Command).
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using UnityStandardAssets.Network;
+
+namespace PlayerHost
+{
+	public static partial class Boot
+	{
+		static NetworkClient peer;
+
+		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
+		{
+			tm.lobbyPanel = Lobby().gameObject;
+		}
+
+		// The root "LobbyManager" (kept over resets by name) with the PlayerHook, its top bar, message panel, main menu and lobby
+		// panel; inactive until the title's Online button opens it.
+		public static LobbyManager Lobby()
+		{
+			GameObject root = Root("LobbyManager");
+			root.AddComponent<RectTransform>();
+			root.AddComponent<Canvas>();
+			LobbyManager lm = root.AddComponent<LobbyManager>();
+			root.AddComponent<PlayerHook>();
+			lm.lobbyPlayerNoSavePrefab = LobbyPlayerPrefab<LobbyPlayer>("LobbyPlayer");
+			lm.lobbyPlayerFromSavePrefab = LobbyPlayerPrefab<LobbyPlayerFromSave>("LobbyPlayerFromSave");
+			lm.gamePlayerPrefab = Engine.NewPrefab("NetworkPlayer");
+			lm.gamePlayerPrefab.AddComponent<NetworkIdentity>();
+			lm.gamePlayerPrefab.AddComponent<PlayerSync>();
+			ClientScene.RegisterPrefab(lm.gamePlayerPrefab);
+
+			lm.topPanel = Child(root, "TopPanel", true).AddComponent<LobbyTopPanel>();
+			lm.statusInfo = Child(lm.topPanel.gameObject, "StatusInfo", true).AddComponent<Text>();
+			lm.hostInfo = Child(lm.topPanel.gameObject, "HostInfo", true).AddComponent<Text>();
+			Button(lm.topPanel.gameObject, "Back").onClick.AddListener(lm.GoBackButton);
+
+			GameObject info = Child(root, "InfoPanel", true);
+			info.AddComponent<Canvas>();
+			LobbyInfoPanel ip = info.AddComponent<LobbyInfoPanel>();
+			ip.lobbyManager = lm;
+			ip.infoText = Child(info, "InfoText", true).AddComponent<Text>();
+			ip.singleButton = Button(info, "OK");
+			ip.buttonText = ip.singleButton.gameObject.AddComponent<Text>();
+			ip.doubleButton1 = Button(info, "Yes");
+			Child(ip.doubleButton1.gameObject, "Text", true).AddComponent<Text>();
+			ip.doubleButton2 = Button(info, "No");
+			Child(ip.doubleButton2.gameObject, "Text", true).AddComponent<Text>();
+			info.SetActive(false);
+			lm.infoPanel = ip;
+
+			GameObject lobby = Child(root, "LobbyPanel", true);
+			lobby.AddComponent<LobbyPlayerList>();
+			lobby.AddComponent<LobbyWaitingText>().codeText = Child(lobby, "RoomCode", true).AddComponent<Text>();
+			lobby.SetActive(false);
+			lm.lobbyPanel = lobby.GetComponent<RectTransform>();
+			lm.onlineLoadPanel = Child(root, "OnlineLoadPanel", true).GetComponent<RectTransform>();
+			lm.onlineLoadPanel.gameObject.SetActive(false);
+			GameObject serverList = Child(root, "ServerListPanel", true);
+			serverList.SetActive(false);
+
+			GameObject menuGo = Child(root, "MainMenuPanel", true);
+			menuGo.SetActive(false);
+			LobbyMainMenu menu = menuGo.AddComponent<LobbyMainMenu>();
+			menu.lobbyManager = lm;
+			menu.lobbyPanel = lm.lobbyPanel;
+			menu.lobbyServerList = serverList.GetComponent<RectTransform>();
+			menu.ipInput = Child(menuGo, "IPInput", true).AddComponent<InputField>();
+			menu.matchNameInput = Child(menuGo, "MatchNameInput", true).AddComponent<InputField>();
+			menu.joinWaitingText = Child(menuGo, "JoinWaitingText", true);
+			Button(menuGo, "Host").onClick.AddListener(menu.OnClickHost);
+			Button(menuGo, "Join").onClick.AddListener(menu.OnClickJoin);
+			lm.mainMenuPanel = menuGo.GetComponent<RectTransform>();
+			return lm;
+		}
+
+		static Button Button(GameObject parent, string name)
+		{
+			GameObject b = Child(parent, name, true);
+			b.AddComponent<Image>();
+			return b.AddComponent<Button>();
+		}
+
+		// A lobby row: its player and its Ready button.
+		static LobbyPlayer LobbyPlayerPrefab<T>(string name) where T : LobbyPlayer
+		{
+			GameObject prefab = Engine.NewPrefab(name);
+			prefab.AddComponent<RectTransform>();
+			prefab.AddComponent<NetworkIdentity>();
+			LobbyPlayer player = prefab.AddComponent<T>();
+			player.readyButton = Button(prefab, "Ready");
+			ClientScene.RegisterPrefab(prefab);
+			return player;
+		}
+
+		// The start program's own lines, which begin with "+": "+click NAME" clicks the first active button of that name, as the mouse
+		// would; "+peer" connects a second peer to the room code of the lobby this machine hosts; "+peer ready" clicks that peer's Ready.
+		public static void Command(string line)
+		{
+			string[] words = line.Substring(1).Split(new[] { ' ' }, 2, System.StringSplitOptions.RemoveEmptyEntries);
+			string verb = words.Length > 0 ? words[0] : "";
+			if (verb == "click" && words.Length > 1)
+			{
+				Button button = System.Array.Find(Object.FindObjectsOfType<Button>(), b => b.name == words[1].Trim() && b.IsInteractable());
+				if (button != null) button.onClick.Invoke();
+				else System.Console.Out.WriteLine("[player] no button " + words[1]);
+			}
+			else if (verb == "peer" && words.Length == 1)
+			{
+				peer = new NetworkClient();
+				peer.Connect(LobbyWaitingText.roomCode, NetworkManager.singleton != null ? NetworkManager.singleton.networkPort : 0);
+				System.Console.Out.WriteLine("[player] peer " + (peer.isConnected ? "joined " : "could not join ") + LobbyWaitingText.roomCode);
+			}
+			else if (verb == "peer" && peer != null && peer.isConnected)
+			{
+				LobbyPlayer own = System.Array.Find(Object.FindObjectsOfType<LobbyPlayer>(), p => p.connectionToClient == peer.connection);
+				if (own != null) peer.Act(() => own.readyButton.onClick.Invoke());
+			}
+			else System.Console.Out.WriteLine("[player] unknown line: " + line);
+		}
+	}
+}

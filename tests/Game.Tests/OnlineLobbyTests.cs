@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityStandardAssets.Network;
+using Xunit;
+
+// Issue 21: a second peer joins the hosted lobby; the lobby starts the game; inputs, commands and sync vars reach the peers.
+public class OnlineLobbyTests
+{
+	static readonly List<string> log = new List<string>();
+
+	static void Fresh(string name)
+	{
+		Engine.Reset();
+		GameSync.instance = null;
+		GameSync.gameState = GameSync.GameState.OFFLINE;
+		GameManager.waitingForSync = false;
+		string dir = Path.Combine(AppContext.BaseDirectory, "OnlineLobby", name);
+		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		Directory.CreateDirectory(dir);
+		PlayerHost.Host.Prepare(dir);
+		log.Clear();
+		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
+		for (int i = 0; i < 4; i++) GameManager.playerInput[i] = new PlayerInput();
+		var pm = new GameObject("PlayerManager");
+		pm.SetActive(false);
+		pm.AddComponent<PlayerManager>().playerClassDataList = new List<PlayerClassData>();
+		pm.GetComponent<PlayerManager>().defaultPlayerClasses = new List<int>();
+		UnityEngine.Object.DontDestroyOnLoad(pm);
+		pm.SetActive(true);
+		pm.GetComponent<PlayerManager>().enabled = false;
+		for (int i = 0; i < 2; i++) PlayerManager.AddPlayerData(new PlayerData());
+		// The play scene holds the game's GameSync, spawned by the server when the scene is loaded.
+		SceneManager.sceneBuilders["TitleScreen"] = () =>
+		{
+			var g = new GameObject("GameSync");
+			g.AddComponent<NetworkIdentity>();
+			GameSync gs = g.AddComponent<GameSync>();
+			gs.projectilePrefabs = new GameObject[0];
+			gs.effectPrefabs = new GameObject[0];
+		};
+	}
+
+	static void Click(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+
+	static LobbyPlayer Row(NetworkConnection conn) => Array.Find(UnityEngine.Object.FindObjectsOfType<LobbyPlayer>(), p => conn == null ? p.isLocalPlayer : p.connectionToClient == conn);
+
+	// The start program's lobby opened from the title, hosted, and a second peer connected to its room code.
+	static NetworkClient HostWithPeer(out LobbyManager lm)
+	{
+		lm = PlayerHost.Boot.Lobby();
+		lm.gameObject.SetActive(true);
+		lm.ChangeTo(lm.mainMenuPanel);
+		Click(lm.mainMenuPanel, "Host");
+		Engine.RunFrames(2);
+		var peer = new NetworkClient();
+		peer.Connect(LobbyWaitingText.roomCode, lm.networkPort);
+		return peer;
+	}
+
+	static NetworkClient InPlayScene(out PlayerSync host, out PlayerSync other)
+	{
+		NetworkClient peer = HostWithPeer(out LobbyManager lm);
+		Row(null).readyButton.onClick.Invoke();
+		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
+		Engine.RunFrames(3);
+		PlayerSync[] syncs = UnityEngine.Object.FindObjectsOfType<PlayerSync>();
+		host = Array.Find(syncs, s => s.isLocalPlayer);
+		other = Array.Find(syncs, s => s.connectionToClient == peer.connection);
+		return peer;
+	}
+
+	[Fact]
+	public void PeerJoinsAndBothReady_ThePlaySceneLoadsWithBothPlayersHooked()
+	{
+		Fresh("Join");
+		NetworkClient peer = HostWithPeer(out LobbyManager lm);
+		Assert.True(peer.isConnected);
+		Assert.Single(NetworkServer.connections);
+		Assert.Equal(UnityEngine.Network.player.ipAddress, lm.GetComponentInChildren<LobbyWaitingText>().codeText.text);
+		Assert.NotNull(Row(peer.connection));
+		Assert.Equal("Player 2", Row(peer.connection).playerName);
+
+		Row(null).readyButton.onClick.Invoke();
+		Engine.RunFrames(2);
+		Assert.NotEqual("TitleScreen", SceneManager.GetActiveScene().name);
+		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
+		Engine.RunFrames(3);
+
+		Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
+		Assert.Contains("Log: PlayerHook for player Player 1", log);
+		Assert.Contains("Log: PlayerHook for player Player 2", log);
+		Assert.Equal("Player 2", PlayerManager.GetPlayerInSlot(1).playerName);
+		Assert.Equal(2, GameSync.instance.playerSyncs.Count);
+		Assert.Equal(1, GameSync.instance.playerSyncs[1].playerSlot);
+		Assert.Same(peer.connection, GameSync.instance.playerSyncs[1].connectionToClient);
+		Assert.True(GameSync.instance.playerSyncs[0].isLocalPlayer);
+
+		// The barrier waits for the peer's slot too.
+		int ran = 0;
+		GameSync.instance.StartSyncOperation(() => ran++);
+		GameSync.instance.EndSyncOperation();
+		Assert.Equal(0, ran);
+		PlayerSync other = GameSync.instance.playerSyncs[1];
+		peer.Act(() => { other.CallCmdStartSyncOperation(1); other.CallCmdEndSyncOperation(1); });
+		Assert.Equal(1, ran);
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+	}
+
+	[Fact]
+	public void JoiningAnotherAddressFailsAsWithNoHost()
+	{
+		Fresh("NoHost");
+		HostWithPeer(out LobbyManager lm);
+		var stray = new NetworkClient();
+		stray.Connect("192.0.2.7", lm.networkPort);
+		Assert.False(stray.isConnected);
+		var wrongPort = new NetworkClient();
+		wrongPort.Connect(LobbyWaitingText.roomCode, lm.networkPort + 1);
+		Assert.False(wrongPort.isConnected);
+		Assert.Single(NetworkServer.connections);
+	}
+
+	[Fact]
+	public void PeerInputReachesTheHostAsACommandAndComesBackAsTheRpc()
+	{
+		Fresh("Input");
+		NetworkClient peer = InPlayScene(out PlayerSync host, out PlayerSync other);
+		var rpcs = new List<int>();
+		peer.RegisterHandler(MsgType.Rpc, m => rpcs.Add(m.reader.ReadUInt16()));
+		peer.GetStatsOut(out int sentBefore, out _, out _, out _);
+		GameManager.playerInput[1].ConfirmPressed = true;
+
+		peer.Act(() => other.PropagateLocalInput());
+		peer.GetStatsOut(out int sentAfter, out _, out _, out _);
+		Assert.Equal(sentBefore + 1, sentAfter);
+		Assert.Contains("Log: Received input on server for player slot: 1 confirmation: True cancel: False", log);
+		Assert.Single(rpcs);
+		Assert.Contains("Log: Received input on client for player slot: 1 confirmation: True cancel: False", log);
+		GameManager.playerInput[1].ConfirmPressed = false;
+		Engine.Step();
+		Assert.Contains("Log: Processing network input for player 2", log);
+	}
+
+	[Fact]
+	public void ChangedPlayerNameGoesToThePeerInTheNextUpdate()
+	{
+		Fresh("SyncVar");
+		NetworkClient peer = InPlayScene(out PlayerSync host, out PlayerSync other);
+		GameObject copy = UnityEngine.Object.Instantiate(other.gameObject);
+		PlayerSync copied = copy.GetComponent<PlayerSync>();
+		var ids = new List<NetworkInstanceId>();
+		peer.RegisterHandler(MsgType.UpdateVars, m => { ids.Add(m.reader.ReadNetworkId()); copied.OnDeserialize(m.reader, false); });
+		Engine.Step();
+		Assert.Empty(ids);
+
+		other.NetworkplayerName = "Ada";
+		Assert.Equal("Player 2", copied.playerName);
+		Engine.Step();
+		Assert.Equal(new[] { other.netId }, ids);
+		Assert.Equal("Ada", copied.playerName);
+		Assert.Equal(1, copied.playerSlot);
+	}
+}
