@@ -95,7 +95,7 @@ public class NewDialogueManager : MonoBehaviour
 		int index = m.pending.FindIndex(p => p.Key == graph);
 		if (index >= 0)
 		{
-			if (m.pending[index].Value != null)
+			if (m.pending[index].Value != null && m.pending[index].Value.playerClassData != null)
 				pData = m.pending[index].Value;
 			m.pending.RemoveAt(index);
 		}

@@ -64,10 +64,10 @@ namespace UnityEngine
 		{
 			if (clip == null || !enabled || destroyed || !gameObject.activeInHierarchy) return;
 			AnimationClip c = clip;
-			float now = Mathf.Min(Elapsed, c.length), from = sent;
-			sent = now;
+			float from = sent;
+			sent = Mathf.Min(Elapsed, c.length) + 1e-5f;
 			foreach (AnimationEvent e in c.events)
-				if (e.time > from && e.time <= now + 1e-5f && clip == c) Engine.SendEvent(gameObject, e);
+				if (e.time > from && e.time <= sent && clip == c) Engine.SendEvent(gameObject, e);
 		}
 
 		// Time runs at one length per second times speed since the state was entered, or from the length of its clip.
