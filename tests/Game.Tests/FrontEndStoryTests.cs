@@ -153,11 +153,10 @@ public class FrontEndStoryTests
 	}
 
 	[Fact]
-	public void J8_TheFirstJoinEverSetsTheIntroFlagAndQueuesTheIntro()
+	public void J8_TheFirstJoinEverPlaysTheIntroWhoseDialogueShowsItsTextAndClosesOnConfirm()
 	{
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j8intro");
-		Wisp();
 		Assert.Equal(0, EventFlagManager.GetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString()));
 
 		Press(KeyCode.E, 2, 1);
@@ -165,6 +164,21 @@ public class FrontEndStoryTests
 		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString()));
 		Assert.Equal(1, SaveManager.Instance.msd.metaEventFlags[MetaFlag.SUPERINTRO_SHOWN.ToString()]);
 		Assert.True(EventManager.IsProcessingEvents);
+		RunSeconds(6f);
+		DialoguePanel dp = UIManager.Instance.dialoguePanel;
+		Assert.True(dp.gameObject.activeInHierarchy);
+		Assert.Equal("Welcome, little wisp.", dp.descText.text);
+		Assert.Equal("Roa", dp.titleText.text);
+
+		Press(KeyCode.E, 2, 1);
+		RunSeconds(6f);
+
+		Assert.False(EventManager.IsProcessingEvents);
+		Assert.Null(UIManager.Instance.OverlayPanel);
+		Transform wisp = PlayerManager.GetPlayerInSlot(0).controls.transform;
+		Vector3 before = wisp.position;
+		Press(KeyCode.W, 30, 1);
+		Assert.True(wisp.position.y > before.y + 0.5f);
 	}
 
 	[Theory]
@@ -650,42 +664,34 @@ public class FrontEndStoryTests
 	}
 
 	[Fact]
-	public void J15_TheTeamVoteFollowsTheMajorityAndCountsDissent()
+	public void J15_ATiedTeamVoteByKeysGoesTheLeadersWayAndCountsTheDissent()
 	{
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j15");
-		List<PlayerData> party = Party(0, 1, 2);
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		Press(KeyCode.E);
+		Press(KeyCode.Return);
+		List<PlayerData> party = PlayerManager.Players;
+		Assert.Equal(2, party.Count);
+		party[1].stats.charisma += 5;
+		NewDialogueGraphInfo g = Graph("vote");
 		NewDialogueResponse help = Response("Help"), leave = Response("Leave");
 		leave.adjustTrait = ScriptableObject.CreateInstance<TraitData>();
 		leave.adjustTraitAmount = 2;
-		DialoguePanel dp = VotePanel(true, help, leave);
+		g.nodes[0].newDialogueInfo.responseList = new List<NewDialogueResponse> { help, leave };
+		NewDialogueManager.InitializeDialogue(g, null, false);
+		RunSeconds(5f);
 
-		dp.OnSelectionMade(1, 1);
-		dp.OnSelectionMade(2, 2);
-		Assert.Equal(0, party[0].trackingInfo.votesAgainstMajority);
-		dp.OnSelectionMade(3, 2);
+		Press(KeyCode.E);
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		RunSeconds(3f);
 
 		Assert.Equal(1, party[0].trackingInfo.votesAgainstMajority);
 		Assert.Equal(0, party[1].trackingInfo.votesAgainstMajority);
 		Assert.Empty(party[0].traitQueue);
-		Assert.Single(party[2].traitQueue);
-	}
-
-	[Fact]
-	public void J15_ATiedVoteGoesTheLeadersWay()
-	{
-		UnityEngine.Engine.Reset();
-		BootToGraveyard("j15tie");
-		List<PlayerData> party = Party(0, 1);
-		party[1].stats.charisma += 5;
-		Assert.Same(party[1], PlayerManager.GetLeader());
-		DialoguePanel dp = VotePanel(true, Response("Help"), Response("Leave"));
-
-		dp.OnSelectionMade(1, 1);
-		dp.OnSelectionMade(2, 2);
-
-		Assert.Equal(1, party[0].trackingInfo.votesAgainstMajority);
-		Assert.Equal(0, party[1].trackingInfo.votesAgainstMajority);
+		Assert.Single(party[1].traitQueue);
+		Assert.False(NewDialogueManager.IsDialogueOpenOrQueued("vote"));
 	}
 
 	[Fact]
