@@ -11,9 +11,15 @@ namespace PlayerHost
 	{
 		static NetworkClient peer;
 
+		// The title scene holds the game's GameSync, disabled until a server spawns it.
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
 			tm.lobbyPanel = Lobby().gameObject;
+			GameObject sync = Root("GameSync");
+			sync.AddComponent<NetworkIdentity>();
+			GameSync gs = sync.AddComponent<GameSync>();
+			gs.projectilePrefabs = new GameObject[0];
+			gs.effectPrefabs = new GameObject[0];
 		}
 
 		// The root "LobbyManager" (kept over resets by name) with the PlayerHook, its top bar, message panel, main menu and lobby

@@ -9,9 +9,17 @@ using UnityStandardAssets.Network;
 using Xunit;
 
 // Issue 21: a second peer joins the hosted lobby; the lobby starts the game; inputs, commands and sync vars reach the peers.
-public class OnlineLobbyTests
+public class OnlineLobbyTests : IDisposable
 {
 	static readonly List<string> log = new List<string>();
+
+	// Hosting leaves the game in its online state; the next tests start offline.
+	public void Dispose()
+	{
+		Engine.Reset();
+		GameSync.instance = null;
+		GameSync.gameState = GameSync.GameState.OFFLINE;
+	}
 
 	static void Fresh(string name)
 	{

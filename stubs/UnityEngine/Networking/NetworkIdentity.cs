@@ -10,6 +10,8 @@ namespace UnityEngine.Networking
 		[NonSerialized] bool m_IsServer, m_IsClient, m_IsLocalPlayer, m_HasAuthority;
 		[NonSerialized] NetworkConnection m_ConnectionToClient, m_PlayerOf;
 		[NonSerialized] internal short playerControllerId = -1;
+		// Placed in a scene (made while the scene is built): such objects wait, disabled, for the server to spawn them.
+		[NonSerialized] internal readonly bool sceneObject = SceneManagement.SceneManager.creating != null;
 
 		public NetworkInstanceId netId => m_NetId;
 		public NetworkHash128 assetId => m_AssetId;

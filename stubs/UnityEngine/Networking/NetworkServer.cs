@@ -109,10 +109,15 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
-		// Spawns the scene's networked objects (Spawn skips those already spawned).
+		// Spawns the scene's networked objects, enabling those the scene holds disabled (Spawn skips those already spawned).
 		public static bool SpawnObjects()
 		{
 			if (!active) return false;
+			foreach (GameObject g in Engine.gameObjects.ToArray())
+			{
+				NetworkIdentity identity = g.destroyed || g.isAsset ? null : g.GetComponent<NetworkIdentity>();
+				if (identity != null && identity.sceneObject && identity.netId.IsEmpty() && !g.activeSelf) g.SetActive(true);
+			}
 			foreach (NetworkIdentity identity in Object.FindObjectsOfType<NetworkIdentity>())
 			{
 				Spawn(identity.gameObject);
