@@ -1,6 +1,6 @@
 // Stand-in for Steamworks.NET (Steamworks namespace), written for this build: see README.
 // It plays a running Steam client with one signed-in local user. Achievements, stats and lobbies are kept in memory;
-// results (lobby creation and entry, an accepted invite) are queued and delivered by the next SteamAPI.RunCallbacks. Nothing is sent.
+// results (lobby creation and entry) are queued and delivered by the next SteamAPI.RunCallbacks. Nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -110,12 +110,6 @@ namespace Steamworks
 	{
 		public static void ActivateGameOverlay(string pchDialog) { SteamAPI.Check(); }
 		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { SteamAPI.Check(); }
-		// The user accepts a friend's invite to a lobby in the client's overlay: the game hears of it on the next RunCallbacks.
-		public static void AcceptGameInvite(CSteamID steamIDLobby, CSteamID steamIDFriend)
-		{
-			SteamAPI.Check();
-			SteamAPI.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = steamIDLobby, m_steamIDFriend = steamIDFriend }, default(SteamAPICall_t));
-		}
 		public static string GetFriendPersonaName(CSteamID steamIDFriend) { SteamAPI.Check(); return steamIDFriend == SteamUser.local ? Environment.UserName : string.Empty; }
 		public static int GetFriendCount(EFriendFlags iFriendFlags) { SteamAPI.Check(); return 0; }
 		public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) { SteamAPI.Check(); return CSteamID.Nil; }
