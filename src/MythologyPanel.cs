@@ -45,7 +45,7 @@ public class MythologyPanel : BasePanel {
                 startingTraitControllers[i].gameObject.SetActive(false);
             } else {
                 startingTraitControllers[i].gameObject.SetActive(true);
-                startingTraitControllers[i].AssignTrait(pData.traits[i], ResourceLoader.Instance.traitSprites[pData.traits[i].spriteName]);
+                startingTraitControllers[i].AssignTrait(pData.startingTraits[i], ResourceLoader.Instance.traitSprites[pData.startingTraits[i].spriteName]);
             }
         }
 
