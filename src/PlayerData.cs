@@ -145,6 +145,7 @@ public class PlayerData
 		traits.Remove(trait);
 		trait_scores.Remove(traitId);
 		if(recentTrait == trait) recentTrait = null;
+		AddHistory("-" + traitId);
 		return true;
 	}
 
@@ -159,9 +160,30 @@ public class PlayerData
 
 		if(!CheckTraitCondition(trait.id))
 			traits.Add(trait);
+		AddHistory("+" + trait.id);
 
 		if(isRecent)
 			recentTrait = trait;
+	}
+
+	// the traits that dialogue answers and actions queued are gained and shown on the player's HUD
+	public void ProcessTraitQueue()
+	{
+		foreach(TraitQueueInfo info in traitQueue)
+		{
+			if(info.trait == null) continue;
+			Trait trait = new Trait(info.trait);
+			InsertTrait(trait, true);
+			UIManager.ShowNewTrait(playerNumber, trait);
+		}
+		traitQueue.Clear();
+	}
+
+	// gained and lost traits are kept as +id / -id, the form the myth rules match
+	void AddHistory(string entry)
+	{
+		if(!GetPlayerHistory().Contains(entry))
+			playerHistory.Add(entry);
 	}
 
 	public void ResetRecentTrait()

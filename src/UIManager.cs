@@ -527,6 +527,9 @@ public class UIManager : MonoBehaviour {
 			Instance.OverlayPanel = null;
 		}
 		NewDialogueManager.DoEndActions(NewDialogueManager.instance.currentNode);
+		foreach (PlayerData pData in PlayerManager.Players) {
+			pData.ProcessTraitQueue();
+		}
 	}
 
 	public static Vector3 WorldToScreen(Vector3 worldPos) {
@@ -901,6 +904,7 @@ public class UIManager : MonoBehaviour {
 	}
 
 	public static void ShowTribePanel (TribeData td, int week) {
+		SpawnTribePanel ();
 		PlayerManager.SetGlobalInputAccess (InputAccess.OnlyMenu);
 		Instance.tribeManagementPanel.gameObject.SetActive (true);
 		Instance.tribeManagementPanel.ShowWindow (td, week);
