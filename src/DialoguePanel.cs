@@ -84,6 +84,7 @@ public class DialoguePanel : BasePanel {
 	}
 
 	public void ShowWindow(NewDialogueNode node, NewDialogueGraphInfo graph) {
+		dManager = null;
 		isTeamChoice = NewDialogueManager.instance.graphInfo.isTeamChoice;
 
 		GetComponent<CanvasGroup> ().blocksRaycasts = true;
@@ -572,6 +573,19 @@ public class DialoguePanel : BasePanel {
 		this.isTeamChoice = isTeamChoice;
 		StopCoroutine("ShowTextSlowly");
 		playerSelectedActions = new List<int>() { -1, -1, -1, -1 };
+
+		// A legacy dialogue's choices are its answers, voted on as a graph's are; a node without choices ends it.
+		dManager = DialogueManager.Instance;
+		blockAllInput = false;
+		responseList = new List<NewDialogueResponse> ();
+		foreach (string choice in new[] { choice1Name, choice2Name }) {
+			if (choice != string.Empty) {
+				responseList.Add (new NewDialogueResponse { verb = choice });
+			}
+		}
+		if (responseList.Count == 0) {
+			responseList.Add (new NewDialogueResponse { nodeLinkType = NodeLinkType.ExitDialogue });
+		}
 		Debug.Log("Sprite name: " + portraitSpriteName);
 		var spriteName = portraitSpriteName;
 		if (npcName == "heroName") {
@@ -1036,7 +1050,13 @@ public class DialoguePanel : BasePanel {
 				}
 			}
 
-			if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
+			if (dManager != null) {
+				if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
+					DialogueManager.ShowNextNode (responseList.IndexOf (majorityResponse));
+				} else {
+					DialogueManager.CloseDialogue ();
+				}
+			} else if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
 				if (responseList.Count == 1) {
 					StartCoroutine (ShowButtonSelectionThenNextNode (majorityResponse.localLinkedNodeID, 0.0f));
 				} else {
