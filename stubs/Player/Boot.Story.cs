@@ -1,5 +1,5 @@
 // The start: the story parts of the UI canvas prefab, as the editor's prefab would hold them: each stat panel's
-// new-trait card and the tribe-management panel prefab. No game logic lives here.
+// new-trait card, the tribe-management panel prefab and the dialogue graphs' manager. No game logic lives here.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -21,6 +21,9 @@ namespace PlayerHost
 				sp.traitName = Child(card, "TraitName", true).AddComponent<Text>();
 			}
 			ui.tribeManagementPanelPrefab = TribeManagementPanelPrefab();
+			// Every dialogue's close (UIManager.OnDialogueCloseAnimationFinished) reads NewDialogueManager.instance, also when
+			// no dialogue graph has run yet: the canvas holds the manager from the start.
+			canvas.AddComponent<NewDialogueManager>();
 		}
 
 		// The tribe turn's panel: the map panel with four player icons, the resource bars with ten respect marks, and the
