@@ -21,7 +21,7 @@ public class FrontEndStoryTests
 	}
 
 	// Boots the game as the player does and runs until the graveyard hub is ready for players.
-	static void BootToGraveyard(string name, GameMode mode = GameMode.Release, Action beforeBoot = null)
+	internal static void BootToGraveyard(string name, GameMode mode = GameMode.Release, Action beforeBoot = null)
 	{
 		Engine.Reset();
 		// A fresh process: no level load left over from an earlier test.
@@ -47,7 +47,7 @@ public class FrontEndStoryTests
 		Assert.NotNull(GraveyardManager.Instance);
 	}
 
-	static void Press(KeyCode key, int holdFrames = 2, int after = 10)
+	internal static void Press(KeyCode key, int holdFrames = 2, int after = 10)
 	{
 		Input.SetKey(key, true);
 		Engine.RunFrames(holdFrames);
@@ -55,11 +55,11 @@ public class FrontEndStoryTests
 		Engine.RunFrames(after);
 	}
 
-	static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
+	internal static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
 
 	static T Get<T>(object o, string field) =>
 		(T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	static void Set(object o, string field, object v)
+	internal static void Set(object o, string field, object v)
 	{
 		for (Type t = o.GetType(); t != null; t = t.BaseType)
 		{
