@@ -13,10 +13,7 @@ namespace PlayerHost
 			{
 				GameObject card = Child(sp.gameObject, "NewTraitPanel", true);
 				sp.newTraitPanel = card.AddComponent<Animator>();
-				sp.newTraitPanel.runtimeAnimatorController = new RuntimeAnimatorController
-				{
-					animationClips = new[] { new AnimationClip { name = "ShowTrait", length = 3f } }
-				};
+				sp.newTraitPanel.runtimeAnimatorController = Clips(Clip("ShowTrait", 3f));
 				sp.traitIcon = Child(card, "TraitIcon", true).AddComponent<Image>();
 				sp.traitName = Child(card, "TraitName", true).AddComponent<Text>();
 			}

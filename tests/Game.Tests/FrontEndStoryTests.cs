@@ -677,6 +677,8 @@ public class FrontEndStoryTests
 		NewDialogueGraphInfo g = Graph("vote");
 		NewDialogueResponse help = Response("Help"), leave = Response("Leave");
 		leave.adjustTrait = ScriptableObject.CreateInstance<TraitData>();
+		leave.adjustTrait.id = leave.adjustTrait.spriteName = "kind";
+		ResourceLoader.Instance.traitSprites["kind"] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 		leave.adjustTraitAmount = 2;
 		g.nodes[0].newDialogueInfo.responseList = new List<NewDialogueResponse> { help, leave };
 		NewDialogueManager.InitializeDialogue(g, null, false);
@@ -689,8 +691,8 @@ public class FrontEndStoryTests
 
 		Assert.Equal(1, party[0].trackingInfo.votesAgainstMajority);
 		Assert.Equal(0, party[1].trackingInfo.votesAgainstMajority);
-		Assert.Empty(party[0].traitQueue);
-		Assert.Single(party[1].traitQueue);
+		Assert.False(party[0].CheckTraitCondition("kind"));
+		Assert.True(party[1].CheckTraitCondition("kind"));
 		Assert.False(NewDialogueManager.IsDialogueOpenOrQueued("vote"));
 	}
 

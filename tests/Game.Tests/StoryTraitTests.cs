@@ -13,17 +13,7 @@ public class StoryTraitTests
 		FrontEndStoryTests.BootToGraveyard(name);
 		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
 		FrontEndStoryTests.Press(KeyCode.E);
-		TmpClips();
 		return PlayerManager.GetPlayerInSlot(0);
-	}
-
-	// The dialogue box's open and close clips, until the start program's dialogue panel prefab carries them.
-	static void TmpClips()
-	{
-		if (UIManager.Instance.dialoguePanel == null) UIManager.SpawnDialogue();
-		UIManager.Instance.dialoguePanel.dialogueAnimator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] {
-			new AnimationClip { name = "ShowDialogue", length = 0.3f, events = new[] { new AnimationEvent { functionName = "OnDialogueOpenFinished", time = 0.25f } } },
-			new AnimationClip { name = "CloseDialogue", length = 0.3f, events = new[] { new AnimationEvent { functionName = "OnDialogueCloseFinished", time = 0.25f } } } } };
 	}
 
 	// A trait asset and its icon among the loaded trait sprites.
@@ -185,6 +175,7 @@ public class StoryTraitTests
 		File.WriteAllText(Path.Combine(dir, "elder.txt"), "{\"firstNode\":{\"description\":\"Stay a while?\",\"choices\":["
 			+ "{\"choiceName\":\"Yes\",\"node\":{\"description\":\"Then rest.\",\"eventFlagKey\":\"rested\",\"eventFlagValue\":1,\"choices\":[]}},"
 			+ "{\"choiceName\":\"No\",\"node\":{\"description\":\"Farewell.\",\"choices\":[]}}]}}");
+		new GameObject("DialogueManager").AddComponent<DialogueManager>();
 		DialogueNPC npc = AtPlayer<DialogueNPC>(p, "Elder");
 		npc.npcData = new NPCData { npcName = "Elder", moods = new List<NPCMoodPair>(),
 			dialogueConditions = new List<DialogueCondition> { new DialogueCondition { dialogueAssetName = "elder" } } };
