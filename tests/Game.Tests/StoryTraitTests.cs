@@ -181,11 +181,10 @@ public class StoryTraitTests
 			dialogueConditions = new List<DialogueCondition> { new DialogueCondition { dialogueAssetName = "elder" } } };
 		npc.gameObject.SetActive(true);
 		Engine.RunFrames(3);
-		DialoguePanel box = null;
 
 		FrontEndStoryTests.Press(KeyCode.E);
 		FrontEndStoryTests.RunSeconds(2f);
-		box = UIManager.Instance.dialoguePanel;
+		DialoguePanel box = UIManager.Instance.dialoguePanel;
 		Assert.Equal("Stay a while?", box.descText.text);
 		FrontEndStoryTests.Press(KeyCode.E);
 		FrontEndStoryTests.RunSeconds(2f);
