@@ -705,7 +705,7 @@ public class EndOnlineTests
 	}
 
 	// ---- J47 Bug report (the upload is not run: it would post to the network) ----
-	static BugReporting BugReporter()
+	internal static BugReporting BugReporter()
 	{
 		Stream old = Get<Stream>(typeof(BugReporting), "logFileStream");
 		if (old != null) old.Dispose();
