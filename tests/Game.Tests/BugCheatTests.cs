@@ -77,7 +77,7 @@ public class BugCheatTests
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
-	public void Report_TypedInTheFormIsSavedByTheServerWithItsSummaryCutOrTheFormComesBack(bool serverUp)
+	public async System.Threading.Tasks.Task Report_TypedInTheFormIsSavedByTheServerWithItsSummaryCutOrTheFormComesBack(bool serverUp)
 	{
 		string dir = Fresh("Report" + serverUp);
 		var server = serverUp ? ReportServer.Program.Start(Port, Path.Combine(dir, "Reports")) : null;
@@ -110,7 +110,7 @@ public class BugCheatTests
 		}
 		finally
 		{
-			server?.StopAsync().Wait();
+			if (server != null) await server.StopAsync();
 		}
 	}
 
