@@ -21,7 +21,7 @@ public class FrontEndStoryTests
 	}
 
 	// Boots the game as the player does and runs until the graveyard hub is ready for players.
-	static void BootToGraveyard(string name, GameMode mode = GameMode.Release, Action beforeBoot = null)
+	internal static void BootToGraveyard(string name, GameMode mode = GameMode.Release, Action beforeBoot = null)
 	{
 		Engine.Reset();
 		// A fresh process: no level load left over from an earlier test.
@@ -47,7 +47,7 @@ public class FrontEndStoryTests
 		Assert.NotNull(GraveyardManager.Instance);
 	}
 
-	static void Press(KeyCode key, int holdFrames = 2, int after = 10)
+	internal static void Press(KeyCode key, int holdFrames = 2, int after = 10)
 	{
 		Input.SetKey(key, true);
 		Engine.RunFrames(holdFrames);
@@ -55,11 +55,11 @@ public class FrontEndStoryTests
 		Engine.RunFrames(after);
 	}
 
-	static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
+	internal static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
 
 	static T Get<T>(object o, string field) =>
 		(T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	static void Set(object o, string field, object v)
+	internal static void Set(object o, string field, object v)
 	{
 		for (Type t = o.GetType(); t != null; t = t.BaseType)
 		{
@@ -677,6 +677,8 @@ public class FrontEndStoryTests
 		NewDialogueGraphInfo g = Graph("vote");
 		NewDialogueResponse help = Response("Help"), leave = Response("Leave");
 		leave.adjustTrait = ScriptableObject.CreateInstance<TraitData>();
+		leave.adjustTrait.id = leave.adjustTrait.spriteName = "kind";
+		ResourceLoader.Instance.traitSprites["kind"] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 		leave.adjustTraitAmount = 2;
 		g.nodes[0].newDialogueInfo.responseList = new List<NewDialogueResponse> { help, leave };
 		NewDialogueManager.InitializeDialogue(g, null, false);
@@ -689,8 +691,8 @@ public class FrontEndStoryTests
 
 		Assert.Equal(1, party[0].trackingInfo.votesAgainstMajority);
 		Assert.Equal(0, party[1].trackingInfo.votesAgainstMajority);
-		Assert.Empty(party[0].traitQueue);
-		Assert.Single(party[1].traitQueue);
+		Assert.False(party[0].CheckTraitCondition("kind"));
+		Assert.True(party[1].CheckTraitCondition("kind"));
 		Assert.False(NewDialogueManager.IsDialogueOpenOrQueued("vote"));
 	}
 
