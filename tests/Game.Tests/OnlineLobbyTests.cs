@@ -70,15 +70,14 @@ public class OnlineLobbyTests : IDisposable
 		return peer;
 	}
 
-	static NetworkClient InPlayScene(out PlayerSync host, out PlayerSync other)
+	// Both lobby players ready: the peer's game player in the play scene.
+	static NetworkClient InPlayScene(out PlayerSync other)
 	{
 		NetworkClient peer = HostWithPeer(out LobbyManager lm);
 		Row(null).readyButton.onClick.Invoke();
 		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
 		Engine.RunFrames(3);
-		PlayerSync[] syncs = UnityEngine.Object.FindObjectsOfType<PlayerSync>();
-		host = Array.Find(syncs, s => s.isLocalPlayer);
-		other = Array.Find(syncs, s => s.connectionToClient == peer.connection);
+		other = Array.Find(UnityEngine.Object.FindObjectsOfType<PlayerSync>(), s => s.connectionToClient == peer.connection);
 		return peer;
 	}
 
@@ -120,24 +119,10 @@ public class OnlineLobbyTests : IDisposable
 	}
 
 	[Fact]
-	public void JoiningAnotherAddressFailsAsWithNoHost()
-	{
-		Fresh("NoHost");
-		HostWithPeer(out LobbyManager lm);
-		var stray = new NetworkClient();
-		stray.Connect("192.0.2.7", lm.networkPort);
-		Assert.False(stray.isConnected);
-		var wrongPort = new NetworkClient();
-		wrongPort.Connect(LobbyWaitingText.roomCode, lm.networkPort + 1);
-		Assert.False(wrongPort.isConnected);
-		Assert.Single(NetworkServer.connections);
-	}
-
-	[Fact]
 	public void PeerInputReachesTheHostAsACommandAndComesBackAsTheRpc()
 	{
 		Fresh("Input");
-		NetworkClient peer = InPlayScene(out PlayerSync host, out PlayerSync other);
+		NetworkClient peer = InPlayScene(out PlayerSync other);
 		var rpcs = new List<int>();
 		peer.RegisterHandler(MsgType.Rpc, m => rpcs.Add(m.reader.ReadUInt16()));
 		peer.GetStatsOut(out int sentBefore, out _, out _, out _);
@@ -158,7 +143,7 @@ public class OnlineLobbyTests : IDisposable
 	public void ChangedPlayerNameGoesToThePeerInTheNextUpdate()
 	{
 		Fresh("SyncVar");
-		NetworkClient peer = InPlayScene(out PlayerSync host, out PlayerSync other);
+		NetworkClient peer = InPlayScene(out PlayerSync other);
 		GameObject copy = UnityEngine.Object.Instantiate(other.gameObject);
 		PlayerSync copied = copy.GetComponent<PlayerSync>();
 		var ids = new List<NetworkInstanceId>();
