@@ -1,4 +1,4 @@
-// Stand-in for UNET's SyncList<T> and SyncListStruct<T>, written for this build: see README. A change on the server is written as a message; the host's client shares the list, so only its Callback runs.
+// Stand-in for UNET's SyncList<T> and SyncListStruct<T>, written for this build: see README. A change on the server is written as a message and sent to the peers; the host's client shares the list, so only its Callback runs.
 using System.Collections;
 using System.Collections.Generic;
 
