@@ -1,35 +1,18 @@
-using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The hub's spots and menus and the title screen's class select, as the start program builds them, driven by keys.
 public class HubTitleTests
 {
-	// Boots the start program to the hub, a returning player's (start-up note read, intro seen), and joins player 1 with E.
+	// The hub as the start program boots it, a returning player's (intro seen), with player 1 joined by E.
 	static void BootAndJoin(string name)
 	{
-		Engine.Reset();
-		GameManager.LevelIsLoading = false;
-		GameManager.levelToLoad = GameManager.lastLoadedLevel = "";
-		string dir = Path.Combine(Path.GetTempPath(), "thub", name + "-" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-		PlayerHost.Host.Prepare(dir);
-		PlayerPrefs.SetInt("DefaultSettingsTriggered", 2);
-		PlayerPrefs.SetInt("ShowedStartUpMessage", 1);
-		PlayerHost.Boot.Start();
-		for (int i = 0; i < 1500 && !(SceneManager.GetActiveScene().name == "Graveyard" && ControllerManager.AllowNewPlayers); i++)
-			Engine.Step();
+		FrontEndStoryTests.BootToGraveyard(name);
 		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
 		Press(KeyCode.E);
 	}
 
-	static void Press(KeyCode key, int after = 10)
-	{
-		Input.SetKey(key, true);
-		Engine.RunFrames(3);
-		Input.SetKey(key, false);
-		Engine.RunFrames(after);
-	}
+	static void Press(KeyCode key, int after = 10) => FrontEndStoryTests.Press(key, 2, after);
 
 	[Fact]
 	public void TheSecondPlayerJoinsAndLeavesFromTheStartZone()
