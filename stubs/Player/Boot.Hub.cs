@@ -1,4 +1,5 @@
-// The start: the scenes "Graveyard" (the hub) and "TitleScreen", as the editor's scenes would hold them.
+// The start: the scenes "Graveyard" (the hub) and "TitleScreen", and the UI canvas's menus (pause, options, key bindings,
+// message pop-up), as the editor's scenes and prefabs would hold them.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -82,7 +83,7 @@ namespace PlayerHost
 			wisp.name = "WispPlayer";
 			wisp.defaultName = "Wisp";
 			wisp.prefab = WispPrefab();
-			typeof(GraveyardManager).GetField("wispClassData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(gy, wisp);
+			Set(gy, "wispClassData", wisp);
 			gy.roaGreetingFirst = OneLineDialogue("RoaGreetingFirst", "Roa", "Welcome, little wisp.");
 			gy.roaGreetingFirstOldFan = OneLineDialogue("RoaGreetingFirstOldFan", "Roa", "Welcome back, little wisp.");
 			// The game-end dialogues, by playthroughs and the arena's state.
