@@ -1,4 +1,5 @@
-// The portal at the end of an adventure map: using it completes the location and leads to camp, or back to the world map.
+// The portal at the end of an adventure map: using it completes the location and shows the results screen, which leads on to
+// camp once every player is ready; a portal that does not go to camp opens the world map.
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -43,16 +44,18 @@ public class PortalObject : InteractableObject
 			WorldMapManager.instance.CompleteCurrentLocation();
 
 		if (goToCamp)
-		{
-			if (GameSync.IsServerOrOffline())
-			{
-				WorldMapManager.adventureMapInfo = null;
-				GameManager.LoadLevel(GameManager.campLevelToLoad, string.Empty);
-			}
-		}
+			UIManager.ShowResultsScreen(gameObject);
 		else
-		{
 			EventManager.AddEvent(new EventData(EventDataType.WorldMap, EventEndTrigger.Immediate));
+	}
+
+	// Sent by UIManager to the results screen's source when every player is ready.
+	void LoadNextLevel()
+	{
+		if (GameSync.IsServerOrOffline())
+		{
+			WorldMapManager.adventureMapInfo = null;
+			GameManager.LoadLevel(GameManager.campLevelToLoad, string.Empty);
 		}
 	}
 }

@@ -72,6 +72,9 @@ namespace PlayerHost
 			pc.attentionPrefab = AttentionPrefab();
 			pc.spiritFX = spirit;
 			pc.totemCollider = totem;
+			totem.AddComponent<CircleCollider2D>().isTrigger = true;
+			totem.AddComponent<ReviveTotemLogic>();
+			pc.shadow = Child(g, "Shadow").AddComponent<SpriteRenderer>();
 			pc.reviveFXPrefab = ReviveFXPrefab();
 			return g;
 		}

@@ -8,7 +8,7 @@ using Xunit;
 public class WorldCombatTests
 {
 	// ---- shared setup ----
-	static void BootGame()
+	internal static void BootGame()
 	{
 		Engine.Reset();
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "WorldCombat");
@@ -118,7 +118,7 @@ public class WorldCombatTests
 		return map;
 	}
 
-	static void Press(KeyCode key)
+	internal static void Press(KeyCode key)
 	{
 		Input.SetKey(key, true);
 		Engine.Step();

@@ -1,0 +1,275 @@
+// The start: the night at camp (scenes "CampDesert" and the others the MapInfo files name), the canvas parts of the results,
+// camp, cooking, revive and end-of-run screens, and the managers' dialogues and familiars, as the editor's scenes and prefabs
+// would hold them. No game logic lives here.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace PlayerHost
+{
+	public static partial class Boot
+	{
+		// The camp stations and their actions: the cooking fire (action "Cook", which opens the cooking panel; one cook a night)
+		// and two that any number may share.
+		static readonly (string name, string action, int maxPlayers, Stat stat)[] campStations = { ("Cooking", "Cook", 1, Stat.Charm), ("Hunting", "Hunt", 4, Stat.Strength), ("Praying", "Pray", 4, Stat.Faith) };
+
+		static partial void InstallCamp()
+		{
+			foreach (string theme in new[] { "Desert", "Mountain", "River", "Snow", "Jungle" })
+				SceneManager.sceneBuilders["Camp" + theme] = () => BuildCamp("Camp" + theme, theme.ToLowerInvariant());
+			Resources.Register("Cooking/ResultDishes/ChilledFish", Dish("ChilledFish", CookingResult.Quality.GOOD, "Ice", "Fish", Stat.Strength, 1));
+			Resources.Register("Cooking/ResultDishes/FishStew", Dish("FishStew", CookingResult.Quality.GREAT, "Fish", "Root", Stat.Endurance, 2));
+		}
+
+		// A dish of one recipe of two ingredients (none: the bad dish that an unknown pair makes) that changes one stat.
+		static CookingResult Dish(string name, CookingResult.Quality quality, string a, string b, Stat stat, int value)
+		{
+			CookingResult d = ScriptableObject.CreateInstance<CookingResult>();
+			d.name = d.displayName = name;
+			d.quality = quality;
+			d.recipes = new[] { new CookingRecipe { Ingredient1 = a == null ? null : Resources.Load<CookingIngredient>("Cooking/Ingredients/" + a),
+				Ingredient2 = b == null ? null : Resources.Load<CookingIngredient>("Cooking/Ingredients/" + b), effects = new[] { new StatValuePair { stat = stat, value = value } } } };
+			return d;
+		}
+
+		// ---- scenes "Camp<Theme>" ----
+		public static void BuildCamp(string scene, string theme)
+		{
+			GameObject sceneParent = Root("SceneParent");
+			sceneParent.tag = "SceneParent";
+			GameObject mapGen = Child(sceneParent, "MapGenerator");
+			mapGen.tag = "MapGenerator";
+			MapGenerator mg = mapGen.AddComponent<MapGenerator>();
+			mg.isAStaticScene = true;
+			mg.mapInfo = ScriptableObject.CreateInstance<MapInfo>();
+			mg.mapInfo.chunkThemeTag = theme;
+			mg.mapInfo.campScene = scene;
+			sceneParent.AddComponent<SceneParent>();
+			GameObject spawn = Child(sceneParent, "SpawnPoint");
+			spawn.tag = "SpawnPoint";
+			spawn.transform.localPosition = new Vector3(0f, -3f);
+			GameObject fire = Child(sceneParent, "Bonfire");
+			fire.tag = "CampBonfire";
+			fire.AddComponent<Animator>();
+
+			GameObject manager = Child(sceneParent, "CampManager");
+			CampManager cm = manager.AddComponent<CampManager>();
+			cm.generalEventSelector = Child(manager, "GeneralEvent").AddComponent<NewDialogueSelector>();
+			cm.enterCampMessage = Child(manager, "EnterCamp").AddComponent<NewDialogueSelector>();
+			cm.exitCampMessage = Child(manager, "ExitCamp").AddComponent<NewDialogueSelector>();
+			cm.spawnPointOverrides = new GameObject[4];
+			for (int i = 0; i < 4; i++)
+			{
+				cm.spawnPointOverrides[i] = Child(manager, "PlayerSpot" + (i + 1));
+				cm.spawnPointOverrides[i].transform.localPosition = new Vector3(-1.5f + i, -3f);
+			}
+			cm.campActivities = new List<CampActivity>();
+			for (int i = 0; i < campStations.Length; i++)
+			{
+				var st = campStations[i];
+				GameObject station = Child(sceneParent, st.name);
+				station.transform.localPosition = new Vector3(-4f + 4f * i, 0f);
+				BoxCollider2D zone = station.AddComponent<BoxCollider2D>();
+				zone.isTrigger = true;
+				zone.size = new Vector2(2f, 2f);
+				CampActivity ca = station.AddComponent<CampActivity>();
+				ca.interactVerb = st.action;
+				ca.maxPlayers = st.maxPlayers;
+				ca.eventSelector = Child(station, "Events").AddComponent<NewDialogueSelector>();
+				ca.cameraPosMarkers = new[] { Child(station, "CameraPos") };
+				ca.ts = ScriptableObject.CreateInstance<TribeStructure>();
+				ca.ts.structureName = st.name;
+				ca.ts.action = new TribeAction { actionName = st.action, badResult = Result(st.stat, 0, 0), avrgResult = Result(st.stat, 8, 1), greatResult = Result(st.stat, 14, 2) };
+				cm.campActivities.Add(ca);
+			}
+
+			GameObject cam = BuildCamera();
+			sceneParent.SetActive(true);
+			cam.SetActive(true);
+		}
+
+		// A result reached with the stat at `need` (about) that raises it by `gain`.
+		static TribeActionResult Result(Stat stat, int need, int gain)
+		{
+			var r = new TribeActionResult();
+			r.playerStatReqs.Add(new StatValuePair { stat = stat, value = need });
+			if (gain > 0) r.playerStatChanges.Add(new StatValuePair { stat = stat, value = gain });
+			return r;
+		}
+
+		// ---- canvas parts ----
+		static partial void AddCampCanvasParts(GameObject c, UIManager ui)
+		{
+			// The results card of each stat panel and the camp stat panels' name, number and six stats.
+			foreach (StatPanel sp in ui.statPanels)
+			{
+				AdventureResultsUI r = sp.resultsUI;
+				r.playerNameText = Child(r.gameObject, "Name", true).AddComponent<Text>();
+				r.awardText = Child(r.gameObject, "Award", true).AddComponent<Text>();
+				r.killsText = Child(r.gameObject, "Kills", true).AddComponent<Text>();
+				r.deathsText = Child(r.gameObject, "Deaths", true).AddComponent<Text>();
+				r.opalsText = Child(r.gameObject, "Opals", true).AddComponent<Text>();
+				r.revivesText = Child(r.gameObject, "Revives", true).AddComponent<Text>();
+				r.readyMarker = Child(r.gameObject, "Ready", true);
+				r.gameObject.SetActive(false);
+			}
+			foreach (CampStatPanel cs in ui.campStatPanels)
+			{
+				cs.playerNumber = Child(cs.gameObject, "PlayerNumber", true).AddComponent<Image>();
+				cs.playerName = Child(cs.gameObject, "PlayerName", true).AddComponent<Text>();
+				cs.stats = new List<CampStat>();
+				cs.statChangeAnims = new List<GameObject>();
+				foreach (Stat s in new[] { Stat.Endurance, Stat.Spirit, Stat.Strength, Stat.Intellect, Stat.Faith, Stat.Charm })
+				{
+					GameObject row = Child(cs.gameObject, s.ToString(), true);
+					cs.stats.Add(new CampStat { stat = s, text = row.AddComponent<Text>() });
+					cs.statChangeAnims.Add(Child(row, "Change", true));
+				}
+			}
+			if (ui.adventureBanner == null)
+			{
+				GameObject banner = Child(c, "AdventureBanner", true);
+				ui.adventureBanner = banner.AddComponent<AdventureResultsBannerUI>();
+				ui.adventureBanner.locationText = Child(banner, "Location", true).AddComponent<Text>();
+				ui.adventureBanner.dayText = Child(banner, "Day", true).AddComponent<Text>();
+				ui.adventureBanner.animator = banner.AddComponent<Animator>();
+			}
+			ui.adventureAwards = new List<AdventureAward> { new AdventureAward { title = "Hunter", priority = 2, trackedStat = "kills" },
+				new AdventureAward { title = "Collector", priority = 1, trackedStat = "opalsCollected" } };
+			ui.campPanelPrefab = CampPanelPrefab();
+			ui.cookingPanelPrefab = CookingPanelPrefab();
+
+			// A fallen hero's revive bar and the pointers to totems off screen.
+			ui.revivePanelPrefab = UiPrefab("RevivePanel");
+			ui.revivePanelPrefab.AddComponent<RevivePanel>().fillImage = Child(ui.revivePanelPrefab, "Fill", true).AddComponent<Image>();
+			GameObject pointers = Child(c, "DeathTotemPointers", true);
+			DeathTotemPointerManager dtp = pointers.AddComponent<DeathTotemPointerManager>();
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject p = Child(pointers, "Pointer" + (i + 1), true);
+				p.AddComponent<Image>();
+				p.AddComponent<DeathTotemPointerLogic>().playerNumber = i;
+				dtp.pointers.Add(p);
+			}
+		}
+
+		// The camp panel: the activity panel that shows each station's result with its poor/average/great pictures.
+		static GameObject CampPanelPrefab()
+		{
+			GameObject p = UiPrefab("CampPanel");
+			CampPanel cp = p.AddComponent<CampPanel>();
+			GameObject act = Child(p, "CampActivityPanel", true);
+			cp.caPanel = act.AddComponent<CampActivityPanel>();
+			cp.caPanel.Backgrounds = new NamedBackground[0];
+			cp.caPanel.campActivities = new List<CampActivityPair>();
+			foreach (var st in campStations)
+			{
+				GameObject v = Child(act, st.action, true);
+				CampActivityVisualsController cavc = v.AddComponent<CampActivityVisualsController>();
+				cavc.poorParent = Child(v, "Poor", true);
+				cavc.averageParent = Child(v, "Average", true);
+				cavc.greatParent = Child(v, "Great", true);
+				cavc.spellbladeParents = cavc.witchParents = cavc.druidParents = cavc.ritualistParents = new GameObject[0];
+				cavc.suncultistParents = cavc.songweaverParents = cavc.snowdancerParents = new GameObject[0];
+				cp.caPanel.campActivities.Add(new CampActivityPair { activityName = st.action, cavc = cavc });
+			}
+			act.SetActive(false);
+			return p;
+		}
+
+		// The cooking panel: a button per ingredient (left to right), the recipe stats, the two chosen ingredients and the
+		// cooking animation, whose "Mixing" clip calls back when the dish is done.
+		static GameObject CookingPanelPrefab()
+		{
+			GameObject p = UiPrefab("CookingPanel");
+			p.AddComponent<Canvas>();
+			CookingPanel cp = p.AddComponent<CookingPanel>();
+			cp.recipeStatsPanel = Child(p, "RecipeStats", true);
+			UI_CookingRecipeStats stats = cp.recipeStatsPanel.AddComponent<UI_CookingRecipeStats>();
+			stats.dishNameText = Child(cp.recipeStatsPanel, "Dish", true).AddComponent<Text>();
+			stats.effectText = Child(cp.recipeStatsPanel, "Effect", true).AddComponent<Text>();
+			stats.dishImage = Child(cp.recipeStatsPanel, "Image", true).AddComponent<Image>();
+			stats.animator = cp.recipeStatsPanel.AddComponent<Animator>();
+			cp.ingredientSelectionPanel = Child(p, "Ingredients", true);
+			CookingIngredientButton last = null;
+			foreach (CookingIngredient ing in Resources.LoadAll<CookingIngredient>("Cooking/Ingredients"))
+			{
+				GameObject b = Child(cp.ingredientSelectionPanel, ing.name, true);
+				b.AddComponent<Image>();
+				b.AddComponent<Animator>();
+				CookingIngredientButton cib = b.AddComponent<CookingIngredientButton>();
+				cib.ingredient = ing;
+				cib.panel = cp;
+				if (last == null) cp.firstIngredientButton = cib;
+				else { cib.leftTarget = last; last.rightTarget = cib; }
+				last = cib;
+			}
+			cp.selectionDisplayPanel = Child(p, "Selection", true);
+			for (int slot = 1; slot <= 2; slot++)
+			{
+				GameObject d = Child(cp.selectionDisplayPanel, "Ingredient" + slot, true);
+				UI_CookingIngredientDisplay disp = d.AddComponent<UI_CookingIngredientDisplay>();
+				disp.slot = slot;
+				disp.ingredientImage = d.AddComponent<Image>();
+				disp.animator = d.AddComponent<Animator>();
+			}
+			cp.cookingAnimationPanel = Child(p, "CookingAnimation", true);
+			Animator anim = cp.cookingAnimationPanel.AddComponent<Animator>();
+			anim.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Mixing", length = 2f,
+				events = new[] { new AnimationEvent { functionName = "playCookingResultSound", time = 1.5f }, new AnimationEvent { functionName = "showCookingResultDialog", time = 2f } } } } };
+			CookingAnimationPanel cap = cp.cookingAnimationPanel.AddComponent<CookingAnimationPanel>();
+			typeof(CookingAnimationPanel).GetField("abm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.SetValue(cap, cp.cookingAnimationPanel.AddComponent<AudioBankManager>());
+			cp.cookingAnimationPanel.SetActive(false);
+			return p;
+		}
+
+		// ---- manager values ----
+		static partial void SetUpCampManagers(GameObject gameManager)
+		{
+			PlayerManager pm = gameManager.transform.Find("PlayerManager").GetComponent<PlayerManager>();
+			NewDialogueAction toCamp = new NewDialogueAction(ActionTypes.DeathPanelClosed);
+			pm.soloDeathDialogueGraph = Dialogue("SoloDeath", "Fallen", "Your light fades. You wake by the fire.", ("Rise", "", toCamp));
+			pm.multiDeathDialogueGraph = Dialogue("MultiDeath", "Fallen", "The whole party has fallen. You wake by the fire.", ("Rise", "", toCamp));
+			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
+			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
+			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "A hero leaves the party.", ("Continue", "", null));
+			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
+
+			CookingManager cook = gameManager.transform.Find("CookingManager").GetComponent<CookingManager>();
+			cook.defaultIngredients = Resources.LoadAll<CookingIngredient>("Cooking/Ingredients");
+			cook.fallbackBadDish = Dish("BurntMush", CookingResult.Quality.BAD, null, null, Stat.Spirit, -1);
+			cook.recipeConfirmationDialogue = Dialogue("CookConfirm", "Cooking", "Cook these two together?",
+				("Cook", "The pot bubbles.", new NewDialogueAction(ActionTypes.RunScript) { scriptName = "cookCurrentRecipe" }),
+				("Not yet", "Later, then.", new NewDialogueAction(ActionTypes.RunScript) { scriptName = "cookingCanceled" }));
+			NewDialogueAction served = new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "OnCookingPanelEnded" };
+			cook.knownRecipeResultDialogue = Dialogue("CookKnown", "Cooking", "The dish is served.", ("Eat", "", served));
+			cook.unknownRecipeResultDialogue = Dialogue("CookNew", "Cooking", "A new recipe! The dish is served.", ("Eat", "", served));
+			cook.ingredientUnlockedDialogue = Dialogue("CookIngredient", "Cooking", "A new ingredient.", ("Continue", "", null));
+		}
+
+		// A dialogue graph: a root node whose answers each lead to a node that closes the dialogue with the answer's action
+		// (a single answer with no text of its own closes from the root).
+		static NewDialogueGraphInfo Dialogue(string id, string title, string text, params (string verb, string reply, NewDialogueAction action)[] answers)
+		{
+			NewDialogueGraphInfo g = OneLineDialogue(id, title, text);
+			NewDialogueInfo root = g.nodes[0].newDialogueInfo;
+			root.responseList.Clear();
+			for (int i = 0; i < answers.Length; i++)
+			{
+				NewDialogueNode n = new NewDialogueNode();
+				n.newDialogueInfo.ID = "Answer" + i;
+				n.newDialogueInfo.title = title;
+				n.newDialogueInfo.dialogueText = answers[i].reply;
+				if (answers[i].action != null) n.newDialogueInfo.endActionsList.Add(answers[i].action);
+				n.newDialogueInfo.responseList.Add(new NewDialogueResponse { verb = "Continue", nodeLinkType = NodeLinkType.ExitDialogue });
+				bool direct = answers[i].reply == "";
+				if (direct) root.endActionsList.AddRange(n.newDialogueInfo.endActionsList);
+				else g.nodes.Add(n);
+				root.responseList.Add(new NewDialogueResponse { verb = answers[i].verb, nodeLinkType = direct ? NodeLinkType.ExitDialogue : NodeLinkType.Internal, localLinkedNodeID = n.newDialogueInfo.ID });
+			}
+			return g;
+		}
+	}
+}

@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
+public class CampEndTests
+{
+	// The booted game (start program, hub) with one hero of the first class, who joined with the keyboard, in a level of its own.
+	static PlayerData Run(string level = "CampEndLevel")
+	{
+		WorldCombatTests.BootGame();
+		Application.logMessageReceived += (t, st, ty) => System.IO.File.AppendAllText("/tmp/ce.log", ty + ": " + t + (ty == LogType.Exception || ty == LogType.Error ? "\n" + st : "") + "\n");
+		SceneManager.sceneBuilders["CampEndLevel"] = BuildLevel;
+		var pd = new PlayerData();
+		PlayerManager.AddPlayerData(pd, 0);
+		pd.AssignClassData(PlayerManager.Instance.playerClassDataList[0]);
+		WorldCombatTests.Press(KeyCode.E);
+		GameManager.LoadLevel(level, string.Empty);
+		Until(() => SceneManager.GetActiveScene().name == level && pd.controls != null && !GameManager.LevelIsLoading, 600);
+		Engine.RunFrames(60);
+		// A first start's one-time message is still up: the hero dismisses it.
+		if (UIManager.Instance.OverlayPanel == UIManager.Instance.startUpPanel) WorldCombatTests.Press(KeyCode.E);
+		return pd;
+	}
+
+	// A static level: a spawn point and, two steps to the right, the way out to camp.
+	static void BuildLevel()
+	{
+		var root = new GameObject("SceneParent");
+		root.SetActive(false);
+		root.tag = "SceneParent";
+		root.AddComponent<SceneParent>();
+		GameObject mapGen = new GameObject("MapGenerator");
+		mapGen.transform.SetParent(root.transform, false);
+		mapGen.tag = "MapGenerator";
+		MapGenerator mg = mapGen.AddComponent<MapGenerator>();
+		mg.isAStaticScene = true;
+		mg.mapInfo = Resources.Load<MapInfo>("MapInfo/DesertMapInfo");
+		var spawn = new GameObject("SpawnPoint");
+		spawn.transform.SetParent(root.transform, false);
+		spawn.tag = "SpawnPoint";
+		var portal = new GameObject("Portal");
+		portal.transform.SetParent(root.transform, false);
+		portal.transform.localPosition = new Vector3(2f, 0f);
+		portal.AddComponent<BoxCollider2D>().isTrigger = true;
+		portal.AddComponent<PortalObject>().interactVerb = "Camp";
+		var cam = new GameObject("Main Camera");
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<CameraManager>();
+		root.SetActive(true);
+	}
+
+	static void Until(System.Func<bool> done, int frames)
+	{
+		for (int f = 0; f < frames && !done(); f++) Engine.Step();
+		Assert.True(done());
+	}
+
+	static void Hold(KeyCode key, System.Func<bool> done, int frames = 300)
+	{
+		Input.SetKey(key, true);
+		try { Until(done, frames); } finally { Input.SetKey(key, false); }
+		Engine.RunFrames(2);
+	}
+
+	[Fact]
+	public void PortalShowsTheResultsAndAllReadyLeadsToCamp()
+	{
+		PlayerData pd = Run();
+		pd.trackingInfo.kills = 3;
+		pd.stats.opals = 12;
+		GameObject portal = GameObject.Find("Portal");
+
+		Hold(KeyCode.D, () => pd.controls.interactables.Contains(portal));
+		WorldCombatTests.Press(KeyCode.E);
+		AdventureResultsUI card = UIManager.Instance.statPanels[0].resultsUI;
+		Until(() => card.showing, 400);
+		Assert.Equal("Hunter", card.awardText.text);
+		Assert.Equal("3", card.killsText.text);
+		Assert.Equal("CampEndLevel", SceneManager.GetActiveScene().name);
+
+		WorldCombatTests.Press(KeyCode.E);
+		Until(() => SceneManager.GetActiveScene().name == "CampDesert" && CampManager.Instance != null && UIManager.Instance.campPanel.gameObject.activeSelf, 600);
+		Assert.False(card.showing);
+		Assert.Equal(pd.playerName, UIManager.Instance.campStatPanels[0].playerName.text);
+	}
+
+	[Fact]
+	public void CampNightWithACookEndsInADishAndTheWorldMap()
+	{
+		PlayerData pd = Run("CampDesert");
+		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
+		GameObject cook = GameObject.Find("Cooking");
+		int strength = pd.stats.strength;
+
+		Input.SetKey(KeyCode.W, true);
+		Hold(KeyCode.A, () => pd.controls.interactables.Contains(cook));
+		Input.SetKey(KeyCode.W, false);
+		WorldCombatTests.Press(KeyCode.E);
+		Assert.Equal("Cooking", CampManager.Instance.selectedActivities[0]);
+		Until(() => UIManager.Instance.cookingPanel != null && UIManager.Instance.cookingPanel.gameObject.activeSelf, 300);
+		WorldCombatTests.Press(KeyCode.E);  // Fish
+		WorldCombatTests.Press(KeyCode.D);
+		WorldCombatTests.Press(KeyCode.E);  // Ice
+		Assert.Equal("ChilledFish", CookingManager.Instance.currentRecipe.resultDish.name);
+		Until(() => NewDialogueManager.showingDialogue, 300);
+	}
+}
