@@ -73,6 +73,8 @@ public class WorldCombatTests
 		pc.pointLight = Child(p, "Light").AddComponent<Light>();
 		pc.spiritFX = Child(p, "Spirit");
 		pc.totemCollider = Child(p, "Totem");
+		pc.totemCollider.AddComponent<CircleCollider2D>().isTrigger = true;
+		pc.totemCollider.AddComponent<ReviveTotemLogic>();
 		pc.totemCollider.SetActive(false);
 		pc.footParticles = Child(p, "Feet").AddComponent<ParticleSystem>();
 		pc.attentionPrefab = Prefab("Attention");
@@ -398,8 +400,8 @@ public class WorldCombatTests
 	public void J22_HeroDiesIntoATotemAndIsRevivedAtHalfHealth()
 	{
 		BootGame();
-		PlayerControls pc = Hero(0, Vector2.zero);
-		Hero(1, new Vector2(3, 0));
+		PlayerControls helper = Hero(0, Vector2.zero);
+		PlayerControls pc = Hero(1, new Vector2(3, 0));
 		Hud();
 		pc.SendMessage("Damage", Hit(new Vector2(-1, 0), Vector2.zero, 1000));
 		Engine.RunFrames(1);
@@ -409,14 +411,21 @@ public class WorldCombatTests
 		Assert.True(pc.GetComponent<CircleCollider2D>().isTrigger);
 		Assert.Equal(1, pc.pData.trackingInfo.deaths);
 		Assert.NotNull(Object.FindObjectOfType<MinimapTotemIcon>());
-		Assert.True(DeathTotemPointerManager.instance.pointers[0].activeSelf);
-		Assert.False(DeathTotemPointerManager.instance.pointers[1].activeSelf);
+		Assert.True(DeathTotemPointerManager.instance.pointers[1].activeSelf);
+		Assert.False(DeathTotemPointerManager.instance.pointers[0].activeSelf);
 
-		pc.baseStats.Revive(true);
+		// The other hero walks onto the totem and holds confirm until the bar fills.
+		Input.SetKey(KeyCode.D, true);
+		for (int f = 0; f < 200 && pc.attachedTotemObject == null; f++) Engine.Step();
+		Input.SetKey(KeyCode.D, false);
+		Assert.NotNull(pc.attachedTotemObject);
+		Input.SetKey(KeyCode.E, true);
+		for (int f = 0; f < 300 && pc.baseStats.stats.dead; f++) Engine.Step();
+		Input.SetKey(KeyCode.E, false);
 		Assert.False(pc.baseStats.stats.dead);
 		Assert.False(pc.totemCollider.activeSelf);
 		Assert.Equal(pc.baseStats.stats.MaxHealth / 2, pc.baseStats.stats.Health);
-		Assert.Equal(4, pc.baseStats.stats.revivesRemaining);
+		Assert.Equal(1, helper.pData.trackingInfo.revivedOther);
 	}
 
 	[Theory]
