@@ -140,6 +140,16 @@ namespace PlayerHost
 			ui.campPanelPrefab = CampPanelPrefab();
 			ui.cookingPanelPrefab = CookingPanelPrefab();
 
+			// The boss bar: its fill, the trailing damage bar, the end point with its spark, and the flame.
+			BossHealthBar boss = ui.bossHealthBar;
+			boss.image = Child(boss.gameObject, "Fill", true).AddComponent<Image>();
+			boss.damageBar = Child(boss.gameObject, "DamageBar", true).AddComponent<Image>();
+			boss.damageBar.rectTransform.sizeDelta = new Vector2(1052f, 40f);
+			boss.endPoint = Child(boss.gameObject, "EndPoint", true).GetComponent<RectTransform>();
+			boss.sparkImage = Child(boss.endPoint.gameObject, "Spark", true).AddComponent<Image>();
+			boss.flameImage = Child(boss.gameObject, "Flame", true).AddComponent<Image>();
+			boss.gameObject.SetActive(false);
+
 			// A fallen hero's revive bar and the pointers to totems off screen.
 			ui.revivePanelPrefab = UiPrefab("RevivePanel");
 			ui.revivePanelPrefab.AddComponent<RevivePanel>().fillImage = Child(ui.revivePanelPrefab, "Fill", true).AddComponent<Image>();
@@ -223,6 +233,27 @@ namespace PlayerHost
 				.SetValue(cap, cp.cookingAnimationPanel.AddComponent<AudioBankManager>());
 			cp.cookingAnimationPanel.SetActive(false);
 			return p;
+		}
+
+		// The boss encounter of the graveyard's arena: its phase manager starts each phase behind a flash whose "Active" clip must play
+		// to its end; the one phase holds the boss.
+		public static GameObject BossEncounterPrefab()
+		{
+			GameObject e = Engine.NewPrefab("BossEncounter");
+			e.AddComponent<BossEncounter>();
+			GameObject pm = Child(e, "BossPhaseManager");
+			BossPhaseManager bpm = pm.AddComponent<BossPhaseManager>();
+			Animator flash = Child(pm, "Flash").AddComponent<Animator>();
+			flash.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Active", length = 0.5f } } };
+			GameObject phase = Engine.NewPrefab("BossPhase");
+			BossPhase bp = phase.AddComponent<BossPhase>();
+			bp.spawnFXPrefab = ReviveFXPrefab();
+			bp.bossAnimator = Child(phase, "Boss").AddComponent<Animator>();
+			var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(BossPhaseManager).GetField("flashAnimator", flags).SetValue(bpm, flash);
+			typeof(BossPhaseManager).GetField("phasePrefabs", flags).SetValue(bpm, new List<BossPhase> { bp });
+			typeof(BossPhaseManager).GetField("finalPhase", flags).SetValue(bpm, bp);
+			return e;
 		}
 
 		// ---- manager values ----

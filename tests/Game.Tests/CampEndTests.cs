@@ -16,6 +16,12 @@ public class CampEndTests
 		PlayerManager.AddPlayerData(pd, 0);
 		pd.AssignClassData(PlayerManager.Instance.playerClassDataList[0]);
 		WorldCombatTests.Press(KeyCode.E);
+		if (level == "Graveyard")
+		{
+			PlayerManager.Instance.SpawnCharacterForSlot(0, Vector2.zero);
+			Engine.RunFrames(2);
+			return pd;
+		}
 		GameManager.LoadLevel(level, string.Empty);
 		Until(() => SceneManager.GetActiveScene().name == level && pd.controls != null && !GameManager.LevelIsLoading, 600);
 		Engine.RunFrames(60);
@@ -106,5 +112,22 @@ public class CampEndTests
 		WorldCombatTests.Press(KeyCode.E);  // Ice
 		Assert.Equal("ChilledFish", CookingManager.Instance.currentRecipe.resultDish.name);
 		Until(() => NewDialogueManager.showingDialogue, 300);
+	}
+
+	[Fact]
+	public void BossFirstPhaseBeginsWhenTheFlashClipHasPlayed()
+	{
+		Run("Graveyard");
+		GameObject encounter = Object.Instantiate(PlayerHost.Boot.BossEncounterPrefab());
+		Animator flash = encounter.transform.Find("BossPhaseManager/Flash").GetComponent<Animator>();
+		Engine.RunFrames(2);
+		Assert.True(flash.GetCurrentAnimatorStateInfo(0).IsName("Active"));
+		Assert.Equal(InputAccess.BlockAll, PlayerManager.GetGlobalInputAccess());
+		Assert.Null(encounter.GetComponentInChildren<BossPhase>());
+
+		Until(() => encounter.GetComponentInChildren<BossPhase>() != null, 60);
+		Assert.False(flash.GetBool("Active"));
+		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
+		Assert.Equal("1", GraveyardManager.Instance.currentArenaScoreText.text);
 	}
 }
