@@ -10,7 +10,6 @@ public class CampEndTests
 	static PlayerData Run(string level = "CampEndLevel")
 	{
 		WorldCombatTests.BootGame();
-		Application.logMessageReceived += (t, st, ty) => System.IO.File.AppendAllText("/tmp/ce.log", ty + ": " + t + (ty == LogType.Exception || ty == LogType.Error ? "\n" + st : "") + "\n");
 		SceneManager.sceneBuilders["CampEndLevel"] = BuildLevel;
 		var pd = new PlayerData();
 		PlayerManager.AddPlayerData(pd, 0);
@@ -111,7 +110,27 @@ public class CampEndTests
 		WorldCombatTests.Press(KeyCode.D);
 		WorldCombatTests.Press(KeyCode.E);  // Ice
 		Assert.Equal("ChilledFish", CookingManager.Instance.currentRecipe.resultDish.name);
-		Until(() => NewDialogueManager.showingDialogue, 300);
+		Answer("CookConfirm", "Root");  // Cook
+		Answer("CookConfirm", "Answer0");  // the pot bubbles
+		Until(() => UIManager.Instance.cookingPanel.cookingAnimationPanel.activeSelf, 300);
+		Assert.Equal(strength + 1, pd.stats.strength);
+		Answer("CookNew", "Root");  // the Mixing clip's end brings the new recipe's dialogue
+		Until(() => UIManager.IsWorldMapShown(), 900);
+		Assert.Equal(1, CampManager.campedTimes);
+		Assert.True(CookingManager.Instance.isRecipeUnlocked(CookingManager.Instance.currentRecipe.ingredient1, CookingManager.Instance.currentRecipe.ingredient2));
+	}
+
+	// Waits for a dialogue node to show and answers it with confirm (a first confirm while its text still runs shows it all).
+	static void Answer(string graph, string node)
+	{
+		System.Func<bool> showing = () => NewDialogueManager.CurrentDialogueGraph != null && NewDialogueManager.CurrentDialogueGraph.dialogueGraphId == graph
+			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node;
+		Until(showing, 600);
+		for (int i = 0; i < 2 && showing(); i++)
+		{
+			Engine.RunFrames(60);
+			WorldCombatTests.Press(KeyCode.E);
+		}
 	}
 
 	[Fact]
