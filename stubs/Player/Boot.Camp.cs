@@ -150,6 +150,49 @@ namespace PlayerHost
 			boss.flameImage = Child(boss.gameObject, "Flame", true).AddComponent<Image>();
 			boss.gameObject.SetActive(false);
 
+			// The end of a run: each hero's final myth (with the swap panel for a constellation that already holds one), new
+			// constellations, the epilogue, the credits; the demo's myth splash.
+			GameObject myths = UiPrefab("FinalMythsPanel");
+			FinalMythsPanel fmp = myths.AddComponent<FinalMythsPanel>();
+			GameObject mythPanel = Child(myths, "MythPanel", true);
+			GameObject swap = Child(myths, "SwapPanel", true);
+			ConstellationSwapPanel csp = swap.AddComponent<ConstellationSwapPanel>();
+			csp.mythsPanel = fmp;
+			foreach (string f in new[] { "titleText", "oldMythText", "newMythText", "oldHeroText", "newHeroText" })
+				typeof(ConstellationSwapPanel).GetField(f).SetValue(csp, Child(swap, f, true).AddComponent<Text>());
+			csp.oldMythAnimator = Child(swap, "OldMyth", true).AddComponent<Animator>();
+			csp.newMythAnimator = Child(swap, "NewMyth", true).AddComponent<Animator>();
+			swap.SetActive(false);
+			mythPanel.SetActive(false);
+			var priv = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(FinalMythsPanel).GetField("mythPanel", priv).SetValue(fmp, mythPanel);
+			typeof(FinalMythsPanel).GetField("text", priv).SetValue(fmp, Child(mythPanel, "Text", true).AddComponent<Text>());
+			typeof(FinalMythsPanel).GetField("playerNameText", priv).SetValue(fmp, Child(mythPanel, "PlayerName", true).AddComponent<Text>());
+			typeof(FinalMythsPanel).GetField("portrait", priv).SetValue(fmp, Child(mythPanel, "Portrait", true).AddComponent<Image>());
+			typeof(FinalMythsPanel).GetField("constellation", priv).SetValue(fmp, Child(mythPanel, "Constellation", true).AddComponent<Image>());
+			typeof(FinalMythsPanel).GetField("csp", priv).SetValue(fmp, csp);
+			ui.finalMythsPanelPrefab = myths;
+			ui.unlocksPanelPrefab = UiPrefab("UnlocksPanel");
+			ConstellationUnlockPanel cup = ui.unlocksPanelPrefab.AddComponent<ConstellationUnlockPanel>();
+			cup.titleText = Child(cup.gameObject, "Title", true).AddComponent<Text>();
+			cup.constellationImage = Child(cup.gameObject, "Constellation", true).AddComponent<Image>();
+			for (int i = 0; i < 3; i++) cup.traitTexts.Add(Child(cup.gameObject, "Trait" + i, true).AddComponent<Text>());
+			ui.epiloguePanelPrefab = UiPrefab<EpiloguePanel>("EpiloguePanel");
+			ui.creditsPanelPrefab = UiPrefab("CreditsPanel");
+			Text credits = Child(ui.creditsPanelPrefab, "Credits", true).AddComponent<Text>();
+			credits.text = "Creative Director\nArt Director\nProgrammer\nDesigner";
+			typeof(CreditsPanel).GetField("textToLocalize", priv).SetValue(ui.creditsPanelPrefab.AddComponent<CreditsPanel>(), new[] { credits });
+			if (ui.mythSplashPanelPrefab == null)
+			{
+				ui.mythSplashPanelPrefab = UiPrefab("MythSplashPanel");
+				MythSplashPanel msp = ui.mythSplashPanelPrefab.AddComponent<MythSplashPanel>();
+				msp.resultImage = Child(msp.gameObject, "Result", true).AddComponent<Image>();
+				msp.playerPortraitImage = Child(msp.gameObject, "Portrait", true).AddComponent<Image>();
+				msp.resultSprites = new List<Sprite>();
+				for (int i = 0; i < 9; i++) msp.resultSprites.Add(new Sprite { name = "MythResult" + i });
+				msp.button = Child(msp.gameObject, "Button", true);
+			}
+
 			// A fallen hero's revive bar and the pointers to totems off screen.
 			ui.revivePanelPrefab = UiPrefab("RevivePanel");
 			ui.revivePanelPrefab.AddComponent<RevivePanel>().fillImage = Child(ui.revivePanelPrefab, "Fill", true).AddComponent<Image>();
@@ -267,6 +310,19 @@ namespace PlayerHost
 			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
 			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "A hero leaves the party.", ("Continue", "", null));
 			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
+
+			// The constellations a run's heroes can join at its end.
+			MetaUnlockData mud = gameManager.GetComponent<EndGameManager>().metaUnlockData;
+			foreach (MetaFlag f in new[] { MetaFlag.TALK_TO_SPIRITS, MetaFlag.TALK_TO_ANIMALS, MetaFlag.CHAR_SONGWEAVER, MetaFlag.CHAR_SUNCULTIST })
+			{
+				ConstellationData cd = ScriptableObject.CreateInstance<ConstellationData>();
+				cd.name = f.ToString();
+				cd.flag = f;
+				cd.constellationSprite = new Sprite { name = f + "Constellation" };
+				mud.constellations.Add(cd);
+			}
+
+			gameManager.GetComponent<MythGenerationManager>().mythFormulas = new List<string> { "@Prologue @Deeds" };
 
 			CookingManager cook = gameManager.transform.Find("CookingManager").GetComponent<CookingManager>();
 			cook.defaultIngredients = Resources.LoadAll<CookingIngredient>("Cooking/Ingredients");

@@ -149,4 +149,26 @@ public class CampEndTests
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
 		Assert.Equal("1", GraveyardManager.Instance.currentArenaScoreText.text);
 	}
+
+	[Fact]
+	public void EndOfRunQueueShowsTheHerosMythAndReachesGameEnd()
+	{
+		PlayerData pd = Run();
+		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
+		var node = new NewDialogueNode { isRoot = true };
+		node.newDialogueInfo.ID = last.rootDialogueID = "Root";
+		node.newDialogueInfo.dialogueText = "The sun sets on the last day.";
+		node.newDialogueInfo.responseList[0].nodeLinkType = NodeLinkType.ExitDialogue;
+		node.newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.EndGameStart));
+		last.nodes.Add(node);
+		SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;  // as the run's last save holds it
+		NewDialogueManager.InitializeDialogue(last, pd, false);
+		Answer(last.dialogueGraphId, "Root");
+		Until(() => UIManager.Instance.CurrentPanel is FinalMythsPanel && UIManager.Instance.CurrentPanel.transform.Find("MythPanel").gameObject.activeSelf, 900);
+		Assert.True(ConstellationPanel.EndGameMode);
+		WorldCombatTests.Press(KeyCode.E);
+		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
+		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.CHAR_SUNCULTIST.ToString()));
+		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
+	}
 }
