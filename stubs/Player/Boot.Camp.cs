@@ -322,6 +322,30 @@ namespace PlayerHost
 				mud.constellations.Add(cd);
 			}
 
+			// Every kind of familiar: its data and the creature that follows the leader.
+			FamiliarManager fm = gameManager.transform.Find("FamiliarManager").GetComponent<FamiliarManager>();
+			foreach (FamiliarType t in System.Enum.GetValues(typeof(FamiliarType)))
+			{
+				if (t == FamiliarType.NONE) continue;
+				FamiliarData fd = ScriptableObject.CreateInstance<FamiliarData>();
+				fd.name = fd.displayName = t.ToString();
+				fd.type = t;
+				fd.portrait = new Sprite { name = t + "Portrait" };
+				fd.familiarBuff = new BuffData[0];
+				fd.prefab = Engine.NewPrefab(t.ToString());
+				fd.prefab.tag = "Familiar";
+				fd.prefab.AddComponent<SpriteRenderer>();
+				fd.prefab.AddComponent<Animator>();
+				fd.prefab.AddComponent<Rigidbody2D>();
+				fd.prefab.AddComponent<CircleCollider2D>();
+				fd.prefab.AddComponent<BaseStatsManager>().creatureType = CreatureType.FAMILIAR;
+				fd.prefab.AddComponent<BasicEnemyAI>();
+				fd.prefab.AddComponent<Familiar>().familiarData = fd;
+				fm.familiarDataList.Add(fd);
+			}
+			fm.replaceFamiliarDialogue = Dialogue("ReplaceFamiliar", "A new friend", "Take the new familiar along?",
+				("Yes", "It joins the party.", new NewDialogueAction(ActionTypes.ReplaceFamiliar)), ("No", "It stays behind.", null));
+
 			gameManager.GetComponent<MythGenerationManager>().mythFormulas = new List<string> { "@Prologue @Deeds" };
 
 			CookingManager cook = gameManager.transform.Find("CookingManager").GetComponent<CookingManager>();
