@@ -346,6 +346,15 @@ namespace PlayerHost
 			fm.replaceFamiliarDialogue = Dialogue("ReplaceFamiliar", "A new friend", "Take the new familiar along?",
 				("Yes", "It joins the party.", new NewDialogueAction(ActionTypes.ReplaceFamiliar)), ("No", "It stays behind.", null));
 
+			// The ending movies (blank placeholders: the cutscene player plays them as named).
+			GameManager gm = gameManager.GetComponent<GameManager>();
+			foreach (string lang in new[] { "", "FR" })
+			{
+				var movies = new FinalCutscenes { basicWin = "BasicWin" + lang, basicFail = "BasicFail" + lang, advancedWin = "AdvancedWin" + lang, advancedFail = "AdvancedFail" + lang,
+					realFinal = "RealFinal" + lang, realFinalBad = "RealFinalBad" + lang, charmed = "Charmed" + lang };
+				if (lang == "") gm.finalCutscenes = movies; else gm.finalCutscenesFR = movies;
+			}
+
 			gameManager.GetComponent<MythGenerationManager>().mythFormulas = new List<string> { "@Prologue @Deeds" };
 
 			CookingManager cook = gameManager.transform.Find("CookingManager").GetComponent<CookingManager>();
