@@ -193,6 +193,38 @@ namespace PlayerHost
 				msp.button = Child(msp.gameObject, "Button", true);
 			}
 
+			// The upgrade shop: a panel of four offer slots (left to right) for each player, and the shop's default shopkeeper.
+			SkillUpgradePanel shop = ui.skillUpgradePanelPrefab.GetComponent<SkillUpgradePanel>();
+			for (int i = 1; i <= 4; i++)
+			{
+				GameObject pp = Child(shop.gameObject, "PlayerPanel" + i, true);
+				pp.AddComponent<Animator>();
+				SkillUpgradePlayerPanel sup = pp.AddComponent<SkillUpgradePlayerPanel>();
+				sup.slotsParent = Child(pp, "Slots", true);
+				sup.arrowsParent = Child(pp, "Arrows", true);
+				sup.closeText = Child(pp, "Close", true).AddComponent<Text>();
+				sup.readyText = Child(pp, "Ready", true).AddComponent<Text>();
+				sup.moneyText = Child(Child(pp, "Money", true), "Amount", true).AddComponent<Text>();
+				for (int j = 0; j < 4; j++)
+				{
+					GameObject sg = Child(sup.slotsParent, "Slot" + j, true);
+					sg.AddComponent<Animator>();
+					SkillUpgradeSlot slot = sg.AddComponent<SkillUpgradeSlot>();
+					slot.icon = Child(sg, "Icon", true).AddComponent<Image>();
+					slot.iconBackground = Child(sg, "IconBackground", true).AddComponent<Image>();
+					slot.background = sg.AddComponent<Image>();
+					slot.titleText = Child(sg, "Title", true).AddComponent<Text>();
+					slot.descriptionText = Child(sg, "Description", true).AddComponent<Text>();
+					slot.costText = Child(sg, "Cost", true).AddComponent<Text>();
+					slot.highlight = Child(sg, "Highlight", true).AddComponent<Image>();
+					slot.buttonImage = Child(sg, "Button", true).AddComponent<Image>();
+					if (j > 0) { slot.leftTarget = sup.slots[j - 1].gameObject; sup.slots[j - 1].rightTarget = sg; }
+					sup.slots.Add(slot);
+				}
+				shop.upgradeTreePanels.Add(sup);
+			}
+			ui.defaultShopkeeperData = shop.defaultShopkeeperData = ScriptableObject.CreateInstance<UpgradeShopkeeperData>();
+
 			// A fallen hero's revive bar and the pointers to totems off screen.
 			ui.revivePanelPrefab = UiPrefab("RevivePanel");
 			ui.revivePanelPrefab.AddComponent<RevivePanel>().fillImage = Child(ui.revivePanelPrefab, "Fill", true).AddComponent<Image>();
