@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -6,7 +5,8 @@ using Xunit;
 // Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
 public class CampEndTests
 {
-	// The booted game (start program, hub) with one hero of the first class, who joined with the keyboard, in a level of its own.
+	// The booted game (start program) with one hero of the first class, who joined with the keyboard: in the hub, or in a
+	// level (by default one of this test's own, with the way out to camp).
 	static PlayerData Run(string level = "CampEndLevel")
 	{
 		WorldCombatTests.BootGame();
