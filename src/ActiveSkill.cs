@@ -17,6 +17,14 @@ public class ActiveSkill : ActiveEffect
 		useTimer = true;
 	}
 
+	// every tick seconds (set by the skill) the skill's update runs; true ends it
+	public override bool ActivateOnTick(BaseMovementManager bmm)
+	{
+		if(skillObj == null) return false;
+		SkillData data = bmm.currentSkillData;
+		return skillObj.UpdateSkill(bmm, data != null && data.skillInfo == skillObj ? data.AggregateData : null);
+	}
+
 	public override void Deactivate(BaseMovementManager bmm)
 	{
 		Finish(bmm, null);

@@ -76,6 +76,7 @@ public class BeamSkill : AttackSkillInfo
         if (activeSkill == null) return null;
         RemoteCall.Send(WitchBeamRefreshRemotely, bmm.gameObject, id, false, Vector2.zero);
         activeSkill.tick = timer;
+        activeSkill.useTickTimer = true;
         return activeSkill;
     }
 

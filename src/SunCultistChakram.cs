@@ -20,6 +20,6 @@ public class SunCultistChakram : SkillBasicRangedAttack
     public override void DeactivateSkill(BaseMovementManager baseMovementManager, SkillUpgradeAggregateData aggregateData)
     {
         ShootProjectile(baseMovementManager, aggregateData);
-        base.ActivateSkill(baseMovementManager, aggregateData);
+        base.DeactivateSkill(baseMovementManager, aggregateData);
     }
 }
