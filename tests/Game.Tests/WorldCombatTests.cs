@@ -8,7 +8,7 @@ using Xunit;
 public class WorldCombatTests
 {
 	// ---- shared setup ----
-	static void BootGame()
+	internal static void BootGame()
 	{
 		Engine.Reset();
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "WorldCombat");
@@ -98,6 +98,19 @@ public class WorldCombatTests
 		return (T)pd.controls;
 	}
 
+	// The start program's hero of a class, joined by keyboard and mouse in slot 0.
+	internal static T ClassHero<T>(PlayerClass playerClass, Vector2 pos) where T : PlayerControls
+	{
+		var pd = new PlayerData();
+		PlayerManager.AddPlayerData(pd, 0);
+		pd.AssignClassData(PlayerManager.Instance.playerClassDataList.Find(c => c.playerClass == playerClass));
+		Press(KeyCode.E);
+		PlayerManager.Instance.SpawnCharacterForSlot(0, pos);
+		Engine.RunFrames(2);
+		pd.controls.baseStats.allowEnergyCharge = false;
+		return (T)pd.controls;
+	}
+
 	// The adventure HUD parts the boot's canvas lacks: totem pointers and the minimap.
 	static MiniMapLogic Hud()
 	{
@@ -118,7 +131,7 @@ public class WorldCombatTests
 		return map;
 	}
 
-	static void Press(KeyCode key)
+	internal static void Press(KeyCode key)
 	{
 		Input.SetKey(key, true);
 		Engine.Step();
@@ -126,10 +139,11 @@ public class WorldCombatTests
 		Engine.Step();
 	}
 
-	static BaseStatsManager Enemy(Vector2 pos, int maxHealth = 100, int endurance = 1)
+	internal static BaseStatsManager Enemy(Vector2 pos, int maxHealth = 100, int endurance = 1)
 	{
 		var g = new GameObject("Enemy");
 		g.SetActive(false);
+		g.tag = "Enemy";
 		g.layer = LayerMask.NameToLayer("Enemy");
 		g.transform.position = pos;
 		g.AddComponent<SpriteRenderer>();
@@ -345,8 +359,7 @@ public class WorldCombatTests
 	public void J21_KeysMoveTheHeroAndTheAttackButtonSwings()
 	{
 		BootGame();
-		var swing = Skill<SkillBasicMeleeAttack>("swing", 5);
-		PlayerControls pc = Hero(0, Vector2.zero, swing);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Ritualist, Vector2.zero);
 		float x0 = pc.transform.position.x;
 		Input.SetKey(KeyCode.D, true);
 		Engine.RunFrames(30);
@@ -354,14 +367,17 @@ public class WorldCombatTests
 		Assert.True(pc.transform.position.x > x0 + 0.2f);
 		Assert.True(pc.pData.trackingInfo.distanceWalked > 0);
 
-		pc.baseStats.allowEnergyCharge = false;
+		// The swing lands through the attack clip's TriggerAttack event, by the damage its skill computes.
+		BaseStatsManager e = Enemy((Vector2)pc.transform.position + new Vector2(0.6f, 0)), twin = Enemy(new Vector2(0, -30));
 		int energy = pc.baseStats.stats.Energy;
 		Input.SetMouseButton(0, true);
 		Engine.RunFrames(2);
 		Input.SetMouseButton(0, false);
-		Engine.RunFrames(2);
-		Assert.Equal(energy - 5, pc.baseStats.stats.Energy);
-		Assert.Equal(1, pc.animator.GetInteger("SkillNumber"));
+		Engine.RunFrames(20);
+		twin.SendMessage("Damage", new DamageInfo(pc, pc.skillManager.activeSkills[0].skillInfo));
+		Assert.True(e.stats.Health < e.stats.MaxHealth);
+		Assert.Equal(twin.stats.MaxHealth - twin.stats.Health, e.stats.MaxHealth - e.stats.Health);
+		Assert.Equal(energy, pc.baseStats.stats.Energy);
 		Assert.True(pc.pData.trackingInfo.buttonsPressed >= 1);
 	}
 
@@ -632,26 +648,20 @@ public class WorldCombatTests
 	public void J25_ThirdComboHitSpawnsATornado()
 	{
 		BootGame();
-		// The stand-in's animator states carry no tags; only an empty tag matches, so an empty id models "still in the combo state".
-		var combo = Skill<SpellbladeNormalAttack_Combo>("", 0);
-		GameObject tornado = Prefab("Tornado");
-		tornado.AddComponent<Rigidbody2D>();
-		tornado.AddComponent<ProjectileLogic>();
-		combo.prefab = tornado;
-		combo.tornadoHints = new List<GameObject> { Prefab("Hint1"), Prefab("Hint2") };
-		PlayerControls pc = Hero(0, Vector2.zero, combo);
-		Aim(pc, Vector2.right);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Spellblade, Vector2.zero);
+		// Each press lands after the last tap has ended, while its state, tagged with the combo's id, still plays.
 		for (int i = 1; i <= 3; i++)
 		{
-			Assert.NotNull(combo.ActivateSkill(pc, null));
+			Input.SetMouseButton(0, true);
+			Engine.RunFrames(2);
+			Input.SetMouseButton(0, false);
+			Engine.RunFrames(18);
 			Assert.Equal(i, pc.animator.GetInteger("ComboCount"));
-			combo.OnAttackTriggered(pc, 0, null);
 		}
-		Assert.Null(combo.ActivateSkill(pc, null));
-		ProjectileLogic spawned = Object.FindObjectOfType<ProjectileLogic>();
-		Assert.NotNull(spawned);
-		Assert.Equal(1.5f, spawned.bulletLifeTime);
-		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("Hint")).Length);
+		ProjectileLogic tornado = Object.FindObjectOfType<ProjectileLogic>();
+		Assert.NotNull(tornado);
+		Assert.Equal(1.5f, tornado.bulletLifeTime);
+		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("TornadoHint")).Length);
 	}
 
 	// ---- J26 Druid ----

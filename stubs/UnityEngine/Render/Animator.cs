@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	// Holds parameter values and the state last entered. Play, SetTrigger or SetBool(name, true) of a name that names a clip of
 	// the controller (given by the host) enters that state; its events are sent to the GameObject once their time has passed,
-	// once per play. There is no controller graph (no transitions).
+	// once per play. The only transitions are those a clip names (see AnimationClip).
 	public class Animator : Behaviour
 	{
 		[Serializable]
@@ -49,9 +49,10 @@ namespace UnityEngine
 		void Enter(string name, bool always)
 		{
 			AnimationClip c = runtimeAnimatorController == null ? null
-				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && x.name == name);
+				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && (x.name == name
+					|| x.trigger == name && (x.condition == null || GetInteger(x.condition) == x.conditionValue)));
 			if (c == null && !always) return;
-			state = name;
+			state = c != null ? c.name : name;
 			clip = c;
 			stateStart = Time.time;
 			sent = -1f;
@@ -64,10 +65,11 @@ namespace UnityEngine
 		{
 			if (clip == null || !enabled || destroyed || !gameObject.activeInHierarchy) return;
 			AnimationClip c = clip;
-			float now = Mathf.Min(Elapsed, c.length), from = sent;
+			float now = Mathf.Min(Elapsed, c.length) + 1e-5f, from = sent;
 			sent = now;
 			foreach (AnimationEvent e in c.events)
-				if (e.time > from && e.time <= now + 1e-5f && clip == c) Engine.SendEvent(gameObject, e);
+				if (e.time > from && e.time <= now && clip == c) Engine.SendEvent(gameObject, e);
+			if (now >= c.length && c.next != null && clip == c) Enter(c.next, true);
 		}
 
 		// Time runs at one length per second times speed since the state was entered, or from the length of its clip.
@@ -100,10 +102,13 @@ namespace UnityEngine
 	public class AnimatorOverrideController : RuntimeAnimatorController { }
 
 	// A clip: its name is the state it plays, its length in seconds, its events; tag is the tag that the editor gives its state.
+	// The controller's transitions, where the host gives them: trigger (a trigger or bool) also enters the state when the int
+	// parameter condition holds conditionValue (or has no condition); next is the state entered once the clip has played out.
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public string tag;
+		public string tag, trigger, condition, next;
+		public int conditionValue;
 		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
 	}
 
