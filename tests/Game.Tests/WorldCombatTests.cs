@@ -669,21 +669,18 @@ public class WorldCombatTests
 	public void J26_WolfFormDrainsEnergyAndEndsWhenItRunsOut()
 	{
 		BootGame();
-		var wolf = Skill<DruidWolfTransform>("wolf", 10);
-		wolf.timer = 0.5f;
-		wolf.sustainCost = 30;
-		DruidControls druid = Hero<DruidControls>(0, Vector2.zero, wolf);
-		druid.baseStats.allowEnergyCharge = false;
-		druid.baseStats.stats.Energy = 70;
-		Assert.NotNull(wolf.ActivateSkill(druid, null));
+		DruidControls druid = ClassHero<DruidControls>(PlayerClass.Druid, Vector2.zero);
+		druid.baseStats.stats.Energy = 22;
+		int attack = druid.baseStats.stats.GetAttack(AttackType.Physical);
+		Press(KeyCode.Space);  // defend: the wolf form, 10 energy, then 5 a second
 		Assert.True(druid.IsTransformed);
-		Assert.Contains(druid.activeEffects, e => e.id == "DruidWolfTransform");
-		Assert.Equal(60, druid.baseStats.stats.Energy);
-		Engine.RunFrames(35);
-		Assert.Equal(30, druid.baseStats.stats.Energy);
-		Engine.RunFrames(70);
+		Assert.Equal(12, druid.baseStats.stats.Energy);
+		Assert.True(druid.baseStats.stats.GetAttack(AttackType.Physical) > attack);
+		Engine.RunFrames(130);
+		Assert.Equal(2, druid.baseStats.stats.Energy);
+		Engine.RunFrames(60);
 		Assert.False(druid.IsTransformed);
-		Assert.DoesNotContain(druid.activeEffects, e => e.id == "DruidWolfTransform");
+		Assert.Equal(attack, druid.baseStats.stats.GetAttack(AttackType.Physical));
 	}
 
 	// ---- J27 Witch ----
@@ -725,27 +722,28 @@ public class WorldCombatTests
 	public void J27_BeamWithoutEnergyIsRefusedAndDrainsWhileHeld()
 	{
 		BootGame();
-		var beam = Skill<BeamSkill>("beam", 20);
-		beam.sustainCost = 5;
-		beam.beamWidthLevels = new List<Vector2> { new Vector2(0.5f, 0.5f) };
-		GameObject beamPrefab = Engine.NewPrefab("Beam");
-		beamPrefab.AddComponent<WitchBeamLogic>();
-		beam.prefab = beamPrefab;
-		PlayerControls pc = Hero(0, Vector2.zero, beam);
-		Aim(pc, Vector2.right);
-		pc.baseStats.allowEnergyCharge = false;
-		pc.baseStats.stats.Energy = 10;
-		Assert.Null(beam.ActivateSkill(pc, null));
-		Assert.Equal(10, pc.baseStats.stats.Energy);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
+		BeamSkill beam = (BeamSkill)pc.skillManager.activeSkills[1].skillInfo;
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		pc.baseStats.stats.Energy = 5;
+		Input.SetMouseButton(1, true);
+		Engine.RunFrames(10);
+		Assert.False(beam.GetBeam(pc).gameObject.activeSelf);
+		Assert.Equal(5, pc.baseStats.stats.Energy);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
 
+		// Held, it costs 10, then 3 every 0.2 s while it burns what it points at.
 		pc.baseStats.stats.Energy = 40;
 		BaseStatsManager e = Enemy(new Vector2(3, 0));
-		Assert.NotNull(beam.ActivateSkill(pc, null));
-		beam.ContinueSkill(pc, null);
+		Input.SetMouseButton(1, true);
+		Engine.RunFrames(30);
 		Assert.True(beam.GetBeam(pc).gameObject.activeSelf);
-		Assert.False(beam.UpdateSkill(pc, null));
-		Assert.Equal(15, pc.baseStats.stats.Energy);
+		Assert.Equal(40 - 10 - 2 * 3, pc.baseStats.stats.Energy);
 		Assert.True(e.stats.Health < e.stats.MaxHealth);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
+		Assert.False(beam.GetBeam(pc).gameObject.activeSelf);
 	}
 
 	[Fact]
