@@ -28,7 +28,7 @@ namespace PlayerHost
 				d.color = colors[(int)pc % colors.Length];
 				var clips = new List<AnimationClip>();
 				d.prefab = HeroPrefab(pc, d, clips);
-				clips.Add(Clip("AttackOther", 0.3f, null, -1, "Attack"));  // a skill that sets no skill number
+				clips.Add(State("AttackOther", 0.3f, null, -1, "Attack"));  // a skill that sets no skill number
 				foreach (BasicSkillInfo skill in d.skills) skill.playerClass = pc;
 				d.paletteSwaps = new PaletteSwap[5];
 				for (int i = 0; i < 5; i++)
@@ -66,8 +66,8 @@ namespace PlayerHost
 					ccm.skill = tornado;
 					ccm.hitOnTick = true;
 					d.skills = new List<BasicSkillInfo> { combo, swing, tornado };
-					clips.Add(Clip("Combo", 0.5f, "spellblade_combo", 1, "Attack", Event("TriggerAttack", 0.1f)));
-					clips.Add(Clip("AreaSwing", 0.4f, null, 2, "Attack", Event("AnimationDelayedStartTrigger", 0.15f)));
+					clips.Add(State("Combo", 0.5f, "spellblade_combo", 1, "Attack", Event("TriggerAttack", 0.1f)));
+					clips.Add(State("AreaSwing", 0.4f, null, 2, "Attack", Event("AnimationDelayedStartTrigger", 0.15f)));
 					break;
 				}
 				case PlayerClass.Druid:
@@ -83,9 +83,9 @@ namespace PlayerHost
 					wolf.timer = 1f;
 					wolf.wolfBuff = Buff("WolfForm", 0f, 10);
 					d.skills = new List<BasicSkillInfo> { staff, leaf, wolf };
-					clips.Add(Clip("Staff", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
-					clips.Add(Clip("Leaf", 0.3f, null, 2, "Attack", Event("AnimationContinueTriggerEvent", 0.1f, -1)));
-					wolf.wolfAnimator = new RuntimeAnimatorController { name = "Wolf", animationClips = new[] { Clip("Bite", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)) } };
+					clips.Add(State("Staff", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
+					clips.Add(State("Leaf", 0.3f, null, 2, "Attack", Event("AnimationContinueTriggerEvent", 0.1f, -1)));
+					wolf.wolfAnimator = new RuntimeAnimatorController { name = "Wolf", animationClips = new[] { State("Bite", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)) } };
 					break;
 				}
 				case PlayerClass.Witch:
@@ -110,10 +110,10 @@ namespace PlayerHost
 					field.duration = 5f;
 					ChargeCollider(g, true).GetComponent<Collider2D>().enabled = false;
 					d.skills = new List<BasicSkillInfo> { stab, beam, charge, blood };
-					clips.Add(Clip("Stab", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
-					clips.Add(Clip("Beam", 0.2f, null, 2, "Attack", Event("AnimationContinueTriggerEvent", 0.1f, -1)));
-					clips.Add(Clip("ChargeStab", 0.4f, null, 3, "Attack", Event("AnimationContinueTriggerEvent", 0.3f, -1)));
-					clips.Add(Clip("BloodField", 0.3f, null, 4, "Attack", Event("AnimationDelayedStartTrigger", 0.1f)));
+					clips.Add(State("Stab", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
+					clips.Add(State("Beam", 0.2f, null, 2, "Attack", Event("AnimationContinueTriggerEvent", 0.1f, -1)));
+					clips.Add(State("ChargeStab", 0.4f, null, 3, "Attack", Event("AnimationContinueTriggerEvent", 0.3f, -1)));
+					clips.Add(State("BloodField", 0.3f, null, 4, "Attack", Event("AnimationDelayedStartTrigger", 0.1f)));
 					break;
 				}
 				case PlayerClass.SunCultist:
@@ -144,8 +144,8 @@ namespace PlayerHost
 					fireball.bulletLifeTime = 0.3f;
 					prayer.prefab.GetComponent<ProjectileLogic>().prefabToSpawn = fireball.gameObject;
 					d.skills = new List<BasicSkillInfo> { swipe, chakram, tackle, prayer };
-					clips.Add(Clip("FlameSwipe", 0.4f, null, 1, "Attack", Event("TriggerAttack", 0.1f), Event("AnimationContinueTriggerEvent", 0.2f, -1)));
-					clips.Add(Clip("FlameTackle", 0.5f, null, 3, "Attack", Event("AnimationDelayedStartTrigger", 0.05f), Event("OnSpecialFinished", 0.45f)));
+					clips.Add(State("FlameSwipe", 0.4f, null, 1, "Attack", Event("TriggerAttack", 0.1f), Event("AnimationContinueTriggerEvent", 0.2f, -1)));
+					clips.Add(State("FlameTackle", 0.5f, null, 3, "Attack", Event("AnimationDelayedStartTrigger", 0.05f), Event("OnSpecialFinished", 0.45f)));
 					break;
 				}
 				case PlayerClass.Songweaver:
@@ -173,8 +173,8 @@ namespace PlayerHost
 						song.chargesToRelease = new List<SongweaverCharge> { SongweaverChargeManagerPrefab().chargePrefabs[i % 3] };
 						d.comboSkills.Add(song);
 					}
-					clips.Add(Clip("PlaySong", 0.3f, "song", -1, null, Event("OnSongStarted", 0.1f)));
-					clips.Add(Clip("Song", 0.5f, "song", 5, "Attack", Event("OnReadyForSong", 0.4f)));
+					clips.Add(State("PlaySong", 0.3f, "song", -1, null, Event("OnSongStarted", 0.1f)));
+					clips.Add(State("Song", 0.5f, "song", 5, "Attack", Event("OnReadyForSong", 0.4f)));
 					break;
 				}
 				case PlayerClass.Snowdancer:
@@ -193,8 +193,8 @@ namespace PlayerHost
 					storm.snowBuddyPrefab.AddComponent<SnowPuppet>();
 					var dance = Skill<BasicSkillInfo>("snowdancer_snowdance", 20, 2);
 					d.skills = new List<BasicSkillInfo> { storm, dance };
-					clips.Add(Clip("GatherStorm", 0.3f, null, 1, "Attack"));
-					clips.Add(Clip("SnowDance", 0.3f, null, 2, "Attack", Event("BeginSnowDance", 0.05f)));
+					clips.Add(State("GatherStorm", 0.3f, null, 1, "Attack"));
+					clips.Add(State("SnowDance", 0.3f, null, 2, "Attack", Event("BeginSnowDance", 0.05f)));
 					break;
 				}
 				default:  // the ritualist gathers orbs; no skill in the code spends them, so it fights with the generic swing
@@ -205,7 +205,7 @@ namespace PlayerHost
 					Field(orbs, "orbPrefab", orb.AddComponent<RitualistOrb>());
 					Field(orbs, "followTarget", g.transform);
 					d.skills = new List<BasicSkillInfo> { Skill<SkillBasicMeleeAttack>("ritualist_swing", 0, 1) };
-					clips.Add(Clip("Swing", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
+					clips.Add(State("Swing", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
 					break;
 				}
 			}
@@ -277,7 +277,7 @@ namespace PlayerHost
 		}
 
 		// A state of the hero's controller: entered by its trigger when SkillNumber holds its number (or by its name), back to Idle when played out.
-		static AnimationClip Clip(string name, float length, string tag, int skillNumber, string trigger, params AnimationEvent[] events)
+		static AnimationClip State(string name, float length, string tag, int skillNumber, string trigger, params AnimationEvent[] events)
 		{
 			return new AnimationClip { name = name, length = length, tag = tag, trigger = trigger, condition = skillNumber < 0 ? null : "SkillNumber",
 				conditionValue = skillNumber, next = "Idle", events = events };

@@ -65,10 +65,10 @@ namespace UnityEngine
 		{
 			if (clip == null || !enabled || destroyed || !gameObject.activeInHierarchy) return;
 			AnimationClip c = clip;
-			float now = Mathf.Min(Elapsed, c.length) + 1e-5f, from = sent;
+			float now = Mathf.Min(Elapsed, c.length), from = sent;
 			sent = now;
 			foreach (AnimationEvent e in c.events)
-				if (e.time > from && e.time <= now && clip == c) Engine.SendEvent(gameObject, e);
+				if (e.time > from && e.time <= now + 1e-5f && clip == c) Engine.SendEvent(gameObject, e);
 			if (now >= c.length && c.next != null && clip == c) Enter(c.next, true);
 		}
 
