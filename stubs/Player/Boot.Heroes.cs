@@ -66,8 +66,13 @@ namespace PlayerHost
 					ccm.skill = tornado;
 					ccm.hitOnTick = true;
 					d.skills = new List<BasicSkillInfo> { combo, swing, tornado };
-					clips.Add(State("Combo", 0.5f, "spellblade_combo", 1, "Attack", Event("TriggerAttack", 0.1f)));
 					clips.Add(State("AreaSwing", 0.4f, null, 2, "Attack", Event("AnimationDelayedStartTrigger", 0.15f)));
+					for (int i = 1; i <= 3; i++)  // one swing state per combo hit, all tagged with the combo's id
+					{
+						AnimationClip swingN = State("Combo" + i, 0.5f, "spellblade_combo", i, "Attack", Event("TriggerAttack", 0.1f));
+						swingN.condition = "ComboCount";
+						clips.Add(swingN);
+					}
 					break;
 				}
 				case PlayerClass.Druid:
