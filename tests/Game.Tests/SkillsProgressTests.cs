@@ -236,56 +236,7 @@ public class SkillsProgressTests
 		Assert.Equal(1, near.hits);
 	}
 
-	// ---- J30 Songweaver: a song ----
-	static SongweaverSong Song(GameObject songPrefab)
-	{
-		SongweaverSong song = Skill<SongweaverSong>("songweaver_song", 20);
-		song.directAttackSong = true;
-		song.attackRadius = 2f;
-		song.layerMask = LayerMask.GetMask("Enemy");
-		song.prefab = songPrefab;
-		return song;
-	}
-
-	[Fact]
-	public void Songweaver_SongSpendsEnergyHitsEnemiesAroundAndPlaysItsSong()
-	{
-		Engine.Reset();
-		Game();
-		Party(1);
-		PlayerControls singer = PlayerManager.GetPlayerInSlot(0).controls;
-		singer.baseStats.stats.Energy = 50;
-		GameObject songPrefab = Engine.NewPrefab("SongAura");
-		DamageProbe near = Target(new Vector3(1f, 0, 0)), far = Target(new Vector3(5f, 0, 0));
-		SongweaverSong song = Song(songPrefab);
-		song.SetupSkill(singer, null);
-
-		Assert.NotNull(song.ActivateSkill(singer, null));
-
-		Assert.Equal(30, singer.baseStats.stats.Energy);
-		Assert.Equal(1, near.hits);
-		Assert.Equal(0, far.hits);
-		Assert.Single(Object.FindObjectsOfType<GameObject>().Where(g => g.name.StartsWith("SongAura")));
-	}
-
-	[Fact]
-	public void Songweaver_SongWithoutEnoughEnergyDoesNothing()
-	{
-		Engine.Reset();
-		Game();
-		Party(1);
-		PlayerControls singer = PlayerManager.GetPlayerInSlot(0).controls;
-		singer.baseStats.stats.Energy = 10;
-		DamageProbe near = Target(new Vector3(1f, 0, 0));
-		SongweaverSong song = Song(Engine.NewPrefab("SongAura"));
-		song.SetupSkill(singer, null);
-
-		Assert.Null(song.ActivateSkill(singer, null));
-
-		Assert.Equal(10, singer.baseStats.stats.Energy);
-		Assert.Equal(0, near.hits);
-		Assert.Empty(Object.FindObjectsOfType<GameObject>().Where(g => g.name.StartsWith("SongAura")));
-	}
+	// J30 Songweaver: HeroSkillTests plays a song by key.
 
 	// ---- J31 Snowdancer: inner-storm shards ----
 	[Fact]

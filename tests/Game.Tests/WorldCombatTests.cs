@@ -688,32 +688,22 @@ public class WorldCombatTests
 	public void J27_BloodFieldsArePooledAndHurtEnemiesInside()
 	{
 		BootGame();
-		var blood = Skill<WitchBloodFieldSkill>("blood", 10);
-		blood.attackRange = 0f;
-		blood.attackRadius = 1f;
-		blood.damageMultiplier = 4f;
-		GameObject field = Prefab("BloodField");
-		field.AddComponent<CircleCollider2D>().isTrigger = true;
-		field.GetComponent<CircleCollider2D>().radius = 1f;
-		WitchBloodField wbf = field.AddComponent<WitchBloodField>();
-		wbf.objects = new List<GameObject>();
-		wbf.damageLayerMask = LayerMask.GetMask("Enemy");
-		wbf.tick = 0.2f;
-		wbf.duration = 5f;
-		blood.prefab = field;
-		PlayerControls pc = Hero(0, Vector2.zero, blood);
-		BaseStatsManager e = Enemy(new Vector2(0.5f, 0));
-		e.GetComponent<Rigidbody2D>().isKinematic = false;
-		List<GameObject> pool = pc.skillObjPool["blood"];
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
+		pc.baseStats.stats.Energy = 50;
+		List<GameObject> pool = pc.skillObjPool["witch_bloodfield"];
 		Assert.Equal(2, pool.Count);
 
-		blood.ActivateSkill(pc, null);
+		Press(KeyCode.LeftShift);  // second skill: a blood field, 15 energy
 		GameObject firstCast = pool[0];
 		Assert.True(firstCast.activeSelf);
-		Engine.RunFrames(30);
+		Assert.Equal(35, pc.baseStats.stats.Energy);
+		BaseStatsManager e = Enemy(firstCast.transform.position);
+		e.GetComponent<Rigidbody2D>().isKinematic = false;
+		Engine.RunFrames(60);
 		Assert.True(e.stats.Health < e.stats.MaxHealth);
-		blood.ActivateSkill(pc, null);
-		blood.ActivateSkill(pc, null);
+		Press(KeyCode.LeftShift);
+		Engine.RunFrames(30);
+		Press(KeyCode.LeftShift);
 		Assert.Equal(2, pool.Count);
 		Assert.Same(firstCast, pool[1]);
 	}
@@ -750,11 +740,13 @@ public class WorldCombatTests
 	public void J27_ChargeStabIsInvulnerableAndAimsAtTheNearestEnemy()
 	{
 		BootGame();
-		var stab = Skill<WitchChargeAttack>("stab", 10);
-		PlayerControls pc = Hero(0, Vector2.zero, stab);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
 		Enemy(new Vector2(3, 0.4f));
-		Aim(pc, Vector2.right);
-		Assert.NotNull(stab.ActivateSkill(pc, null));
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		Engine.RunFrames(1);
+		Input.SetKey(KeyCode.Space, true);  // defend: the charge stab
+		Engine.RunFrames(1);
+		Input.SetKey(KeyCode.Space, false);
 		Assert.True(pc.baseStats.isInvulnerable);
 		Engine.RunFrames(10);
 		Assert.True(pc.transform.position.y > 0.2f);
