@@ -566,14 +566,14 @@ public class WorldCombatTests
 	public void J24_AreaSwingHitsEnemiesInsideItsRadiusOnly()
 	{
 		BootGame();
-		var aoe = Skill<SpellBladeAoESwingSwordAttack>("aoe");
-		aoe.attackRange = 1f;
-		aoe.attackRadius = 1f;
-		aoe.damageMultiplier = 2f;
-		PlayerControls pc = Hero(0, Vector2.zero, aoe);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Spellblade, Vector2.zero);
 		BaseStatsManager near = Enemy(new Vector2(1.5f, 0)), far = Enemy(new Vector2(4f, 0));
-		Aim(pc, Vector2.right);
-		aoe.DelayedActivateSkill(pc, null);
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		Engine.RunFrames(1);
+		Input.SetMouseButton(1, true);  // skill: the area swing lands on its clip's delayed-start event
+		Engine.RunFrames(2);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
 		Assert.True(near.stats.Health < near.stats.MaxHealth);
 		Assert.Equal(far.stats.MaxHealth, far.stats.Health);
 	}
