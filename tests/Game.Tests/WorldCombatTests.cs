@@ -100,6 +100,19 @@ public class WorldCombatTests
 		return (T)pd.controls;
 	}
 
+	// The start program's hero of a class, joined by keyboard and mouse in slot 0.
+	internal static T ClassHero<T>(PlayerClass playerClass, Vector2 pos) where T : PlayerControls
+	{
+		var pd = new PlayerData();
+		PlayerManager.AddPlayerData(pd, 0);
+		pd.AssignClassData(PlayerManager.Instance.playerClassDataList.Find(c => c.playerClass == playerClass));
+		Press(KeyCode.E);
+		PlayerManager.Instance.SpawnCharacterForSlot(0, pos);
+		Engine.RunFrames(2);
+		pd.controls.baseStats.allowEnergyCharge = false;
+		return (T)pd.controls;
+	}
+
 	// The adventure HUD parts the boot's canvas lacks: totem pointers and the minimap.
 	static MiniMapLogic Hud()
 	{
@@ -128,10 +141,11 @@ public class WorldCombatTests
 		Engine.Step();
 	}
 
-	static BaseStatsManager Enemy(Vector2 pos, int maxHealth = 100, int endurance = 1)
+	internal static BaseStatsManager Enemy(Vector2 pos, int maxHealth = 100, int endurance = 1)
 	{
 		var g = new GameObject("Enemy");
 		g.SetActive(false);
+		g.tag = "Enemy";
 		g.layer = LayerMask.NameToLayer("Enemy");
 		g.transform.position = pos;
 		g.AddComponent<SpriteRenderer>();
@@ -347,8 +361,7 @@ public class WorldCombatTests
 	public void J21_KeysMoveTheHeroAndTheAttackButtonSwings()
 	{
 		BootGame();
-		var swing = Skill<SkillBasicMeleeAttack>("swing", 5);
-		PlayerControls pc = Hero(0, Vector2.zero, swing);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Ritualist, Vector2.zero);
 		float x0 = pc.transform.position.x;
 		Input.SetKey(KeyCode.D, true);
 		Engine.RunFrames(30);
@@ -356,14 +369,17 @@ public class WorldCombatTests
 		Assert.True(pc.transform.position.x > x0 + 0.2f);
 		Assert.True(pc.pData.trackingInfo.distanceWalked > 0);
 
-		pc.baseStats.allowEnergyCharge = false;
+		// The swing lands through the attack clip's TriggerAttack event, by the damage its skill computes.
+		BaseStatsManager e = Enemy((Vector2)pc.transform.position + new Vector2(0.6f, 0)), twin = Enemy(new Vector2(0, -30));
 		int energy = pc.baseStats.stats.Energy;
 		Input.SetMouseButton(0, true);
 		Engine.RunFrames(2);
 		Input.SetMouseButton(0, false);
-		Engine.RunFrames(2);
-		Assert.Equal(energy - 5, pc.baseStats.stats.Energy);
-		Assert.Equal(1, pc.animator.GetInteger("SkillNumber"));
+		Engine.RunFrames(20);
+		twin.SendMessage("Damage", new DamageInfo(pc, pc.skillManager.activeSkills[0].skillInfo));
+		Assert.True(e.stats.Health < e.stats.MaxHealth);
+		Assert.Equal(twin.stats.MaxHealth - twin.stats.Health, e.stats.MaxHealth - e.stats.Health);
+		Assert.Equal(energy, pc.baseStats.stats.Energy);
 		Assert.True(pc.pData.trackingInfo.buttonsPressed >= 1);
 	}
 
@@ -559,14 +575,14 @@ public class WorldCombatTests
 	public void J24_AreaSwingHitsEnemiesInsideItsRadiusOnly()
 	{
 		BootGame();
-		var aoe = Skill<SpellBladeAoESwingSwordAttack>("aoe");
-		aoe.attackRange = 1f;
-		aoe.attackRadius = 1f;
-		aoe.damageMultiplier = 2f;
-		PlayerControls pc = Hero(0, Vector2.zero, aoe);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Spellblade, Vector2.zero);
 		BaseStatsManager near = Enemy(new Vector2(1.5f, 0)), far = Enemy(new Vector2(4f, 0));
-		Aim(pc, Vector2.right);
-		aoe.DelayedActivateSkill(pc, null);
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		Engine.RunFrames(1);
+		Input.SetMouseButton(1, true);  // skill: the area swing lands on its clip's delayed-start event
+		Engine.RunFrames(2);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
 		Assert.True(near.stats.Health < near.stats.MaxHealth);
 		Assert.Equal(far.stats.MaxHealth, far.stats.Health);
 	}
@@ -641,26 +657,20 @@ public class WorldCombatTests
 	public void J25_ThirdComboHitSpawnsATornado()
 	{
 		BootGame();
-		// The stand-in's animator states carry no tags; only an empty tag matches, so an empty id models "still in the combo state".
-		var combo = Skill<SpellbladeNormalAttack_Combo>("", 0);
-		GameObject tornado = Prefab("Tornado");
-		tornado.AddComponent<Rigidbody2D>();
-		tornado.AddComponent<ProjectileLogic>();
-		combo.prefab = tornado;
-		combo.tornadoHints = new List<GameObject> { Prefab("Hint1"), Prefab("Hint2") };
-		PlayerControls pc = Hero(0, Vector2.zero, combo);
-		Aim(pc, Vector2.right);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Spellblade, Vector2.zero);
+		// Each press lands after the last tap has ended, while its state, tagged with the combo's id, still plays.
 		for (int i = 1; i <= 3; i++)
 		{
-			Assert.NotNull(combo.ActivateSkill(pc, null));
+			Input.SetMouseButton(0, true);
+			Engine.RunFrames(2);
+			Input.SetMouseButton(0, false);
+			Engine.RunFrames(18);
 			Assert.Equal(i, pc.animator.GetInteger("ComboCount"));
-			combo.OnAttackTriggered(pc, 0, null);
 		}
-		Assert.Null(combo.ActivateSkill(pc, null));
-		ProjectileLogic spawned = Object.FindObjectOfType<ProjectileLogic>();
-		Assert.NotNull(spawned);
-		Assert.Equal(1.5f, spawned.bulletLifeTime);
-		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("Hint")).Length);
+		ProjectileLogic tornado = Object.FindObjectOfType<ProjectileLogic>();
+		Assert.NotNull(tornado);
+		Assert.Equal(1.5f, tornado.bulletLifeTime);
+		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("TornadoHint")).Length);
 	}
 
 	// ---- J26 Druid ----
@@ -668,21 +678,18 @@ public class WorldCombatTests
 	public void J26_WolfFormDrainsEnergyAndEndsWhenItRunsOut()
 	{
 		BootGame();
-		var wolf = Skill<DruidWolfTransform>("wolf", 10);
-		wolf.timer = 0.5f;
-		wolf.sustainCost = 30;
-		DruidControls druid = Hero<DruidControls>(0, Vector2.zero, wolf);
-		druid.baseStats.allowEnergyCharge = false;
-		druid.baseStats.stats.Energy = 70;
-		Assert.NotNull(wolf.ActivateSkill(druid, null));
+		DruidControls druid = ClassHero<DruidControls>(PlayerClass.Druid, Vector2.zero);
+		druid.baseStats.stats.Energy = 22;
+		int attack = druid.baseStats.stats.GetAttack(AttackType.Physical);
+		Press(KeyCode.Space);  // defend: the wolf form, 10 energy, then 5 a second
 		Assert.True(druid.IsTransformed);
-		Assert.Contains(druid.activeEffects, e => e.id == "DruidWolfTransform");
-		Assert.Equal(60, druid.baseStats.stats.Energy);
-		Engine.RunFrames(35);
-		Assert.Equal(30, druid.baseStats.stats.Energy);
-		Engine.RunFrames(70);
+		Assert.Equal(12, druid.baseStats.stats.Energy);
+		Assert.True(druid.baseStats.stats.GetAttack(AttackType.Physical) > attack);
+		Engine.RunFrames(130);
+		Assert.Equal(2, druid.baseStats.stats.Energy);
+		Engine.RunFrames(60);
 		Assert.False(druid.IsTransformed);
-		Assert.DoesNotContain(druid.activeEffects, e => e.id == "DruidWolfTransform");
+		Assert.Equal(attack, druid.baseStats.stats.GetAttack(AttackType.Physical));
 	}
 
 	// ---- J27 Witch ----
@@ -690,32 +697,22 @@ public class WorldCombatTests
 	public void J27_BloodFieldsArePooledAndHurtEnemiesInside()
 	{
 		BootGame();
-		var blood = Skill<WitchBloodFieldSkill>("blood", 10);
-		blood.attackRange = 0f;
-		blood.attackRadius = 1f;
-		blood.damageMultiplier = 4f;
-		GameObject field = Prefab("BloodField");
-		field.AddComponent<CircleCollider2D>().isTrigger = true;
-		field.GetComponent<CircleCollider2D>().radius = 1f;
-		WitchBloodField wbf = field.AddComponent<WitchBloodField>();
-		wbf.objects = new List<GameObject>();
-		wbf.damageLayerMask = LayerMask.GetMask("Enemy");
-		wbf.tick = 0.2f;
-		wbf.duration = 5f;
-		blood.prefab = field;
-		PlayerControls pc = Hero(0, Vector2.zero, blood);
-		BaseStatsManager e = Enemy(new Vector2(0.5f, 0));
-		e.GetComponent<Rigidbody2D>().isKinematic = false;
-		List<GameObject> pool = pc.skillObjPool["blood"];
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
+		pc.baseStats.stats.Energy = 50;
+		List<GameObject> pool = pc.skillObjPool["witch_bloodfield"];
 		Assert.Equal(2, pool.Count);
 
-		blood.ActivateSkill(pc, null);
+		Press(KeyCode.LeftShift);  // second skill: a blood field, 15 energy
 		GameObject firstCast = pool[0];
 		Assert.True(firstCast.activeSelf);
-		Engine.RunFrames(30);
+		Assert.Equal(35, pc.baseStats.stats.Energy);
+		BaseStatsManager e = Enemy(firstCast.transform.position);
+		e.GetComponent<Rigidbody2D>().isKinematic = false;
+		Engine.RunFrames(60);
 		Assert.True(e.stats.Health < e.stats.MaxHealth);
-		blood.ActivateSkill(pc, null);
-		blood.ActivateSkill(pc, null);
+		Press(KeyCode.LeftShift);
+		Engine.RunFrames(30);
+		Press(KeyCode.LeftShift);
 		Assert.Equal(2, pool.Count);
 		Assert.Same(firstCast, pool[1]);
 	}
@@ -724,38 +721,41 @@ public class WorldCombatTests
 	public void J27_BeamWithoutEnergyIsRefusedAndDrainsWhileHeld()
 	{
 		BootGame();
-		var beam = Skill<BeamSkill>("beam", 20);
-		beam.sustainCost = 5;
-		beam.beamWidthLevels = new List<Vector2> { new Vector2(0.5f, 0.5f) };
-		GameObject beamPrefab = Engine.NewPrefab("Beam");
-		beamPrefab.AddComponent<WitchBeamLogic>();
-		beam.prefab = beamPrefab;
-		PlayerControls pc = Hero(0, Vector2.zero, beam);
-		Aim(pc, Vector2.right);
-		pc.baseStats.allowEnergyCharge = false;
-		pc.baseStats.stats.Energy = 10;
-		Assert.Null(beam.ActivateSkill(pc, null));
-		Assert.Equal(10, pc.baseStats.stats.Energy);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
+		BeamSkill beam = (BeamSkill)pc.skillManager.activeSkills[1].skillInfo;
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		pc.baseStats.stats.Energy = 5;
+		Input.SetMouseButton(1, true);
+		Engine.RunFrames(10);
+		Assert.False(beam.GetBeam(pc).gameObject.activeSelf);
+		Assert.Equal(5, pc.baseStats.stats.Energy);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
 
+		// Held, it costs 10, then 3 every 0.2 s while it burns what it points at.
 		pc.baseStats.stats.Energy = 40;
 		BaseStatsManager e = Enemy(new Vector2(3, 0));
-		Assert.NotNull(beam.ActivateSkill(pc, null));
-		beam.ContinueSkill(pc, null);
+		Input.SetMouseButton(1, true);
+		Engine.RunFrames(30);
 		Assert.True(beam.GetBeam(pc).gameObject.activeSelf);
-		Assert.False(beam.UpdateSkill(pc, null));
-		Assert.Equal(15, pc.baseStats.stats.Energy);
+		Assert.Equal(40 - 10 - 2 * 3, pc.baseStats.stats.Energy);
 		Assert.True(e.stats.Health < e.stats.MaxHealth);
+		Input.SetMouseButton(1, false);
+		Engine.RunFrames(20);
+		Assert.False(beam.GetBeam(pc).gameObject.activeSelf);
 	}
 
 	[Fact]
 	public void J27_ChargeStabIsInvulnerableAndAimsAtTheNearestEnemy()
 	{
 		BootGame();
-		var stab = Skill<WitchChargeAttack>("stab", 10);
-		PlayerControls pc = Hero(0, Vector2.zero, stab);
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
 		Enemy(new Vector2(3, 0.4f));
-		Aim(pc, Vector2.right);
-		Assert.NotNull(stab.ActivateSkill(pc, null));
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(3, 0, 0)));  // aims right
+		Engine.RunFrames(1);
+		Input.SetKey(KeyCode.Space, true);  // defend: the charge stab
+		Engine.RunFrames(1);
+		Input.SetKey(KeyCode.Space, false);
 		Assert.True(pc.baseStats.isInvulnerable);
 		Engine.RunFrames(10);
 		Assert.True(pc.transform.position.y > 0.2f);
