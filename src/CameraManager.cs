@@ -73,6 +73,7 @@ public class CameraManager : MonoBehaviour
 		if (tct == null)
 		{
 			tct = new GameObject("CameraTrackingTarget").AddComponent<TrackingCameraTarget>();
+			tct.tag = "CameraTarget";
 			tct.transform.position = new Vector3(cameraPos.x, cameraPos.y, 0f);
 			DontDestroyOnLoad(tct.gameObject);
 		}

@@ -51,6 +51,7 @@ namespace PlayerHost
 		{
 			GameObject g = Engine.NewPrefab(name);
 			g.tag = "Player";
+			g.layer = LayerMask.NameToLayer("Player");
 			GameObject arrow = Child(g, "AimArrow");
 			GameObject feet = Child(g, "FootParticles");
 			GameObject shadow = Child(g, "ShadowCaster");
@@ -63,7 +64,9 @@ namespace PlayerHost
 			g.AddComponent<CircleCollider2D>();
 			g.AddComponent<Animator>();
 			g.AddComponent<AudioBankManager>();
-			g.AddComponent<BaseStatsManager>().creatureType = CreatureType.PLAYER;
+			BaseStatsManager bsm = g.AddComponent<BaseStatsManager>();
+			bsm.creatureType = CreatureType.PLAYER;
+			bsm.DamageImpactFX = ImpactFXPrefab();
 			PlayerControls pc = g.AddComponent<PlayerControls>();
 			pc.aimArrowSprite = arrow.AddComponent<SpriteRenderer>();
 			pc.footParticles = feet.AddComponent<ParticleSystem>();

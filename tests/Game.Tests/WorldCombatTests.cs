@@ -201,6 +201,8 @@ public class WorldCombatTests
 	{
 		WorldMapManager map = UIManager.Instance.worldMapManager;
 		map.seed = seed;
+		map.homeTownLocations = new List<LocationInfo>();
+		map.landmarkLocations = new List<LocationInfo>();
 		map.cityLocations = new List<LocationInfo> { Location("Home", WorldMapLocationType.city) };
 		map.adventureLocations = new List<LocationInfo> { Location("Dunes", WorldMapLocationType.adventure) };
 		var cal = new GameObject("Calendar");

@@ -75,4 +75,11 @@ namespace NodeCanvas.Variables
 			set { if (blackboard && !string.IsNullOrEmpty(name)) blackboard.SetDataValue(name, value); else local = value; }
 		}
 	}
+
+	[Serializable]
+	public class BBFloat : BBVariable
+	{
+		[SerializeField] float local;
+		public float value { get { return blackboard && !string.IsNullOrEmpty(name) && blackboard.GetDataValue(name) is float f ? f : local; } }
+	}
 }

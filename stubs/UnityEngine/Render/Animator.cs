@@ -51,6 +51,8 @@ namespace UnityEngine
 			AnimationClip c = runtimeAnimatorController == null ? null
 				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && x.name == name);
 			if (c == null && !always) return;
+			// A trigger or bool for the state that is still playing starts no new transition.
+			if (!always && c == clip && Elapsed < c.length) return;
 			state = name;
 			clip = c;
 			stateStart = Time.time;

@@ -1,0 +1,131 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// A run: the home town, the world map, generated adventure levels and their enemies, as the start program builds them.
+public class LevelRunTests : System.IDisposable
+{
+	static readonly List<string> problems = new List<string>();
+
+	// The adventure chosen last outlives Engine.Reset; other tests' map generators must not pick it up.
+	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
+
+	// Boots the start program to the hub, then gives the party one hero on the keyboard, as the title's class select would.
+	static void Boot()
+	{
+		Engine.Reset();
+		string dir = Path.Combine(System.AppContext.BaseDirectory, "LevelRun");
+		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		PlayerHost.Host.Prepare(dir);
+		// Not the very first start, whose one-time message waits for a hero.
+		PlayerPrefs.SetInt("DefaultSettingsTriggered", 2);
+		PlayerPrefs.SetInt("ShowedStartUpMessage", 1);
+		GameManager.levelToLoad = string.Empty;
+		problems.Clear();
+		Application.logMessageReceived += (text, stack, type) =>
+		{
+			if (type == LogType.Exception) problems.Add(text + "\n" + stack);
+		};
+		PlayerHost.Boot.Start();
+		for (int f = 0; f < 1500 && !(SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null
+			&& Object.FindObjectOfType<LoadNextScene>() == null); f++)
+			Engine.Step();
+		Engine.RunFrames(30);
+		PlayerManager.Instance.AssignPlayerClasses(new List<int> { 0 });
+		ControllerManager.EraseOnPlayerSlotJoined();
+		Press(KeyCode.E);
+	}
+
+	static void Load(string scene)
+	{
+		bool done = false;
+		System.Action onDone = () => done = true;
+		GameManager.Instance.OnLevelLoadComplete += onDone;
+		if (scene != null) GameManager.LoadLevel(scene);
+		for (int f = 0; f < 3000 && !done; f++) Engine.Step();
+		GameManager.Instance.OnLevelLoadComplete -= onDone;
+		Assert.True(done, "level did not load");
+		Engine.RunFrames(10);
+	}
+
+	static PlayerControls Hero => PlayerManager.Players[0].controls;
+
+	static void Press(KeyCode key, int frames = 6)
+	{
+		Input.SetKey(key, true);
+		Engine.RunFrames(frames);
+		Input.SetKey(key, false);
+		Engine.RunFrames(frames);
+	}
+
+	// The generated level's chunks: name and position of each.
+	static string Layout() => string.Join(";", Object.FindObjectsOfType<MHTag>().Where(t => t.GetComponent<Chunk>() || t.GetComponent<EnemyGroupSpawner>())
+		.Select(t => t.name + (Vector2)t.transform.position).OrderBy(s => s));
+
+	static string Adventure(int seed)
+	{
+		WorldMapManager.adventureMapInfo = Resources.Load("MapInfo/DesertMapInfo") as MapInfo;
+		WorldMapManager.adventureMapSeed = seed;
+		GameManager.LoadSceneFromWorldMap("MapGenPlayground");
+		Load(null);
+		return Layout();
+	}
+
+	[Fact]
+	public void GeneratedLevel_FollowsItsSeed_AndThePartySpawnsAtTheStartChunk()
+	{
+		Boot();
+		string first = Adventure(1234);
+		GameObject start = GameObject.Find("desert start(Clone)");
+		Assert.NotNull(start);
+		Assert.True(Vector2.Distance(Hero.transform.position, start.transform.position) < 1f);
+		Assert.NotNull(GameObject.Find("desert end(Clone)"));
+		Assert.Equal(first, Adventure(1234));
+		Assert.NotEqual(first, Adventure(99));
+		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
+	}
+
+	[Fact]
+	public void WorldMap_ReachedThroughTheHomeTownsWayOut_LoadsTheChosenLocation()
+	{
+		Boot();
+		PlayerManager.Instance.partyData.homeTown = HomeTown.HomeDesert;
+		WorldMapManager map = UIManager.Instance.worldMapManager;
+		map.seed = 5;
+		map.GenerateWorldMap();
+		Load("DesertVillage");
+		Vector2 portal = GameObject.Find("Portal").transform.position;
+		Input.SetKey(KeyCode.W, true);
+		for (int f = 0; f < 600 && Hero.transform.position.y < portal.y; f++) Engine.Step();
+		Input.SetKey(KeyCode.W, false);
+		Press(KeyCode.E);
+		Assert.True(UIManager.IsWorldMapShown());
+
+		Press(KeyCode.E, 40);  // the day banner over the map
+		Press(KeyCode.E);
+		Load(null);
+		WorldMapHexInfo chosen = map.GetCurrentLocation();
+		Assert.NotSame(map.startCityLocationInfo, chosen.locationInfo);
+		Assert.Equal(map.GetCurrentLocationSceneName(), SceneManager.GetActiveScene().name);
+		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
+	}
+
+	[Fact]
+	public void EnemyInAggroRange_ChasesTheHero_AndItsAttackClipHurtsIt()
+	{
+		Boot();
+		Adventure(1234);
+		BasicEnemyAI enemy = Object.FindObjectsOfType<BasicEnemyAI>().First();
+		enemy.TeleportTo(Hero.transform.position + new Vector3(3f, 0f));
+		Engine.RunFrames(2);
+		int health = Hero.baseStats.stats.Health;
+		float distance = Vector2.Distance(enemy.transform.position, Hero.transform.position);
+		for (int f = 0; f < 900 && Hero.baseStats.stats.Health == health; f++) Engine.Step();
+		Assert.True(Vector2.Distance(enemy.transform.position, Hero.transform.position) < distance);
+		Assert.True(Hero.baseStats.stats.Health < health);
+		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
+	}
+}
