@@ -152,10 +152,11 @@ namespace PlayerHost
 			BaseStatsManager stats = g.AddComponent<BaseStatsManager>();
 			stats.creatureType = CreatureType.ENEMY;
 			stats.stats.maxHealth = 30;
-			stats.stats.strength = 10;
+			stats.stats.strength = 4;
 			stats.DamageImpactFX = ImpactFXPrefab();
 			SkillBasicMeleeAttack attack = ScriptableObject.CreateInstance<SkillBasicMeleeAttack>();
 			attack.name = attack.id = "EnemyAttack";
+			attack.activateCost = 0;
 			attack.skillAnimationIndexList = new List<int> { 1 };
 			attack.audioBank = ScriptableObject.CreateInstance<AudioBank>();
 			attack.layerName = "Player";
@@ -176,7 +177,7 @@ namespace PlayerHost
 				new ExecuteFunction { functionName = "OnAggro", gameObjectParameter = target },
 				new MoveToTarget2D { target = target, stopDistance = 0.9f },
 				new ExecuteFunction { functionName = "OnAttack", stringParameter = "EnemyAttack" },
-				new Wait { waitTime = 1f },
+				new Wait { waitTime = 1.5f },
 			};
 			return g;
 		}
