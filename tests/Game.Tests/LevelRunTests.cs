@@ -107,9 +107,11 @@ public class LevelRunTests : System.IDisposable
 		Press(KeyCode.E, 40);  // the day banner over the map
 		Press(KeyCode.E);
 		Load(null);
-		WorldMapHexInfo chosen = map.GetCurrentLocation();
-		Assert.NotSame(map.startCityLocationInfo, chosen.locationInfo);
-		Assert.Equal(map.GetCurrentLocationSceneName(), SceneManager.GetActiveScene().name);
+		// The cursor started on the first open location, an adventure for this world seed: its map is generated.
+		LocationInfo chosen = map.GetCurrentLocation().locationInfo;
+		Assert.Equal(WorldMapLocationType.adventure, chosen.locationType);
+		Assert.Equal("MapGenPlayground", SceneManager.GetActiveScene().name);
+		Assert.Same(chosen.mapInfo, GameObject.FindWithTag("MapGenerator").GetComponent<MapGenerator>().mapInfo);
 		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
 	}
 
