@@ -64,9 +64,7 @@ namespace PlayerHost
 			g.AddComponent<CircleCollider2D>();
 			g.AddComponent<Animator>();
 			g.AddComponent<AudioBankManager>();
-			BaseStatsManager bsm = g.AddComponent<BaseStatsManager>();
-			bsm.creatureType = CreatureType.PLAYER;
-			bsm.DamageImpactFX = ImpactFXPrefab();
+			g.AddComponent<BaseStatsManager>().creatureType = CreatureType.PLAYER;
 			PlayerControls pc = g.AddComponent<PlayerControls>();
 			pc.aimArrowSprite = arrow.AddComponent<SpriteRenderer>();
 			pc.footParticles = feet.AddComponent<ParticleSystem>();
@@ -76,6 +74,7 @@ namespace PlayerHost
 			pc.spiritFX = spirit;
 			pc.totemCollider = totem;
 			pc.reviveFXPrefab = ReviveFXPrefab();
+			g.GetComponent<BaseStatsManager>().DamageImpactFX = ImpactFXPrefab();
 			return g;
 		}
 

@@ -137,7 +137,6 @@ namespace PlayerHost
 			csp.infoPanel = info;
 			csp.blockedNamesText = new TextAsset("");
 			tm.csp = csp;
-			SetIntroLevels(tm);
 			AddLobby(canvas, tm);
 
 			input.SetActive(true);

@@ -15,9 +15,12 @@ namespace PlayerHost
 {
 	public static partial class Boot
 	{
-		// The hand-made level scenes the game loads by name, with the chunk theme and camp of their map info.
+		// The hand-made level scenes the game loads by name (the home vote's intro levels, as the title screen names them, and
+		// the villages and specials), with the chunk theme and camp of their map info.
 		static readonly string[,] staticLevels =
 		{
+			{ "DesertIntro", "desert", "CampDesert" }, { "ForestIntro", "jungle", "CampJungle" }, { "MountainIntro", "mountain", "CampMountain" },
+			{ "RiverIntro", "river", "CampRiver" }, { "SnowIntro", "snow", "CampSnow" },
 			{ "DesertVillage", "desert", "CampDesert" }, { "DesertSpecialSolarium", "desert", "CampDesert" },
 			{ "JungleVillage", "jungle", "CampJungle" }, { "CaveSilkhood", "jungle", "CampJungle" },
 			{ "MountainVillage", "mountain", "CampMountain" }, { "MountainValley", "mountain", "CampMountain" }, { "MountainSpecialVolcano", "mountain", "CampMountain" },
@@ -35,16 +38,6 @@ namespace PlayerHost
 			}
 			SceneManager.sceneBuilders[GeneratedLevel] = () => BuildLevel(null);
 			foreach (string theme in themes) RegisterThemePrefabs(theme);
-		}
-
-		// The home vote's intro levels are the home towns.
-		static void SetIntroLevels(TitleManager tm)
-		{
-			tm.desertIntroLevel = "DesertVillage";
-			tm.mountainIntroLevel = "MountainVillage";
-			tm.forestIntroLevel = "JungleVillage";
-			tm.riverIntroLevel = "RiverVillage";
-			tm.snowIntroLevel = "SnowVillage";
 		}
 
 		static MapInfo StaticMapInfo(string name, string theme, string camp)

@@ -96,7 +96,7 @@ public class LevelRunTests : System.IDisposable
 		WorldMapManager map = UIManager.Instance.worldMapManager;
 		map.seed = 5;
 		map.GenerateWorldMap();
-		Load("DesertVillage");
+		Load("DesertIntro");
 		Vector2 portal = GameObject.Find("Portal").transform.position;
 		Input.SetKey(KeyCode.W, true);
 		for (int f = 0; f < 600 && Hero.transform.position.y < portal.y; f++) Engine.Step();
