@@ -50,8 +50,8 @@ namespace PlayerHost
 		}
 
 		// A level scene: the scene parent with its map generator (and A* ground and air grids), an enemy AI registry and the
-		// camera (whose manager makes the camera target). A hand-made level (mapInfo given) holds its spawn point and the way out to the world map; a
-		// generated one gets both from its chunks.
+		// camera (whose manager makes the camera target). A hand-made level (map info given) holds its spawn point and its way
+		// out to the world map; a generated one gets its spawn point and way out (to camp) from its start and end chunks.
 		static void BuildLevel(MapInfo staticInfo)
 		{
 			GameObject sceneParent = Root("SceneParent");
