@@ -328,6 +328,7 @@ namespace PlayerHost
 		{
 			GameObject g = Engine.NewPrefab(name);
 			g.tag = "Player";
+			g.layer = LayerMask.NameToLayer("Player");
 			GameObject arrow = Child(g, "AimArrow");
 			GameObject feet = Child(g, "FootParticles");
 			GameObject shadow = Child(g, "ShadowCaster");
@@ -353,6 +354,7 @@ namespace PlayerHost
 			totem.AddComponent<ReviveTotemLogic>();
 			pc.shadow = Child(g, "Shadow").AddComponent<SpriteRenderer>();
 			pc.reviveFXPrefab = ReviveFXPrefab();
+			g.GetComponent<BaseStatsManager>().DamageImpactFX = ImpactFXPrefab();
 			return g;
 		}
 
