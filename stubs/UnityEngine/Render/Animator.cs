@@ -52,6 +52,8 @@ namespace UnityEngine
 				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && (x.name == name
 					|| x.trigger == name && (x.condition == null || GetInteger(x.condition) == x.conditionValue)));
 			if (c == null && !always) return;
+			// A trigger or bool for the state that is still playing starts no new transition.
+			if (!always && c == clip && Elapsed < c.length) return;
 			state = c != null ? c.name : name;
 			clip = c;
 			stateStart = Time.time;
