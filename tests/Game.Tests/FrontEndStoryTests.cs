@@ -649,20 +649,6 @@ public class FrontEndStoryTests
 			conditionsList = new List<MHCondition>(), responseVerbToReplace = "" };
 	}
 
-	static DialoguePanel VotePanel(bool teamChoice, params NewDialogueResponse[] responses)
-	{
-		GameObject g = Ui("DialoguePanel", null, false);
-		g.AddComponent<CanvasGroup>();
-		DialoguePanel dp = g.AddComponent<DialoguePanel>();
-		for (int i = 0; i <= responses.Length; i++) dp.animatedButtons.Add(Button("Choice" + i, g.transform));
-		for (int i = 0; i < 4; i++) dp.playerConfirmIcons[i] = Ui("Icon" + i, g.transform).AddComponent<Image>();
-		g.SetActive(true);
-		Set(dp, "isTeamChoice", teamChoice);
-		Set(dp, "responseList", new List<NewDialogueResponse>(responses));
-		dp.dominantPlayer = 1;
-		return dp;
-	}
-
 	[Fact]
 	public void J15_ATiedTeamVoteByKeysGoesTheLeadersWayAndCountsTheDissent()
 	{
