@@ -25,13 +25,17 @@ namespace UnityEngine.Networking
 		// The peer whose process the running code stands for (see Act); null while the host's code runs.
 		internal static NetworkClient acting;
 
+		// The peer in whose process (see Act) this client was made; null for the host's.
+		readonly NetworkClient m_Process = acting;
+
 		public NetworkClient()
 		{
 			s_Clients.RemoveAll(c => c.connection == null || !c.connection.isConnected);
 			s_Clients.Add(this);
 		}
 
-		public static List<NetworkClient> allClients => s_Clients;
+		// A peer's process has only its own clients.
+		public static List<NetworkClient> allClients => acting == null ? s_Clients : s_Clients.FindAll(c => c == acting || c.m_Process == acting);
 		public static bool active => s_Clients.Exists(c => c.isConnected);
 		public NetworkConnection connection { get; private set; }
 		public bool isConnected => connection != null && connection.isConnected;
@@ -73,7 +77,8 @@ namespace UnityEngine.Networking
 
 		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
 
-		// Runs code as this peer's own process would: there it is no server, and its own player is the local player.
+		// Runs code as this peer's own process would: there it is no server, its own player is the local player, and the coroutines
+		// it starts go on running there.
 		public void Act(Action action)
 		{
 			NetworkClient before = acting;
