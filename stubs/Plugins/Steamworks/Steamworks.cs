@@ -1,6 +1,7 @@
 // Stand-in for Steamworks.NET (Steamworks namespace), written for this build: see README.
 // It plays a running Steam client with one signed-in local user. Achievements, stats and lobbies are kept in memory;
-// results (lobby creation and entry) are queued and delivered by the next SteamAPI.RunCallbacks. Nothing is sent.
+// results (lobby creation and entry, an accepted invite) are queued and delivered by the next SteamAPI.RunCallbacks; a result
+// asked for in a second peer's process (UnityEngine.Networking.NetworkClient.Act) is delivered there. Nothing is sent.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -54,8 +55,10 @@ namespace Steamworks
 
 		// A restart through Steam is needed only for a real app id when the game was not started by the client.
 		public static bool RestartAppIfNecessary(AppId_t unOwnAppID) { return unOwnAppID != AppId_t.Invalid && !initialized; }
+		// Callbacks registered before a shutdown went with that session.
+		internal static int session;
 		public static bool Init() { initialized = true; return true; }
-		public static void Shutdown() { initialized = false; queue.Clear(); }
+		public static void Shutdown() { initialized = false; queue.Clear(); session++; }
 
 		public static void RunCallbacks()
 		{
@@ -65,7 +68,12 @@ namespace Steamworks
 		}
 
 		internal static void Check() { if (!initialized) throw new InvalidOperationException("Steamworks is not initialized."); }
-		internal static void Post<T>(T data, SteamAPICall_t call) { queue.Add(() => { Callback<T>.Dispatch(data); CallResult<T>.Dispatch(data, call); }); }
+		internal static void Post<T>(T data, SteamAPICall_t call)
+		{
+			UnityEngine.Networking.NetworkClient peer = UnityEngine.Networking.NetworkClient.acting;
+			Action dispatch = () => { Callback<T>.Dispatch(data); CallResult<T>.Dispatch(data, call); };
+			queue.Add(() => { if (peer != null) peer.Act(dispatch); else dispatch(); });
+		}
 	}
 
 	public static class SteamClient
@@ -79,9 +87,14 @@ namespace Steamworks
 		public delegate void DispatchDelegate(T param);
 		static readonly List<Callback<T>> live = new List<Callback<T>>();
 		readonly DispatchDelegate func;
+		readonly int session = SteamAPI.session;
 		Callback(DispatchDelegate f) { func = f; }
 		public static Callback<T> Create(DispatchDelegate func) { Callback<T> c = new Callback<T>(func); live.Add(c); return c; }
-		internal static void Dispatch(T data) { foreach (Callback<T> c in live.ToArray()) c.func(data); }
+		internal static void Dispatch(T data)
+		{
+			live.RemoveAll(c => c.session != SteamAPI.session);
+			foreach (Callback<T> c in live.ToArray()) c.func(data);
+		}
 	}
 
 	public class CallResult<T>
@@ -109,7 +122,15 @@ namespace Steamworks
 	public static class SteamFriends
 	{
 		public static void ActivateGameOverlay(string pchDialog) { SteamAPI.Check(); }
-		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { SteamAPI.Check(); }
+		static CSteamID invitedTo = CSteamID.Nil;
+		// The user invites a friend to the lobby from the overlay; the friend's client holds the invite until it is accepted.
+		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { SteamAPI.Check(); invitedTo = steamIDLobby; }
+		// The invited friend accepts in its client's overlay: the game hears of it on the next RunCallbacks.
+		public static void AcceptGameInvite()
+		{
+			SteamAPI.Check();
+			SteamAPI.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = invitedTo, m_steamIDFriend = SteamUser.local }, default(SteamAPICall_t));
+		}
 		public static string GetFriendPersonaName(CSteamID steamIDFriend) { SteamAPI.Check(); return steamIDFriend == SteamUser.local ? Environment.UserName : string.Empty; }
 		public static int GetFriendCount(EFriendFlags iFriendFlags) { SteamAPI.Check(); return 0; }
 		public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) { SteamAPI.Check(); return CSteamID.Nil; }
