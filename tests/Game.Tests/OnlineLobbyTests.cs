@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -157,5 +158,45 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Equal(new[] { other.netId }, ids);
 		Assert.Equal("Ada", copied.playerName);
 		Assert.Equal(1, copied.playerSlot);
+	}
+
+	// The booted game on Steam (its marker file) with the lobby menu: the host hosts and invites through the overlay; the peer accepts
+	// the invite in its own process, whose join path (back to the lobby menu, which resets the connections) resets only its own.
+	[Fact]
+	public void AnAcceptedSteamInviteJoinsTheHostsLobby()
+	{
+		FrontEndStoryTests.BootToGraveyard("SteamInvite", beforeBoot: () =>
+		{
+			SteamAPI.Shutdown();
+			typeof(SteamManager).GetField("s_EverInialized", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+			File.WriteAllText(Path.Combine(Application.dataPath, "use_steam"), "");
+		});
+		log.Clear();
+		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
+		// The title's manager, which the join waits for (its menus are not needed here).
+		var title = new GameObject("TitleCanvas");
+		title.SetActive(false);
+		TitleManager tm = title.AddComponent<TitleManager>();
+		tm.devMode = new GameObject("DevMode");
+		tm.enabled = false;
+		title.SetActive(true);
+		LobbyManager lm = PlayerHost.Boot.Lobby();
+		lm.gameObject.SetActive(true);
+		lm.ChangeTo(lm.mainMenuPanel);
+		Click(lm.mainMenuPanel, "Host");
+		Engine.RunFrames(2);
+		AchievementManager.SteamManager.OnSteamInviteClicked();
+		Engine.RunFrames(2);
+
+		var peer = new NetworkClient();
+		peer.Act(() => SteamFriends.AcceptGameInvite());
+		Engine.RunFrames(200);
+
+		Assert.True(NetworkServer.active);
+		Assert.Single(NetworkServer.connections);
+		Assert.Same(lm.client.connection, NetworkServer.connections[0]);
+		Assert.Equal("Player 2", Row(NetworkServer.connections[0]).playerName);
+		Assert.True(Row(null).connectionToClient.isConnected);
+		Assert.Contains("Error: Trying to join game on IP: " + UnityEngine.Network.player.ipAddress, log);
 	}
 }
