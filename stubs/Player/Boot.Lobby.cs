@@ -11,10 +11,12 @@ namespace PlayerHost
 	{
 		static NetworkClient peer;
 
-		// The title scene holds the game's GameSync, disabled until a server spawns it.
+		// The title scene loaded as the lobby's play scene (the online game's first level) holds the game's GameSync, disabled until the
+		// server spawns it.
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
 			tm.lobbyPanel = Lobby().gameObject;
+			if (GameSync.gameState != GameSync.GameState.INITIAL_SYNCH) return;
 			GameObject sync = Root("GameSync");
 			sync.AddComponent<NetworkIdentity>();
 			GameSync gs = sync.AddComponent<GameSync>();
@@ -60,6 +62,7 @@ namespace PlayerHost
 			GameObject lobby = Child(root, "LobbyPanel", true);
 			lobby.AddComponent<LobbyPlayerList>();
 			lobby.AddComponent<LobbyWaitingText>().codeText = Child(lobby, "RoomCode", true).AddComponent<Text>();
+			LobbyClassSelect(lobby);
 			lobby.SetActive(false);
 			lm.lobbyPanel = lobby.GetComponent<RectTransform>();
 			lm.onlineLoadPanel = Child(root, "OnlineLoadPanel", true).GetComponent<RectTransform>();
@@ -82,6 +85,35 @@ namespace PlayerHost
 			return lm;
 		}
 
+		// The lobby's class select: a column for each lobby player's slot, with the scroll arrows and confirm button a mouse clicks.
+		static void LobbyClassSelect(GameObject lobby)
+		{
+			GameObject select = Child(lobby, "ClassSelectPanel", true);
+			select.AddComponent<LobbyClassSelectPanel>();
+			ClassSelectPanel csp = select.AddComponent<ClassSelectPanel>();
+			csp.classSelectors = new ClassSelector[4];
+			for (int i = 0; i < 4; i++)
+			{
+				ClassSelector column = ClassColumn(select, i);
+				LobbyClassSelector lcs = column.gameObject.AddComponent<LobbyClassSelector>();
+				foreach (var f in typeof(ClassSelector).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+					f.SetValue(lcs, f.GetValue(column));
+				Object.DestroyImmediate(column);
+				lcs.playerName.onEndEdit.RemoveAllListeners();
+				lcs.playerName.onEndEdit.AddListener(lcs.OnNameEntered);
+				Button(lcs.arrows[0].gameObject, "Left").onClick.AddListener(() => lcs.OnClassScrollButtonClick(-1f));
+				Button(lcs.arrows[1].gameObject, "Right").onClick.AddListener(() => lcs.OnClassScrollButtonClick(1f));
+				lcs.confirmButton.GetComponent<Button>().onClick.AddListener(lcs.OnConfirmButtonClick);
+				csp.classSelectors[i] = lcs;
+			}
+			csp.waitingText = Child(select, "WaitingText", true).AddComponent<Text>();
+			csp.countdownText = Child(select, "CountdownText", true).AddComponent<Text>();
+			csp.infoPanel = Child(select, "InfoPanel", true);
+			csp.infoPanel.AddComponent<Canvas>();
+			csp.infoPanel.SetActive(false);
+			csp.blockedNamesText = new TextAsset("Admin\nModerator\nServer");
+		}
+
 		static Button Button(GameObject parent, string name)
 		{
 			GameObject b = Child(parent, name, true);
@@ -102,7 +134,8 @@ namespace PlayerHost
 		}
 
 		// The start program's own lines, which begin with "+": "+click NAME" clicks the first active button of that name, as the mouse
-		// would; "+peer" connects a second peer to the room code of the lobby this machine hosts; "+peer ready" clicks that peer's Ready.
+		// would; "+peer" connects a second peer to the room code of the lobby this machine hosts; "+peer ready" clicks that peer's Ready;
+		// "+peer NAME" clicks a button of that peer's class-select column (Left, Right, ConfirmButton).
 		public static void Command(string line)
 		{
 			string[] words = line.Substring(1).Split(new[] { ' ' }, 2, System.StringSplitOptions.RemoveEmptyEntries);
@@ -122,7 +155,11 @@ namespace PlayerHost
 			else if (verb == "peer" && peer != null && peer.isConnected)
 			{
 				LobbyPlayer own = System.Array.Find(Object.FindObjectsOfType<LobbyPlayer>(), p => p.connectionToClient == peer.connection);
-				if (own != null) peer.Act(() => own.readyButton.onClick.Invoke());
+				LobbyClassSelector column = System.Array.Find(Object.FindObjectsOfType<LobbyClassSelector>(), c => own != null && c.lobbyPlayer == own);
+				Button button = words[1].Trim() == "ready" ? own?.readyButton
+					: column == null ? null : System.Array.Find(column.GetComponentsInChildren<Button>(), b => b.name == words[1].Trim());
+				if (button != null) peer.Act(() => button.onClick.Invoke());
+				else System.Console.Out.WriteLine("[player] the peer has no button " + words[1]);
 			}
 			else System.Console.Out.WriteLine("[player] unknown line: " + line);
 		}

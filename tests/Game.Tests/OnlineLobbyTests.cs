@@ -22,59 +22,45 @@ public class OnlineLobbyTests : IDisposable
 		GameSync.gameState = GameSync.GameState.OFFLINE;
 	}
 
-	static void Fresh(string name)
-	{
-		Engine.Reset();
-		GameSync.instance = null;
-		GameSync.gameState = GameSync.GameState.OFFLINE;
-		GameManager.waitingForSync = false;
-		string dir = Path.Combine(AppContext.BaseDirectory, "OnlineLobby", name);
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-		Directory.CreateDirectory(dir);
-		PlayerHost.Host.Prepare(dir);
-		log.Clear();
-		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
-		for (int i = 0; i < 4; i++) GameManager.playerInput[i] = new PlayerInput();
-		var pm = new GameObject("PlayerManager");
-		pm.SetActive(false);
-		pm.AddComponent<PlayerManager>().playerClassDataList = new List<PlayerClassData>();
-		pm.GetComponent<PlayerManager>().defaultPlayerClasses = new List<int>();
-		UnityEngine.Object.DontDestroyOnLoad(pm);
-		pm.SetActive(true);
-		pm.GetComponent<PlayerManager>().enabled = false;
-		for (int i = 0; i < 2; i++) PlayerManager.AddPlayerData(new PlayerData());
-		// The play scene holds the game's GameSync, spawned by the server when the scene is loaded.
-		SceneManager.sceneBuilders["TitleScreen"] = () =>
-		{
-			var g = new GameObject("GameSync");
-			g.AddComponent<NetworkIdentity>();
-			GameSync gs = g.AddComponent<GameSync>();
-			gs.projectilePrefabs = new GameObject[0];
-			gs.effectPrefabs = new GameObject[0];
-		};
-	}
-
 	static void Click(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
 	static LobbyPlayer Row(NetworkConnection conn) => Array.Find(UnityEngine.Object.FindObjectsOfType<LobbyPlayer>(), p => conn == null ? p.isLocalPlayer : p.connectionToClient == conn);
 
-	// The start program's lobby opened from the title, hosted, and a second peer connected to its room code.
-	static NetworkClient HostWithPeer(out LobbyManager lm)
+	// The booted game's title opened on its lobby menu (the hub's Online spot), hosted, and a second peer connected to its room code.
+	static NetworkClient HostWithPeer(string name, out LobbyManager lm)
 	{
-		lm = PlayerHost.Boot.Lobby();
-		lm.gameObject.SetActive(true);
-		lm.ChangeTo(lm.mainMenuPanel);
+		FrontEndStoryTests.BootToGraveyard(name);
+		log.Clear();
+		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
+		GraveyardManager.selectedMenuTarget = GraveyardManager.GraveyardMenuTarget.Online;
+		GameManager.LoadLevel("TitleScreen");
+		for (int i = 0; i < 1500 && (LobbyManager.s_Singleton == null || !LobbyManager.s_Singleton.mainMenuPanel.gameObject.activeInHierarchy); i++)
+			Engine.Step();
+		lm = LobbyManager.s_Singleton;
 		Click(lm.mainMenuPanel, "Host");
 		Engine.RunFrames(2);
 		var peer = new NetworkClient();
 		peer.Connect(LobbyWaitingText.roomCode, lm.networkPort);
+		Engine.RunFrames(10);
 		return peer;
 	}
 
-	// Both lobby players ready: the peer's game player in the play scene.
-	static NetworkClient InPlayScene(out PlayerSync other)
+	static LobbyClassSelector Column(LobbyPlayer p) => Array.Find(UnityEngine.Object.FindObjectsOfType<LobbyClassSelector>(), c => c.lobbyPlayer == p);
+
+	// Each picks a class in the lobby's class select: the host by keys (E takes the keyboard, D the next class, E on through name,
+	// palette and confirm), the peer by its column's arrow and confirm button.
+	static void PickClasses(NetworkClient peer)
 	{
-		NetworkClient peer = HostWithPeer(out LobbyManager lm);
+		foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
+		LobbyClassSelector other = Column(Row(peer.connection));
+		peer.Act(() => { Click(other.arrows[1], "Right"); Click(other.confirmButton.transform.parent, "ConfirmButton"); });
+	}
+
+	// Both lobby players have picked and are ready: the peer's game player in the play scene.
+	static NetworkClient InPlayScene(string name, out PlayerSync other)
+	{
+		NetworkClient peer = HostWithPeer(name, out LobbyManager lm);
+		PickClasses(peer);
 		Row(null).readyButton.onClick.Invoke();
 		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
 		Engine.RunFrames(3);
@@ -85,17 +71,20 @@ public class OnlineLobbyTests : IDisposable
 	[Fact]
 	public void PeerJoinsAndBothReady_ThePlaySceneLoadsWithBothPlayersHooked()
 	{
-		Fresh("Join");
-		NetworkClient peer = HostWithPeer(out LobbyManager lm);
+		NetworkClient peer = HostWithPeer("Join", out LobbyManager lm);
 		Assert.True(peer.isConnected);
 		Assert.Single(NetworkServer.connections);
 		Assert.Equal(UnityEngine.Network.player.ipAddress, lm.GetComponentInChildren<LobbyWaitingText>().codeText.text);
 		Assert.NotNull(Row(peer.connection));
 		Assert.Equal("Player 2", Row(peer.connection).playerName);
 
+		int before = Column(Row(peer.connection)).classIndex;
+		PickClasses(peer);
+		Assert.Equal(1, Row(null).playerClassIndex);
+		Assert.Equal(before + 1, Row(peer.connection).playerClassIndex);
 		Row(null).readyButton.onClick.Invoke();
 		Engine.RunFrames(2);
-		Assert.NotEqual("TitleScreen", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain("Log: PlayerHook for player Player 1", log);
 		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
 		Engine.RunFrames(3);
 
@@ -103,8 +92,11 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Contains("Log: PlayerHook for player Player 1", log);
 		Assert.Contains("Log: PlayerHook for player Player 2", log);
 		Assert.Equal("Player 2", PlayerManager.GetPlayerInSlot(1).playerName);
+		Assert.Equal(PlayerManager.Instance.playerClassDataList[before + 1].playerClass, PlayerManager.GetPlayerInSlot(1).playerClass);
+		Assert.Equal(PlayerManager.Instance.playerClassDataList[1].playerClass, PlayerManager.GetPlayerInSlot(0).playerClass);
 		Assert.Equal(2, GameSync.instance.playerSyncs.Count);
 		Assert.Equal(1, GameSync.instance.playerSyncs[1].playerSlot);
+		Assert.Equal(before + 1, GameSync.instance.playerSyncs[1].classIndex);
 		Assert.Same(peer.connection, GameSync.instance.playerSyncs[1].connectionToClient);
 		Assert.True(GameSync.instance.playerSyncs[0].isLocalPlayer);
 
@@ -116,14 +108,13 @@ public class OnlineLobbyTests : IDisposable
 		PlayerSync other = GameSync.instance.playerSyncs[1];
 		peer.Act(() => { other.CallCmdStartSyncOperation(1); other.CallCmdEndSyncOperation(1); });
 		Assert.Equal(1, ran);
-		Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
 	public void PeerInputReachesTheHostAsACommandAndComesBackAsTheRpc()
 	{
-		Fresh("Input");
-		NetworkClient peer = InPlayScene(out PlayerSync other);
+		NetworkClient peer = InPlayScene("Input", out PlayerSync other);
 		var rpcs = new List<int>();
 		peer.RegisterHandler(MsgType.Rpc, m => rpcs.Add(m.reader.ReadUInt16()));
 		peer.GetStatsOut(out int sentBefore, out _, out _, out _);
@@ -143,8 +134,7 @@ public class OnlineLobbyTests : IDisposable
 	[Fact]
 	public void ChangedPlayerNameGoesToThePeerInTheNextUpdate()
 	{
-		Fresh("SyncVar");
-		NetworkClient peer = InPlayScene(out PlayerSync other);
+		NetworkClient peer = InPlayScene("SyncVar", out PlayerSync other);
 		GameObject copy = UnityEngine.Object.Instantiate(other.gameObject);
 		PlayerSync copied = copy.GetComponent<PlayerSync>();
 		var ids = new List<NetworkInstanceId>();

@@ -1,7 +1,8 @@
 /*
  * The online lobby's network manager. It switches the lobby panels, keeps the hosting/loading flags
  * the menus set, starts the host once the lobby panel opens for a hosting player, joins a game by
- * address, and on the server hands each lobby player's data to the game player through the LobbyHook.
+ * address, and on the server, once every lobby player is ready, hands the lobby class select's choices to the party and
+ * each lobby player's data to the game player through the LobbyHook.
  * Matchmaking and joining report their failures through the info panel.
  */
 using System.Collections;
@@ -226,6 +227,13 @@ namespace UnityStandardAssets.Network
                 ChangeTo(mainMenuPanel);
                 infoPanel.Display(ScriptLocalization.Get("Title/CreateMatchFailed"), "OK", null);
             }
+        }
+
+        // Everyone is ready: the lobby's class select hands each player's class, name and slot to the party before the game loads.
+        public override void OnLobbyServerPlayersReady()
+        {
+            lobbyPanel.GetComponentInChildren<ClassSelectPanel>(true).AssignCharData();
+            base.OnLobbyServerPlayersReady();
         }
 
         public override bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer)

@@ -35,6 +35,8 @@ namespace UnityStandardAssets.Network
             {
                 players.Add(player);
             }
+            // The lobby's class select column of the player's slot shows and takes that player's choice.
+            ((LobbyClassSelector)GetComponentInChildren<ClassSelectPanel>(true).classSelectors[player.slot]).lobbyPlayer = player;
         }
 
         public void RemovePlayer(LobbyPlayer player)

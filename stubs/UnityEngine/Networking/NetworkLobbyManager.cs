@@ -30,7 +30,7 @@ namespace UnityEngine.Networking
 			NetworkLobbyPlayer player = m_LobbyPlayers.Find(p => p.slot == slot && p.connectionToClient == conn);
 			if (player == null) return;
 			player.readyToBegin = ready;
-			if (ready && m_LobbyPlayers.TrueForAll(p => p.readyToBegin)) ServerChangeScene(playScene);
+			if (ready && m_LobbyPlayers.TrueForAll(p => p.readyToBegin)) OnLobbyServerPlayersReady();
 		}
 
 		// In the play scene each lobby player's connection gets its game player, after the hook has seen both.
@@ -46,6 +46,8 @@ namespace UnityEngine.Networking
 				NetworkServer.ReplacePlayerForConnection(lobbyPlayer.connectionToClient, gamePlayer, lobbyPlayer.GetComponent<NetworkIdentity>().playerControllerId);
 			}
 		}
+
+		public virtual void OnLobbyServerPlayersReady() { ServerChangeScene(playScene); }
 
 		public virtual bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer) => true;
 	}
