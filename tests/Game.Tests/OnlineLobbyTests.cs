@@ -32,8 +32,10 @@ public class OnlineLobbyTests : IDisposable
 		FrontEndStoryTests.BootToGraveyard(name);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
+		// As the hub's Online spot loads the title.
 		GraveyardManager.selectedMenuTarget = GraveyardManager.GraveyardMenuTarget.Online;
-		GameManager.LoadLevel("TitleScreen");
+		GameManager.Instance.Reset_Internal(false);
+		SceneManager.LoadScene("TitleScreen");
 		for (int i = 0; i < 1500 && (LobbyManager.s_Singleton == null || !LobbyManager.s_Singleton.mainMenuPanel.gameObject.activeInHierarchy); i++)
 			Engine.Step();
 		lm = LobbyManager.s_Singleton;

@@ -98,7 +98,7 @@ namespace UnityEngine.Networking
 		public virtual void OnStartHost() { }
 		public virtual void OnServerConnect(NetworkConnection conn) { }
 
-		// The server loads the scene; once it is loaded its networked objects are spawned and OnServerSceneChanged runs.
+		// The server loads the scene (the same scene again too); once it is loaded its networked objects are spawned and OnServerSceneChanged runs.
 		public virtual void ServerChangeScene(string newSceneName)
 		{
 			SceneManager.LoadScene(newSceneName);
@@ -107,7 +107,7 @@ namespace UnityEngine.Networking
 
 		IEnumerator WhenSceneLoaded(string sceneName)
 		{
-			while (SceneManager.GetActiveScene().name != sceneName) yield return null;
+			do yield return null; while (SceneManager.GetActiveScene().name != sceneName);
 			NetworkServer.SpawnObjects();
 			OnServerSceneChanged(sceneName);
 		}
