@@ -1,5 +1,6 @@
-// The start: the title screen's online lobby (the LobbyManager object, its panels and the lobby and game player prefabs), as the
-// editor's scene and prefabs would hold them, and the start program's own lines for a second peer (see Command).
+// The start: the title screen's online lobby (the LobbyManager object, its panels with the lobby's class select, and the lobby and game
+// player prefabs) and the play scene's GameSync, as the editor's scene and prefabs would hold them, and the start program's own lines
+// for a second peer (see Command).
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
