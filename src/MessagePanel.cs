@@ -39,9 +39,9 @@ public class MessagePanel : BasePanel{
     public void Initialize(Transform parent) {
         rect = GetComponent<RectTransform>();
 
-        // Moves the parent of this object, not this object, under the given transform while
-        // keeping local layout; the panel is then centred horizontally.
-        transform.parent.SetParent(parent, false);
+        // Moves this object under the given transform while keeping local layout; the panel is
+        // then centred horizontally.
+        transform.SetParent(parent, false);
         rect.anchoredPosition = new Vector2(0, rect.anchoredPosition.y);
 
 		InitializeCursors ();
