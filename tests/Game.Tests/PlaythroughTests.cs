@@ -74,4 +74,14 @@ public class PlaythroughTests
 		Assert.Same(canvasParent, UIManager.Instance.transform.parent);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
+
+	[Fact]
+	public void SpellbladesAttack_ShowsItsBuffInTheStatPanelsRow()
+	{
+		BootInto("DesertIntro");
+		Press(KeyCode.Mouse0);
+		BuffIcon icon = UIManager.Instance.statPanels[0].buffIconPanel.GetComponentInChildren<BuffIcon>();
+		Assert.NotNull(icon);
+		Assert.True(problems.Count == 0, string.Join("\n", problems));
+	}
 }
