@@ -18,8 +18,42 @@ namespace PlayerHost
 		{
 			foreach (string theme in new[] { "Desert", "Mountain", "River", "Snow", "Jungle" })
 				SceneManager.sceneBuilders["Camp" + theme] = () => BuildCamp("Camp" + theme, theme.ToLowerInvariant());
+			Resources.Register("ProcGen/desert/Arena", ArenaChunk("desert"));
 			Resources.Register("Cooking/ResultDishes/ChilledFish", Dish("ChilledFish", CookingResult.Quality.GOOD, "Ice", "Fish", Stat.Strength, 1));
 			Resources.Register("Cooking/ResultDishes/FishStew", Dish("FishStew", CookingResult.Quality.GREAT, "Fish", "Root", Stat.Endurance, 2));
+		}
+
+		// An arena chunk (the desert map's main route holds one): walking into its trigger raises its four walls (and their sound
+		// player), a wave of the theme's enemies comes, and when they are dead the walls fall and its reward shows.
+		static GameObject ArenaChunk(string theme)
+		{
+			GameObject g = Chunk(theme + " arena", 9f, theme, "arena");
+			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(6f, 6f);
+			GameObject walls = Child(g, "Walls");
+			GameObject sound = Child(walls, "WallSound");
+			sound.AddComponent<AudioSource>();
+			sound.AddComponent<ArenaWallSoundPlayer>();
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject w = Child(walls, "Wall" + i);
+				w.transform.localPosition = i < 2 ? new Vector3(i == 0 ? -9f : 9f, 0f) : new Vector3(0f, i == 2 ? -5.5f : 5.5f);
+				w.layer = LayerMask.NameToLayer("Obstacle");
+				w.AddComponent<SpriteRenderer>();
+				w.AddComponent<BoxCollider2D>().size = i < 2 ? new Vector2(1f, 11f) : new Vector2(18f, 1f);
+			}
+			GameObject reward = Child(g, "Reward");
+			reward.AddComponent<SpriteRenderer>();
+			ArenaChunkInfo a = g.AddComponent<ArenaChunkInfo>();
+			a.wallSpawnParent = walls;
+			a.playerStartLoc = Child(g, "PlayerStart").transform;
+			a.rewardObject = reward;
+			a.spawnFXPrefab = ReviveFXPrefab();
+			var wave = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.AllEnemiesDead };
+			wave.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.SpawnEnemies, tags = theme, spawnLocation = new Vector2(0f, 3f), spawnRadius = 2f, minSpawns = 2, maxSpawns = 2 });
+			a.arenaWaves.Add(wave);
+			return g;
 		}
 
 		// A dish of one recipe of two ingredients (none: the bad dish that an unknown pair makes) that changes one stat.
@@ -83,6 +117,20 @@ namespace PlayerHost
 				ca.ts.action = new TribeAction { actionName = st.action, badResult = Result(st.stat, 0, 0), avrgResult = Result(st.stat, 8, 1), greatResult = Result(st.stat, 14, 2) };
 				cm.campActivities.Add(ca);
 			}
+
+			// The shopkeeper, right of the heroes' spots: E asks whether to browse, and "Browse" opens the upgrade shop.
+			GameObject keeper = Child(sceneParent, "Shopkeeper");
+			keeper.transform.localPosition = new Vector3(4f, -3f);
+			keeper.AddComponent<SpriteRenderer>();
+			BoxCollider2D shopZone = keeper.AddComponent<BoxCollider2D>();
+			shopZone.isTrigger = true;
+			shopZone.size = new Vector2(2f, 2f);
+			NewDialogueSelector shop = keeper.AddComponent<NewDialogueSelector>();
+			shop.interactVerb = "Talk";
+			NewDialogueOption wares = new NewDialogueOption();
+			wares.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
+				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)) };
+			shop.dialogueOptions.Add(wares);
 
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
@@ -342,6 +390,23 @@ namespace PlayerHost
 			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
 			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "A hero leaves the party.", ("Continue", "", null));
 			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
+
+			// The upgrade shop's wares for each class: a cheap upgrade of its first skill and a dear one of its second.
+			foreach (PlayerClassData cd in pm.playerClassDataList)
+				for (int i = 0; i < cd.skills.Count && i < 2; i++)
+				{
+					UpgradeShopData u = ScriptableObject.CreateInstance<UpgradeShopData>();
+					u.name = cd.skills[i].id + "Upgrade";
+					u.tier = i + 1;
+					u.cost = i == 0 ? 20 : 200;
+					u.basicSkillInfo = cd.skills[i];
+					u.iconSprite = new Sprite { name = u.name };
+					u.skillUpgradeInfo = ScriptableObject.CreateInstance<SkillUpgradeInfo>();
+					u.skillUpgradeInfo.name = u.name;
+					u.skillUpgradeInfo.baseSkillInfo = cd.skills[i];
+					u.skillUpgradeInfo.damageMultiplierBonus = 0.25f;
+					cd.upgrades.Add(u);
+				}
 
 			// The constellations a run's heroes can join at its end.
 			MetaUnlockData mud = gameManager.GetComponent<EndGameManager>().metaUnlockData;

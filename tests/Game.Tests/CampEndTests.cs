@@ -21,7 +21,8 @@ public class CampEndTests
 			Engine.RunFrames(2);
 			return pd;
 		}
-		GameManager.LoadLevel(level, string.Empty);
+		if (WorldMapManager.adventureMapInfo != null) GameManager.LoadSceneFromWorldMap(level);  // a generated adventure
+		else GameManager.LoadLevel(level, string.Empty);
 		Until(() => SceneManager.GetActiveScene().name == level && pd.controls != null && !GameManager.LevelIsLoading, 600);
 		Engine.RunFrames(60);
 		// A first start's one-time message is still up: the hero dismisses it.
@@ -170,5 +171,51 @@ public class CampEndTests
 		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
 		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.CHAR_SUNCULTIST.ToString()));
 		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
+	}
+
+	[Fact]
+	public void ArenaRaisesItsWallsOnEntryAndOpensWithItsRewardWhenItsWaveIsDead()
+	{
+		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/DesertMapInfo");
+		WorldMapManager.adventureMapSeed = 1234;
+		PlayerData pd;
+		try { pd = Run("MapGenPlayground"); } finally { WorldMapManager.adventureMapInfo = null; }
+		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
+		GameObject wall = arena.wallSpawnParent.transform.Find("Wall0").gameObject;
+		Assert.False(wall.activeSelf);
+		pd.controls.TeleportTo(arena.transform.position + new Vector3(-5f, 0f));
+		Engine.RunFrames(2);
+
+		Hold(KeyCode.D, () => arena.HasActivated());
+		Until(() => wall.activeSelf, 300);
+		BasicEnemyAI[] wave = null;
+		Until(() => (wave = System.Array.FindAll(Object.FindObjectsOfType<BasicEnemyAI>(), e => Vector2.Distance(e.transform.position, arena.transform.position) < 6f)).Length == 2, 300);
+		Assert.False(arena.rewardObject.activeSelf);
+		GameManager.Instance.SendMessage("KillAllEnemies");  // the cheat window's "Kill All Enemies"
+		Until(() => arena.rewardObject.activeSelf, 600);
+		Assert.False(wall.activeSelf);
+	}
+
+	[Fact]
+	public void ShopkeeperOpensTheShop_AnAffordableUpgradeIsBought_ADearOneRefused()
+	{
+		PlayerData pd = Run("CampDesert");
+		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
+		pd.stats.opals = 30;
+		GameObject keeper = GameObject.Find("Shopkeeper");
+		Hold(KeyCode.D, () => pd.controls.interactables.Contains(keeper));
+		WorldCombatTests.Press(KeyCode.E);
+		Answer("Shopkeeper", "Root");  // Browse
+		Answer("Shopkeeper", "Answer0");
+		Until(() => UIManager.Instance.CurrentPanel is SkillUpgradePanel, 300);
+		SkillUpgradePlayerPanel panel = ((SkillUpgradePanel)UIManager.Instance.CurrentPanel).upgradeTreePanels[0];
+
+		WorldCombatTests.Press(KeyCode.E);  // the first slot: 20
+		Assert.Equal(10, pd.stats.opals);
+		Assert.Contains(panel.slots[0].upgradeData.skillUpgradeInfo, pd.skillUpgrades);
+		WorldCombatTests.Press(KeyCode.D);
+		WorldCombatTests.Press(KeyCode.E);  // the second: 200
+		Assert.Equal(10, pd.stats.opals);
+		Assert.Equal(SkillUpgradeState.NotAvailable, panel.slots[1].state);
 	}
 }
