@@ -18,16 +18,22 @@ namespace PlayerHost
 		{
 			foreach (string theme in new[] { "Desert", "Mountain", "River", "Snow", "Jungle" })
 				SceneManager.sceneBuilders["Camp" + theme] = () => BuildCamp("Camp" + theme, theme.ToLowerInvariant());
-			Resources.Register("ProcGen/desert/Arena", ArenaChunk("desert"));
+			Resources.Register("ProcGen/desert/Arena", ArenaChunk("desert", "arena", ArenaActionType.SpawnEnemies, ArenaWaveEndCondition.AllEnemiesDead));
+			// The final encounter's boss arena (FinalEncounterMapInfo) and its boss.
+			Resources.Register("ProcGen/desert/BossArena", ArenaChunk("desert", "boss", ArenaActionType.SpawnBossEnemy, ArenaWaveEndCondition.BossDead));
+			GameObject boss = EnemyPrefab("boss");
+			boss.GetComponent<BaseStatsManager>().stats.maxHealth = 300;
+			Resources.Register("ProcGen/desert/Boss", boss);
 			Resources.Register("Cooking/ResultDishes/ChilledFish", Dish("ChilledFish", CookingResult.Quality.GOOD, "Ice", "Fish", Stat.Strength, 1));
 			Resources.Register("Cooking/ResultDishes/FishStew", Dish("FishStew", CookingResult.Quality.GREAT, "Fish", "Root", Stat.Endurance, 2));
 		}
 
-		// An arena chunk (the desert map's main route holds one): walking into its trigger raises its four walls (and their sound
-		// player), a wave of the theme's enemies comes, and when they are dead the walls fall and its reward shows.
-		static GameObject ArenaChunk(string theme)
+		// An arena chunk (the desert map's main route holds one, the final encounter's a boss arena): walking into its trigger
+		// raises its four walls (and their sound player), its wave comes (the theme's enemies, or the boss with its bar), and when
+		// the wave is dead the walls fall and its reward shows.
+		static GameObject ArenaChunk(string theme, string tag, ArenaActionType spawn, ArenaWaveEndCondition end)
 		{
-			GameObject g = Chunk(theme + " arena", 9f, theme, "arena");
+			GameObject g = Chunk(theme + " " + tag, 9f, theme, tag);
 			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
 			zone.isTrigger = true;
 			zone.size = new Vector2(6f, 6f);
@@ -50,8 +56,8 @@ namespace PlayerHost
 			a.playerStartLoc = Child(g, "PlayerStart").transform;
 			a.rewardObject = reward;
 			a.spawnFXPrefab = ReviveFXPrefab();
-			var wave = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.AllEnemiesDead };
-			wave.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.SpawnEnemies, tags = theme, spawnLocation = new Vector2(0f, 3f), spawnRadius = 2f, minSpawns = 2, maxSpawns = 2 });
+			var wave = new ArenaWave { waveEndCondition = end };
+			wave.arenaActions.Add(new ArenaAction { actionType = spawn, tags = spawn == ArenaActionType.SpawnBossEnemy ? tag : theme, spawnLocation = new Vector2(0f, 3f), spawnRadius = 2f, minSpawns = 2, maxSpawns = 2 });
 			a.arenaWaves.Add(wave);
 			return g;
 		}
@@ -161,6 +167,14 @@ namespace PlayerHost
 				r.revivesText = Child(r.gameObject, "Revives", true).AddComponent<Text>();
 				r.readyMarker = Child(r.gameObject, "Ready", true);
 				r.gameObject.SetActive(false);
+				// The player's own menu (the player-menu button): name, class, stats and traits.
+				GameObject menu = Child(sp.gameObject, "PlayerPanel", true);
+				sp.playerPanel = menu.AddComponent<PlayerPanel>();
+				sp.playerPanel.nameText = Child(menu, "Name", true).AddComponent<Text>();
+				sp.playerPanel.classText = Child(menu, "Class", true).AddComponent<Text>();
+				sp.playerPanel.statsText = Child(menu, "Stats", true).AddComponent<Text>();
+				sp.playerPanel.traitsText = Child(menu, "Traits", true).AddComponent<Text>();
+				menu.SetActive(false);
 			}
 			foreach (CampStatPanel cs in ui.campStatPanels)
 			{
@@ -185,6 +199,7 @@ namespace PlayerHost
 			}
 			ui.adventureAwards = new List<AdventureAward> { new AdventureAward { title = "Hunter", priority = 2, trackedStat = "kills" },
 				new AdventureAward { title = "Collector", priority = 1, trackedStat = "opalsCollected" } };
+			ui.worldMapPanelPrefab.GetComponent<WorldMapManager>().finalEncounterLocation = Resources.Load<LocationInfo>("WorldMap/FinalEncounter");
 			ui.campPanelPrefab = CampPanelPrefab();
 			ui.cookingPanelPrefab = CookingPanelPrefab();
 

@@ -173,20 +173,26 @@ public class CampEndTests
 		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
 	}
 
-	[Fact]
-	public void ArenaRaisesItsWallsOnEntryAndOpensWithItsRewardWhenItsWaveIsDead()
+	// A generated adventure of the map info, with its arena: the hero stands left of the arena and walks right into its trigger.
+	static ArenaChunkInfo EnterArena(string mapInfo)
 	{
-		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/DesertMapInfo");
+		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/" + mapInfo);
 		WorldMapManager.adventureMapSeed = 1234;
 		PlayerData pd;
 		try { pd = Run("MapGenPlayground"); } finally { WorldMapManager.adventureMapInfo = null; }
 		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
-		GameObject wall = arena.wallSpawnParent.transform.Find("Wall0").gameObject;
-		Assert.False(wall.activeSelf);
+		Assert.False(arena.wallSpawnParent.transform.Find("Wall0").gameObject.activeSelf);
 		pd.controls.TeleportTo(arena.transform.position + new Vector3(-5f, 0f));
 		Engine.RunFrames(2);
-
 		Hold(KeyCode.D, () => arena.HasActivated());
+		return arena;
+	}
+
+	[Fact]
+	public void ArenaRaisesItsWallsOnEntryAndOpensWithItsRewardWhenItsWaveIsDead()
+	{
+		ArenaChunkInfo arena = EnterArena("DesertMapInfo");
+		GameObject wall = arena.wallSpawnParent.transform.Find("Wall0").gameObject;
 		Until(() => wall.activeSelf, 300);
 		BasicEnemyAI[] wave = null;
 		Until(() => (wave = System.Array.FindAll(Object.FindObjectsOfType<BasicEnemyAI>(), e => Vector2.Distance(e.transform.position, arena.transform.position) < 6f)).Length == 2, 300);
@@ -194,6 +200,14 @@ public class CampEndTests
 		GameManager.Instance.SendMessage("KillAllEnemies");  // the cheat window's "Kill All Enemies"
 		Until(() => arena.rewardObject.activeSelf, 600);
 		Assert.False(wall.activeSelf);
+	}
+
+	[Fact]
+	public void FinalEncountersBossArenaShowsTheBossBarAndItsBoss()
+	{
+		ArenaChunkInfo arena = EnterArena("FinalEncounterMapInfo");
+		Until(() => UIManager.Instance.bossHealthBar.gameObject.activeSelf, 300);
+		Assert.Contains(Object.FindObjectsOfType<BasicEnemyAI>(), e => e.name.StartsWith("boss enemy") && Vector2.Distance(e.transform.position, arena.transform.position) < 6f);
 	}
 
 	[Fact]
