@@ -2,6 +2,8 @@
 // camp, cooking, revive and end-of-run screens, and the managers' dialogues and familiars, as the editor's scenes and prefabs
 // would hold them. No game logic lives here.
 using System.Collections.Generic;
+using NodeCanvas;
+using Pathfinding;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -137,6 +139,20 @@ namespace PlayerHost
 			wares.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
 				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)) };
 			shop.dialogueOptions.Add(wares);
+
+			// A stray at the fire, left of the heroes' spots: "Take it along" makes it the party's familiar from the next level on.
+			GameObject stray = Child(sceneParent, "Stray");
+			stray.transform.localPosition = new Vector3(-4f, -3f);
+			stray.AddComponent<SpriteRenderer>();
+			BoxCollider2D strayZone = stray.AddComponent<BoxCollider2D>();
+			strayZone.isTrigger = true;
+			strayZone.size = new Vector2(2f, 2f);
+			NewDialogueSelector pet = stray.AddComponent<NewDialogueSelector>();
+			pet.interactVerb = "Pet";
+			NewDialogueOption join = new NewDialogueOption();
+			join.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Stray", "A stray", "A stray creature warms itself by the fire.",
+				("Take it along", "It follows the party.", new NewDialogueAction(ActionTypes.AcquireFamiliar) { familiar = FamiliarManager.Instance.familiarDataList[0] }), ("Leave it", "It stays by the fire.", null)) };
+			pet.dialogueOptions.Add(join);
 
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
@@ -452,6 +468,14 @@ namespace PlayerHost
 				fd.prefab.AddComponent<CircleCollider2D>();
 				fd.prefab.AddComponent<BaseStatsManager>().creatureType = CreatureType.FAMILIAR;
 				fd.prefab.AddComponent<BasicEnemyAI>();
+				fd.prefab.AddComponent<Seeker>();
+				fd.prefab.AddComponent<Blackboard>();
+				var leader = new NodeCanvas.Variables.BBGameObject { name = "leader" };
+				fd.prefab.AddComponent<NodeCanvas.BehaviourTrees.BehaviourTreeOwner>().tasks = new List<NodeCanvas.Task>
+				{
+					new NodeCanvas.Actions.FindClosestWithTag { searchTag = "Player", saveObjectAs = leader },
+					new NodeCanvas.Actions.MoveToTarget2D { target = leader, stopDistance = 1.5f },
+				};
 				fd.prefab.AddComponent<Familiar>().familiarData = fd;
 				fm.familiarDataList.Add(fd);
 			}

@@ -125,11 +125,13 @@ public class CampEndTests
 	static void Answer(string graph, string node)
 	{
 		System.Func<bool> showing = () => NewDialogueManager.CurrentDialogueGraph != null && NewDialogueManager.CurrentDialogueGraph.dialogueGraphId == graph
-			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node;
+			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node
+			&& UIManager.Instance.OverlayPanel is DialoguePanel;
 		Until(showing, 600);
-		for (int i = 0; i < 2 && showing(); i++)
+		for (int i = 0; i < 2; i++)
 		{
 			Engine.RunFrames(60);
+			if (!showing()) break;
 			WorldCombatTests.Press(KeyCode.E);
 		}
 	}
@@ -231,5 +233,29 @@ public class CampEndTests
 		WorldCombatTests.Press(KeyCode.E);  // the second: 200
 		Assert.Equal(10, pd.stats.opals);
 		Assert.Equal(SkillUpgradeState.NotAvailable, panel.slots[1].state);
+	}
+
+	[Fact]
+	public void StrayAtCampJoinsAsTheFamiliarAndFollowsInTheNextLevel()
+	{
+		PlayerData pd = Run("CampDesert");
+		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
+		GameObject stray = GameObject.Find("Stray");
+		Hold(KeyCode.A, () => pd.controls.interactables.Contains(stray));
+		WorldCombatTests.Press(KeyCode.E);
+		Answer("Stray", "Root");  // Take it along
+		Answer("Stray", "Answer0");
+		Assert.True(PlayerManager.Instance.partyData.isFamiliarActive);
+
+		GameManager.LoadLevel("DesertIntro", string.Empty);
+		Until(() => SceneManager.GetActiveScene().name == "DesertIntro" && !GameManager.LevelIsLoading && FamiliarManager.Instance.familiarInst != null, 600);
+		Transform familiar = FamiliarManager.Instance.familiarInst.transform;
+		Vector3 start = familiar.position;
+		Input.SetKey(KeyCode.S, true);
+		Engine.RunFrames(90);
+		Input.SetKey(KeyCode.S, false);
+		Engine.RunFrames(120);
+		Assert.True(familiar.position.y < start.y - 2f);
+		Assert.True(Vector2.Distance(familiar.position, pd.controls.transform.position) < 4f);
 	}
 }
