@@ -154,7 +154,7 @@ public class CampEndTests
 	}
 
 	[Fact]
-	public void EndOfRunQueueShowsTheHerosMythAndReachesGameEnd()
+	public void EndOfRunQueueShowsTheHerosMythReachesGameEndAndTheHub()
 	{
 		PlayerData pd = Run();
 		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
@@ -173,6 +173,9 @@ public class CampEndTests
 		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
 		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.CHAR_SUNCULTIST.ToString()));
 		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
+		// Back in the hub: Roa's game-end dialogue for the first playthrough, then the hub resets for a wisp to join.
+		Answer("RoaGameEnd1", "Root");
+		Until(() => PlayerManager.PlayerCount == 0 && SceneManager.GetActiveScene().name == "Graveyard" && !EventManager.IsProcessingEvents, 600);
 	}
 
 	// A generated adventure of the map info, with its arena: the hero stands left of the arena and walks right into its trigger.
