@@ -2,6 +2,8 @@
 // camp, cooking, revive and end-of-run screens, and the managers' dialogues and familiars, as the editor's scenes and prefabs
 // would hold them. No game logic lives here.
 using System.Collections.Generic;
+using NodeCanvas;
+using Pathfinding;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -18,8 +20,48 @@ namespace PlayerHost
 		{
 			foreach (string theme in new[] { "Desert", "Mountain", "River", "Snow", "Jungle" })
 				SceneManager.sceneBuilders["Camp" + theme] = () => BuildCamp("Camp" + theme, theme.ToLowerInvariant());
+			Resources.Register("ProcGen/desert/Arena", ArenaChunk("desert", "arena", ArenaActionType.SpawnEnemies, ArenaWaveEndCondition.AllEnemiesDead));
+			// The final encounter's boss arena (FinalEncounterMapInfo) and its boss.
+			Resources.Register("ProcGen/desert/BossArena", ArenaChunk("desert", "boss", ArenaActionType.SpawnBossEnemy, ArenaWaveEndCondition.BossDead));
+			GameObject boss = EnemyPrefab("boss");
+			boss.GetComponent<BaseStatsManager>().stats.maxHealth = 300;
+			Resources.Register("ProcGen/desert/Boss", boss);
 			Resources.Register("Cooking/ResultDishes/ChilledFish", Dish("ChilledFish", CookingResult.Quality.GOOD, "Ice", "Fish", Stat.Strength, 1));
 			Resources.Register("Cooking/ResultDishes/FishStew", Dish("FishStew", CookingResult.Quality.GREAT, "Fish", "Root", Stat.Endurance, 2));
+		}
+
+		// An arena chunk (the desert map's main route holds one, the final encounter's a boss arena): walking into its trigger
+		// raises its four walls (and their sound player), its wave comes (the theme's enemies, or the boss with its bar), and when
+		// the wave is dead the walls fall and its reward shows.
+		static GameObject ArenaChunk(string theme, string tag, ArenaActionType spawn, ArenaWaveEndCondition end)
+		{
+			GameObject g = Chunk(theme + " " + tag, 9f, theme, tag);
+			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(6f, 6f);
+			GameObject walls = Child(g, "Walls");
+			GameObject sound = Child(walls, "WallSound");
+			sound.AddComponent<AudioSource>();
+			sound.AddComponent<ArenaWallSoundPlayer>();
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject w = Child(walls, "Wall" + i);
+				w.transform.localPosition = i < 2 ? new Vector3(i == 0 ? -9f : 9f, 0f) : new Vector3(0f, i == 2 ? -5.5f : 5.5f);
+				w.layer = LayerMask.NameToLayer("Obstacle");
+				w.AddComponent<SpriteRenderer>();
+				w.AddComponent<BoxCollider2D>().size = i < 2 ? new Vector2(1f, 11f) : new Vector2(18f, 1f);
+			}
+			GameObject reward = Child(g, "Reward");
+			reward.AddComponent<SpriteRenderer>();
+			ArenaChunkInfo a = g.AddComponent<ArenaChunkInfo>();
+			a.wallSpawnParent = walls;
+			a.playerStartLoc = Child(g, "PlayerStart").transform;
+			a.rewardObject = reward;
+			a.spawnFXPrefab = ReviveFXPrefab();
+			var wave = new ArenaWave { waveEndCondition = end };
+			wave.arenaActions.Add(new ArenaAction { actionType = spawn, tags = spawn == ArenaActionType.SpawnBossEnemy ? tag : theme, spawnLocation = new Vector2(0f, 3f), spawnRadius = 2f, minSpawns = 2, maxSpawns = 2 });
+			a.arenaWaves.Add(wave);
+			return g;
 		}
 
 		// A dish of one recipe of two ingredients (none: the bad dish that an unknown pair makes) that changes one stat.
@@ -84,6 +126,34 @@ namespace PlayerHost
 				cm.campActivities.Add(ca);
 			}
 
+			// The shopkeeper, right of the heroes' spots: E asks whether to browse, and "Browse" opens the upgrade shop.
+			GameObject keeper = Child(sceneParent, "Shopkeeper");
+			keeper.transform.localPosition = new Vector3(4f, -3f);
+			keeper.AddComponent<SpriteRenderer>();
+			BoxCollider2D shopZone = keeper.AddComponent<BoxCollider2D>();
+			shopZone.isTrigger = true;
+			shopZone.size = new Vector2(2f, 2f);
+			NewDialogueSelector shop = keeper.AddComponent<NewDialogueSelector>();
+			shop.interactVerb = "Talk";
+			NewDialogueOption wares = new NewDialogueOption();
+			wares.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
+				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)) };
+			shop.dialogueOptions.Add(wares);
+
+			// A stray at the fire, left of the heroes' spots: "Take it along" makes it the party's familiar from the next level on.
+			GameObject stray = Child(sceneParent, "Stray");
+			stray.transform.localPosition = new Vector3(-4f, -3f);
+			stray.AddComponent<SpriteRenderer>();
+			BoxCollider2D strayZone = stray.AddComponent<BoxCollider2D>();
+			strayZone.isTrigger = true;
+			strayZone.size = new Vector2(2f, 2f);
+			NewDialogueSelector pet = stray.AddComponent<NewDialogueSelector>();
+			pet.interactVerb = "Pet";
+			NewDialogueOption join = new NewDialogueOption();
+			join.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Stray", "A stray", "A stray creature warms itself by the fire.",
+				("Take it along", "It follows the party.", new NewDialogueAction(ActionTypes.AcquireFamiliar) { familiar = FamiliarManager.Instance.familiarDataList[0] }), ("Leave it", "It stays by the fire.", null)) };
+			pet.dialogueOptions.Add(join);
+
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
 			cam.SetActive(true);
@@ -113,6 +183,14 @@ namespace PlayerHost
 				r.revivesText = Child(r.gameObject, "Revives", true).AddComponent<Text>();
 				r.readyMarker = Child(r.gameObject, "Ready", true);
 				r.gameObject.SetActive(false);
+				// The player's own menu (the player-menu button): name, class, stats and traits.
+				GameObject menu = Child(sp.gameObject, "PlayerPanel", true);
+				sp.playerPanel = menu.AddComponent<PlayerPanel>();
+				sp.playerPanel.nameText = Child(menu, "Name", true).AddComponent<Text>();
+				sp.playerPanel.classText = Child(menu, "Class", true).AddComponent<Text>();
+				sp.playerPanel.statsText = Child(menu, "Stats", true).AddComponent<Text>();
+				sp.playerPanel.traitsText = Child(menu, "Traits", true).AddComponent<Text>();
+				menu.SetActive(false);
 			}
 			foreach (CampStatPanel cs in ui.campStatPanels)
 			{
@@ -137,6 +215,7 @@ namespace PlayerHost
 			}
 			ui.adventureAwards = new List<AdventureAward> { new AdventureAward { title = "Hunter", priority = 2, trackedStat = "kills" },
 				new AdventureAward { title = "Collector", priority = 1, trackedStat = "opalsCollected" } };
+			ui.worldMapPanelPrefab.GetComponent<WorldMapManager>().finalEncounterLocation = Resources.Load<LocationInfo>("WorldMap/FinalEncounter");
 			ui.campPanelPrefab = CampPanelPrefab();
 			ui.cookingPanelPrefab = CookingPanelPrefab();
 
@@ -343,6 +422,23 @@ namespace PlayerHost
 			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "A hero leaves the party.", ("Continue", "", null));
 			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
 
+			// The upgrade shop's wares for each class: a cheap upgrade of its first skill and a dear one of its second.
+			foreach (PlayerClassData cd in pm.playerClassDataList)
+				for (int i = 0; i < cd.skills.Count && i < 2; i++)
+				{
+					UpgradeShopData u = ScriptableObject.CreateInstance<UpgradeShopData>();
+					u.name = cd.skills[i].id + "Upgrade";
+					u.tier = i + 1;
+					u.cost = i == 0 ? 20 : 200;
+					u.basicSkillInfo = cd.skills[i];
+					u.iconSprite = new Sprite { name = u.name };
+					u.skillUpgradeInfo = ScriptableObject.CreateInstance<SkillUpgradeInfo>();
+					u.skillUpgradeInfo.name = u.name;
+					u.skillUpgradeInfo.baseSkillInfo = cd.skills[i];
+					u.skillUpgradeInfo.damageMultiplierBonus = 0.25f;
+					cd.upgrades.Add(u);
+				}
+
 			// The constellations a run's heroes can join at its end.
 			MetaUnlockData mud = gameManager.GetComponent<EndGameManager>().metaUnlockData;
 			foreach (MetaFlag f in new[] { MetaFlag.TALK_TO_SPIRITS, MetaFlag.TALK_TO_ANIMALS, MetaFlag.CHAR_SONGWEAVER, MetaFlag.CHAR_SUNCULTIST })
@@ -372,6 +468,14 @@ namespace PlayerHost
 				fd.prefab.AddComponent<CircleCollider2D>();
 				fd.prefab.AddComponent<BaseStatsManager>().creatureType = CreatureType.FAMILIAR;
 				fd.prefab.AddComponent<BasicEnemyAI>();
+				fd.prefab.AddComponent<Seeker>();
+				fd.prefab.AddComponent<Blackboard>();
+				var leader = new NodeCanvas.Variables.BBGameObject { name = "leader" };
+				fd.prefab.AddComponent<NodeCanvas.BehaviourTrees.BehaviourTreeOwner>().tasks = new List<NodeCanvas.Task>
+				{
+					new NodeCanvas.Actions.FindClosestWithTag { searchTag = "Player", saveObjectAs = leader },
+					new NodeCanvas.Actions.MoveToTarget2D { target = leader, stopDistance = 1.5f },
+				};
 				fd.prefab.AddComponent<Familiar>().familiarData = fd;
 				fm.familiarDataList.Add(fd);
 			}

@@ -21,7 +21,8 @@ public class CampEndTests
 			Engine.RunFrames(2);
 			return pd;
 		}
-		GameManager.LoadLevel(level, string.Empty);
+		if (WorldMapManager.adventureMapInfo != null) GameManager.LoadSceneFromWorldMap(level);  // a generated adventure
+		else GameManager.LoadLevel(level, string.Empty);
 		Until(() => SceneManager.GetActiveScene().name == level && pd.controls != null && !GameManager.LevelIsLoading, 600);
 		Engine.RunFrames(60);
 		// A first start's one-time message is still up: the hero dismisses it.
@@ -124,11 +125,13 @@ public class CampEndTests
 	static void Answer(string graph, string node)
 	{
 		System.Func<bool> showing = () => NewDialogueManager.CurrentDialogueGraph != null && NewDialogueManager.CurrentDialogueGraph.dialogueGraphId == graph
-			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node;
+			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node
+			&& UIManager.Instance.OverlayPanel is DialoguePanel;
 		Until(showing, 600);
-		for (int i = 0; i < 2 && showing(); i++)
+		for (int i = 0; i < 2; i++)
 		{
 			Engine.RunFrames(60);
+			if (!showing()) break;
 			WorldCombatTests.Press(KeyCode.E);
 		}
 	}
@@ -151,7 +154,7 @@ public class CampEndTests
 	}
 
 	[Fact]
-	public void EndOfRunQueueShowsTheHerosMythAndReachesGameEnd()
+	public void EndOfRunQueueShowsTheHerosMythReachesGameEndAndTheHub()
 	{
 		PlayerData pd = Run();
 		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
@@ -170,5 +173,92 @@ public class CampEndTests
 		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
 		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.CHAR_SUNCULTIST.ToString()));
 		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
+		// Back in the hub: Roa's game-end dialogue for the first playthrough, then the hub resets for a wisp to join.
+		Answer("RoaGameEnd1", "Root");
+		Until(() => PlayerManager.PlayerCount == 0 && SceneManager.GetActiveScene().name == "Graveyard" && !EventManager.IsProcessingEvents, 600);
+	}
+
+	// A generated adventure of the map info, with its arena: the hero stands left of the arena and walks right into its trigger.
+	static ArenaChunkInfo EnterArena(string mapInfo)
+	{
+		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/" + mapInfo);
+		WorldMapManager.adventureMapSeed = 1234;
+		PlayerData pd;
+		try { pd = Run("MapGenPlayground"); } finally { WorldMapManager.adventureMapInfo = null; }
+		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
+		Assert.False(arena.wallSpawnParent.transform.Find("Wall0").gameObject.activeSelf);
+		pd.controls.TeleportTo(arena.transform.position + new Vector3(-5f, 0f));
+		Engine.RunFrames(2);
+		Hold(KeyCode.D, () => arena.HasActivated());
+		return arena;
+	}
+
+	[Fact]
+	public void ArenaRaisesItsWallsOnEntryAndOpensWithItsRewardWhenItsWaveIsDead()
+	{
+		ArenaChunkInfo arena = EnterArena("DesertMapInfo");
+		GameObject wall = arena.wallSpawnParent.transform.Find("Wall0").gameObject;
+		Until(() => wall.activeSelf, 300);
+		BasicEnemyAI[] wave = null;
+		Until(() => (wave = System.Array.FindAll(Object.FindObjectsOfType<BasicEnemyAI>(), e => Vector2.Distance(e.transform.position, arena.transform.position) < 6f)).Length == 2, 300);
+		Assert.False(arena.rewardObject.activeSelf);
+		GameManager.Instance.SendMessage("KillAllEnemies");  // the cheat window's "Kill All Enemies"
+		Until(() => arena.rewardObject.activeSelf, 600);
+		Assert.False(wall.activeSelf);
+	}
+
+	[Fact]
+	public void FinalEncountersBossArenaShowsTheBossBarAndItsBoss()
+	{
+		ArenaChunkInfo arena = EnterArena("FinalEncounterMapInfo");
+		Until(() => UIManager.Instance.bossHealthBar.gameObject.activeSelf, 300);
+		Assert.Contains(Object.FindObjectsOfType<BasicEnemyAI>(), e => e.name.StartsWith("boss enemy") && Vector2.Distance(e.transform.position, arena.transform.position) < 6f);
+	}
+
+	[Fact]
+	public void ShopkeeperOpensTheShop_AnAffordableUpgradeIsBought_ADearOneRefused()
+	{
+		PlayerData pd = Run("CampDesert");
+		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
+		pd.stats.opals = 30;
+		GameObject keeper = GameObject.Find("Shopkeeper");
+		Hold(KeyCode.D, () => pd.controls.interactables.Contains(keeper));
+		WorldCombatTests.Press(KeyCode.E);
+		Answer("Shopkeeper", "Root");  // Browse
+		Answer("Shopkeeper", "Answer0");
+		Until(() => UIManager.Instance.CurrentPanel is SkillUpgradePanel, 300);
+		SkillUpgradePlayerPanel panel = ((SkillUpgradePanel)UIManager.Instance.CurrentPanel).upgradeTreePanels[0];
+
+		WorldCombatTests.Press(KeyCode.E);  // the first slot: 20
+		Assert.Equal(10, pd.stats.opals);
+		Assert.Contains(panel.slots[0].upgradeData.skillUpgradeInfo, pd.skillUpgrades);
+		WorldCombatTests.Press(KeyCode.D);
+		WorldCombatTests.Press(KeyCode.E);  // the second: 200
+		Assert.Equal(10, pd.stats.opals);
+		Assert.Equal(SkillUpgradeState.NotAvailable, panel.slots[1].state);
+	}
+
+	[Fact]
+	public void StrayAtCampJoinsAsTheFamiliarAndFollowsInTheNextLevel()
+	{
+		PlayerData pd = Run("CampDesert");
+		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
+		GameObject stray = GameObject.Find("Stray");
+		Hold(KeyCode.A, () => pd.controls.interactables.Contains(stray));
+		WorldCombatTests.Press(KeyCode.E);
+		Answer("Stray", "Root");  // Take it along
+		Answer("Stray", "Answer0");
+		Assert.True(PlayerManager.Instance.partyData.isFamiliarActive);
+
+		GameManager.LoadLevel("DesertIntro", string.Empty);
+		Until(() => SceneManager.GetActiveScene().name == "DesertIntro" && !GameManager.LevelIsLoading && FamiliarManager.Instance.familiarInst != null, 600);
+		Transform familiar = FamiliarManager.Instance.familiarInst.transform;
+		Vector3 start = familiar.position;
+		Input.SetKey(KeyCode.S, true);
+		Engine.RunFrames(90);
+		Input.SetKey(KeyCode.S, false);
+		Engine.RunFrames(120);
+		Assert.True(familiar.position.y < start.y - 2f);
+		Assert.True(Vector2.Distance(familiar.position, pd.controls.transform.position) < 4f);
 	}
 }
