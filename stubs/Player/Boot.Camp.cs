@@ -183,14 +183,6 @@ namespace PlayerHost
 				r.revivesText = Child(r.gameObject, "Revives", true).AddComponent<Text>();
 				r.readyMarker = Child(r.gameObject, "Ready", true);
 				r.gameObject.SetActive(false);
-				// The player's own menu (the player-menu button): name, class, stats and traits.
-				GameObject menu = Child(sp.gameObject, "PlayerPanel", true);
-				sp.playerPanel = menu.AddComponent<PlayerPanel>();
-				sp.playerPanel.nameText = Child(menu, "Name", true).AddComponent<Text>();
-				sp.playerPanel.classText = Child(menu, "Class", true).AddComponent<Text>();
-				sp.playerPanel.statsText = Child(menu, "Stats", true).AddComponent<Text>();
-				sp.playerPanel.traitsText = Child(menu, "Traits", true).AddComponent<Text>();
-				menu.SetActive(false);
 			}
 			foreach (CampStatPanel cs in ui.campStatPanels)
 			{
