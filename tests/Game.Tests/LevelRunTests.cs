@@ -8,13 +8,13 @@ using Xunit;
 // A run: the home town, the world map, generated adventure levels and their enemies, as the start program builds them.
 public class LevelRunTests : System.IDisposable
 {
-	static readonly List<string> problems = new List<string>();
+	internal static readonly List<string> problems = new List<string>();
 
 	// The adventure chosen last outlives Engine.Reset; other tests' map generators must not pick it up.
 	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
 
 	// Boots the start program to the hub, then gives the party one hero on the keyboard, as the title's class select would.
-	static void Boot()
+	internal static void Boot()
 	{
 		Engine.Reset();
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "LevelRun");
@@ -27,7 +27,7 @@ public class LevelRunTests : System.IDisposable
 		problems.Clear();
 		Application.logMessageReceived += (text, stack, type) =>
 		{
-			if (type == LogType.Exception) problems.Add(text + "\n" + stack);
+			if (type == LogType.Exception || text.StartsWith("Cannot")) problems.Add(text + "\n" + stack);
 		};
 		PlayerHost.Boot.Start();
 		for (int f = 0; f < 1500 && !(SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null
@@ -39,7 +39,7 @@ public class LevelRunTests : System.IDisposable
 		Press(KeyCode.E);
 	}
 
-	static void Load(string scene)
+	internal static void Load(string scene)
 	{
 		bool done = false;
 		System.Action onDone = () => done = true;
@@ -53,7 +53,7 @@ public class LevelRunTests : System.IDisposable
 
 	static PlayerControls Hero => PlayerManager.Players[0].controls;
 
-	static void Press(KeyCode key, int frames = 6)
+	internal static void Press(KeyCode key, int frames = 6)
 	{
 		Input.SetKey(key, true);
 		Engine.RunFrames(frames);

@@ -1,51 +1,20 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Faults met on a new player's way through the start program: the hub, a level's player panel, the message pop-up.
 public class PlaythroughTests
 {
-	static readonly List<string> problems = new List<string>();
+	static List<string> problems => LevelRunTests.problems;
 
 	// Boots the start program to the hub with one hero on the keyboard, and loads the given level.
 	static void BootInto(string level)
 	{
-		Engine.Reset();
-		string dir = Path.Combine(System.AppContext.BaseDirectory, "Playthrough");
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-		PlayerHost.Host.Prepare(dir);
-		PlayerPrefs.SetInt("DefaultSettingsTriggered", 2);
-		PlayerPrefs.SetInt("ShowedStartUpMessage", 1);
-		GameManager.levelToLoad = string.Empty;
-		problems.Clear();
-		Application.logMessageReceived += (text, stack, type) =>
-		{
-			if (type == LogType.Exception || text.StartsWith("Cannot")) problems.Add(text);
-		};
-		PlayerHost.Boot.Start();
-		for (int f = 0; f < 1500 && !(GraveyardManager.Instance != null && Object.FindObjectOfType<LoadNextScene>() == null); f++)
-			Engine.Step();
-		Engine.RunFrames(30);
-		PlayerManager.Instance.AssignPlayerClasses(new List<int> { 0 });
-		ControllerManager.EraseOnPlayerSlotJoined();
-		Press(KeyCode.E);
-		bool done = false;
-		GameManager.Instance.OnLevelLoadComplete += () => done = true;
-		GameManager.LoadLevel(level);
-		for (int f = 0; f < 3000 && !done; f++) Engine.Step();
-		Assert.True(done, "level did not load");
-		Engine.RunFrames(10);
+		LevelRunTests.Boot();
+		LevelRunTests.Load(level);
 	}
 
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.RunFrames(6);
-		Input.SetKey(key, false);
-		Engine.RunFrames(6);
-	}
+	static void Press(KeyCode key) => LevelRunTests.Press(key);
 
 	[Fact]
 	public void Tab_InALevel_OpensThePlayersPanel_AndTabClosesIt()
