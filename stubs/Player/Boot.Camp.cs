@@ -75,13 +75,24 @@ namespace PlayerHost
 			return d;
 		}
 
+		// A figure at camp that a hero talks to with E: its trigger zone and its one dialogue.
+		static void Talker(GameObject parent, string name, Vector3 position, string verb, NewDialogueGraphInfo dialogue)
+		{
+			GameObject g = Child(parent, name);
+			g.transform.localPosition = position;
+			g.AddComponent<SpriteRenderer>();
+			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(2f, 2f);
+			NewDialogueSelector s = g.AddComponent<NewDialogueSelector>();
+			s.interactVerb = verb;
+			s.dialogueOptions.Add(new NewDialogueOption { dialogueGraphs = new List<NewDialogueGraphInfo> { dialogue } });
+		}
+
 		// ---- scenes "Camp<Theme>" ----
 		public static void BuildCamp(string scene, string theme)
 		{
-			GameObject sceneParent = Root("SceneParent");
-			sceneParent.tag = "SceneParent";
-			GameObject mapGen = Child(sceneParent, "MapGenerator");
-			mapGen.tag = "MapGenerator";
+			GameObject sceneParent = SceneRoot(out GameObject mapGen);
 			MapGenerator mg = mapGen.AddComponent<MapGenerator>();
 			mg.isAStaticScene = true;
 			mg.mapInfo = ScriptableObject.CreateInstance<MapInfo>();
@@ -127,32 +138,11 @@ namespace PlayerHost
 			}
 
 			// The shopkeeper, right of the heroes' spots: E asks whether to browse, and "Browse" opens the upgrade shop.
-			GameObject keeper = Child(sceneParent, "Shopkeeper");
-			keeper.transform.localPosition = new Vector3(4f, -3f);
-			keeper.AddComponent<SpriteRenderer>();
-			BoxCollider2D shopZone = keeper.AddComponent<BoxCollider2D>();
-			shopZone.isTrigger = true;
-			shopZone.size = new Vector2(2f, 2f);
-			NewDialogueSelector shop = keeper.AddComponent<NewDialogueSelector>();
-			shop.interactVerb = "Talk";
-			NewDialogueOption wares = new NewDialogueOption();
-			wares.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
-				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)) };
-			shop.dialogueOptions.Add(wares);
-
+			Talker(sceneParent, "Shopkeeper", new Vector3(4f, -3f), "Talk", Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
+				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)));
 			// A stray at the fire, left of the heroes' spots: "Take it along" makes it the party's familiar from the next level on.
-			GameObject stray = Child(sceneParent, "Stray");
-			stray.transform.localPosition = new Vector3(-4f, -3f);
-			stray.AddComponent<SpriteRenderer>();
-			BoxCollider2D strayZone = stray.AddComponent<BoxCollider2D>();
-			strayZone.isTrigger = true;
-			strayZone.size = new Vector2(2f, 2f);
-			NewDialogueSelector pet = stray.AddComponent<NewDialogueSelector>();
-			pet.interactVerb = "Pet";
-			NewDialogueOption join = new NewDialogueOption();
-			join.dialogueGraphs = new List<NewDialogueGraphInfo> { Dialogue("Stray", "A stray", "A stray creature warms itself by the fire.",
-				("Take it along", "It follows the party.", new NewDialogueAction(ActionTypes.AcquireFamiliar) { familiar = FamiliarManager.Instance.familiarDataList[0] }), ("Leave it", "It stays by the fire.", null)) };
-			pet.dialogueOptions.Add(join);
+			Talker(sceneParent, "Stray", new Vector3(-4f, -3f), "Pet", Dialogue("Stray", "A stray", "A stray creature warms itself by the fire.",
+				("Take it along", "It follows the party.", new NewDialogueAction(ActionTypes.AcquireFamiliar) { familiar = FamiliarManager.Instance.familiarDataList[0] }), ("Leave it", "It stays by the fire.", null)));
 
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);

@@ -14,10 +14,7 @@ namespace PlayerHost
 		// ---- scene "Graveyard" ----
 		public static void BuildGraveyard()
 		{
-			GameObject sceneParent = Root("SceneParent");
-			sceneParent.tag = "SceneParent";
-			GameObject mapGen = Child(sceneParent, "MapGenerator");
-			mapGen.tag = "MapGenerator";
+			GameObject sceneParent = SceneRoot(out GameObject mapGen);
 			GameObject manager = Child(sceneParent, "GraveyardManager");
 			GameObject start = Child(manager, "StartPosition");
 			start.transform.localPosition = new Vector3(1.73f, -3.2f);

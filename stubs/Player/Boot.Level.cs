@@ -54,10 +54,7 @@ namespace PlayerHost
 		// out to the world map; a generated one gets its spawn point and way out (to camp) from its start and end chunks.
 		static void BuildLevel(MapInfo staticInfo)
 		{
-			GameObject sceneParent = Root("SceneParent");
-			sceneParent.tag = "SceneParent";
-			GameObject mapGen = Child(sceneParent, "MapGenerator");
-			mapGen.tag = "MapGenerator";
+			GameObject sceneParent = SceneRoot(out GameObject mapGen);
 			sceneParent.AddComponent<SceneParent>();
 			AstarPath astar = mapGen.AddComponent<AstarPath>();
 			astar.astarData.graphs = new NavGraph[] { new GridGraph { nodeSize = 0.5f }, new GridGraph { nodeSize = 1f } };
