@@ -1,11 +1,7 @@
 // The start: the heroes of the classes, their class data and palettes, and the hub's wisp, as their prefabs would hold them.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace PlayerHost
 {

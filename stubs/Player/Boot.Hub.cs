@@ -2,9 +2,6 @@
 // message pop-up), as the editor's scenes and prefabs would hold them.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace PlayerHost
