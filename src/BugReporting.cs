@@ -676,8 +676,8 @@ public class BugReporting : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Closes the session's log file when this object is destroyed.
-        if (logFileStream != null)
+        // The first instance closes the session's log file when it is destroyed.
+        if (Instance == this && logFileStream != null)
         {
             logFileStream.Close();
         }

@@ -12,12 +12,17 @@ namespace PlayerHost
 	{
 		static NetworkClient peer;
 
-		// The title scene loaded as the lobby's play scene (the online game's first level) holds the game's GameSync, disabled until the
-		// server spawns it.
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
 			tm.lobbyPanel = Lobby().gameObject;
-			if (GameSync.gameState != GameSync.GameState.INITIAL_SYNCH) return;
+			// The online home-town vote hides the lobby's class select (of the lobby kept from the last title, or of this one).
+			GameObject lobby = LobbyManager.s_Singleton != null ? LobbyManager.s_Singleton.gameObject : tm.lobbyPanel;
+			tm.homeSelectPanel.GetComponent<HomeSelectionPanel>().networkClassSelectPanel = lobby.GetComponentInChildren<ClassSelectPanel>(true);
+		}
+
+		// The loading scene, the lobby's play scene, holds the game's GameSync, disabled until a server spawns it.
+		static partial void AddGameSync()
+		{
 			GameObject sync = Root("GameSync");
 			sync.AddComponent<NetworkIdentity>();
 			GameSync gs = sync.AddComponent<GameSync>();
@@ -136,7 +141,8 @@ namespace PlayerHost
 
 		// The start program's own lines, which begin with "+": "+click NAME" clicks the first active button of that name, as the mouse
 		// would; "+peer" connects a second peer to the room code of the lobby this machine hosts; "+peer ready" clicks that peer's Ready;
-		// "+peer NAME" clicks a button of that peer's class-select column (Left, Right, ConfirmButton).
+		// "+peer NAME" clicks a button of that peer's class-select column (Left, Right, ConfirmButton); "+peer sync" has that peer's game
+		// player run its part of a sync operation (start and end), as the peer's game does on the host's data.
 		public static void Command(string line)
 		{
 			string[] words = line.Substring(1).Split(new[] { ' ' }, 2, System.StringSplitOptions.RemoveEmptyEntries);
@@ -152,6 +158,12 @@ namespace PlayerHost
 				peer = new NetworkClient();
 				peer.Connect(LobbyWaitingText.roomCode, NetworkManager.singleton != null ? NetworkManager.singleton.networkPort : 0);
 				System.Console.Out.WriteLine("[player] peer " + (peer.isConnected ? "joined " : "could not join ") + LobbyWaitingText.roomCode);
+			}
+			else if (verb == "peer" && peer != null && peer.isConnected && words[1].Trim() == "sync")
+			{
+				PlayerSync own = System.Array.Find(Object.FindObjectsOfType<PlayerSync>(), s => s.connectionToClient == peer.connection);
+				if (own != null) peer.Act(() => { own.CallCmdStartSyncOperation(own.playerSlot); own.CallCmdEndSyncOperation(own.playerSlot); });
+				else System.Console.Out.WriteLine("[player] the peer has no game player");
 			}
 			else if (verb == "peer" && peer != null && peer.isConnected)
 			{

@@ -722,6 +722,8 @@ public class EndOnlineTests
 		File.WriteAllText(Path.Combine(dir, "Log1.txt"), "previous session");
 		BugReporting br = BugReporter();
 		Debug.Log("Door is stuck");
+		// A second reporter (a duplicate game manager's, as the online play scene reloads the loading screen) goes; the file stays open.
+		UnityEngine.Object.DestroyImmediate(new GameObject("BugReporting").AddComponent<BugReporting>().gameObject);
 		Debug.Log("Door is stuck");
 		UnityEngine.Object.DestroyImmediate(br.gameObject);
 

@@ -88,7 +88,9 @@ public class OnlineLobbyTests : IDisposable
 		Engine.RunFrames(2);
 		Assert.DoesNotContain("Log: PlayerHook for player Player 1", log);
 		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
-		Engine.RunFrames(3);
+		// The play scene, the loading screen, loads the title; the host's data goes out and the first sync operation begins.
+		for (int i = 0; i < 1500 && !log.Contains("Log: syncState 1 is not yet finished, still waiting"); i++)
+			Engine.Step();
 
 		Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
 		Assert.Contains("Log: PlayerHook for player Player 1", log);
@@ -102,14 +104,11 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Same(peer.connection, GameSync.instance.playerSyncs[1].connectionToClient);
 		Assert.True(GameSync.instance.playerSyncs[0].isLocalPlayer);
 
-		// The barrier waits for the peer's slot too.
-		int ran = 0;
-		GameSync.instance.StartSyncOperation(() => ran++);
-		GameSync.instance.EndSyncOperation();
-		Assert.Equal(0, ran);
+		// The barrier waits for the peer's slot too; then the home-town vote opens.
+		Assert.Null(UnityEngine.Object.FindObjectOfType<HomeSelectionPanel>());
 		PlayerSync other = GameSync.instance.playerSyncs[1];
 		peer.Act(() => { other.CallCmdStartSyncOperation(1); other.CallCmdEndSyncOperation(1); });
-		Assert.Equal(1, ran);
+		Assert.IsType<HomeSelectionPanel>(UIManager.Instance.CurrentPanel);
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 	}
 

@@ -30,8 +30,8 @@ namespace UnityStandardAssets.Network
         public LobbyPlayer lobbyPlayerNoSavePrefab;
         public LobbyPlayer lobbyPlayerFromSavePrefab;
         public string offlineSceneName = "Disconnected";
-        public string defaultOnlineScene = "TitleScreen";
-        public string onlineLoadScene = "TitleScreen";
+        public string defaultOnlineScene = "LoadingScreen";
+        public string onlineLoadScene = "LoadingScreen";
 
         public bool isMatchmaking;
         public bool isHosting;
