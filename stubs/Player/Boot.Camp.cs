@@ -159,7 +159,7 @@ namespace PlayerHost
 		}
 
 		// ---- canvas parts ----
-		static partial void AddCampCanvasParts(GameObject c, UIManager ui)
+		static partial void AddCampCanvasParts(GameObject canvas, UIManager ui)
 		{
 			// The results card of each stat panel and the camp stat panels' name, number and six stats.
 			foreach (StatPanel sp in ui.statPanels)
@@ -189,7 +189,7 @@ namespace PlayerHost
 			}
 			if (ui.adventureBanner == null)
 			{
-				GameObject banner = Child(c, "AdventureBanner", true);
+				GameObject banner = Child(canvas, "AdventureBanner", true);
 				ui.adventureBanner = banner.AddComponent<AdventureResultsBannerUI>();
 				ui.adventureBanner.locationText = Child(banner, "Location", true).AddComponent<Text>();
 				ui.adventureBanner.dayText = Child(banner, "Day", true).AddComponent<Text>();
@@ -289,7 +289,7 @@ namespace PlayerHost
 			// A fallen hero's revive bar and the pointers to totems off screen.
 			ui.revivePanelPrefab = UiPrefab("RevivePanel");
 			ui.revivePanelPrefab.AddComponent<RevivePanel>().fillImage = Child(ui.revivePanelPrefab, "Fill", true).AddComponent<Image>();
-			GameObject pointers = Child(c, "DeathTotemPointers", true);
+			GameObject pointers = Child(canvas, "DeathTotemPointers", true);
 			DeathTotemPointerManager dtp = pointers.AddComponent<DeathTotemPointerManager>();
 			for (int i = 0; i < 4; i++)
 			{
