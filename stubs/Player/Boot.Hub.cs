@@ -45,9 +45,7 @@ namespace PlayerHost
 			constellation.drawing = Child(statue.gameObject, "Drawing");
 			constellation.drawing.AddComponent<Image>();
 
-			GameObject canvas = Root("GraveyardCanvas");
-			canvas.AddComponent<RectTransform>();
-			canvas.AddComponent<Canvas>();
+			GameObject canvas = CanvasRoot("GraveyardCanvas");
 			GameObject title = Child(canvas, "TitlePanel", true);
 			GameObject arena = Child(canvas, "ArenaPanel", true);
 			GameObject current = Child(arena, "CurrentScore", true);
@@ -157,9 +155,7 @@ namespace PlayerHost
 			GameObject input = Object.Instantiate(RewiredPrefab());
 			GameObject ui = Object.Instantiate(CanvasPrefab());
 			GameObject cam = BuildCamera();
-			GameObject canvas = Root("TitleCanvas");
-			canvas.AddComponent<RectTransform>();
-			canvas.AddComponent<Canvas>();
+			GameObject canvas = CanvasRoot("TitleCanvas");
 			GameObject title = Child(canvas, "TitlePanel", true);
 			title.AddComponent<CanvasGroup>();
 			GameObject load = Child(canvas, "LoadPanel", true);

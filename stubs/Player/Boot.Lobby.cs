@@ -34,9 +34,7 @@ namespace PlayerHost
 		// panel; inactive until the title's Online button opens it.
 		public static LobbyManager Lobby()
 		{
-			GameObject root = Root("LobbyManager");
-			root.AddComponent<RectTransform>();
-			root.AddComponent<Canvas>();
+			GameObject root = CanvasRoot("LobbyManager");
 			LobbyManager lm = root.AddComponent<LobbyManager>();
 			root.AddComponent<PlayerHook>();
 			lm.lobbyPlayerNoSavePrefab = LobbyPlayerPrefab<LobbyPlayer>("LobbyPlayer");
@@ -161,13 +159,13 @@ namespace PlayerHost
 			}
 			else if (verb == "peer" && peer != null && peer.isConnected && words[1].Trim() == "sync")
 			{
-				PlayerSync own = System.Array.Find(Object.FindObjectsOfType<PlayerSync>(), s => s.connectionToClient == peer.connection);
+				PlayerSync own = OfPeer<PlayerSync>();
 				if (own != null) peer.Act(() => { own.CallCmdStartSyncOperation(own.playerSlot); own.CallCmdEndSyncOperation(own.playerSlot); });
 				else System.Console.Out.WriteLine("[player] the peer has no game player");
 			}
 			else if (verb == "peer" && peer != null && peer.isConnected)
 			{
-				LobbyPlayer own = System.Array.Find(Object.FindObjectsOfType<LobbyPlayer>(), p => p.connectionToClient == peer.connection);
+				LobbyPlayer own = OfPeer<LobbyPlayer>();
 				LobbyClassSelector column = System.Array.Find(Object.FindObjectsOfType<LobbyClassSelector>(), c => own != null && c.lobbyPlayer == own);
 				Button button = words[1].Trim() == "ready" ? own?.readyButton
 					: column == null ? null : System.Array.Find(column.GetComponentsInChildren<Button>(), b => b.name == words[1].Trim());
@@ -176,5 +174,8 @@ namespace PlayerHost
 			}
 			else System.Console.Out.WriteLine("[player] unknown line: " + line);
 		}
+
+		// The second peer's own networked object of that type.
+		static T OfPeer<T>() where T : NetworkBehaviour => System.Array.Find(Object.FindObjectsOfType<T>(), b => b.connectionToClient == peer.connection);
 	}
 }
