@@ -220,18 +220,17 @@ namespace PlayerHost
 			ConstellationSwapPanel csp = swap.AddComponent<ConstellationSwapPanel>();
 			csp.mythsPanel = fmp;
 			foreach (string f in new[] { "titleText", "oldMythText", "newMythText", "oldHeroText", "newHeroText" })
-				typeof(ConstellationSwapPanel).GetField(f).SetValue(csp, Child(swap, f, true).AddComponent<Text>());
+				Set(csp, f, Child(swap, f, true).AddComponent<Text>());
 			csp.oldMythAnimator = Child(swap, "OldMyth", true).AddComponent<Animator>();
 			csp.newMythAnimator = Child(swap, "NewMyth", true).AddComponent<Animator>();
 			swap.SetActive(false);
 			mythPanel.SetActive(false);
-			var priv = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-			typeof(FinalMythsPanel).GetField("mythPanel", priv).SetValue(fmp, mythPanel);
-			typeof(FinalMythsPanel).GetField("text", priv).SetValue(fmp, Child(mythPanel, "Text", true).AddComponent<Text>());
-			typeof(FinalMythsPanel).GetField("playerNameText", priv).SetValue(fmp, Child(mythPanel, "PlayerName", true).AddComponent<Text>());
-			typeof(FinalMythsPanel).GetField("portrait", priv).SetValue(fmp, Child(mythPanel, "Portrait", true).AddComponent<Image>());
-			typeof(FinalMythsPanel).GetField("constellation", priv).SetValue(fmp, Child(mythPanel, "Constellation", true).AddComponent<Image>());
-			typeof(FinalMythsPanel).GetField("csp", priv).SetValue(fmp, csp);
+			Set(fmp, "mythPanel", mythPanel);
+			Set(fmp, "text", Child(mythPanel, "Text", true).AddComponent<Text>());
+			Set(fmp, "playerNameText", Child(mythPanel, "PlayerName", true).AddComponent<Text>());
+			Set(fmp, "portrait", Child(mythPanel, "Portrait", true).AddComponent<Image>());
+			Set(fmp, "constellation", Child(mythPanel, "Constellation", true).AddComponent<Image>());
+			Set(fmp, "csp", csp);
 			ui.finalMythsPanelPrefab = myths;
 			ui.unlocksPanelPrefab = UiPrefab("UnlocksPanel");
 			ConstellationUnlockPanel cup = ui.unlocksPanelPrefab.AddComponent<ConstellationUnlockPanel>();
@@ -242,7 +241,7 @@ namespace PlayerHost
 			ui.creditsPanelPrefab = UiPrefab("CreditsPanel");
 			Text credits = Child(ui.creditsPanelPrefab, "Credits", true).AddComponent<Text>();
 			credits.text = "Creative Director\nArt Director\nProgrammer\nDesigner";
-			typeof(CreditsPanel).GetField("textToLocalize", priv).SetValue(ui.creditsPanelPrefab.AddComponent<CreditsPanel>(), new[] { credits });
+			Set(ui.creditsPanelPrefab.AddComponent<CreditsPanel>(), "textToLocalize", new[] { credits });
 			if (ui.mythSplashPanelPrefab == null)
 			{
 				ui.mythSplashPanelPrefab = UiPrefab("MythSplashPanel");
@@ -365,8 +364,7 @@ namespace PlayerHost
 			anim.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Mixing", length = 2f,
 				events = new[] { new AnimationEvent { functionName = "playCookingResultSound", time = 1.5f }, new AnimationEvent { functionName = "showCookingResultDialog", time = 2f } } } } };
 			CookingAnimationPanel cap = cp.cookingAnimationPanel.AddComponent<CookingAnimationPanel>();
-			typeof(CookingAnimationPanel).GetField("abm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.SetValue(cap, cp.cookingAnimationPanel.AddComponent<AudioBankManager>());
+			Set(cap, "abm", cp.cookingAnimationPanel.AddComponent<AudioBankManager>());
 			cp.cookingAnimationPanel.SetActive(false);
 			return p;
 		}
@@ -385,10 +383,9 @@ namespace PlayerHost
 			BossPhase bp = phase.AddComponent<BossPhase>();
 			bp.spawnFXPrefab = ReviveFXPrefab();
 			bp.bossAnimator = Child(phase, "Boss").AddComponent<Animator>();
-			var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-			typeof(BossPhaseManager).GetField("flashAnimator", flags).SetValue(bpm, flash);
-			typeof(BossPhaseManager).GetField("phasePrefabs", flags).SetValue(bpm, new List<BossPhase> { bp });
-			typeof(BossPhaseManager).GetField("finalPhase", flags).SetValue(bpm, bp);
+			Set(bpm, "flashAnimator", flash);
+			Set(bpm, "phasePrefabs", new List<BossPhase> { bp });
+			Set(bpm, "finalPhase", bp);
 			return e;
 		}
 

@@ -183,8 +183,7 @@ namespace PlayerHost
 					g = CharacterPrefab<SnowdancerControls>("Snowdancer");
 					GameObject icy = Placeholder("IcyPatch");
 					icy.AddComponent<DeleteMeInTime>().lifeTime = 3f;
-					typeof(SnowdancerControls).GetField("icySurfacePrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-						.SetValue(g.GetComponent<SnowdancerControls>(), icy);
+					Set(g.GetComponent<SnowdancerControls>(), "icySurfacePrefab", icy);
 					var storm = Skill<InnerStormSkill>("snowdancer_innerstorm", 15, 1, ActivationType.Held);
 					storm.disableObjectsOnDeactivate = false;
 					storm.prefab = Projectile<InnerStormProjectileLogic>("IceShard");
@@ -203,8 +202,8 @@ namespace PlayerHost
 					g = CharacterPrefab<PlayerControls>(pc.ToString());
 					RitualistOrbManager orbs = g.AddComponent<RitualistOrbManager>();
 					GameObject orb = Placeholder("RitualistOrb");
-					Field(orbs, "orbPrefab", orb.AddComponent<RitualistOrb>());
-					Field(orbs, "followTarget", g.transform);
+					Set(orbs, "orbPrefab", orb.AddComponent<RitualistOrb>());
+					Set(orbs, "followTarget", g.transform);
 					d.skills = new List<BasicSkillInfo> { Skill<SkillBasicMeleeAttack>("ritualist_swing", 0, 1) };
 					clips.Add(State("Swing", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
 					break;
@@ -287,11 +286,6 @@ namespace PlayerHost
 		static AnimationEvent Event(string function, float time, int parameter = 0)
 		{
 			return new AnimationEvent { functionName = function, time = time, intParameter = parameter };
-		}
-
-		static void Field(object o, string name, object value)
-		{
-			o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
 		}
 
 		// The songweaver's charge manager, with a charge of each type a song releases.

@@ -162,11 +162,6 @@ namespace PlayerHost
 			load.SetActive(false);
 			GameObject dev = Child(canvas, "DevMode", true);
 			GameObject select = Child(canvas, "ClassSelectPanel", true);
-			GameObject waiting = Child(select, "WaitingText", true);
-			GameObject countdown = Child(select, "CountdownText", true);
-			GameObject info = Child(select, "InfoPanel", true);
-			info.AddComponent<Canvas>();
-			info.SetActive(false);
 			select.SetActive(false);
 
 			TitleManager tm = canvas.AddComponent<TitleManager>();
@@ -213,11 +208,7 @@ namespace PlayerHost
 			csp.classSelectors = new ClassSelector[4];
 			for (int i = 0; i < 4; i++)
 				csp.classSelectors[i] = ClassColumn(select, i);
-			csp.waitingText = waiting.AddComponent<Text>();
-			csp.countdownText = countdown.AddComponent<Text>();
-			csp.infoPanel = info;
-			// The names a player may not take (a placeholder list).
-			csp.blockedNamesText = new TextAsset("Admin\nModerator\nServer");
+			ClassSelectParts(csp);
 			tm.csp = csp;
 			AddLobby(canvas, tm);
 
@@ -312,9 +303,6 @@ namespace PlayerHost
 			Column(ui.pausePanel.animatedButtons, MenuButton<AnimatedButton>(pause, "Resume"), MenuButton<AnimatedButton>(pause, "Options"));
 			ui.messagePanelPrefab = MessagePanelPrefab();
 		}
-
-		static void Set(object o, string field, object value) =>
-			o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
 
 		static T MenuButton<T>(GameObject parent, string name) where T : AnimatedButton
 		{

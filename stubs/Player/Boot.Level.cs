@@ -219,8 +219,7 @@ namespace PlayerHost
 			dcp.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "DayChangeController", animationClips = new[] {
 				new AnimationClip { name = "FadeOut", length = 0.5f, events = new[] { new AnimationEvent { functionName = "OnFadeOutComplete", time = 0.45f } } } } };
 			cm.dayChangePanel = dcp.AddComponent<DayChangePanel>();
-			typeof(DayChangePanel).GetField("titleText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.SetValue(cm.dayChangePanel, Child(dcp, "Title", true).AddComponent<Text>());
+			Set(cm.dayChangePanel, "titleText", Child(dcp, "Title", true).AddComponent<Text>());
 			dcp.SetActive(false);
 
 			GameObject mm = Child(canvas, "MiniMap", true);

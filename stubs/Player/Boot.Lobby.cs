@@ -110,9 +110,15 @@ namespace PlayerHost
 				lcs.confirmButton.GetComponent<Button>().onClick.AddListener(lcs.OnConfirmButtonClick);
 				csp.classSelectors[i] = lcs;
 			}
-			csp.waitingText = Child(select, "WaitingText", true).AddComponent<Text>();
-			csp.countdownText = Child(select, "CountdownText", true).AddComponent<Text>();
-			csp.infoPanel = Child(select, "InfoPanel", true);
+			ClassSelectParts(csp);
+		}
+
+		// A class select panel's texts, info panel and the names a player may not take (a placeholder list).
+		static void ClassSelectParts(ClassSelectPanel csp)
+		{
+			csp.waitingText = Child(csp.gameObject, "WaitingText", true).AddComponent<Text>();
+			csp.countdownText = Child(csp.gameObject, "CountdownText", true).AddComponent<Text>();
+			csp.infoPanel = Child(csp.gameObject, "InfoPanel", true);
 			csp.infoPanel.AddComponent<Canvas>();
 			csp.infoPanel.SetActive(false);
 			csp.blockedNamesText = new TextAsset("Admin\nModerator\nServer");
