@@ -498,7 +498,7 @@ namespace PlayerHost
 				n.newDialogueInfo.title = title;
 				n.newDialogueInfo.dialogueText = answers[i].reply;
 				if (answers[i].action != null) n.newDialogueInfo.endActionsList.Add(answers[i].action);
-				n.newDialogueInfo.responseList.Add(new NewDialogueResponse { verb = "Continue", nodeLinkType = NodeLinkType.ExitDialogue });
+				n.newDialogueInfo.responseList[0].verb = "Continue";
 				bool direct = answers[i].reply == "";
 				if (direct) root.endActionsList.AddRange(n.newDialogueInfo.endActionsList);
 				else g.nodes.Add(n);

@@ -38,6 +38,7 @@ namespace PlayerHost
 			}
 			SceneManager.sceneBuilders[GeneratedLevel] = () => BuildLevel(null);
 			foreach (string theme in themes) RegisterThemePrefabs(theme);
+			windPrefab = WindPrefab();
 		}
 
 		static MapInfo StaticMapInfo(string name, string theme, string camp)
@@ -61,6 +62,7 @@ namespace PlayerHost
 			MapGenerator mg = mapGen.AddComponent<MapGenerator>();
 			mg.isAStaticScene = staticInfo != null;
 			mg.mapInfo = staticInfo ?? Resources.Load<MapInfo>("MapInfo/DevTestMapInfo");
+			mg.windPrefab = windPrefab;
 			Child(sceneParent, "EnemyAIManager").AddComponent<EnemyAIManager>();
 			if (staticInfo != null)
 			{
@@ -107,6 +109,39 @@ namespace PlayerHost
 			group.AddComponent<EnemyGroupSpawner>().enemyList = new List<EnemySpawnInfo> { new EnemySpawnInfo(theme, 3f, 1, 2) };
 			Resources.Register(dir + "Enemies", group);
 			Resources.Register(dir + "Enemy", EnemyPrefab(theme));
+			// The event chunk of the main route: a shrine whose interaction starts the shrine dialogue (Resources/Dialogues).
+			GameObject shrine = Chunk(theme + " shrine", 4f, theme, "event");
+			Talker(shrine, "Shrine", Vector3.zero, "Pray", Resources.Load<NewDialogueGraphInfo>("Dialogues/Shrine"));
+			shrine.GetComponentInChildren<NewDialogueSelector>().deactivateOnFinished = true;
+			Resources.Register(dir + "Shrine", shrine);
+			// The props of the side routes: a pot that a hit breaks, a bush that rustles when a hero walks in, a stun trap.
+			GameObject pot = Tagged(theme + " pot", theme, "props");
+			pot.tag = "Breakable";
+			pot.AddComponent<BoxCollider2D>();
+			pot.AddComponent<SmashableObject>();
+			Resources.Register(dir + "Pot", pot);
+			GameObject bush = Tagged(theme + " bush", theme, "props");
+			bush.AddComponent<Animator>();
+			bush.AddComponent<BoxCollider2D>().isTrigger = true;
+			OnTouchTrigger touch = bush.AddComponent<OnTouchTrigger>();
+			touch.onEnter = true;
+			touch.onEnterLayer = LayerMask.GetMask("Player");
+			Resources.Register(dir + "Bush", bush);
+			GameObject trap = Tagged(theme + " stun trap", theme, "props");
+			trap.AddComponent<BoxCollider2D>().isTrigger = true;
+			trap.AddComponent<StunTrigger>().layer = LayerMask.GetMask("Player", "Enemy");
+			Resources.Register(dir + "StunTrap", trap);
+		}
+
+		static Wind windPrefab;
+
+		// The wind that crosses a map whose MapInfo has wind: a trigger the map generator sizes and moves from edge to edge.
+		static Wind WindPrefab()
+		{
+			GameObject g = Engine.NewPrefab("Wind");
+			g.AddComponent<Rigidbody2D>();
+			g.AddComponent<BoxCollider2D>().isTrigger = true;
+			return g.AddComponent<Wind>();
 		}
 
 		static GameObject Tagged(string name, params string[] tags)

@@ -58,13 +58,13 @@ public class CampEndTests
 		root.SetActive(true);
 	}
 
-	static void Until(System.Func<bool> done, int frames)
+	internal static void Until(System.Func<bool> done, int frames)
 	{
 		for (int f = 0; f < frames && !done(); f++) Engine.Step();
 		Assert.True(done());
 	}
 
-	static void Hold(KeyCode key, System.Func<bool> done, int frames = 300)
+	internal static void Hold(KeyCode key, System.Func<bool> done, int frames = 300)
 	{
 		Input.SetKey(key, true);
 		try { Until(done, frames); } finally { Input.SetKey(key, false); }
@@ -122,7 +122,7 @@ public class CampEndTests
 	}
 
 	// Waits for a dialogue node to show and answers it with confirm (a first confirm while its text still runs shows it all).
-	static void Answer(string graph, string node)
+	internal static void Answer(string graph, string node)
 	{
 		System.Func<bool> showing = () => NewDialogueManager.CurrentDialogueGraph != null && NewDialogueManager.CurrentDialogueGraph.dialogueGraphId == graph
 			&& NewDialogueManager.CurrentDialogueNode != null && NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID == node
