@@ -188,6 +188,7 @@ public class CampEndTests
 		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
 		Assert.False(arena.wallSpawnParent.transform.Find("Wall0").gameObject.activeSelf);
 		pd.controls.TeleportTo(arena.transform.position + new Vector3(-5f, 0f));
+		CameraManager.Instance.TeleportToTarget(pd.controls.transform);  // the camera's bounds would pull the hero back
 		Engine.RunFrames(2);
 		Hold(KeyCode.D, () => arena.HasActivated());
 		return arena;

@@ -82,20 +82,21 @@ public class OnlineLobbyTests : IDisposable
 
 		int before = Column(Row(peer.connection)).classIndex;
 		PickClasses(peer);
+		string hostName = Row(null).playerName, peerName = Row(peer.connection).playerName;  // the picked classes' default names
 		Assert.Equal(1, Row(null).playerClassIndex);
 		Assert.Equal(before + 1, Row(peer.connection).playerClassIndex);
 		Row(null).readyButton.onClick.Invoke();
 		Engine.RunFrames(2);
-		Assert.DoesNotContain("Log: PlayerHook for player Player 1", log);
+		Assert.DoesNotContain("Log: PlayerHook for player " + hostName, log);
 		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
 		// The play scene, the loading screen, loads the title; the host's data goes out and the first sync operation begins.
 		for (int i = 0; i < 1500 && !log.Contains("Log: syncState 1 is not yet finished, still waiting"); i++)
 			Engine.Step();
 
 		Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
-		Assert.Contains("Log: PlayerHook for player Player 1", log);
-		Assert.Contains("Log: PlayerHook for player Player 2", log);
-		Assert.Equal("Player 2", PlayerManager.GetPlayerInSlot(1).playerName);
+		Assert.Contains("Log: PlayerHook for player " + hostName, log);
+		Assert.Contains("Log: PlayerHook for player " + peerName, log);
+		Assert.Equal(peerName, PlayerManager.GetPlayerInSlot(1).playerName);
 		Assert.Equal(PlayerManager.Instance.playerClassDataList[before + 1].playerClass, PlayerManager.GetPlayerInSlot(1).playerClass);
 		Assert.Equal(PlayerManager.Instance.playerClassDataList[1].playerClass, PlayerManager.GetPlayerInSlot(0).playerClass);
 		Assert.Equal(2, GameSync.instance.playerSyncs.Count);
@@ -143,8 +144,9 @@ public class OnlineLobbyTests : IDisposable
 		Engine.Step();
 		Assert.Empty(ids);
 
+		string before = other.playerName;
 		other.NetworkplayerName = "Ada";
-		Assert.Equal("Player 2", copied.playerName);
+		Assert.Equal(before, copied.playerName);
 		Engine.Step();
 		Assert.Equal(new[] { other.netId }, ids);
 		Assert.Equal("Ada", copied.playerName);
