@@ -14,7 +14,7 @@ public class PortalObject : InteractableObject
 	protected override void OnTriggerEnter2D(Collider2D other)
 	{
 		// The test scene's dummy player arrives by walking in.
-		if (amt != null && other.GetComponent<PlayerControls>() != null)
+		if (amt != null && other.GetComponent<DummyPlayer>() != null)
 		{
 			amt.OnDummyArrived();
 			return;
