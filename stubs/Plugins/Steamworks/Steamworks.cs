@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET (Steamworks namespace), written for this build: see README.
 // It plays a running Steam client with one signed-in local user. Achievements, stats and lobbies are kept in memory;
+// an achievement newly stored prints one line, as the client's pop-up shows it;
 // results (lobby creation and entry, an accepted invite) are queued and delivered by the next SteamAPI.RunCallbacks; a result
 // asked for in a second peer's process (UnityEngine.Networking.NetworkClient.Act) is delivered there. Nothing is sent.
 using System;
@@ -187,6 +188,13 @@ namespace Steamworks
 		static readonly HashSet<string> achieved = new HashSet<string>(), stored = new HashSet<string>();
 		public static bool GetAchievement(string pchName, out bool pbAchieved) { SteamAPI.Check(); pbAchieved = achieved.Contains(pchName); return true; }
 		public static bool SetAchievement(string pchName) { SteamAPI.Check(); achieved.Add(pchName); return true; }
-		public static bool StoreStats() { SteamAPI.Check(); stored.UnionWith(achieved); return true; }
+		// Storing sends the achievements set since the last store; the client's pop-up shows each one newly unlocked, once.
+		public static bool StoreStats()
+		{
+			SteamAPI.Check();
+			foreach (string name in achieved)
+				if (stored.Add(name)) Console.Out.WriteLine("[Steam] Achievement unlocked: " + name);
+			return true;
+		}
 	}
 }
