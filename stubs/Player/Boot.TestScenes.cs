@@ -23,18 +23,20 @@ namespace PlayerHost
 			SceneManager.sceneBuilders["SteamTests"] = () => Root("SteamTests").AddComponent<SteamTests>().gameObject.SetActive(true);
 		}
 
-		// The game manager's object, as a test scene holds its prefab (the one already alive when the scene is loaded again); its
-		// resource loader looks for the scene's map generator when it wakes.
+		// The game manager's object and the camera, as a test scene holds them; a scene opened first is not unloaded when it is
+		// loaded again, so they stay (as the game manager alone would). The resource loader looks for the scene's map generator
+		// when it wakes.
 		static void TestSceneGameManager()
 		{
 			if (GameManager.Instance == null)
 			{
+				BuildCamera().SetActive(true);
 				BuildGameManager().SetActive(true);
 			}
 		}
 
-		// ---- scene "CombatTest": a level with the combat test manager, its encounters (groups of the desert's enemies) and its
-		// Esc menu of one button an encounter and a reset button ----
+		// ---- scene "CombatTest": a level holding the combat test manager, its encounters (groups of the desert's enemies), its
+		// Esc menu of one button an encounter, and a reset button ----
 		static void BuildCombatTest()
 		{
 			GameObject sceneParent = SceneRoot(out GameObject mapGen);
@@ -45,16 +47,10 @@ namespace PlayerHost
 			mg.mapInfo = StaticMapInfo("CombatTest", "desert", "CampDesert");
 			Child(sceneParent, "EnemyAIManager").AddComponent<EnemyAIManager>();
 			Child(sceneParent, "SpawnPoint").tag = "SpawnPoint";
-			GameObject cam = BuildCamera();
-			sceneParent.SetActive(true);
-			cam.SetActive(true);
-			TestSceneGameManager();
-			// The scene root's script starts after the game manager, which turns on the player manager that it looks for.
-			sceneParent.AddComponent<SceneParent>();
-			GameObject g = Root("CombatTestManager");
-			CombatTestManager ctm = g.AddComponent<CombatTestManager>();
+			CombatTestManager ctm = Child(sceneParent, "CombatTestManager").AddComponent<CombatTestManager>();
 			ctm.encounters = new List<GameObject> { Encounter("TwoEnemies", 2), Encounter("FourEnemies", 4) };
-			GameObject canvas = CanvasRoot("CombatTestCanvas");
+			GameObject canvas = Child(sceneParent, "CombatTestCanvas", true);
+			canvas.AddComponent<Canvas>();
 			ctm.encounterSelectionMenu = Child(canvas, "EncounterSelectionMenu", true);
 			for (int i = 0; i < ctm.encounters.Count; i++)
 			{
@@ -63,8 +59,10 @@ namespace PlayerHost
 			}
 			ctm.resetButton = TestButton(canvas, "ResetButton").gameObject;
 			ctm.resetButton.GetComponent<Button>().onClick.AddListener(ctm.Reset);
-			g.SetActive(true);
-			canvas.SetActive(true);
+			sceneParent.SetActive(true);
+			TestSceneGameManager();
+			// The scene root's script starts after the game manager, which turns on the player manager that it looks for.
+			sceneParent.AddComponent<SceneParent>();
 		}
 
 		static Button TestButton(GameObject parent, string name)
@@ -110,8 +108,6 @@ namespace PlayerHost
 			amt.mapInfo = Resources.Load<MapInfo>("MapInfo/DevTestMapInfo");
 			amt.mapInfosToTest = new List<MapInfo> { amt.mapInfo, Resources.Load<MapInfo>("MapInfo/DesertMapInfo") };
 			amt.dummyPlayerPrefab = DummyPlayerPrefab();
-			GameObject cam = BuildCamera();
-			cam.SetActive(true);
 			g.SetActive(true);
 		}
 
@@ -137,9 +133,7 @@ namespace PlayerHost
 			MapGenerator mg = mapGen.AddComponent<MapGenerator>();
 			mg.isAStaticScene = true;
 			mg.enabled = false;
-			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
-			cam.SetActive(true);
 			TestSceneGameManager();
 			GameObject canvas = CanvasRoot("WorldMapTestCanvas");
 			WorldMapTest wmt = canvas.AddComponent<WorldMapTest>();
