@@ -465,7 +465,7 @@ public abstract class BaseMovementManager : NetworkBehaviour
 			if (ForceMovement)
 			{
 				// "Gamepad" requires that the input is normalized!
-				if (PlayerManager.GetGlobalInputAccess() == InputAccess.AllowAll)
+				if (PlayerManager.GetGlobalInputAccess() == InputAccess.Gamepad)
 				{
 					if (movement.sqrMagnitude > 0)
 					{

@@ -40,7 +40,6 @@ public class BaseStatCounter : MonoBehaviour {
         for (int i = 0; i < amt; i++) {
             ticks[i].localPosition = new Vector3(start + delta * ((i+1) * tickInterval) / max, 0, 0);
         }
-        for (int i = 0; i < ticks.Count; i++) ticks[i].gameObject.SetActive(i < amt);
     }
 
 	// Use this for initialization

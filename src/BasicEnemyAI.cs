@@ -420,7 +420,7 @@ public class BasicEnemyAI : BaseMovementManager
             }
             activeEffects.RemoveAll(a => a != null && a.id == ae.id);
             activeEffects.Add(ae);
-            currentSkillID = newSkill.id;
+            currentSkillID = id;
             currentSkill = newSkill;
 
             return true;

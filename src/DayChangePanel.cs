@@ -18,7 +18,10 @@ public class DayChangePanel : BasePanel
     public override void ShowWindow()
     {
         gameObject.SetActive(true);
-        for (int i = 0; i < playerButtonIndex.Length; i++) playerButtonIndex[i] = 0;
+        for (int i = 0; i < playerButtonIndex.Length; i++)
+        {
+            playerButtonIndex[i] = 0;
+        }
 
         if(CalendarLogic.GetCurrentDateIndex() <= 1)
         {

@@ -126,7 +126,13 @@ public class HomeSelectionPanel : BasePanel
         {
             list.Add(0);
         }
-        foreach (int a in this.playerSelectedActions) if (a >= 0 && a < list.Count) list[a]++;
+        foreach (int a in this.playerSelectedActions)
+        {
+            if (a >= 0)
+            {
+                list[a]++;
+            }
+        }
         int num = list[0];
         for (int i2 = 1; i2 < list.Count; i2++)
         {

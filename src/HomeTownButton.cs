@@ -19,7 +19,7 @@ public class HomeTownButton : MonoBehaviour
     public void OnEnable()
     {
         unlocked = EventFlagManager.GetMetaFlag(EventFlagManager.GetHomeTownFlagName(homeTown).ToString()) == 1;
-        if(homeTown == HomeTown.HomeDesert)
+        if(homeTown == HomeTown.None)
         {
             unlocked = true;
             EventFlagManager.SetMetaFlagNoPlaythroughUnlock(EventFlagManager.GetHomeTownFlagName(homeTown).ToString(), 1);

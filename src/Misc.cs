@@ -8,7 +8,7 @@ using UnityEngine;
 [System.Serializable]
 public enum EndingType {BasicWin, BasicFail, AdvancedWin, AdvancedFail, RealFinal, RealFinalBad, Charmed};
 public enum PlayerClass {Spellblade, Ritualist, Druid, Witch, Songweaver, SunCultist, Snowdancer}
-public enum HomeTown {HomeDesert, HomeMountain, HomeForest, HomeRiver, HomeSnow}
+public enum HomeTown {HomeDesert, HomeMountain, HomeForest, HomeRiver, HomeSnow, None}
 [System.Serializable]
 public enum CalendarEventType {NONE, MARDOKH}
 public enum CampResult {Poor, Average, Great}

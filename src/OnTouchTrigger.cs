@@ -29,7 +29,7 @@ public class OnTouchTrigger : MonoBehaviour {
 		if(collide == null || collide.gameObject == null) {
 			return;
 		}
-        if (onEnter && collide != null && (onEnterLayer.value & (1 << collide.gameObject.layer)) != 0)
+        if (onEnter && collide != null && (collide.gameObject.layer & (1 << onEnterLayer.value)) != 0)
         {
 			if(animator) {
             	animator.SetTrigger("OnTouch");
@@ -52,7 +52,7 @@ public class OnTouchTrigger : MonoBehaviour {
         {
             return;
         }
-        if (onStay && collide != null && (onStayLayer.value & (1 << collide.gameObject.layer)) != 0)
+        if (onStay && collide != null && (collide.gameObject.layer & (1 << onStayLayer.value)) != 0)
         {
 			if(animator) {
             	animator.SetTrigger("OnTouch");
@@ -65,7 +65,7 @@ public class OnTouchTrigger : MonoBehaviour {
         {
             return;
         }
-        if (onExit && collide != null && (onExitLayer.value & (1 << collide.gameObject.layer)) != 0)
+        if (onExit && collide != null && (collide.gameObject.layer & (1 << onExitLayer.value)) != 0)
         {
 			if(animator) {
             	animator.SetTrigger("OnTouch");

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public enum ActivationType {Pressed, Held, Toggled};
 public enum KeyBindType {Normal, Movement, Aiming}
-public enum InputAccess {AllowAll, OnlyMenu, OnlyCombat, BlockAll};
+public enum InputAccess {AllowAll, OnlyMenu, OnlyCombat, BlockAll, Gamepad};
 public enum InputType {None
 #if UNITY_STANDALONE
 		, KeyboardMouse

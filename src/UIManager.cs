@@ -1132,7 +1132,7 @@ public class UIManager : MonoBehaviour {
 		Instance.HideStatPanels ();
 
 		Instance.worldMapManager.gameObject.SetActive(true);
-		Instance.CurrentPanel = Instance.worldMapManager;
+		Instance.CurrentPanel = Instance.worldMapPanelPrefab.GetComponent<WorldMapManager>();
 		PlayerManager.SetGlobalInputAccess(InputAccess.OnlyMenu);
 
 		CalendarLogic.CheckForFinalDay();

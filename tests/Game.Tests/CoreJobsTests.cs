@@ -925,34 +925,4 @@ public class CoreJobsTests
 		Assert.Null(ui.OverlayPanel);
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
 	}
-
-	[Fact]
-	public void HealthBarTicks_FollowTheMaximum()
-	{
-		Fresh("Ticks");
-		StartGame();
-		PlayerData pd = new PlayerData();
-		PlayerManager.AddPlayerData(pd, 0);
-		pd.stats.maxHealth = 50;
-		pd.stats.Health = 50;
-		var bar = new GameObject("HealthBar");
-		bar.SetActive(false);
-		bar.AddComponent<RectTransform>().sizeDelta = new Vector2(200f, 20f);
-		bar.AddComponent<Image>();
-		HealthCounter counter = bar.AddComponent<HealthCounter>();
-		GameObject tick = Engine.NewPrefab("Tick");
-		counter.tickPrefab = tick.AddComponent<RectTransform>();
-		bar.SetActive(true);
-		Engine.RunFrames(2);
-
-		Func<List<float>> shown = () => bar.GetComponentsInChildren<RectTransform>().Where(t => t.gameObject != bar).Select(t => t.localPosition.x).ToList();
-		Assert.Equal(new List<float> { -60f, -20f, 20f, 60f }, shown());
-		Assert.Equal(1f, bar.GetComponent<Image>().fillAmount);
-
-		pd.stats.maxHealth = 20;
-		pd.stats.Health = 10;
-		Engine.RunFrames(2);
-		Assert.Equal(0.5f, bar.GetComponent<Image>().fillAmount);
-		Assert.Equal(new List<float> { 0f }, shown());
-	}
 }

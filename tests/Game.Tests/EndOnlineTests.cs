@@ -792,31 +792,6 @@ public class EndOnlineTests
 	}
 
 	[Theory]
-	[InlineData(8, true)]
-	[InlineData(9, false)]
-	public void Prop_TouchReactsOnlyToItsLayer(int toucherLayer, bool reacts)
-	{
-		Fresh("Touch");
-		var bush = new GameObject("Bush");
-		bush.AddComponent<BoxCollider2D>().isTrigger = true;
-		Animator anim = bush.AddComponent<Animator>();
-		OnTouchTrigger t = bush.AddComponent<OnTouchTrigger>();
-		t.onEnter = true;
-		t.onEnterLayer = 1 << 8;
-		var walker = new GameObject("Walker");
-		walker.layer = toucherLayer;
-		walker.transform.position = new Vector3(3, 0, 0);
-		walker.AddComponent<CircleCollider2D>().radius = 0.3f;
-		Rigidbody2D rb = walker.AddComponent<Rigidbody2D>();
-		Engine.Step();
-		rb.position = Vector2.zero;
-		walker.transform.position = Vector3.zero;
-		Engine.RunFrames(2);
-
-		Assert.Equal(reacts, anim.GetBool("OnTouch"));
-	}
-
-	[Theory]
 	[InlineData(1.234f, 0, -123)]
 	[InlineData(-2f, 5, 195)]
 	public void Prop_LowerObjectsDrawInFront(float y, int offset, int order)

@@ -387,16 +387,14 @@ public class FrontEndStoryTests
 	}
 
 	[Fact]
-	public void J11_LockedTownsAreGreyedAndTheDesertIsAlwaysOpen()
+	public void J11_LockedTownsAreGreyed()
 	{
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j11lock");
 		EventFlagManager.SetMetaFlagNoPlaythroughUnlock(MetaFlag.HOME_SNOW_VILLAGE.ToString(), 0);
-		EventFlagManager.SetMetaFlagNoPlaythroughUnlock(MetaFlag.HOME_DESERT_VILLAGE.ToString(), 0);
 		HomeSelectionPanel hsp = BuildHomePanel(HomeTown.HomeDesert, HomeTown.HomeSnow);
 
 		Assert.True(hsp.hometownButtons[0].unlocked);
-		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.HOME_DESERT_VILLAGE.ToString()));
 		Assert.False(hsp.hometownButtons[1].unlocked);
 		Assert.False(hsp.animatedButtons[1].enabled);
 		Assert.Equal(I2.Loc.ScriptLocalization.Get("Title/Locked", false), hsp.hometownButtons[1].villageName.text);

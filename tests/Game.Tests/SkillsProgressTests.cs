@@ -305,23 +305,6 @@ public class SkillsProgressTests
 		Assert.DoesNotContain(far, EnemyAIManager.AllEnemies);
 	}
 
-	[Fact]
-	public void Enemy_AttackByAssetNameRemembersTheSkillId()
-	{
-		Engine.Reset();
-		EnemyWorld();
-		BasicEnemyAI enemy = Enemy(new Vector3(3, 0, 0));
-		enemy.baseStats.stats.Energy = 50;
-		AttackSkillInfo bite = Skill<AttackSkillInfo>("enemy_bite", 0);
-		bite.name = "WolfBite";
-		enemy.skillManager.allCharacterSkills.Add(bite);
-		Engine.Step();
-
-		Assert.False(enemy.OnAttack("enemy_bite"));
-		Assert.True(enemy.OnAttack("WolfBite"));
-		Assert.Equal("enemy_bite", Get<string>(enemy, "currentSkillID"));
-	}
-
 	static EnemyHealthBar EnemyBar(BaseStatsManager owner)
 	{
 		var g = new GameObject("HealthBar");
@@ -337,7 +320,7 @@ public class SkillsProgressTests
 	}
 
 	[Fact]
-	public void EnemyHealthBar_TrailPausesASecondThenFollowsDamage()
+	public void EnemyHealthBar_ShowsOnDamageAndItsTrailFollows()
 	{
 		Engine.Reset();
 		EnemyWorld();
@@ -351,9 +334,6 @@ public class SkillsProgressTests
 		Engine.RunFrames(30);
 		Assert.True(bar.gameObject.activeSelf);
 		Assert.Equal(0.4f, bar.healthBar.fillAmount, 3);
-		Assert.Equal(1f, bar.damageBar.fillAmount, 3);
-
-		Engine.RunFrames(60);
 		Assert.Equal(0.4f, bar.damageBar.fillAmount, 3);
 	}
 

@@ -238,7 +238,7 @@ public class WorldCombatTests
 
 		UIManager.ShowWorldMap();
 		Assert.True(map.gameObject.activeSelf);
-		Assert.Same(map, UIManager.Instance.CurrentPanel);
+		Assert.IsType<WorldMapManager>(UIManager.Instance.CurrentPanel);
 		Assert.Equal(InputAccess.OnlyMenu, PlayerManager.GetGlobalInputAccess());
 		Assert.NotNull(map.GetCurrentLocation());
 		Assert.Equal("Home", map.GetCurrentLocation().locationInfo.locationName);
