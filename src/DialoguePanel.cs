@@ -577,14 +577,9 @@ public class DialoguePanel : BasePanel {
 		// A legacy dialogue's choices are its answers, voted on as a graph's are; a node without choices ends it.
 		dManager = DialogueManager.Instance;
 		blockAllInput = false;
-		responseList = new List<NewDialogueResponse> ();
-		foreach (string choice in new[] { choice1Name, choice2Name }) {
-			if (choice != string.Empty) {
-				responseList.Add (new NewDialogueResponse { verb = choice });
-			}
-		}
-		if (responseList.Count == 0) {
-			responseList.Add (new NewDialogueResponse { nodeLinkType = NodeLinkType.ExitDialogue });
+		responseList = new List<NewDialogueResponse> { new NewDialogueResponse { nodeLinkType = choice1Name == string.Empty ? NodeLinkType.ExitDialogue : NodeLinkType.Internal } };
+		if (choice1Name != string.Empty && choice2Name != string.Empty) {
+			responseList.Add (new NewDialogueResponse ());
 		}
 		Debug.Log("Sprite name: " + portraitSpriteName);
 		var spriteName = portraitSpriteName;
@@ -1050,12 +1045,10 @@ public class DialoguePanel : BasePanel {
 				}
 			}
 
-			if (dManager != null) {
-				if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
-					DialogueManager.ShowNextNode (responseList.IndexOf (majorityResponse));
-				} else {
-					DialogueManager.CloseDialogue ();
-				}
+			if (dManager != null && majorityResponse.nodeLinkType == NodeLinkType.Internal) {
+				DialogueManager.ShowNextNode (responseList.IndexOf (majorityResponse));
+			} else if (dManager != null) {
+				DialogueManager.CloseDialogue ();
 			} else if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
 				if (responseList.Count == 1) {
 					StartCoroutine (ShowButtonSelectionThenNextNode (majorityResponse.localLinkedNodeID, 0.0f));

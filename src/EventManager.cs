@@ -153,8 +153,9 @@ public class EventManager : MonoBehaviour
 					PlayerManager.GetPlayerInSlot(currentEvent.dominantPlayer - 1), 
 					currentEvent.dialogueSourceTarget);
 				Debug.Log("Processing Dialogue event from queue: " + currentEvent.newDialogueGraphInfo.name);
+			} else {
+				DialogueManager.ShowFirstNode();
 			}
-			else DialogueManager.ShowFirstNode();
 			break;
 
 		case EventDataType.LegacyAnimation:
