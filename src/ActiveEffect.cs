@@ -71,10 +71,16 @@ public class ActiveEffect
 	// a newer copy of the same effect was applied: restart the clock
 	public virtual void Refresh(ActiveEffect newer)
 	{
-		if(newer == null) return;
+		if(newer == null)
+		{
+			return;
+		}
 		duration = newer.duration;
 		timer = Mathf.Max(timer, newer.timer);
-		if(newer.useTimer) useTimer = true;
+		if(newer.useTimer)
+		{
+			useTimer = true;
+		}
 		updateEvent.Invoke();
 	}
 }

@@ -20,7 +20,10 @@ public class ActiveSkill : ActiveEffect
 	// every tick seconds (set by the skill) the skill's update runs; true ends it
 	public override bool ActivateOnTick(BaseMovementManager bmm)
 	{
-		if(skillObj == null) return false;
+		if(skillObj == null)
+		{
+			return false;
+		}
 		SkillData data = bmm.currentSkillData;
 		return skillObj.UpdateSkill(bmm, data != null && data.skillInfo == skillObj ? data.AggregateData : null);
 	}

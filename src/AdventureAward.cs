@@ -13,13 +13,19 @@ public class AdventureAward
 	public PlayerData WinningPlayer()
 	{
 		FieldInfo field = string.IsNullOrEmpty(trackedStat) ? null : typeof(TrackingInfo).GetField(trackedStat);
-		if(field == null) return null;
+		if(field == null)
+		{
+			return null;
+		}
 
 		PlayerData winner = null;
 		float best = 0;
 		foreach(PlayerData pd in PlayerManager.Players)
 		{
-			if(pd == null || pd.trackingInfo == null) continue;
+			if(pd == null || pd.trackingInfo == null)
+			{
+				continue;
+			}
 			float value = Convert.ToSingle(field.GetValue(pd.trackingInfo));
 			if(value > best)
 			{

@@ -89,7 +89,10 @@ public class DamageInfo
 
 	private void SetSource(Transform source)
 	{
-		if(source == null) return;
+		if(source == null)
+		{
+			return;
+		}
 		damageData.sourcePos = source.position;
 		damageData.targetPos = source.position;
 		damageData.impactPosition = source.position;

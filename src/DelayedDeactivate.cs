@@ -6,7 +6,10 @@ public class DelayedDeactivate : MonoBehaviour
 {
 	public void Deactivate(float delay)
 	{
-		if(!gameObject.activeInHierarchy) return;
+		if(!gameObject.activeInHierarchy)
+		{
+			return;
+		}
 		StopCoroutine("DeactivateAfter");
 		StartCoroutine("DeactivateAfter", delay);
 	}

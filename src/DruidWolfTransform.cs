@@ -11,7 +11,10 @@ public class DruidWolfTransform : BasicSkillInfo
 	public override ActiveSkill ActivateSkill(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
 	{
 		DruidControls druid = bmm as DruidControls;
-		if(druid == null) return base.ActivateSkill(bmm, aggregateData);
+		if(druid == null)
+		{
+			return base.ActivateSkill(bmm, aggregateData);
+		}
 
 		if(druid.IsTransformed)
 		{
@@ -51,7 +54,10 @@ public class DruidWolfTransform : BasicSkillInfo
 	public void TransformTick(DruidControls controls, SkillUpgradeAggregateData aggregateData)
 	{
 		int cost = sustainCost - (aggregateData != null ? aggregateData.sustainCostReduction : 0);
-		if(cost <= 0) return;
+		if(cost <= 0)
+		{
+			return;
+		}
 		if(controls.baseStats.stats.Energy >= cost)
 			controls.baseStats.stats.Energy -= cost;
 		else

@@ -428,7 +428,11 @@ public class GraveyardManager : MonoBehaviour
     }
   }
 
-  private void LevelLoadComplete() { LevelLoadComplete(true); }
+  private void LevelLoadComplete()
+  {
+    LevelLoadComplete(true);
+  }
+
   private void LevelLoadComplete(bool addCallback = true)
   {
     GameManager.Instance.OnLevelLoadComplete -= LevelLoadComplete;

@@ -15,7 +15,10 @@ public class HomingChakramLogic : ProjectileLogic
 	{
 		base.Update();
 
-		if(dInfo == null || GameManager.pausedai) return;
+		if(dInfo == null || GameManager.pausedai)
+		{
+			return;
+		}
 
 		flightTime += Time.deltaTime;
 		if(!homingStarted && flightTime >= homingDelay)

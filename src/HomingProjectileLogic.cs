@@ -19,10 +19,16 @@ public class HomingProjectileLogic : ProjectileLogic
 
 	void FixedUpdate()
 	{
-		if(dInfo == null || target == null || body == null || GameManager.pausedai) return;
+		if(dInfo == null || target == null || body == null || GameManager.pausedai)
+		{
+			return;
+		}
 
 		flightTime += Time.deltaTime;
-		if(flightTime < homingDelay) return;
+		if(flightTime < homingDelay)
+		{
+			return;
+		}
 
 		Vector2 toTarget = (Vector2)(target.position - transform.position);
 		if(toTarget.magnitude < catchDistance)

@@ -16,7 +16,10 @@ public class InnerStormSkill : AttackSkillInfo
 	{
 		ActiveSkill activeSkill = base.ActivateSkill(bmm, aggregateData);
 		GameObject shardPrefab = GetSkillPrefab(aggregateData);
-		if(activeSkill == null || shardPrefab == null) return activeSkill;
+		if(activeSkill == null || shardPrefab == null)
+		{
+			return activeSkill;
+		}
 
 		List<InnerStormProjectileLogic> list = new List<InnerStormProjectileLogic>();
 		int count = shardCount + (aggregateData != null ? aggregateData.spawnCountBonus : 0);
@@ -39,7 +42,10 @@ public class InnerStormSkill : AttackSkillInfo
 		base.DeactivateSkill(bmm, aggregateData);
 
 		List<InnerStormProjectileLogic> list;
-		if(!shards.TryGetValue(bmm, out list)) return;
+		if(!shards.TryGetValue(bmm, out list))
+		{
+			return;
+		}
 		shards.Remove(bmm);
 
 		Vector2 direction = bmm.AimingDirection;
@@ -50,7 +56,10 @@ public class InnerStormSkill : AttackSkillInfo
 		}
 
 		SnowdancerControls snowdancer = bmm as SnowdancerControls;
-		if(snowdancer == null) return;
+		if(snowdancer == null)
+		{
+			return;
+		}
 		if(GameSync.instance != null)
 		{
 			snowdancer.CallCmdShardsReleaseInDirection(direction);
@@ -68,7 +77,10 @@ public class InnerStormSkill : AttackSkillInfo
 
 	public void AddBuddy(BaseMovementManager owner, GameObject buddy)
 	{
-		if(owner == null || buddy == null) return;
+		if(owner == null || buddy == null)
+		{
+			return;
+		}
 
 		List<GameObject> pool;
 		if(!owner.skillObjPool.TryGetValue(id, out pool))

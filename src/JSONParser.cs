@@ -14,7 +14,10 @@ public static class JSONParser
 
 	public static T LoadJSONString<T>(string json)
 	{
-		if(string.IsNullOrEmpty(json)) return default(T);
+		if(string.IsNullOrEmpty(json))
+		{
+			return default(T);
+		}
 		try
 		{
 			return JsonConvert.DeserializeObject<T>(json, settings);
@@ -40,22 +43,34 @@ public static class JSONParser
 	public static List<T> LoadJSONFiles<T>(string folder)
 	{
 		List<T> list = new List<T>();
-		if(!Directory.Exists(folder)) return list;
+		if(!Directory.Exists(folder))
+		{
+			return list;
+		}
 
 		string[] files = Directory.GetFiles(folder);
 		System.Array.Sort(files, System.StringComparer.Ordinal);
 		foreach(string file in files)
 		{
-			if(file.EndsWith(".meta")) continue;
+			if(file.EndsWith(".meta"))
+			{
+				continue;
+			}
 			T item = LoadJSONFile<T>(file);
-			if(item != null) list.Add(item);
+			if(item != null)
+			{
+				list.Add(item);
+			}
 		}
 		return list;
 	}
 
 	public static T LoadJSONTextAsset<T>(TextAsset asset)
 	{
-		if(asset == null) return default(T);
+		if(asset == null)
+		{
+			return default(T);
+		}
 		return LoadJSONString<T>(asset.text);
 	}
 

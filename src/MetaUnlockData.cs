@@ -11,11 +11,17 @@ public class MetaUnlockData : ScriptableObject
 	public List<ConstellationData> GetValidConstellationData(PlayerData pData)
 	{
 		List<ConstellationData> valid = new List<ConstellationData>();
-		if(pData == null || pData.traits == null) return valid;
+		if(pData == null || pData.traits == null)
+		{
+			return valid;
+		}
 
 		foreach(ConstellationData cd in constellations)
 		{
-			if(cd == null || !cd.isActive || cd.traits == null) continue;
+			if(cd == null || !cd.isActive || cd.traits == null)
+			{
+				continue;
+			}
 			foreach(TraitData td in cd.traits)
 			{
 				if(td != null && pData.traits.Exists(t => t != null && t.id == td.id))

@@ -8,7 +8,10 @@ public class PassphraseData : ScriptableObject
 
 	public bool CheckPassphrase(string passphrase)
 	{
-		if(string.IsNullOrEmpty(passphrase) || passphrases == null) return false;
+		if(string.IsNullOrEmpty(passphrase) || passphrases == null)
+		{
+			return false;
+		}
 		string typed = passphrase.Trim();
 		return passphrases.Exists(p => !string.IsNullOrEmpty(p) && string.Equals(p.Trim(), typed, System.StringComparison.OrdinalIgnoreCase));
 	}

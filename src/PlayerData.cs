@@ -54,7 +54,10 @@ public class PlayerData
 	// copies the class defaults; resetProgress also clears what a run has gathered (traits, upgrades, history, buffs)
 	public void AssignClassData(PlayerClassData classData, bool resetProgress = true)
 	{
-		if(classData == null) return;
+		if(classData == null)
+		{
+			return;
+		}
 
 		playerClassData = classData;
 		playerClass = classData.playerClass;
@@ -88,7 +91,10 @@ public class PlayerData
 			{
 				foreach(UpgradeShopData usd in classData.defaultUpgrades)
 				{
-					if(usd == null) continue;
+					if(usd == null)
+					{
+						continue;
+					}
 					if(usd.improvedSkillInfo != null && !improvedSkills.Contains(usd.improvedSkillInfo))
 						improvedSkills.Add(usd.improvedSkillInfo);
 					if(usd.skillUpgradeInfo != null && !skillUpgrades.Contains(usd.skillUpgradeInfo))
@@ -128,7 +134,10 @@ public class PlayerData
 	public bool RemoveTrait(string traitId, int amount = 0)
 	{
 		Trait trait = traits.Find(t => t != null && t.id == traitId);
-		if(trait == null) return false;
+		if(trait == null)
+		{
+			return false;
+		}
 
 		if(amount > 0)
 		{
@@ -144,7 +153,10 @@ public class PlayerData
 
 		traits.Remove(trait);
 		trait_scores.Remove(traitId);
-		if(recentTrait == trait) recentTrait = null;
+		if(recentTrait == trait)
+		{
+			recentTrait = null;
+		}
 		AddHistory("-" + traitId);
 		return true;
 	}
@@ -152,7 +164,10 @@ public class PlayerData
 	// isRecent marks the trait as gained during this adventure (shown on the results screen)
 	public void InsertTrait(Trait trait, bool isRecent = false)
 	{
-		if(trait == null) return;
+		if(trait == null)
+		{
+			return;
+		}
 
 		int score;
 		trait_scores.TryGetValue(trait.id, out score);
@@ -171,7 +186,10 @@ public class PlayerData
 	{
 		foreach(TraitQueueInfo info in traitQueue)
 		{
-			if(info.trait == null) continue;
+			if(info.trait == null)
+			{
+				continue;
+			}
 			Trait trait = new Trait(info.trait);
 			InsertTrait(trait, true);
 			UIManager.ShowNewTrait(playerNumber, trait);
@@ -193,13 +211,19 @@ public class PlayerData
 
 	public List<string> GetPlayerHistory()
 	{
-		if(playerHistory == null) playerHistory = new List<string>();
+		if(playerHistory == null)
+		{
+			playerHistory = new List<string>();
+		}
 		return playerHistory;
 	}
 
 	public void AddLongTermBuff(LongTermBuffEffect buff)
 	{
-		if(buff == null) return;
+		if(buff == null)
+		{
+			return;
+		}
 
 		longTermBuffs.Add(buff);
 		if(controls != null && controls.baseStats != null && controls.baseStats.stats != null)
@@ -212,7 +236,10 @@ public class PlayerData
 
 	public void RemoveLongTermBuff(LongTermBuffEffect buff)
 	{
-		if(buff == null || !longTermBuffs.Remove(buff)) return;
+		if(buff == null || !longTermBuffs.Remove(buff))
+		{
+			return;
+		}
 
 		BaseStatData appliedTo;
 		if(appliedBuffs.TryGetValue(buff, out appliedTo) && controls != null && controls.baseStats != null && controls.baseStats.stats == appliedTo)

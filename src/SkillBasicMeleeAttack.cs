@@ -34,7 +34,10 @@ public class SkillBasicMeleeAttack : AttackSkillInfo
 		foreach(GameObject obj in bmm.attackColliders)
 		{
 			AttackColliderManager acm = obj != null ? obj.GetComponent<AttackColliderManager>() : null;
-			if(acm == null) continue;
+			if(acm == null)
+			{
+				continue;
+			}
 			hasColliders = true;
 			foreach(GameObject enemy in acm.CollidingGameObjects)
 			{

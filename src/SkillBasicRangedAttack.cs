@@ -12,7 +12,10 @@ public class SkillBasicRangedAttack : AttackSkillInfo
 	protected void ShootProjectile(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData)
 	{
 		GameObject projectile = GetSkillPrefab(aggregateData);
-		if(projectile == null) return;
+		if(projectile == null)
+		{
+			return;
+		}
 
 		Vector3 pos = bmm.projSpawnParent != null ? bmm.projSpawnParent.position : bmm.transform.position;
 		Vector2 dir = bmm.AimingDirection.normalized;

@@ -36,7 +36,10 @@ public class SkillChargeMeleeAttack : AttackSkillInfo
 		{
 			foreach(GameObject enemy in ccm.collidingGameObjects)
 			{
-				if(enemy == null) continue;
+				if(enemy == null)
+				{
+					continue;
+				}
 				DamageInfo dInfo = new DamageInfo(bmm, this, aggregateData);
 				dInfo.damageData.targetPos = enemy.transform.position;
 				dInfo.damageData.impactPosition = enemy.transform.position;

@@ -10,10 +10,16 @@ public class SkillControllableProjectileAttack : AttackSkillInfo
 	public override ActiveSkill ActivateSkill(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
 	{
 		int cost = activateCost - (aggregateData != null ? aggregateData.activeCostReduction : 0);
-		if(bmm.baseStats.stats.Energy < cost) return null;
+		if(bmm.baseStats.stats.Energy < cost)
+		{
+			return null;
+		}
 
 		GameObject reticlePrefab = GetSkillPrefab(aggregateData);
-		if(reticlePrefab == null) return null;
+		if(reticlePrefab == null)
+		{
+			return null;
+		}
 
 		bmm.animator.SetTrigger("Attack");
 		PlaySound(bmm, "activate");

@@ -22,7 +22,10 @@ public class SkillData
 		SkillUpgradeAggregateData agg = new SkillUpgradeAggregateData();
 		foreach(SkillUpgradeInfo up in skillUpgrades)
 		{
-			if(up == null) continue;
+			if(up == null)
+			{
+				continue;
+			}
 			agg.attackRadiusBonus += up.attackRadiusBonus;
 			agg.durationBonus += up.durationBonus;
 			agg.effectMultiplierBonus += up.effectMultiplierBonus;
@@ -48,8 +51,14 @@ public class SkillData
 		get
 		{
 			ChargeLevelData[] levels = null;
-			if(skillInfo is WitchMeleeAttack) levels = ((WitchMeleeAttack)skillInfo).chargeLevels;
-			else if(skillInfo is WitchChargeAttack) levels = ((WitchChargeAttack)skillInfo).chargeLevels;
+			if(skillInfo is WitchMeleeAttack)
+			{
+				levels = ((WitchMeleeAttack)skillInfo).chargeLevels;
+			}
+			else if(skillInfo is WitchChargeAttack)
+			{
+				levels = ((WitchChargeAttack)skillInfo).chargeLevels;
+			}
 			if(levels != null && levels.Length > 0)
 				return levels[levels.Length - 1].requiredChargeTime;
 			return DefaultChargeTime;
@@ -60,7 +69,10 @@ public class SkillData
 	{
 		get
 		{
-			if(skillInfo == null) return 0;
+			if(skillInfo == null)
+			{
+				return 0;
+			}
 			return Mathf.Max(0, skillInfo.sustainCost - AggregateData.sustainCostReduction);
 		}
 	}

@@ -24,7 +24,10 @@ public static class Util
 
 	public static int ConvertVector2ToDirection(Vector2 v)
 	{
-		if(v.sqrMagnitude < 0.0001f) return NoDirection;
+		if(v.sqrMagnitude < 0.0001f)
+		{
+			return NoDirection;
+		}
 		if(Mathf.Abs(v.x) > Mathf.Abs(v.y))
 			return v.x < 0 ? 1 : 3;
 		return v.y < 0 ? 0 : 2;
@@ -34,17 +37,35 @@ public static class Util
 	public static RarityLevel GetRarity(System.Random random)
 	{
 		double roll = random.NextDouble() * 100.0;
-		if(roll < 55.5) return RarityLevel.Common;
-		if(roll < 85.5) return RarityLevel.Uncommon;
-		if(roll < 95.5) return RarityLevel.Rare;
-		if(roll < 98.5) return RarityLevel.VeryRare;
-		if(roll < 99.5) return RarityLevel.Epic;
+		if(roll < 55.5)
+		{
+			return RarityLevel.Common;
+		}
+		if(roll < 85.5)
+		{
+			return RarityLevel.Uncommon;
+		}
+		if(roll < 95.5)
+		{
+			return RarityLevel.Rare;
+		}
+		if(roll < 98.5)
+		{
+			return RarityLevel.VeryRare;
+		}
+		if(roll < 99.5)
+		{
+			return RarityLevel.Epic;
+		}
 		return RarityLevel.Legendary;
 	}
 
 	public static List<IRarity> GetObjectsOfRarity(RarityLevel rarity, List<IRarity> objects)
 	{
-		if(objects == null) return new List<IRarity>();
+		if(objects == null)
+		{
+			return new List<IRarity>();
+		}
 		return objects.FindAll(o => o != null && o.rarity == rarity);
 	}
 }

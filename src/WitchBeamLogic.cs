@@ -60,16 +60,25 @@ public class WitchBeamLogic : MonoBehaviour
 	// the width of the beam at the caster's current charge level
 	float CurrentWidth()
 	{
-		if(widthLevels.Count == 0) return 0.5f;
+		if(widthLevels.Count == 0)
+		{
+			return 0.5f;
+		}
 		int level = 0;
 		BaseStatsManager stats = startPointObject != null ? startPointObject.GetComponent<BaseStatsManager>() : null;
-		if(stats != null) level = Mathf.Clamp(stats.ChargeLevel, 0, widthLevels.Count - 1);
+		if(stats != null)
+		{
+			level = Mathf.Clamp(stats.ChargeLevel, 0, widthLevels.Count - 1);
+		}
 		return Mathf.Max(widthLevels[level].x, widthLevels[level].y);
 	}
 
 	public void OnAttackTriggered(DamageInfo dInfo)
 	{
-		if(dInfo == null) return;
+		if(dInfo == null)
+		{
+			return;
+		}
 
 		Vector2 start = startPointObject != null ? (Vector2)startPointObject.position : (Vector2)transform.position;
 		int mask = damageLayerMask.value != 0 ? damageLayerMask.value : LayerMask.GetMask("Enemy");
@@ -79,7 +88,10 @@ public class WitchBeamLogic : MonoBehaviour
 		foreach(RaycastHit2D hit in hits)
 		{
 			GameObject victim = hit.collider.gameObject;
-			if(hitObjects.Contains(victim)) continue;
+			if(hitObjects.Contains(victim))
+			{
+				continue;
+			}
 			hitObjects.Add(victim);
 
 			DamageInfo d = new DamageInfo(dInfo.damageData);

@@ -65,7 +65,9 @@ public class WorldMapManager : BasePanel
 	public void GenerateWorldMap()
 	{
 		IEnumerator steps = Generate(false);
-		while (steps.MoveNext()) { }
+		while (steps.MoveNext())
+		{
+		}
 	}
 
 	public void GenerateWorldMapAsync()
@@ -93,19 +95,31 @@ public class WorldMapManager : BasePanel
 		int w = Mathf.Max(3, mapWidth), h = Mathf.Max(3, mapHeight);
 		worldMap = new WorldMapHexInfo[w, h];
 		GenerateTerrain(rng, w, h);
-		if (spread) yield return null;
+		if (spread)
+		{
+			yield return null;
+		}
 
 		PlaceLocations(rng);
-		if (spread) yield return null;
+		if (spread)
+		{
+			yield return null;
+		}
 
 		ConnectLocations();
-		if (spread) yield return null;
+		if (spread)
+		{
+			yield return null;
+		}
 
 		for (int y = 0; y < h; y++)
 		{
 			for (int x = 0; x < w; x++)
 				CreateTile(worldMap[x, y]);
-			if (spread) yield return null;
+			if (spread)
+			{
+				yield return null;
+			}
 		}
 
 		UpdateShownConnections();
@@ -498,9 +512,18 @@ public class WorldMapManager : BasePanel
 
 	void EnsurePlayerLists()
 	{
-		while (currentCursorCoordinate.Count < PlayerSlots) currentCursorCoordinate.Add(new MapCoordinate());
-		while (selectedHex.Count < PlayerSlots) selectedHex.Add(new MapCoordinate(-1, -1));
-		while (confirmedLocation.Count < PlayerSlots) confirmedLocation.Add(false);
+		while (currentCursorCoordinate.Count < PlayerSlots)
+		{
+			currentCursorCoordinate.Add(new MapCoordinate());
+		}
+		while (selectedHex.Count < PlayerSlots)
+		{
+			selectedHex.Add(new MapCoordinate(-1, -1));
+		}
+		while (confirmedLocation.Count < PlayerSlots)
+		{
+			confirmedLocation.Add(false);
+		}
 	}
 
 	public void SetupCursors()

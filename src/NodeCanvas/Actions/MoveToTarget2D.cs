@@ -89,7 +89,10 @@ namespace NodeCanvas.Actions
 
 		public void OnPathComplete(Path p)
 		{
-			if(p == null) return;
+			if(p == null)
+			{
+				return;
+			}
 			path = p;
 			currentWaypoint = 0;
 		}
