@@ -7,6 +7,8 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static PlayerHost.Boot;
+using static TestSetup;
 
 // Jobs J1-J7: build mode, controller input and joining, level load, content loading, settings, menus and messages.
 public class CoreJobsTests
@@ -46,14 +48,6 @@ public class CoreJobsTests
 		PlayerHost.Host.Prepare(dir);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
-	}
-
-	static GameObject Child(GameObject parent, string name, bool ui = false)
-	{
-		var g = new GameObject(name);
-		g.transform.SetParent(parent.transform, false);
-		if (ui) g.AddComponent<RectTransform>();
-		return g;
 	}
 
 	internal static GameManager NewGameManager(GameMode mode)
@@ -649,9 +643,6 @@ public class CoreJobsTests
 
 	// ---- J6 Rebind keys ----
 
-	static void SetField(object o, string name, object value) =>
-		o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
-
 	static RectTransform Rt(GameObject parent, string name) => Child(parent, name, true).GetComponent<RectTransform>();
 
 	// The key-binding menu as the options panel opens it, with one keyboard-and-mouse player joined.
@@ -676,9 +667,9 @@ public class CoreJobsTests
 		kb.bindingBlocker = Child(root, "Blocker", true);
 		GameObject pg = Child(root, "Player1", true);
 		KeybindingPlayerPanel p = pg.AddComponent<KeybindingPlayerPanel>();
-		SetField(p, "kbp", kb);
-		SetField(p, "playerLabel", Child(pg, "Label", true).AddComponent<Text>());
-		SetField(p, "noControllersObject", Child(pg, "NoControllers", true));
+		Set(p, "kbp", kb);
+		Set(p, "playerLabel", Child(pg, "Label", true).AddComponent<Text>());
+		Set(p, "noControllersObject", Child(pg, "NoControllers", true));
 		p.playerSelectHighlight = Rt(pg, "Highlight");
 		p.highlightLeftArrow = Rt(pg, "Left");
 		p.highlightRightArrow = Rt(pg, "Right");
@@ -702,9 +693,9 @@ public class CoreJobsTests
 			p.keybindingSelectors.Add(sel);
 			p.animatedButtons.Add(sel);
 		}
-		SetField(kb, "keybindingPlayerPanels", new[] { p });
-		SetField(kb, "optionsPanel", UiPanel<OptionsPanel>("Options"));
-		SetField(kb, "graveyardOptionsPanel", UiPanel<OptionsPanel>("GraveyardOptions"));
+		Set(kb, "keybindingPlayerPanels", new[] { p });
+		Set(kb, "optionsPanel", UiPanel<OptionsPanel>("Options"));
+		Set(kb, "graveyardOptionsPanel", UiPanel<OptionsPanel>("GraveyardOptions"));
 		kb.ShowWindow();
 		return p;
 	}

@@ -9,34 +9,14 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
+using static TestSetup;
 
 // Jobs J39-J50: upgrade shop, traits, adventure end and currency, run end (demo), lobby, online sync, achievements,
 // tribe turn, bug report, world props, cheat window, test tools.
 public class EndOnlineTests
 {
 	// ---- shared setup ----
-	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 	static readonly List<string> log = new List<string>();
-
-	static void Set(object o, string field, object value)
-	{
-		for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, Any);
-			if (f != null) { f.SetValue(f.IsStatic ? null : o, value); return; }
-		}
-		throw new MissingFieldException(field);
-	}
-
-	static T Get<T>(object o, string field)
-	{
-		for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, Any);
-			if (f != null) return (T)f.GetValue(f.IsStatic ? null : o);
-		}
-		throw new MissingFieldException(field);
-	}
 
 	// A fresh world with its own folders (data, home, working folder) and no network session.
 	static string Fresh(string name)
@@ -63,13 +43,6 @@ public class EndOnlineTests
 		return g;
 	}
 
-	static T Dormant<T>(string name) where T : Component
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		return g.AddComponent<T>();
-	}
-
 	static GameManager Game(GameMode mode = GameMode.Release)
 	{
 		GameManager gm = Dormant<GameManager>("GameManager");
@@ -81,46 +54,6 @@ public class EndOnlineTests
 		GameManager.lastLoadedLevel = "Camp";
 		for (int i = 0; i < 4; i++) GameManager.playerInput[i] = new PlayerInput();
 		return gm;
-	}
-
-	// A PlayerManager with `count` playing slots; heroes on the field when asked.
-	static List<PlayerData> Players(int count, bool heroes = false)
-	{
-		var g = new GameObject("PlayerManager");
-		g.SetActive(false);
-		PlayerManager pm = g.AddComponent<PlayerManager>();
-		pm.playerClassDataList = new List<PlayerClassData>();
-		pm.defaultPlayerClasses = new List<int>();
-		g.SetActive(true);
-		pm.enabled = false;
-		var list = new List<PlayerData>();
-		for (int i = 0; i < count; i++)
-		{
-			var pd = new PlayerData { playerName = "P" + (i + 1) };
-			PlayerManager.AddPlayerData(pd);
-			pd.stats.DeriveStats(true, true);
-			if (heroes) { pd.controls = Hero("Hero" + (i + 1)); pd.controls.pData = pd; }
-			list.Add(pd);
-		}
-		PlayerManager.SetGlobalInputAccess(InputAccess.AllowAll);
-		return list;
-	}
-
-	static PlayerControls Hero(string name)
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		g.tag = "Player";
-		g.AddComponent<SpriteRenderer>();
-		g.AddComponent<Rigidbody2D>();
-		g.AddComponent<CircleCollider2D>();
-		g.AddComponent<Animator>();
-		g.AddComponent<BaseStatsManager>().creatureType = CreatureType.PLAYER;
-		PlayerControls pc = g.AddComponent<PlayerControls>();
-		g.SetActive(true);
-		pc.enabled = false;
-		pc.baseStats.enabled = false;
-		return pc;
 	}
 
 	// The canvas's UIManager as a scene holds it, without its Awake; tests wire the panels they use.

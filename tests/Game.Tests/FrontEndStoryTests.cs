@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestSetup;
 
 // Jobs J8-J17: graveyard hub, title menu, character select, home-town vote, save slots, flags and meta progress,
 // event sequences, graph dialogues with votes, legacy dialogues, calendar.
@@ -56,18 +57,6 @@ public class FrontEndStoryTests
 	}
 
 	internal static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
-
-	static T Get<T>(object o, string field) =>
-		(T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	internal static void Set(object o, string field, object v)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(o, v); return; }
-		}
-		throw new MissingFieldException(o.GetType().Name, field);
-	}
 
 	static GameObject Ui(string name, Transform parent = null, bool active = true)
 	{

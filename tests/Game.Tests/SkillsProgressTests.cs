@@ -4,6 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestSetup;
 
 // Jobs J28-J38: class skill sets, enemies, arenas, bosses, constellations, camp, cooking, familiars.
 public class SkillsProgressTests
@@ -17,35 +18,6 @@ public class SkillsProgressTests
 		void Ping() { lastMessage = "Ping"; }
 	}
 
-	// ---- shared setup ----
-	static void Set(object o, string field, object value)
-	{
-		for (System.Type t = o as System.Type ?? o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-			if (f != null) { f.SetValue(f.IsStatic ? null : o, value); return; }
-		}
-		throw new System.MissingFieldException(field);
-	}
-
-	static T Get<T>(object o, string field)
-	{
-		for (System.Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (f != null) return (T)f.GetValue(o);
-		}
-		throw new System.MissingFieldException(field);
-	}
-
-	// A manager object as the scene holds it, without running its Awake (tests set what they need).
-	static T Dormant<T>(string name) where T : Component
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		return g.AddComponent<T>();
-	}
-
 	static GameManager Game(GameMode mode = GameMode.Release)
 	{
 		GameManager gm = Dormant<GameManager>("GameManager");
@@ -53,60 +25,6 @@ public class SkillsProgressTests
 		Set(typeof(GameManager), "instance", gm);
 		GameManager.lastLoadedLevel = "Level";
 		return gm;
-	}
-
-	// PlayerManager with `count` playing slots, each with a hero on the field.
-	static List<PlayerData> Party(int count)
-	{
-		var g = new GameObject("PlayerManager");
-		g.SetActive(false);
-		PlayerManager pm = g.AddComponent<PlayerManager>();
-		pm.playerClassDataList = new List<PlayerClassData>();
-		pm.defaultPlayerClasses = new List<int>();
-		g.SetActive(true);
-		pm.enabled = false;
-		var list = new List<PlayerData>();
-		for (int i = 0; i < count; i++)
-		{
-			var pd = new PlayerData { playerName = "P" + (i + 1) };
-			PlayerManager.AddPlayerData(pd);
-			pd.stats.DeriveStats(true, true);
-			pd.controls = Hero("Hero" + (i + 1), new Vector3(i, 0, 0));
-			pd.controls.pData = pd;
-			list.Add(pd);
-		}
-		PlayerManager.SetGlobalInputAccess(InputAccess.AllowAll);
-		return list;
-	}
-
-	// A hero as the class prefab builds it; its own Start/Update stay off so tests drive it alone.
-	static PlayerControls Hero(string name, Vector3 pos)
-	{
-		PlayerControls pc = Creature<PlayerControls>(name, "Player", CreatureType.PLAYER, pos);
-		pc.enabled = false;
-		pc.GetComponent<BaseStatsManager>().enabled = false;
-		return pc;
-	}
-
-	// A creature on the layer of its tag, with the body, stats and controller (T) its prefab gives it.
-	static T Creature<T>(string name, string tag, CreatureType type, Vector3 pos) where T : Component
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		g.tag = tag;
-		g.layer = LayerMask.NameToLayer(tag);
-		g.transform.position = pos;
-		g.AddComponent<SpriteRenderer>();
-		g.AddComponent<Rigidbody2D>();
-		g.AddComponent<CircleCollider2D>();
-		g.AddComponent<Animator>();
-		BaseStatsManager bsm = g.AddComponent<BaseStatsManager>();
-		bsm.creatureType = type;
-		bsm.frozenFX = Engine.NewPrefab("FrozenFX");
-		bsm.frozenExplosion = Engine.NewPrefab("FrozenExplosion");
-		T controller = g.AddComponent<T>();
-		g.SetActive(true);
-		return controller;
 	}
 
 	// Something that can be hit: a collider on the Enemy layer with a probe.
@@ -202,7 +120,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(1);
+		Players(1, true);
 		PlayerControls caster = PlayerManager.GetPlayerInSlot(0).controls;
 		BuffData buff = ScriptableObject.CreateInstance<BuffData>();
 		buff.name = "SolarBlessing";
@@ -224,7 +142,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(1);
+		Players(1, true);
 		DamageProbe near = Target(new Vector3(1f, 0, 0));
 		SunCultistSolarPrayerFireball fb = Fireball(PlayerManager.GetPlayerInSlot(0).controls, null);
 
@@ -244,7 +162,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(1);
+		Players(1, true);
 		var g = new GameObject("Shard");
 		g.SetActive(false);
 		g.AddComponent<Rigidbody2D>();
@@ -275,7 +193,7 @@ public class SkillsProgressTests
 	static void EnemyWorld()
 	{
 		Game();
-		Party(1);
+		Players(1, true);
 		var cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0, 0, -10);
@@ -371,7 +289,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(0);
+		Players(0, true);
 		Ui();
 		var cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
@@ -508,7 +426,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(2);
+		Players(2, true);
 		CampManager camp = Camp("Fish", "Pray");
 
 		CampManager.SelectActivity(1, "Fish");
@@ -530,7 +448,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(2);
+		Players(2, true);
 		CampManager camp = Camp("Fish");
 		camp.campActivities[0].AddPlayer(Hero("Guest", Vector3.zero));
 
@@ -615,7 +533,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		CookingManager cm = Kitchen();
-		List<PlayerData> party = Party(2);
+		List<PlayerData> party = Players(2, true);
 		CookingPanelUi();
 		int str0 = party[0].stats.strength, str1 = party[1].stats.strength;
 
@@ -725,7 +643,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		List<PlayerData> party = Party(2);
+		List<PlayerData> party = Players(2, true);
 		PlayerManager.currentLeader = party[0];
 		party[0].controls.transform.position = new Vector3(4, 2, 0);
 		BuffData buff = ScriptableObject.CreateInstance<BuffData>();
@@ -756,7 +674,7 @@ public class SkillsProgressTests
 	{
 		Engine.Reset();
 		Game();
-		Party(1);
+		Players(1, true);
 		FamiliarData cat = FamiliarKind(FamiliarType.CATBLACKWHITE, null);
 		FamiliarManager fm = Familiars(cat);
 		GameManager.lastLoadedLevel = "CampDesert";
@@ -776,7 +694,7 @@ public class SkillsProgressTests
 		System.IO.Directory.CreateDirectory(dir);
 		Application.persistentDataPath = dir;
 		Game();
-		Party(1);
+		Players(1, true);
 		FamiliarData cat = FamiliarKind(FamiliarType.CATBLACKWHITE, null);
 		FamiliarManager fm = Familiars(cat);
 		SettingsManager sm = Dormant<SettingsManager>("SettingsManager");
