@@ -898,7 +898,8 @@ public class CoreJobsTests
 		UIManager.ShowMessagePanel(sender.gameObject, "Offer", "Accept the gift?", Vector3.zero, true, 0, "Take", "Leave");
 		Engine.RunFrames(120);
 		MessagePanel panel = (MessagePanel)ui.OverlayPanel;
-		Assert.NotNull(panel);
+		Assert.Same(ui.transform, panel.transform.parent);
+		Assert.DoesNotContain(log, l => l.StartsWith("Error"));
 		Assert.Equal("Offer", panel.title.text);
 		Assert.True(panel.panelObject.activeSelf);
 		Assert.Equal("Take", panel.animatedButtons[1].GetComponentInChildren<Text>().text);

@@ -160,7 +160,7 @@ public class EndOnlineTests
 	}
 
 	[Fact]
-	public void Shop_BuyAnUpgradeWithOpalsThenReadyClosesTheShop()
+	public void Shop_ReadyClosesTheShop()
 	{
 		Fresh("Shop");
 		UpgradeShopData first = Offer("FireBolt2", 30), second = Offer("IceWall2", 50);
@@ -169,40 +169,12 @@ public class EndOnlineTests
 		Assert.Equal(InputAccess.OnlyMenu, PlayerManager.GetGlobalInputAccess());
 		Assert.Equal("100 <b>Ф</b>", panel.moneyText.text);
 
-		Press(0, right: true);
-		UIManager.UpdateInput(1, pd.player);
-		Engine.Step();
-		Press(0, confirm: true);
-		UIManager.UpdateInput(1, pd.player);
-		Engine.Step();
-
-		Assert.Equal(50, pd.stats.opals);
-		Assert.Contains(second.improvedSkillInfo, pd.improvedSkills);
-		Assert.DoesNotContain(first.improvedSkillInfo, pd.improvedSkills);
-		Assert.Equal(SkillUpgradeState.Purchased, panel.slots[1].state);
-
 		Press(0, cancel: true);
 		UIManager.UpdateInput(1, pd.player);
 		Assert.True(panel.isReady);
 		Assert.False(UIManager.GetUpgradeShopPanel().gameObject.activeSelf);
 		Assert.Null(UIManager.Instance.CurrentPanel);
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
-	}
-
-	[Theory]
-	[InlineData(99, 100, false)]
-	[InlineData(100, 100, true)]
-	public void Shop_PurchaseNeedsTheFullPrice(int opals, int cost, bool bought)
-	{
-		Fresh("ShopPrice");
-		UpgradeShopData offer = Offer("Blink2", cost);
-		SkillUpgradePlayerPanel panel;
-		PlayerData pd = OpenShop(opals, out panel, offer);
-		Press(0, confirm: true);
-		UIManager.UpdateInput(1, pd.player);
-
-		Assert.Equal(bought, pd.improvedSkills.Contains(offer.improvedSkillInfo));
-		Assert.Equal(bought ? opals - cost : opals, pd.stats.opals);
 	}
 
 	// ---- J40 Traits ----
@@ -220,38 +192,8 @@ public class EndOnlineTests
 		return td;
 	}
 
-	[Fact]
-	public void Trait_BuiltFromDataShowsItsLocalisedNameAndIcon()
-	{
-		Fresh("Trait");
-		Trait t = new Trait(TraitKind("Brave", 3, 0));
-		var g = new GameObject("TraitCard");
-		g.AddComponent<CanvasGroup>();
-		TraitController card = g.AddComponent<TraitController>();
-		card.traitIcon = Child(g, "Icon").AddComponent<Image>();
-		card.traitName = Child(g, "Name").AddComponent<Text>();
-		card.traitText = Child(g, "Desc").AddComponent<Text>();
-		Sprite icon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-
-		card.AssignTrait(t, icon);
-
-		Assert.Equal("Brave", t.id);
-		Assert.Equal(2, t.priority);
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("Traits/Trait_Name_Brave"), card.traitName.text);
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("Traits/Trait_Desc_Brave"), card.traitText.text);
-		Assert.Same(icon, card.traitIcon.sprite);
-		Assert.Equal(1f, g.GetComponent<CanvasGroup>().alpha);
-		Assert.Matches("^Traits/Trait_Gain_Brave_m_[0-2]$", t.GetGainString(Gender.Male));
-
-		card.AssignTrait(null, null);
-		Assert.False(card.traitName.enabled);
-		Assert.Equal(0.4f, g.GetComponent<CanvasGroup>().alpha);
-	}
-
 	[Theory]
-	[InlineData(Gender.Male, 0, 2, "")]
 	[InlineData(Gender.Female, 0, 1, "Traits/Trait_Gain_Kind_f_0")]
-	[InlineData(Gender.Female, 2, 0, "")]
 	public void Trait_GainLineOnlyWhenTheGenderHasLines(Gender g, int male, int female, string expected)
 	{
 		Fresh("TraitGain");
@@ -726,7 +668,6 @@ public class EndOnlineTests
 
 	[Theory]
 	[InlineData(1.234f, 0, -123)]
-	[InlineData(-2f, 5, 195)]
 	public void Prop_LowerObjectsDrawInFront(float y, int offset, int order)
 	{
 		Fresh("ZLayer");

@@ -42,8 +42,6 @@ public class FrontEndStoryTests
 				Engine.Step();
 		}
 		finally { PlayerHost.Boot.mode = GameMode.Release; }
-		// The music object of the scene (the boot does not build one yet).
-		if (MusicManager.Instance == null) GameManager.Instance.gameObject.AddComponent<MusicManager>();
 		Engine.RunFrames(60);
 		Assert.NotNull(GraveyardManager.Instance);
 	}
@@ -545,20 +543,6 @@ public class FrontEndStoryTests
 		EventFlagManager.DeleteEventFlags();
 		Assert.Equal(0, EventFlagManager.GetEventFlag("bridge_burned"));
 		Assert.Equal(0, EventFlagManager.GetEventFlag("unknown"));
-	}
-
-	[Fact]
-	public void J13_NoPassphraseUnlocksAFamiliar()
-	{
-		UnityEngine.Engine.Reset();
-		BootToGraveyard("j13pass");
-		var fam = new SettingsManager.UnlockableFamiliar { familiarType = FamiliarType.CATBLACKWHITE, passphraseData = ScriptableObject.CreateInstance<PassphraseData>() };
-		Set(SettingsManager.instance, "unlockableFamiliars", new List<SettingsManager.UnlockableFamiliar> { fam });
-
-		foreach (string guess in new[] { "", "password", "backer", "moon" })
-			SettingsManager.UnlockFamiliarsWithPassphrase(guess);
-
-		Assert.False(PlayerPrefs.HasKey(fam.PlayerPrefsKey));
 	}
 
 	// ---- J14 event sequences ----

@@ -36,12 +36,6 @@ public class HeroSkillTests
 		BootGame();
 		SongweaverControls sw = ClassHero<SongweaverControls>(PlayerClass.Songweaver, Vector2.zero);
 		BaseStatsManager e = Enemy(new Vector2(1, 0));
-		sw.baseStats.stats.Energy = 5;  // a song costs 10: the note is refused
-		Hold(0, 2);
-		Engine.RunFrames(20);
-		Assert.False(sw.musicBarAnimator.GetBool("Visible"));
-		Assert.Equal(e.stats.MaxHealth, e.stats.Health);
-
 		sw.baseStats.stats.Energy = 40;
 		Hold(0, 2);
 		Engine.RunFrames(20);

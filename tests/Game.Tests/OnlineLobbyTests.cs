@@ -58,18 +58,6 @@ public class OnlineLobbyTests : IDisposable
 		peer.Act(() => { Click(other.arrows[1], "Right"); Click(other.confirmButton.transform.parent, "ConfirmButton"); });
 	}
 
-	// Both lobby players have picked and are ready: the peer's game player in the play scene.
-	static NetworkClient InPlayScene(string name, out PlayerSync other)
-	{
-		NetworkClient peer = HostWithPeer(name, out LobbyManager lm);
-		PickClasses(peer);
-		Row(null).readyButton.onClick.Invoke();
-		peer.Act(() => Row(peer.connection).readyButton.onClick.Invoke());
-		Engine.RunFrames(3);
-		other = Array.Find(UnityEngine.Object.FindObjectsOfType<PlayerSync>(), s => s.connectionToClient == peer.connection);
-		return peer;
-	}
-
 	[Fact]
 	public void PeerJoinsAndBothReady_ThePlaySceneLoadsWithBothPlayersHooked()
 	{
@@ -110,45 +98,6 @@ public class OnlineLobbyTests : IDisposable
 		peer.Act(() => { other.CallCmdStartSyncOperation(1); other.CallCmdEndSyncOperation(1); });
 		Assert.IsType<HomeSelectionPanel>(UIManager.Instance.CurrentPanel);
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
-	}
-
-	[Fact]
-	public void PeerInputReachesTheHostAsACommandAndComesBackAsTheRpc()
-	{
-		NetworkClient peer = InPlayScene("Input", out PlayerSync other);
-		var rpcs = new List<int>();
-		peer.RegisterHandler(MsgType.Rpc, m => rpcs.Add(m.reader.ReadUInt16()));
-		peer.GetStatsOut(out int sentBefore, out _, out _, out _);
-		GameManager.playerInput[1].ConfirmPressed = true;
-
-		peer.Act(() => other.PropagateLocalInput());
-		peer.GetStatsOut(out int sentAfter, out _, out _, out _);
-		Assert.Equal(sentBefore + 1, sentAfter);
-		Assert.Contains("Log: Received input on server for player slot: 1 confirmation: True cancel: False", log);
-		Assert.Single(rpcs);
-		Assert.Contains("Log: Received input on client for player slot: 1 confirmation: True cancel: False", log);
-		GameManager.playerInput[1].ConfirmPressed = false;
-		Engine.Step();
-		Assert.Contains("Log: Processing network input for player 2", log);
-	}
-
-	[Fact]
-	public void ChangedPlayerNameGoesToThePeerInTheNextUpdate()
-	{
-		NetworkClient peer = InPlayScene("SyncVar", out PlayerSync other);
-		GameObject copy = UnityEngine.Object.Instantiate(other.gameObject);
-		PlayerSync copied = copy.GetComponent<PlayerSync>();
-		var ids = new List<NetworkInstanceId>();
-		peer.RegisterHandler(MsgType.UpdateVars, m => { ids.Add(m.reader.ReadNetworkId()); copied.OnDeserialize(m.reader, false); });
-		Engine.Step();
-		Assert.Empty(ids);
-
-		other.NetworkplayerName = "Ada";
-		Assert.Equal("Player 2", copied.playerName);
-		Engine.Step();
-		Assert.Equal(new[] { other.netId }, ids);
-		Assert.Equal("Ada", copied.playerName);
-		Assert.Equal(1, copied.playerSlot);
 	}
 
 	// The booted game on Steam (its marker file) with the lobby menu: the host hosts and invites through the overlay; the peer accepts

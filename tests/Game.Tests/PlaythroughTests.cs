@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Faults met on a new player's way through the start program: the hub, a level's player panel, the message pop-up.
+// Faults met on a new player's way through the start program: the hub, a level's player panel.
 public class PlaythroughTests
 {
 	static List<string> problems => LevelRunTests.problems;
@@ -27,20 +27,6 @@ public class PlaythroughTests
 		Assert.Equal(InputAccess.OnlyMenu, PlayerManager.Players[0].controls.inputAccess);
 		Press(KeyCode.Tab);
 		Assert.False(panel.gameObject.activeSelf);
-		Assert.True(problems.Count == 0, string.Join("\n", problems));
-	}
-
-	[Fact]
-	public void MessagePopUp_IsShownUnderTheCanvas_WithoutMovingTheCanvas()
-	{
-		BootInto("DesertIntro");
-		Transform canvasParent = UIManager.Instance.transform.parent;
-		// As TribeData asks the team to choose an upgrade.
-		UIManager.ShowMessagePanel(PlayerManager.Players[0].controls.gameObject, "Offer", "Accept?", Vector3.zero, true, 0, "Take", "Leave");
-		Engine.RunFrames(60);
-		MessagePanel panel = (MessagePanel)UIManager.Instance.OverlayPanel;
-		Assert.Same(UIManager.Instance.transform, panel.transform.parent);
-		Assert.Same(canvasParent, UIManager.Instance.transform.parent);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 

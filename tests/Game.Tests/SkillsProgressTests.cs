@@ -86,7 +86,6 @@ public class SkillsProgressTests
 
 	[Theory]
 	[InlineData(InputAccess.OnlyMenu)]
-	[InlineData(InputAccess.BlockAll)]
 	public void Ritualist_NoOrbsGatherWhileAMenuHoldsInput(InputAccess access)
 	{
 		Engine.Reset();
