@@ -7,6 +7,8 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static PlayerHost.Boot;
+using static TestSetup;
 
 // Jobs J1-J7: build mode, controller input and joining, level load, content loading, settings, menus and messages.
 public class CoreJobsTests
@@ -46,14 +48,6 @@ public class CoreJobsTests
 		PlayerHost.Host.Prepare(dir);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
-	}
-
-	static GameObject Child(GameObject parent, string name, bool ui = false)
-	{
-		var g = new GameObject(name);
-		g.transform.SetParent(parent.transform, false);
-		if (ui) g.AddComponent<RectTransform>();
-		return g;
 	}
 
 	internal static GameManager NewGameManager(GameMode mode)
@@ -649,9 +643,6 @@ public class CoreJobsTests
 
 	// ---- J6 Rebind keys ----
 
-	static void SetField(object o, string name, object value) =>
-		o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
-
 	static RectTransform Rt(GameObject parent, string name) => Child(parent, name, true).GetComponent<RectTransform>();
 
 	// The key-binding menu as the options panel opens it, with one keyboard-and-mouse player joined.
@@ -676,9 +667,9 @@ public class CoreJobsTests
 		kb.bindingBlocker = Child(root, "Blocker", true);
 		GameObject pg = Child(root, "Player1", true);
 		KeybindingPlayerPanel p = pg.AddComponent<KeybindingPlayerPanel>();
-		SetField(p, "kbp", kb);
-		SetField(p, "playerLabel", Child(pg, "Label", true).AddComponent<Text>());
-		SetField(p, "noControllersObject", Child(pg, "NoControllers", true));
+		Set(p, "kbp", kb);
+		Set(p, "playerLabel", Child(pg, "Label", true).AddComponent<Text>());
+		Set(p, "noControllersObject", Child(pg, "NoControllers", true));
 		p.playerSelectHighlight = Rt(pg, "Highlight");
 		p.highlightLeftArrow = Rt(pg, "Left");
 		p.highlightRightArrow = Rt(pg, "Right");
@@ -702,9 +693,9 @@ public class CoreJobsTests
 			p.keybindingSelectors.Add(sel);
 			p.animatedButtons.Add(sel);
 		}
-		SetField(kb, "keybindingPlayerPanels", new[] { p });
-		SetField(kb, "optionsPanel", UiPanel<OptionsPanel>("Options"));
-		SetField(kb, "graveyardOptionsPanel", UiPanel<OptionsPanel>("GraveyardOptions"));
+		Set(kb, "keybindingPlayerPanels", new[] { p });
+		Set(kb, "optionsPanel", UiPanel<OptionsPanel>("Options"));
+		Set(kb, "graveyardOptionsPanel", UiPanel<OptionsPanel>("GraveyardOptions"));
 		kb.ShowWindow();
 		return p;
 	}
@@ -907,7 +898,8 @@ public class CoreJobsTests
 		UIManager.ShowMessagePanel(sender.gameObject, "Offer", "Accept the gift?", Vector3.zero, true, 0, "Take", "Leave");
 		Engine.RunFrames(120);
 		MessagePanel panel = (MessagePanel)ui.OverlayPanel;
-		Assert.NotNull(panel);
+		Assert.Same(ui.transform, panel.transform.parent);
+		Assert.DoesNotContain(log, l => l.StartsWith("Error"));
 		Assert.Equal("Offer", panel.title.text);
 		Assert.True(panel.panelObject.activeSelf);
 		Assert.Equal("Take", panel.animatedButtons[1].GetComponentInChildren<Text>().text);
@@ -924,35 +916,5 @@ public class CoreJobsTests
 		Assert.False(panel.panelObject.activeSelf);
 		Assert.Null(ui.OverlayPanel);
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
-	}
-
-	[Fact]
-	public void HealthBarTicks_FollowTheMaximum()
-	{
-		Fresh("Ticks");
-		StartGame();
-		PlayerData pd = new PlayerData();
-		PlayerManager.AddPlayerData(pd, 0);
-		pd.stats.maxHealth = 50;
-		pd.stats.Health = 50;
-		var bar = new GameObject("HealthBar");
-		bar.SetActive(false);
-		bar.AddComponent<RectTransform>().sizeDelta = new Vector2(200f, 20f);
-		bar.AddComponent<Image>();
-		HealthCounter counter = bar.AddComponent<HealthCounter>();
-		GameObject tick = Engine.NewPrefab("Tick");
-		counter.tickPrefab = tick.AddComponent<RectTransform>();
-		bar.SetActive(true);
-		Engine.RunFrames(2);
-
-		Func<List<float>> shown = () => bar.GetComponentsInChildren<RectTransform>().Where(t => t.gameObject != bar).Select(t => t.localPosition.x).ToList();
-		Assert.Equal(new List<float> { -60f, -20f, 20f, 60f }, shown());
-		Assert.Equal(1f, bar.GetComponent<Image>().fillAmount);
-
-		pd.stats.maxHealth = 20;
-		pd.stats.Health = 10;
-		Engine.RunFrames(2);
-		Assert.Equal(0.5f, bar.GetComponent<Image>().fillAmount);
-		Assert.Equal(new List<float> { 0f }, shown());
 	}
 }

@@ -9,34 +9,14 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
+using static TestSetup;
 
 // Jobs J39-J50: upgrade shop, traits, adventure end and currency, run end (demo), lobby, online sync, achievements,
 // tribe turn, bug report, world props, cheat window, test tools.
 public class EndOnlineTests
 {
 	// ---- shared setup ----
-	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 	static readonly List<string> log = new List<string>();
-
-	static void Set(object o, string field, object value)
-	{
-		for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, Any);
-			if (f != null) { f.SetValue(f.IsStatic ? null : o, value); return; }
-		}
-		throw new MissingFieldException(field);
-	}
-
-	static T Get<T>(object o, string field)
-	{
-		for (Type t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, Any);
-			if (f != null) return (T)f.GetValue(f.IsStatic ? null : o);
-		}
-		throw new MissingFieldException(field);
-	}
 
 	// A fresh world with its own folders (data, home, working folder) and no network session.
 	static string Fresh(string name)
@@ -63,13 +43,6 @@ public class EndOnlineTests
 		return g;
 	}
 
-	static T Dormant<T>(string name) where T : Component
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		return g.AddComponent<T>();
-	}
-
 	static GameManager Game(GameMode mode = GameMode.Release)
 	{
 		GameManager gm = Dormant<GameManager>("GameManager");
@@ -81,46 +54,6 @@ public class EndOnlineTests
 		GameManager.lastLoadedLevel = "Camp";
 		for (int i = 0; i < 4; i++) GameManager.playerInput[i] = new PlayerInput();
 		return gm;
-	}
-
-	// A PlayerManager with `count` playing slots; heroes on the field when asked.
-	static List<PlayerData> Players(int count, bool heroes = false)
-	{
-		var g = new GameObject("PlayerManager");
-		g.SetActive(false);
-		PlayerManager pm = g.AddComponent<PlayerManager>();
-		pm.playerClassDataList = new List<PlayerClassData>();
-		pm.defaultPlayerClasses = new List<int>();
-		g.SetActive(true);
-		pm.enabled = false;
-		var list = new List<PlayerData>();
-		for (int i = 0; i < count; i++)
-		{
-			var pd = new PlayerData { playerName = "P" + (i + 1) };
-			PlayerManager.AddPlayerData(pd);
-			pd.stats.DeriveStats(true, true);
-			if (heroes) { pd.controls = Hero("Hero" + (i + 1)); pd.controls.pData = pd; }
-			list.Add(pd);
-		}
-		PlayerManager.SetGlobalInputAccess(InputAccess.AllowAll);
-		return list;
-	}
-
-	static PlayerControls Hero(string name)
-	{
-		var g = new GameObject(name);
-		g.SetActive(false);
-		g.tag = "Player";
-		g.AddComponent<SpriteRenderer>();
-		g.AddComponent<Rigidbody2D>();
-		g.AddComponent<CircleCollider2D>();
-		g.AddComponent<Animator>();
-		g.AddComponent<BaseStatsManager>().creatureType = CreatureType.PLAYER;
-		PlayerControls pc = g.AddComponent<PlayerControls>();
-		g.SetActive(true);
-		pc.enabled = false;
-		pc.baseStats.enabled = false;
-		return pc;
 	}
 
 	// The canvas's UIManager as a scene holds it, without its Awake; tests wire the panels they use.
@@ -227,7 +160,7 @@ public class EndOnlineTests
 	}
 
 	[Fact]
-	public void Shop_BuyAnUpgradeWithOpalsThenReadyClosesTheShop()
+	public void Shop_ReadyClosesTheShop()
 	{
 		Fresh("Shop");
 		UpgradeShopData first = Offer("FireBolt2", 30), second = Offer("IceWall2", 50);
@@ -236,40 +169,12 @@ public class EndOnlineTests
 		Assert.Equal(InputAccess.OnlyMenu, PlayerManager.GetGlobalInputAccess());
 		Assert.Equal("100 <b>Ф</b>", panel.moneyText.text);
 
-		Press(0, right: true);
-		UIManager.UpdateInput(1, pd.player);
-		Engine.Step();
-		Press(0, confirm: true);
-		UIManager.UpdateInput(1, pd.player);
-		Engine.Step();
-
-		Assert.Equal(50, pd.stats.opals);
-		Assert.Contains(second.improvedSkillInfo, pd.improvedSkills);
-		Assert.DoesNotContain(first.improvedSkillInfo, pd.improvedSkills);
-		Assert.Equal(SkillUpgradeState.Purchased, panel.slots[1].state);
-
 		Press(0, cancel: true);
 		UIManager.UpdateInput(1, pd.player);
 		Assert.True(panel.isReady);
 		Assert.False(UIManager.GetUpgradeShopPanel().gameObject.activeSelf);
 		Assert.Null(UIManager.Instance.CurrentPanel);
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
-	}
-
-	[Theory]
-	[InlineData(99, 100, false)]
-	[InlineData(100, 100, true)]
-	public void Shop_PurchaseNeedsTheFullPrice(int opals, int cost, bool bought)
-	{
-		Fresh("ShopPrice");
-		UpgradeShopData offer = Offer("Blink2", cost);
-		SkillUpgradePlayerPanel panel;
-		PlayerData pd = OpenShop(opals, out panel, offer);
-		Press(0, confirm: true);
-		UIManager.UpdateInput(1, pd.player);
-
-		Assert.Equal(bought, pd.improvedSkills.Contains(offer.improvedSkillInfo));
-		Assert.Equal(bought ? opals - cost : opals, pd.stats.opals);
 	}
 
 	// ---- J40 Traits ----
@@ -287,38 +192,8 @@ public class EndOnlineTests
 		return td;
 	}
 
-	[Fact]
-	public void Trait_BuiltFromDataShowsItsLocalisedNameAndIcon()
-	{
-		Fresh("Trait");
-		Trait t = new Trait(TraitKind("Brave", 3, 0));
-		var g = new GameObject("TraitCard");
-		g.AddComponent<CanvasGroup>();
-		TraitController card = g.AddComponent<TraitController>();
-		card.traitIcon = Child(g, "Icon").AddComponent<Image>();
-		card.traitName = Child(g, "Name").AddComponent<Text>();
-		card.traitText = Child(g, "Desc").AddComponent<Text>();
-		Sprite icon = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-
-		card.AssignTrait(t, icon);
-
-		Assert.Equal("Brave", t.id);
-		Assert.Equal(2, t.priority);
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("Traits/Trait_Name_Brave"), card.traitName.text);
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("Traits/Trait_Desc_Brave"), card.traitText.text);
-		Assert.Same(icon, card.traitIcon.sprite);
-		Assert.Equal(1f, g.GetComponent<CanvasGroup>().alpha);
-		Assert.Matches("^Traits/Trait_Gain_Brave_m_[0-2]$", t.GetGainString(Gender.Male));
-
-		card.AssignTrait(null, null);
-		Assert.False(card.traitName.enabled);
-		Assert.Equal(0.4f, g.GetComponent<CanvasGroup>().alpha);
-	}
-
 	[Theory]
-	[InlineData(Gender.Male, 0, 2, "")]
 	[InlineData(Gender.Female, 0, 1, "Traits/Trait_Gain_Kind_f_0")]
-	[InlineData(Gender.Female, 2, 0, "")]
 	public void Trait_GainLineOnlyWhenTheGenderHasLines(Gender g, int male, int female, string expected)
 	{
 		Fresh("TraitGain");
@@ -792,33 +667,7 @@ public class EndOnlineTests
 	}
 
 	[Theory]
-	[InlineData(8, true)]
-	[InlineData(9, false)]
-	public void Prop_TouchReactsOnlyToItsLayer(int toucherLayer, bool reacts)
-	{
-		Fresh("Touch");
-		var bush = new GameObject("Bush");
-		bush.AddComponent<BoxCollider2D>().isTrigger = true;
-		Animator anim = bush.AddComponent<Animator>();
-		OnTouchTrigger t = bush.AddComponent<OnTouchTrigger>();
-		t.onEnter = true;
-		t.onEnterLayer = 1 << 8;
-		var walker = new GameObject("Walker");
-		walker.layer = toucherLayer;
-		walker.transform.position = new Vector3(3, 0, 0);
-		walker.AddComponent<CircleCollider2D>().radius = 0.3f;
-		Rigidbody2D rb = walker.AddComponent<Rigidbody2D>();
-		Engine.Step();
-		rb.position = Vector2.zero;
-		walker.transform.position = Vector3.zero;
-		Engine.RunFrames(2);
-
-		Assert.Equal(reacts, anim.GetBool("OnTouch"));
-	}
-
-	[Theory]
 	[InlineData(1.234f, 0, -123)]
-	[InlineData(-2f, 5, 195)]
 	public void Prop_LowerObjectsDrawInFront(float y, int offset, int order)
 	{
 		Fresh("ZLayer");

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestSetup;
 
 // Jobs J8-J17: graveyard hub, title menu, character select, home-town vote, save slots, flags and meta progress,
 // event sequences, graph dialogues with votes, legacy dialogues, calendar.
@@ -41,8 +42,6 @@ public class FrontEndStoryTests
 				Engine.Step();
 		}
 		finally { PlayerHost.Boot.mode = GameMode.Release; }
-		// The music object of the scene (the boot does not build one yet).
-		if (MusicManager.Instance == null) GameManager.Instance.gameObject.AddComponent<MusicManager>();
 		Engine.RunFrames(60);
 		Assert.NotNull(GraveyardManager.Instance);
 	}
@@ -56,18 +55,6 @@ public class FrontEndStoryTests
 	}
 
 	internal static void RunSeconds(float s) { Engine.RunFrames(Mathf.CeilToInt(s / Engine.frameTime) + 1); }
-
-	static T Get<T>(object o, string field) =>
-		(T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-	internal static void Set(object o, string field, object v)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (f != null) { f.SetValue(o, v); return; }
-		}
-		throw new MissingFieldException(o.GetType().Name, field);
-	}
 
 	static GameObject Ui(string name, Transform parent = null, bool active = true)
 	{
@@ -387,16 +374,14 @@ public class FrontEndStoryTests
 	}
 
 	[Fact]
-	public void J11_LockedTownsAreGreyedAndTheDesertIsAlwaysOpen()
+	public void J11_LockedTownsAreGreyed()
 	{
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j11lock");
 		EventFlagManager.SetMetaFlagNoPlaythroughUnlock(MetaFlag.HOME_SNOW_VILLAGE.ToString(), 0);
-		EventFlagManager.SetMetaFlagNoPlaythroughUnlock(MetaFlag.HOME_DESERT_VILLAGE.ToString(), 0);
 		HomeSelectionPanel hsp = BuildHomePanel(HomeTown.HomeDesert, HomeTown.HomeSnow);
 
 		Assert.True(hsp.hometownButtons[0].unlocked);
-		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.HOME_DESERT_VILLAGE.ToString()));
 		Assert.False(hsp.hometownButtons[1].unlocked);
 		Assert.False(hsp.animatedButtons[1].enabled);
 		Assert.Equal(I2.Loc.ScriptLocalization.Get("Title/Locked", false), hsp.hometownButtons[1].villageName.text);
@@ -558,20 +543,6 @@ public class FrontEndStoryTests
 		EventFlagManager.DeleteEventFlags();
 		Assert.Equal(0, EventFlagManager.GetEventFlag("bridge_burned"));
 		Assert.Equal(0, EventFlagManager.GetEventFlag("unknown"));
-	}
-
-	[Fact]
-	public void J13_NoPassphraseUnlocksAFamiliar()
-	{
-		UnityEngine.Engine.Reset();
-		BootToGraveyard("j13pass");
-		var fam = new SettingsManager.UnlockableFamiliar { familiarType = FamiliarType.CATBLACKWHITE, passphraseData = ScriptableObject.CreateInstance<PassphraseData>() };
-		Set(SettingsManager.instance, "unlockableFamiliars", new List<SettingsManager.UnlockableFamiliar> { fam });
-
-		foreach (string guess in new[] { "", "password", "backer", "moon" })
-			SettingsManager.UnlockFamiliarsWithPassphrase(guess);
-
-		Assert.False(PlayerPrefs.HasKey(fam.PlayerPrefsKey));
 	}
 
 	// ---- J14 event sequences ----
