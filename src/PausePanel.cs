@@ -1,4 +1,4 @@
-// The pause menu: resume or open the options. While it is open the game takes menu input only; closing gives back the
+// The pause menu: resume, open the options, or drop out of the party (the player who chose it). While it is open the game takes menu input only; closing gives back the
 // input access there was before.
 using UnityEngine;
 
@@ -14,6 +14,7 @@ public class PausePanel : BasePanel
 
 	const int ResumeButton = 0;
 	const int OptionsButton = 1;
+	const int DropOutButton = 2;
 
 	int openedFrame;
 
@@ -63,6 +64,11 @@ public class PausePanel : BasePanel
 			CloseWindow();
 		else if (buttonNumber == OptionsButton)
 			UIManager.ShowOptionsPanel();
+		else if (buttonNumber == DropOutButton)
+		{
+			CloseWindow();
+			PlayerManager.RequestDropOut(playerNumber - 1);
+		}
 	}
 
 	// Goes through UIManager.ClosePausePanel, which clears the current panel and calls back here.

@@ -398,7 +398,8 @@ namespace PlayerHost
 			pm.multiDeathDialogueGraph = Dialogue("MultiDeath", "Fallen", "The whole party has fallen. You wake by the fire.", ("Rise", "", toCamp));
 			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
 			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
-			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "A hero leaves the party.", ("Continue", "", null));
+			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "Leave the party?",
+				("Leave", "The others go on without you.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "DropPlayer" }), ("Stay", "", null));
 			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
 
 			// The upgrade shop's wares for each class: a cheap upgrade of its first skill and a dear one of its second.

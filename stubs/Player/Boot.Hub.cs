@@ -300,7 +300,8 @@ namespace PlayerHost
 			ui.pausePanel = pause.AddComponent<PausePanel>();
 			ui.pausePanel.optionsPanel = options;
 			ui.pausePanel.graveyardOptionsPanel = hubOptions;
-			Column(ui.pausePanel.animatedButtons, MenuButton<AnimatedButton>(pause, "Resume"), MenuButton<AnimatedButton>(pause, "Options"));
+			Column(ui.pausePanel.animatedButtons, MenuButton<AnimatedButton>(pause, "Resume"), MenuButton<AnimatedButton>(pause, "Options"),
+				MenuButton<AnimatedButton>(pause, "DropOut"));
 			ui.messagePanelPrefab = MessagePanelPrefab();
 		}
 

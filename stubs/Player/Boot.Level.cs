@@ -68,6 +68,7 @@ namespace PlayerHost
 				GameObject portal = Child(sceneParent, "Portal");
 				portal.transform.localPosition = new Vector3(0f, 4f);
 				AddPortal(portal, false);
+				AddStoryLevelParts(staticInfo, sceneParent);
 			}
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);

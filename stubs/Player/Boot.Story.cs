@@ -1,5 +1,8 @@
 // The start: the story parts of the UI canvas prefab, as the editor's prefab would hold them: each stat panel's
-// new-trait card, the tribe-management panel prefab and the dialogue graphs' manager. No game logic lives here.
+// new-trait card, the tribe-management and mythology panel prefabs and the dialogue graphs' manager; and the story parts
+// of the hand-made levels: the mod NPC spawner and, in a home town, the tribe's buildings, manager and fire. No game logic
+// lives here.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,6 +21,7 @@ namespace PlayerHost
 				sp.traitName = Child(card, "TraitName", true).AddComponent<Text>();
 			}
 			ui.tribeManagementPanelPrefab = TribeManagementPanelPrefab();
+			ui.mythologyPanelPrefab = MythologyPanelPrefab();
 			// Every dialogue's close (UIManager.OnDialogueCloseAnimationFinished) reads NewDialogueManager.instance, also when
 			// no dialogue graph has run yet: the canvas holds the manager from the start.
 			canvas.AddComponent<NewDialogueManager>();
@@ -41,6 +45,10 @@ namespace PlayerHost
 				pi.numberText = Child(icon, "NumberText", true).AddComponent<Text>();
 				panel.tribeMapPanel.playerIcons[i] = pi;
 			}
+			// A player's choice is a plot of the home tribe (TribeManager.ProcessTurn): one button a plot.
+			AnimatedButton well = MenuButton<AnimatedButton>(map, "WellButton"), shrine = MenuButton<AnimatedButton>(map, "ShrineButton");
+			well.panel = shrine.panel = panel;
+			Column(panel.animatedButtons, well, shrine);
 
 			GameObject resources = Child(p, "TribeResourcePanel", true);
 			TribeResourcePanel rp = panel.tribeResourcePanel = resources.AddComponent<TribeResourcePanel>();
@@ -64,6 +72,120 @@ namespace PlayerHost
 			}
 			rs.resultStartWindow = Child(results, "ResultStartWindow", true);
 			return p;
+		}
+
+		// The hero's myth: its text, the deeds, three starting and three current trait slots, the scroll reader and the close
+		// button (button 0).
+		static GameObject MythologyPanelPrefab()
+		{
+			GameObject p = UiPrefab("MythologyPanel");
+			p.AddComponent<Animator>();
+			MythologyPanel mp = p.AddComponent<MythologyPanel>();
+			mp.scrollInput = p.AddComponent<ScrollBarInputReader>();
+			GameObject content = Child(p, "Content", true);
+			mp.scrollInput.content = content.GetComponent<RectTransform>();
+			mp.mythText = Child(content, "MythText", true).AddComponent<Text>();
+			mp.deedsText = Child(content, "DeedsText", true).AddComponent<Text>();
+			mp.startingTraitControllers = new List<TraitController>();
+			mp.currentTraitControllers = new List<TraitController>();
+			for (int i = 0; i < 6; i++)
+			{
+				GameObject slot = Child(p, (i < 3 ? "StartingTrait" : "CurrentTrait") + (i % 3 + 1), true);
+				slot.AddComponent<CanvasGroup>();
+				TraitController tc = slot.AddComponent<TraitController>();
+				tc.traitIcon = slot.AddComponent<Image>();
+				tc.traitName = Child(slot, "Name", true).AddComponent<Text>();
+				(i < 3 ? mp.startingTraitControllers : mp.currentTraitControllers).Add(tc);
+			}
+			AnimatedButton close = MenuButton<AnimatedButton>(p, "CloseButton");
+			close.panel = mp;
+			mp.animatedButtons.Add(close);
+			mp.buttonSelectedOnEnable = close.gameObject;
+			return p;
+		}
+
+		// The prefab of a mod's NPC that NPCSpawner clones for each file of <Data>/ModData/NPCs.
+		static GameObject npcPrefab;
+
+		static GameObject NpcPrefab()
+		{
+			if (npcPrefab != null) return npcPrefab;
+			npcPrefab = Engine.NewPrefab("DialogueNPC");
+			npcPrefab.AddComponent<SpriteRenderer>();
+			BoxCollider2D zone = npcPrefab.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(2f, 2f);
+			npcPrefab.AddComponent<DialogueNPC>().interactVerb = "Talk";
+			return npcPrefab;
+		}
+
+		// A tribe structure's building: its blank picture and the place where its workers are shown (TribeWorkAnim).
+		static partial void InstallStory()
+		{
+			foreach (string name in new[] { "Well", "Shrine" })
+			{
+				GameObject b = Engine.NewPrefab(name);
+				b.AddComponent<SpriteRenderer>();
+				Child(b, "TribeWorkAnim").AddComponent<TribeWorkAnimController>();
+				Resources.Register("Tribe/" + name, b);
+			}
+		}
+
+		// A hand-made level holds the mod NPC spawner and the legacy dialogues' manager; a home town (the intro levels) also
+		// holds the tribe's buildings, its manager and the fire right of the spawn point where the tribe turn starts.
+		static partial void AddStoryLevelParts(MapInfo info, GameObject sceneParent)
+		{
+			Child(sceneParent, "DialogueManager").AddComponent<DialogueManager>();
+			Child(sceneParent, "NPCSpawner").AddComponent<NPCSpawner>().npcPrefab = NpcPrefab();
+			if (!info.name.EndsWith("IntroMapInfo")) return;
+			Child(sceneParent, "Buildings");
+			Child(sceneParent, "TribeManager").AddComponent<TribeManager>().tribeDefaultData = HomeTribe();
+			GameObject fire = Child(sceneParent, "TribeFire");
+			fire.transform.localPosition = new Vector3(2f, 0f);
+			fire.AddComponent<SpriteRenderer>();
+			BoxCollider2D zone = fire.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(2f, 2f);
+			fire.AddComponent<TribeManagementObject>().interactVerb = "Tribe";
+		}
+
+		// The home tribe: its resources and two plots, the well and the shrine (structures in Resources/TribeEvents/Structures).
+		static TribeData HomeTribe()
+		{
+			TribeData td = ScriptableObject.CreateInstance<TribeData>();
+			td.name = "HomeTribe";
+			td.food = td.health = 10;
+			td.wealth = td.faith = 5;
+			td.respect = 2;
+			td.choiceEvents = new List<TribeChoice>();
+			td.plots = new List<TribePlot>();
+			GameObject map = UiPrefab("TribeMap");
+			TribeMap tm = map.AddComponent<TribeMap>();
+			tm.uiPlots = new List<TribeUIPlot>();
+			string[] names = { "Well", "Shrine" };
+			for (int i = 0; i <= names.Length; i++)
+			{
+				TribeUIPlot plot = Child(map, i < names.Length ? names[i] + "Plot" : "DefaultPlot", true).AddComponent<TribeUIPlot>();
+				GameObject s = Child(plot.gameObject, "Structure", true);
+				s.AddComponent<Image>();
+				plot.structures = new[] { s.AddComponent<TribeUIStructure>() };
+				TribeUIPopup popUp = Child(plot.gameObject, "PopUp", true).AddComponent<TribeUIPopup>();
+				popUp.actionText = Child(popUp.gameObject, "Action", true).AddComponent<Text>();
+				popUp.structureText = Child(popUp.gameObject, "Structure", true).AddComponent<Text>();
+				plot.popUps = new[] { popUp };
+				if (i == names.Length)
+				{
+					tm.defaultPlot = plot;
+					plot.enabledPopUp = popUp;
+					break;
+				}
+				tm.uiPlots.Add(plot);
+				TribePlot tp = new TribePlot { label = names[i], pos = new Vector3(i * 8f - 4f, 2f) };
+				tp.structures.Add(Resources.Load<TribeStructure>("TribeEvents/Structures/" + names[i]));
+				td.plots.Add(tp);
+			}
+			td.tribeMap = map;
+			return td;
 		}
 	}
 }
