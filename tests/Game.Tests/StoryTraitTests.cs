@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-// Issue 20: traits gained from dialogues, myths that read them, the mythology panel, the tribe turn, legacy NPC dialogues.
+// Traits gained from dialogues, myths that read them, the mythology panel, and in the home town the tribe turn, a mod's
+// NPC and the drop-out.
 public class StoryTraitTests
 {
 	// Boots to the hub and joins player 1 (keyboard) as the wisp, past the first-join intro.
@@ -26,17 +26,6 @@ public class StoryTraitTests
 		icon.name = td.spriteName;
 		ResourceLoader.Instance.traitSprites[td.spriteName] = icon;
 		return td;
-	}
-
-	// Something the player uses with the interact key, placed where the player stands.
-	static T AtPlayer<T>(PlayerData p, string name) where T : Component
-	{
-		GameObject g = new GameObject(name);
-		g.SetActive(false);
-		g.transform.position = p.controls.transform.position;
-		g.AddComponent<BoxCollider2D>().isTrigger = true;
-		T c = g.AddComponent<T>();
-		return c;
 	}
 
 	[Fact]
@@ -104,28 +93,6 @@ public class StoryTraitTests
 		TraitData brave = TraitKind("brave"), kind = TraitKind("kind"), wise = TraitKind("wise");
 		p.startingTraits = new List<Trait> { new Trait(brave), new Trait(kind) };
 		p.traits = new List<Trait> { new Trait(wise) };
-		GameObject prefab = Engine.NewPrefab("MythologyPanel");
-		prefab.AddComponent<RectTransform>();
-		MythologyPanel mp = prefab.AddComponent<MythologyPanel>();
-		mp.scrollInput = prefab.AddComponent<ScrollBarInputReader>();
-		mp.mythText = prefab.AddComponent<Text>();
-		mp.deedsText = new GameObject("Deeds").AddComponent<Text>();
-		mp.deedsText.transform.SetParent(prefab.transform);
-		mp.startingTraitControllers = new List<TraitController>();
-		mp.currentTraitControllers = new List<TraitController>();
-		for (int i = 0; i < 4; i++)
-		{
-			GameObject slot = new GameObject("Slot" + i);
-			slot.transform.SetParent(prefab.transform);
-			slot.AddComponent<CanvasGroup>();
-			TraitController tc = slot.AddComponent<TraitController>();
-			tc.traitIcon = slot.AddComponent<Image>();
-			tc.traitName = slot.AddComponent<Text>();
-			(i < 3 ? mp.startingTraitControllers : mp.currentTraitControllers).Add(tc);
-		}
-		mp.animatedButtons.Add(prefab.AddComponent<AnimatedButton>());
-		prefab.AddComponent<Animator>();
-		UIManager.Instance.mythologyPanelPrefab = prefab;
 
 		UIManager.ShowMythologyPanel(p);
 
@@ -136,65 +103,109 @@ public class StoryTraitTests
 		Assert.Same(ResourceLoader.Instance.traitSprites["wiseIcon"], shown.currentTraitControllers[0].traitIcon.sprite);
 	}
 
-	[Fact]
-	public void ATribeTurnOpensItsPanel()
+	// Boots to the hub with a keyboard hero for each given key (E: player 1, Return: player 2) and loads the desert home town.
+	static void HomeTown(params KeyCode[] joins)
 	{
-		PlayerData p = Join("st-tribe");
-		GameObject map = Engine.NewPrefab("TribeMap");
-		TribeMap tm = map.AddComponent<TribeMap>();
-		tm.uiPlots = new List<TribeUIPlot>();
-		tm.defaultPlot = map.AddComponent<TribeUIPlot>();
-		tm.defaultPlot.enabledPopUp = new GameObject("Popup").AddComponent<TribeUIPopup>();
-		tm.defaultPlot.enabledPopUp.transform.SetParent(map.transform);
-		TribeData td = ScriptableObject.CreateInstance<TribeData>();
-		td.plots = new List<TribePlot>();
-		td.food = 10;
-		td.respect = 2;
-		td.tribeMap = map;
-		new GameObject("TribeManager").AddComponent<TribeManager>().tribeData = td;
-		AtPlayer<TribeManagementObject>(p, "TribeFire").gameObject.SetActive(true);
-		Engine.RunFrames(3);
+		LevelRunTests.Boot();
+		if (joins.Length > 1)
+		{
+			PlayerManager.Instance.AssignPlayerClasses(new List<int> { 0, 0 });
+			foreach (KeyCode k in joins)
+				LevelRunTests.Press(k);
+		}
+		// The run starts here without the title screen, which allows the pause menu again (the hub forbids it).
+		GraveyardManager.allowPausePanel = true;
+		LevelRunTests.Load("DesertIntro");
+	}
 
-		FrontEndStoryTests.Press(KeyCode.E);
-
-		TribeManagementPanel panel = UIManager.Instance.GetComponentInChildren<TribeManagementPanel>();
-		Assert.NotNull(panel);
-		Assert.Same(panel, UIManager.Instance.CurrentPanel);
-		Assert.NotNull(panel.tribeMapPanel.GetComponentInChildren<TribeMap>());
-		Assert.Equal(0.5f, panel.tribeResourcePanel.foodBar.transform.localScale.x);
-		Assert.True(panel.tribeResourcePanel.respectImages[2].gameObject.activeSelf);
-		Assert.False(panel.tribeResourcePanel.respectImages[3].gameObject.activeSelf);
+	// Holds a walking key until the hero is past x (to the right, or to the left when x is below the hero).
+	static void WalkTo(PlayerControls hero, float x)
+	{
+		bool right = x > hero.transform.position.x;
+		Input.SetKey(right ? KeyCode.D : KeyCode.A, true);
+		for (int f = 0; f < 600 && (right ? hero.transform.position.x < x : hero.transform.position.x > x); f++)
+			Engine.Step();
+		Input.SetKey(right ? KeyCode.D : KeyCode.A, false);
+		Engine.RunFrames(10);
 	}
 
 	[Fact]
-	public void ALegacyNpcDialoguesChoiceLeadsToItsNextNodeAndItsEndClosesTheBox()
+	public void TheTribeTurnStartedAtTheHomeTownsFireRunsToItsResults()
 	{
-		PlayerData p = Join("st-legacy");
-		string dir = Path.Combine(Application.dataPath, "ModData", "Dialogues");
-		Directory.CreateDirectory(dir);
-		File.WriteAllText(Path.Combine(dir, "elder.txt"), "{\"firstNode\":{\"description\":\"Stay a while?\",\"choices\":["
+		HomeTown();
+		PlayerData p = PlayerManager.Players[0];
+		WalkTo(p.controls, 1.3f);
+
+		LevelRunTests.Press(KeyCode.E);
+		TribeManagementPanel panel = UIManager.Instance.GetComponentInChildren<TribeManagementPanel>();
+		Assert.Same(panel, UIManager.Instance.CurrentPanel);
+		Assert.Equal(2, panel.tribeMapPanel.tribeMap.uiPlots.Count);
+		LevelRunTests.Press(KeyCode.E);
+
+		Assert.True(panel.tribeResultsPanel.gameObject.activeSelf);
+		Assert.Equal(p.playerName + " started working...", panel.tribeResultsPanel.text.text);
+		Assert.Equal(2, ResourceLoader.Instance.tribeEvents.Count);
+		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
+	}
+
+	[Fact]
+	public void AModNpcReadFromTheDataFolderIsSpawnedAndItsChoiceLeadsToItsNextNode()
+	{
+		LevelRunTests.Boot();
+		string mod = Path.Combine(Application.dataPath, "ModData");
+		Directory.CreateDirectory(Path.Combine(mod, "NPCs"));
+		Directory.CreateDirectory(Path.Combine(mod, "Dialogues"));
+		File.WriteAllText(Path.Combine(mod, "NPCs", "Elder.json"), "{\"npcName\":\"Elder\",\"spawnCoords\":{\"x\":-2,\"y\":0},"
+			+ "\"moods\":[{\"mood\":\"Idle\",\"spriteName\":\"ElderIdle\"}],\"dialogueConditions\":[{\"name\":\"Greeting\",\"dialogueAssetName\":\"Elder\"}]}");
+		File.WriteAllText(Path.Combine(mod, "Dialogues", "Elder.txt"), "{\"firstNode\":{\"description\":\"Stay a while?\",\"choices\":["
 			+ "{\"choiceName\":\"Yes\",\"node\":{\"description\":\"Then rest.\",\"eventFlagKey\":\"rested\",\"eventFlagValue\":1,\"choices\":[]}},"
 			+ "{\"choiceName\":\"No\",\"node\":{\"description\":\"Farewell.\",\"choices\":[]}}]}}");
-		new GameObject("DialogueManager").AddComponent<DialogueManager>();
-		DialogueNPC npc = AtPlayer<DialogueNPC>(p, "Elder");
-		npc.npcData = new NPCData { npcName = "Elder", moods = new List<NPCMoodPair>(),
-			dialogueConditions = new List<DialogueCondition> { new DialogueCondition { dialogueAssetName = "elder" } } };
-		npc.gameObject.SetActive(true);
-		Engine.RunFrames(3);
+		LevelRunTests.Load("DesertIntro");
+		PlayerData p = PlayerManager.Players[0];
+		Assert.NotNull(GameObject.Find("Elder").GetComponent<DialogueNPC>());
+		WalkTo(p.controls, -1.3f);
 
-		FrontEndStoryTests.Press(KeyCode.E);
+		LevelRunTests.Press(KeyCode.E);
 		FrontEndStoryTests.RunSeconds(2f);
 		DialoguePanel box = UIManager.Instance.dialoguePanel;
 		Assert.Equal("Stay a while?", box.descText.text);
-		FrontEndStoryTests.Press(KeyCode.E);
+		LevelRunTests.Press(KeyCode.E);
 		FrontEndStoryTests.RunSeconds(2f);
 		Assert.Equal("Then rest.", box.descText.text);
 		Assert.Equal(1, EventFlagManager.GetEventFlag("rested"));
-		FrontEndStoryTests.Press(KeyCode.E);
+		LevelRunTests.Press(KeyCode.E);
 		FrontEndStoryTests.RunSeconds(2f);
 
 		Assert.Null(UIManager.Instance.OverlayPanel);
 		Assert.Equal(InputAccess.AllowAll, p.controls.inputAccess);
-		Assert.False(box.GetComponent<CanvasGroup>().blocksRaycasts);
+		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
+	}
+
+	[Fact]
+	public void TheSecondPlayerDropsOutThroughThePauseMenuAndTheFirstPlaysOn()
+	{
+		HomeTown(KeyCode.E, KeyCode.Return);
+		Assert.Equal(2, PlayerManager.PlayerCount);
+		PlayerControls first = PlayerManager.Players[0].controls;
+
+		LevelRunTests.Press(KeyCode.Escape);
+		LevelRunTests.Press(KeyCode.DownArrow);
+		LevelRunTests.Press(KeyCode.DownArrow);
+		LevelRunTests.Press(KeyCode.Return);
+		FrontEndStoryTests.RunSeconds(1f);
+		// The party answers the drop-out dialogue together: Leave, then the reply's Continue.
+		for (int i = 0; i < 2; i++)
+		{
+			LevelRunTests.Press(KeyCode.Return);
+			LevelRunTests.Press(KeyCode.E);
+			FrontEndStoryTests.RunSeconds(1.5f);
+		}
+
+		Assert.Equal(1, PlayerManager.PlayerCount);
+		Assert.Same(first, PlayerManager.Players[0].controls);
+		float x = first.transform.position.x;
+		WalkTo(first, x + 1f);
+		Assert.True(first.transform.position.x > x + 0.9f);
+		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
 	}
 }
