@@ -31,7 +31,7 @@ public class ActiveEffect
 		deactivateEvent.Invoke();
 	}
 
-	// called every tick seconds while useTickTimer is set; true ends the effect
+	// called every tick seconds while a tick is set; true ends the effect
 	public virtual bool ActivateOnTick(BaseMovementManager bmm)
 	{
 		return false;
@@ -42,7 +42,7 @@ public class ActiveEffect
 	{
 		bool expired = false;
 
-		if(useTickTimer && tick > 0)
+		if(tick > 0)
 		{
 			tickTimer += Time.deltaTime;
 			while(tickTimer >= tick && !expired)

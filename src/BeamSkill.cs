@@ -73,10 +73,12 @@ public class BeamSkill : AttackSkillInfo
     public override ActiveSkill ActivateSkill(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
     {
         ActiveSkill activeSkill = base.ActivateSkill(bmm, aggregateData);
-        if (activeSkill == null) return null;
+        if (activeSkill == null)
+        {
+            return null;
+        }
         RemoteCall.Send(WitchBeamRefreshRemotely, bmm.gameObject, id, false, Vector2.zero);
         activeSkill.tick = timer;
-        activeSkill.useTickTimer = true;
         return activeSkill;
     }
 

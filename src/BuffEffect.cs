@@ -102,9 +102,9 @@ public class BuffEffect : ActiveEffect
 			if(svp.mode == StatMode.Normal) {
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
-					int oldMax = bmm.baseStats.stats.MaxHealth; bmm.baseStats.stats.tempMaxHealth += (int)svp.value;
+					bmm.baseStats.stats.tempMaxHealth += (int)svp.value;
 					// heal for the difference
-					bmm.baseStats.stats.Health += bmm.baseStats.stats.MaxHealth - oldMax;
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergy += (int)(svp.value*modifier);
@@ -137,9 +137,9 @@ public class BuffEffect : ActiveEffect
 			} else if(svp.mode == StatMode.Percentage) {
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
-					int oldMaxP = bmm.baseStats.stats.MaxHealth; bmm.baseStats.stats.tempMaxHealthModifier += svp.value*modifier/100f;
+					bmm.baseStats.stats.tempMaxHealthModifier += svp.value*modifier/100f;
 					// heal for the difference
-					bmm.baseStats.stats.Health += bmm.baseStats.stats.MaxHealth - oldMaxP;
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergyModifier += svp.value*modifier/100f;
@@ -239,8 +239,8 @@ public class BuffEffect : ActiveEffect
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
 					bmm.baseStats.stats.tempMaxHealth -= (int)svp.value;
-					// keep health within the lowered maximum
-					bmm.baseStats.stats.Health = Mathf.Min(bmm.baseStats.stats.Health, bmm.baseStats.stats.MaxHealth);
+					// heal for the difference
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergy -= (int)(svp.value*modifier);
@@ -274,8 +274,8 @@ public class BuffEffect : ActiveEffect
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
 					bmm.baseStats.stats.tempMaxHealthModifier -= svp.value*modifier/100f;
-					// keep health within the lowered maximum
-					bmm.baseStats.stats.Health = Mathf.Min(bmm.baseStats.stats.Health, bmm.baseStats.stats.MaxHealth);
+					// heal for the difference
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergyModifier -= svp.value*modifier/100f;

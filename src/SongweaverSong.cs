@@ -18,7 +18,10 @@ public class SongweaverSong : AttackSkillInfo
     public override ActiveSkill ActivateSkill(BaseMovementManager bmm, SkillUpgradeAggregateData aggregateData = null)
     {
         ActiveSkill skill = base.ActivateSkill(bmm, aggregateData);
-        if (skill == null) return null;
+        if (skill == null)
+        {
+            return null;
+        }
 
         float damageMult = damageMultiplier;
         GameObject songPrefab = prefab;

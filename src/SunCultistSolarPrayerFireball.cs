@@ -11,7 +11,6 @@ public class SunCultistSolarPrayerFireball : ProjectileLogic
 
     protected override void DestroyProjectile()
     {
-        if (isBeingDestroyed) return;
         CameraManager.ShakeCamera(0.3F, 0.35F);
         RaycastHit2D[] hits = Physics2D.CircleCastAll(transform.position, radius, Vector2.up, 0, explosionLayerMask);
         for (int i = 0; i < hits.Length; i++)

@@ -22,6 +22,7 @@ namespace PlayerHost
 				d.playerClass = pc;
 				d.defaultName = pc.ToString();
 				d.color = colors[(int)pc % colors.Length];
+				d.stats = new BaseStatData { strength = 20, intellect = 20, spirit = 10 };  // hits of 10, energy back at 7 a second
 				var clips = new List<AnimationClip>();
 				d.prefab = HeroPrefab(pc, d, clips);
 				clips.Add(State("AttackOther", 0.3f, null, -1, "Attack"));  // a skill that sets no skill number
@@ -48,6 +49,7 @@ namespace PlayerHost
 					g = CharacterPrefab<PlayerControls>("Spellblade");
 					var combo = Skill<SpellbladeNormalAttack_Combo>("spellblade_combo", 0, 1);
 					combo.selfBuffs.Add(Buff("SpellbladeCombo", 1f));
+					combo.selfBuffs[0].hiddenFromUI = true;  // the combo's counter: without useBuff it raises no buff, so shows no icon
 					combo.prefab = Projectile<ProjectileLogic>("Tornado");
 					combo.tornadoHints = new List<GameObject> { Placeholder("TornadoHint1"), Placeholder("TornadoHint2") };
 					var swing = Skill<SpellBladeAoESwingSwordAttack>("spellblade_aoe", 20, 2);
@@ -145,7 +147,7 @@ namespace PlayerHost
 					fireball.bulletLifeTime = 0.3f;
 					prayer.prefab.GetComponent<ProjectileLogic>().prefabToSpawn = fireball.gameObject;
 					d.skills = new List<BasicSkillInfo> { swipe, chakram, tackle, prayer };
-					clips.Add(State("FlameSwipe", 0.4f, null, 1, "Attack", Event("TriggerAttack", 0.1f), Event("AnimationContinueTriggerEvent", 0.2f, -1)));
+					clips.Add(State("FlameSwipe", 0.4f, null, 1, "Attack", Event("TriggerAttack", 0.1f), Event("AnimationContinueTriggerEvent", 0.35f, -1)));  // a flame flies once held past 0.32 s
 					clips.Add(State("FlameTackle", 0.5f, null, 3, "Attack", Event("AnimationDelayedStartTrigger", 0.05f), Event("OnSpecialFinished", 0.45f)));
 					break;
 				}
@@ -175,7 +177,10 @@ namespace PlayerHost
 						d.comboSkills.Add(song);
 					}
 					clips.Add(State("PlaySong", 0.3f, "song", -1, null, Event("OnSongStarted", 0.1f)));
-					clips.Add(State("Song", 0.5f, "song", 5, "Attack", Event("OnReadyForSong", 0.4f)));
+					AnimationClip songClip = State("Song", 0.5f, "song", 5, "Attack", Event("OnReadyForSong", 0.4f));
+					songClip.next = "SongEnd";  // played out with no song queued: the music bar closes
+					clips.Add(songClip);
+					clips.Add(State("SongEnd", 0.1f, null, -1, null, Event("EndSong", 0f)));
 					break;
 				}
 				case PlayerClass.Snowdancer:
@@ -194,7 +199,7 @@ namespace PlayerHost
 					var dance = Skill<BasicSkillInfo>("snowdancer_snowdance", 20, 2);
 					d.skills = new List<BasicSkillInfo> { storm, dance };
 					clips.Add(State("GatherStorm", 0.3f, null, 1, "Attack"));
-					clips.Add(State("SnowDance", 0.3f, null, 2, "Attack", Event("BeginSnowDance", 0.05f)));
+					clips.Add(State("SnowDanceStart", 0.3f, null, 2, "Attack", Event("BeginSnowDance", 0.05f)));  // not "SnowDance": the dance's bool of that name would restart it
 					break;
 				}
 				default:  // the ritualist gathers orbs; no skill in the code spends them, so it fights with the generic swing
@@ -216,6 +221,8 @@ namespace PlayerHost
 			hit.AddComponent<AttackColliderManager>();
 			g.GetComponent<PlayerControls>().attackColliders = new List<GameObject> { hit };
 			g.GetComponent<BaseStatsManager>().DamageImpactFX = Placeholder("Impact");
+			g.GetComponent<BaseStatsManager>().chargingFlash = new AnimationCurve { keys = new[] { new Keyframe { time = 0f, value = 0f },
+				new Keyframe { time = 0.5f, value = 1f }, new Keyframe { time = 1f, value = 0f } } };
 			heroPrefab = g;
 			return g;
 		}

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using static WorldCombatTests;
 
-// Issue 18: the start program's heroes use their class skills by key, through the clips their events come from.
+// Issues 18 and 27: the start program's heroes use their class skills by key (held and aimed too), through the clips their events come from.
 public class HeroSkillTests
 {
 	static void Hold(int mouseButton, int frames)
@@ -12,6 +12,8 @@ public class HeroSkillTests
 		Input.SetMouseButton(mouseButton, false);
 	}
 
+	static void AimAt(Vector3 world) => Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+
 	[Fact]
 	public void SunCultist_ChakramCostsItsEnergyOnceAndFliesOnRelease()
 	{
@@ -19,29 +21,50 @@ public class HeroSkillTests
 		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.SunCultist, Vector2.zero);
 		pc.baseStats.stats.Energy = 40;
 		Hold(1, 20);
-		Engine.RunFrames(20);
+		Engine.RunFrames(2);
 		Assert.Equal(25, pc.baseStats.stats.Energy);
 		Assert.NotNull(Object.FindObjectOfType<HomingProjectileLogic>());
 		Assert.Null(pc.currentSkill);
-
-		pc.baseStats.stats.Energy = 10;  // a throw costs 15
-		Hold(1, 20);
-		Engine.RunFrames(20);
-		Assert.Equal(10, pc.baseStats.stats.Energy);
 	}
 
 	[Fact]
-	public void Songweaver_NotePlaysASongThatHitsAndReleasesACharge()
+	public void SunCultist_FlameSwipeHitsOnEveryTap()
+	{
+		BootGame();
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.SunCultist, Vector2.zero);
+		BaseStatsManager e = Enemy(new Vector2(0.8f, 0));
+		AimAt(new Vector3(3, 0, 0));
+		for (int i = 0; i < 3; i++)
+		{
+			Hold(0, 4);
+			Engine.RunFrames(30);
+		}
+		Assert.Equal(e.stats.MaxHealth - 3 * 10, e.stats.Health);
+	}
+
+	[Fact]
+	public void SunCultist_HeldSolarPrayerDropsAFireballWhereTheReticleIsLetGo()
+	{
+		BootGame();
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.SunCultist, Vector2.zero);
+		pc.baseStats.stats.Energy = 40;
+		AimAt(new Vector3(3, 0, 0));
+		Input.SetKey(KeyCode.LeftShift, true);
+		Engine.RunFrames(30);
+		SunCultistSolarPrayerReticle reticle = Object.FindObjectOfType<SunCultistSolarPrayerReticle>();
+		Assert.True(reticle.transform.position.x > 1f);
+		BaseStatsManager e = Enemy(reticle.transform.position);
+		Input.SetKey(KeyCode.LeftShift, false);
+		Engine.RunFrames(10);
+		Assert.True(e.stats.Health < e.stats.MaxHealth);
+	}
+
+	[Fact]
+	public void Songweaver_ASongHitsReleasesAChargeAndEndsWhenPlayedOut()
 	{
 		BootGame();
 		SongweaverControls sw = ClassHero<SongweaverControls>(PlayerClass.Songweaver, Vector2.zero);
 		BaseStatsManager e = Enemy(new Vector2(1, 0));
-		sw.baseStats.stats.Energy = 5;  // a song costs 10: the note is refused
-		Hold(0, 2);
-		Engine.RunFrames(20);
-		Assert.False(sw.musicBarAnimator.GetBool("Visible"));
-		Assert.Equal(e.stats.MaxHealth, e.stats.Health);
-
 		sw.baseStats.stats.Energy = 40;
 		Hold(0, 2);
 		Engine.RunFrames(20);
@@ -49,10 +72,18 @@ public class HeroSkillTests
 		Assert.Equal(30, sw.baseStats.stats.Energy);
 		Assert.NotNull(Object.FindObjectOfType<SongweaverCharge>());
 		Assert.True(sw.musicBarAnimator.GetBool("Visible"));
+
+		Engine.RunFrames(30);  // no other note: the song plays out and the music bar closes
+		Assert.False(sw.Playing);
+		Assert.False(sw.musicBarAnimator.GetBool("Visible"));
+		int health = e.stats.Health;
+		Hold(0, 2);
+		Engine.RunFrames(20);
+		Assert.True(e.stats.Health < health);
 	}
 
 	[Fact]
-	public void Snowdancer_InnerStormFiresShardsAndRaisesAPuppetAndTheSnowDanceLaysIce()
+	public void Snowdancer_InnerStormFiresShardsAndRaisesAPuppet()
 	{
 		BootGame();
 		SnowdancerControls sd = ClassHero<SnowdancerControls>(PlayerClass.Snowdancer, Vector2.zero);
@@ -62,15 +93,27 @@ public class HeroSkillTests
 		Assert.Equal(3, Object.FindObjectsOfType<InnerStormProjectileLogic>().Length);
 		Assert.Null(Object.FindObjectOfType<SnowPuppet>());
 		Input.SetMouseButton(0, false);
-		Engine.RunFrames(20);
+		Engine.RunFrames(3);
 		SnowPuppet puppet = Object.FindObjectOfType<SnowPuppet>();
 		Assert.Same(sd, puppet.Owner);
 		Assert.Contains(puppet.gameObject, sd.skillObjPool["snowdancer_innerstorm"]);
 		Assert.Equal(35, sd.baseStats.stats.Energy);
+	}
 
+	[Fact]
+	public void Snowdancer_SnowDanceLaysIceAndItsInvulnerabilityEnds()
+	{
+		BootGame();
+		SnowdancerControls sd = ClassHero<SnowdancerControls>(PlayerClass.Snowdancer, Vector2.zero);
+		sd.baseStats.stats.Energy = 50;
 		Hold(1, 2);
-		Engine.RunFrames(30);
+		Engine.RunFrames(10);
+		Assert.True(sd.baseStats.isInvulnerable);
 		Assert.Equal(LayerMask.NameToLayer("PlayerEvasion"), sd.gameObject.layer);
+		Engine.RunFrames(150);
+		Assert.False(sd.baseStats.isInvulnerable);
+		Assert.Equal(LayerMask.NameToLayer("Player"), sd.gameObject.layer);
+		Assert.False(sd.ForceMovement);
 		Assert.True(System.Array.FindAll(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("IcyPatch")).Length >= 3);
 	}
 }

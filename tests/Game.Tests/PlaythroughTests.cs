@@ -45,10 +45,16 @@ public class PlaythroughTests
 	}
 
 	[Fact]
-	public void SpellbladesAttack_ShowsItsBuffInTheStatPanelsRow()
+	public void LongTermBuff_FromTheCheatWindow_ShowsInTheStatPanelsRow()
 	{
+		PlayerHost.Boot.mode = GameMode.Development;
 		BootInto("DesertIntro");
-		Press(KeyCode.Mouse0);
+		PlayerHost.Boot.mode = GameMode.Release;
+		Press(KeyCode.BackQuote);
+		GUI.Click(">> SHOW PLAYER OPTIONS");
+		Engine.Step();
+		GUI.Click("Add Long Term Buff");
+		Engine.Step();
 		BuffIcon icon = UIManager.Instance.statPanels[0].buffIconPanel.GetComponentInChildren<BuffIcon>();
 		Assert.NotNull(icon);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));

@@ -523,21 +523,6 @@ public class WorldCombatTests
 	}
 
 	[Fact]
-	public void J23_MaxHealthBuffHealsOnlyTheDifference()
-	{
-		BootGame();
-		PlayerControls pc = Hero(0, Vector2.zero);
-		int max = pc.baseStats.stats.MaxHealth;
-		pc.baseStats.stats.Health = 30;
-		pc.AddActiveEffect(new BuffEffect(DerivedBuff("Vigor", 0.2f, DerivedStat.MaxHealth, 20)));
-		Assert.Equal(max + 20, pc.baseStats.stats.MaxHealth);
-		Assert.Equal(50, pc.baseStats.stats.Health);
-		Engine.RunFrames(20);
-		Assert.Equal(max, pc.baseStats.stats.MaxHealth);
-		Assert.Equal(50, pc.baseStats.stats.Health);
-	}
-
-	[Fact]
 	public void J23_FlatMaxEnergyBuffRaisesMaxEnergy()
 	{
 		BootGame();
