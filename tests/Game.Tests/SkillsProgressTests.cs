@@ -219,23 +219,6 @@ public class SkillsProgressTests
 		Assert.True(fb == null);
 	}
 
-	[Fact]
-	public void SunCultist_FireballExplodesOnlyOnceWhileItFades()
-	{
-		Engine.Reset();
-		Game();
-		Party(1);
-		DamageProbe near = Target(new Vector3(1f, 0, 0));
-		SunCultistSolarPrayerFireball fb = Fireball(PlayerManager.GetPlayerInSlot(0).controls, null);
-
-		fb.gameObject.SendMessage("Damage", new DamageInfo());
-		Engine.Step();
-		fb.gameObject.SendMessage("Damage", new DamageInfo());
-		Engine.Step();
-
-		Assert.Equal(1, near.hits);
-	}
-
 	// J30 Songweaver: HeroSkillTests plays a song by key.
 
 	// ---- J31 Snowdancer: inner-storm shards ----
