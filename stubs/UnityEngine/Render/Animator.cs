@@ -34,8 +34,7 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { Get(name, AnimatorControllerParameterType.Bool, true).b = value; if (value) Enter(name, false); }
 		public bool GetBool(string name) => Get(name, 0, false)?.b ?? false;
-		// A trigger is used up by the transition it starts.
-		public void SetTrigger(string name) { Param p = Get(name, AnimatorControllerParameterType.Trigger, true); p.b = !Enter(name, false); }
+		public void SetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger, true).b = true; Enter(name, false); }
 		public void ResetTrigger(string name) => Get(name, AnimatorControllerParameterType.Trigger, true).b = false;
 		public void SetFloat(string name, float value) => Get(name, AnimatorControllerParameterType.Float, true).f = value;
 		public float GetFloat(string name) => Get(name, 0, false)?.f ?? 0f;
@@ -47,19 +46,18 @@ namespace UnityEngine
 		public void Play(string stateName) => Enter(stateName, true);
 		public bool IsInTransition(int layerIndex) => false;
 
-		bool Enter(string name, bool always)
+		void Enter(string name, bool always)
 		{
 			AnimationClip c = runtimeAnimatorController == null ? null
 				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && (x.name == name
 					|| x.trigger == name && (x.condition == null || GetInteger(x.condition) == x.conditionValue)));
-			if (c == null && !always) return false;
+			if (c == null && !always) return;
 			// A trigger or bool for the state that is still playing starts no new transition.
-			if (!always && c == clip && Elapsed < c.length) return false;
+			if (!always && c == clip && Elapsed < c.length) return;
 			state = c != null ? c.name : name;
 			clip = c;
 			stateStart = Time.time;
 			sent = -1f;
-			return true;
 		}
 
 		float Elapsed => (Time.time - stateStart) * speed;
