@@ -45,7 +45,16 @@ namespace UnityEngine
 		}
 		public static void OpenURL(string url) => openedURLs.Add(url);
 
-		internal static void Log(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+		// As the engine does, an exception thrown by one log handler is caught, and the other handlers and the log go on.
+		internal static void Log(string condition, string stackTrace, LogType type)
+		{
+			if (logMessageReceived == null) return;
+			foreach (LogCallback handler in logMessageReceived.GetInvocationList())
+			{
+				try { handler(condition, stackTrace, type); }
+				catch (Exception) { }
+			}
+		}
 		internal static void ResetState()
 		{
 			quitting = false;
