@@ -20,12 +20,15 @@ public class CampActivity : InteractableObject
 		if (pcs.Count >= maxPlayers)
 			return false;
 		pcs.Add(pc);
+		// The hero stays at the station: with only menu input, cancel (PlayerControls.CancelInteraction) takes the choice back.
+		pc.inputAccess = InputAccess.OnlyMenu;
 		return true;
 	}
 
 	public void RemovePlayer(PlayerControls pc, bool fromServer)
 	{
 		pcs.Remove(pc);
+		pc.inputAccess = InputAccess.AllowAll;
 	}
 
 	protected override bool CheckAvailability(PlayerControls pc)

@@ -14,6 +14,7 @@ namespace PlayerHost
 	{
 		// The camp stations and their actions: the cooking fire (action "Cook", which opens the cooking panel; one cook a night)
 		// and two that any number may share.
+		static readonly MetaFlag[] runConstellations = { MetaFlag.CONSTELLATION_ROSE, MetaFlag.CONSTELLATION_STAG, MetaFlag.CONSTELLATION_FIST, MetaFlag.CONSTELLATION_EYE };
 		static readonly (string name, string action, int maxPlayers, Stat stat)[] campStations = { ("Cooking", "Cook", 1, Stat.Charm), ("Hunting", "Hunt", 4, Stat.Strength), ("Praying", "Pray", 4, Stat.Faith) };
 
 		static partial void InstallCamp()
@@ -418,9 +419,9 @@ namespace PlayerHost
 					cd.upgrades.Add(u);
 				}
 
-			// The constellations a run's heroes can join at its end.
+			// The constellations a run's heroes can join at its end (one for each of four heroes); the hub holds a statue for each.
 			MetaUnlockData mud = gameManager.GetComponent<EndGameManager>().metaUnlockData;
-			foreach (MetaFlag f in new[] { MetaFlag.TALK_TO_SPIRITS, MetaFlag.TALK_TO_ANIMALS, MetaFlag.CHAR_SONGWEAVER, MetaFlag.CHAR_SUNCULTIST })
+			foreach (MetaFlag f in runConstellations)
 			{
 				ConstellationData cd = ScriptableObject.CreateInstance<ConstellationData>();
 				cd.name = f.ToString();

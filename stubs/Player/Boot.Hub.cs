@@ -29,21 +29,25 @@ namespace PlayerHost
 			sceneParent.AddComponent<SceneParent>();
 			ground.AddComponent<BoxCollider2D>();
 			dream.AddComponent<BoxCollider2D>().isTrigger = true;
-			// The hub's spots: the title menu's Load Game, New Game and Online, the options, the exit, and a hero's revive statue.
+			// The hub's spots: the title menu's Load Game, New Game and Online, the options, the exit, and far up a hero's revive
+			// statue for each constellation a run can give.
 			Spot(sceneParent, "LoadGameStatue", -2.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
 			Spot(sceneParent, "NewGameStatue", 1.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "New Game", GraveyardManager.GraveyardMenuTarget.NewGame);
 			Spot(sceneParent, "OnlineStatue", 5.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Online", GraveyardManager.GraveyardMenuTarget.Online);
 			Spot(sceneParent, "OptionsStatue", -2.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
 			Spot(sceneParent, "ExitGameStatue", 5.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
-			GraveyardTrigger statue = Spot(sceneParent, "HeroStatue", 1.73f, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
-			Constellation constellation = statue.gameObject.AddComponent<Constellation>();
-			constellation.metaFlag = MetaFlag.CONSTELLATION_ROSE;
-			constellation.hasDynamicData = true;
-			constellation.stars = Child(statue.gameObject, "Stars");
-			constellation.connections = Child(statue.gameObject, "Connections");
-			constellation.connections.AddComponent<Image>();
-			constellation.drawing = Child(statue.gameObject, "Drawing");
-			constellation.drawing.AddComponent<Image>();
+			for (int i = 0; i < runConstellations.Length; i++)
+			{
+				GraveyardTrigger statue = Spot(sceneParent, "HeroStatue" + (i + 1), -2.27f + 4f * i, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
+				Constellation constellation = statue.gameObject.AddComponent<Constellation>();
+				constellation.metaFlag = runConstellations[i];
+				constellation.hasDynamicData = true;
+				constellation.stars = Child(statue.gameObject, "Stars");
+				constellation.connections = Child(statue.gameObject, "Connections");
+				constellation.connections.AddComponent<Image>();
+				constellation.drawing = Child(statue.gameObject, "Drawing");
+				constellation.drawing.AddComponent<Image>();
+			}
 
 			GameObject canvas = CanvasRoot("GraveyardCanvas");
 			GameObject title = Child(canvas, "TitlePanel", true);

@@ -171,7 +171,7 @@ public class CampEndTests
 		Assert.True(ConstellationPanel.EndGameMode);
 		WorldCombatTests.Press(KeyCode.E);
 		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
-		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.CHAR_SUNCULTIST.ToString()));
+		Assert.Contains(GameManager.Instance.EndGameManager.metaUnlockData.constellations, c => EventFlagManager.GetMetaFlag(c.flag.ToString()) == 1);
 		Assert.Equal(1, SaveManager.Instance.msd.playthroughsCompleted);
 		// Back in the hub: Roa's game-end dialogue for the first playthrough, then the hub resets for a wisp to join.
 		Answer("RoaGameEnd1", "Root");
@@ -260,5 +260,38 @@ public class CampEndTests
 		Engine.RunFrames(120);
 		Assert.True(familiar.position.y < start.y - 2f);
 		Assert.True(Vector2.Distance(familiar.position, pd.controls.transform.position) < 4f);
+	}
+
+	// Issue 32: the last days, the final myths and the reset; issue 26: the hub's statues.
+	[Fact]
+	public void Day4sCampBringsTheLastNightThenTheFinalMorningAndTheFinalEncounter()
+	{
+		PlayerData pd = Run("Graveyard");
+		// A run from the desert on its fourth day, with its world map, as its save holds it.
+		CalendarLogic.instance.currentDateIndex = 4;
+		PlayerManager.Instance.partyData.homeTown = HomeTown.HomeDesert;
+		UIManager.Instance.worldMapManager.seed = 5;
+		UIManager.Instance.worldMapManager.GenerateWorldMap();
+		GameManager.LoadLevel("CampDesert", string.Empty);
+		Until(() => SceneManager.GetActiveScene().name == "CampDesert" && pd.controls != null && !GameManager.LevelIsLoading, 600);
+		Engine.RunFrames(60);
+		if (UIManager.Instance.OverlayPanel == UIManager.Instance.startUpPanel) WorldCombatTests.Press(KeyCode.E);
+		Answer("FinalNightSolo", "Root");
+		Answer("FinalNightSolo", "Root");  // the camp's awakening and its level load each check the calendar
+		GameObject hunting = GameObject.Find("Hunting");
+		Input.SetKey(KeyCode.D, true);
+		Hold(KeyCode.W, () => pd.controls.interactables.Contains(hunting));
+		Input.SetKey(KeyCode.D, false);
+		WorldCombatTests.Press(KeyCode.E);
+		Answer("FinalMorningSolo", "Root");
+		Until(() => UIManager.IsWorldMapShown(), 900);
+		Assert.True(GameManager.Instance.endGameOnDeath);
+		for (int i = 0; i < 3 && UIManager.IsWorldMapShown(); i++)
+		{
+			Engine.RunFrames(60);
+			WorldCombatTests.Press(KeyCode.E);  // the day banner, then the location
+		}
+		Until(() => SceneManager.GetActiveScene().name == "MapGenPlayground" && !GameManager.LevelIsLoading, 900);
+		Assert.Equal("FinalEncounterMapInfo", WorldMapManager.adventureMapInfo.name);
 	}
 }
