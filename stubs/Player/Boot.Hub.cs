@@ -143,6 +143,14 @@ namespace PlayerHost
 			d.IconImage = Child(d.IconGroup, "Icon", true).AddComponent<Image>();
 			d.traitControllers = new[] { Child(p, "Trait1", true).AddComponent<TraitController>(), Child(p, "Trait2", true).AddComponent<TraitController>() };
 			d.statsPanel = Child(p, "Stats", true).AddComponent<DetailedStatsPanel>();
+			// The six stats (amount and what it gives) and the opals.
+			d.statsPanel.dscs = new DetailedStatController[7];
+			for (int i = 0; i < 7; i++)
+			{
+				DetailedStatController c = d.statsPanel.dscs[i] = Child(d.statsPanel.gameObject, "Stat" + i, true).AddComponent<DetailedStatController>();
+				c.amountText = c.gameObject.AddComponent<Text>();
+				c.derivedAmountText = Child(c.gameObject, "Derived", true).AddComponent<Text>();
+			}
 			d.upgradeDisplay = Child(p, "Upgrades", true).AddComponent<AbilityUpgradeDisplay>();
 			GameObject button = Child(p, "BecomeHero", true);
 			button.AddComponent<Image>();

@@ -294,4 +294,79 @@ public class CampEndTests
 		Until(() => SceneManager.GetActiveScene().name == "MapGenPlayground" && !GameManager.LevelIsLoading, 900);
 		Assert.Equal("FinalEncounterMapInfo", WorldMapManager.adventureMapInfo.name);
 	}
+
+	// The meta save as earlier runs' ends left it: a hero in each of the constellations a run gives (or in the one given).
+	static void EarlierHeroes(string name, params MetaFlag[] flags)
+	{
+		MetaSaveData msd = SaveManager.Instance.msd;
+		foreach (MetaFlag f in flags.Length > 0 ? flags : GameManager.Instance.EndGameManager.metaUnlockData.constellations.ConvertAll(c => c.flag).ToArray())
+		{
+			msd.metaEventFlags[f.ToString()] = 1;
+			msd.constellationData[f] = new MetaSaveData.ConstellationData { playerName = name, mythText = "An older tale.", playerClass = PlayerManager.Instance.playerClassDataList[0].playerClass };
+		}
+		SaveManager.SaveMetaData();
+		SaveManager.LoadMetaData();
+	}
+
+	[Fact]
+	public void FinalMythOfAConstellationThatHoldsAHeroOffersBothAndKeepsTheNewOne()
+	{
+		PlayerData pd = Run();
+		EarlierHeroes("Elder");
+		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
+		var node = new NewDialogueNode { isRoot = true };
+		node.newDialogueInfo.ID = last.rootDialogueID = "Root";
+		node.newDialogueInfo.responseList[0].nodeLinkType = NodeLinkType.ExitDialogue;
+		node.newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.EndGameStart));
+		last.nodes.Add(node);
+		SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;
+		NewDialogueManager.InitializeDialogue(last, pd, false);
+		Answer(last.dialogueGraphId, "Root");
+		Until(() => UIManager.Instance.CurrentPanel is FinalMythsPanel && UIManager.Instance.CurrentPanel.transform.Find("MythPanel").gameObject.activeSelf, 900);
+		GameObject swap = UIManager.Instance.CurrentPanel.transform.Find("SwapPanel").gameObject;
+
+		WorldCombatTests.Press(KeyCode.E);
+		Assert.True(swap.activeSelf);
+		string[] heroes = { swap.transform.Find("oldHeroText").GetComponent<UnityEngine.UI.Text>().text, swap.transform.Find("newHeroText").GetComponent<UnityEngine.UI.Text>().text };
+		Assert.Contains("Elder", heroes);
+		Assert.Contains(pd.playerName, heroes);
+		WorldCombatTests.Press(KeyCode.E);  // the new myth stays
+		Until(() => !ConstellationPanel.EndGameMode, 600);
+		Assert.Contains(SaveManager.Instance.msd.constellationData.Values, d => d.playerName == pd.playerName);
+	}
+
+	[Fact]
+	public void ResetGameFromTheCheatWindowComesBackToTheHub()
+	{
+		FrontEndStoryTests.BootToGraveyard("reset", GameMode.Development);
+		GraveyardManager hub = GraveyardManager.Instance;
+		FrontEndStoryTests.Press(KeyCode.BackQuote);
+		GUI.Click("RESET GAME");
+		Until(() => hub == null && GraveyardManager.Instance != null && Object.FindObjectOfType<LoadNextScene>() == null, 1500);
+		for (int f = 0; f < 60 && PlayerManager.PlayerCount == 0; f++) FrontEndStoryTests.Press(KeyCode.E, 2, 28);  // the hub opens for joining
+		Assert.Equal(1, PlayerManager.PlayerCount);
+	}
+
+	[Fact]
+	public void HubStatueOfARunsConstellationShowsItsHeroAndERevivesIt()
+	{
+		FrontEndStoryTests.BootToGraveyard("statue");
+		MetaFlag flag = GameManager.Instance.EndGameManager.metaUnlockData.constellations[3].flag;
+		EarlierHeroes("Elder", flag);
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		FrontEndStoryTests.Press(KeyCode.E);
+		PlayerControls wisp = PlayerManager.GetPlayerInSlot(0).controls;
+		GraveyardTrigger statue = System.Array.Find(Object.FindObjectsOfType<GraveyardTrigger>(), t => t.GetComponent<Constellation>() != null && t.GetComponent<Constellation>().metaFlag == flag);
+		Until(() => statue.GetComponentInChildren<GraveHeroStatue>() != null, 60);
+
+		Input.SetKey(KeyCode.W, true);
+		Hold(KeyCode.D, () => wisp.interactables.Contains(statue.gameObject), 900);
+		Input.SetKey(KeyCode.W, false);
+		FrontEndStoryTests.Press(KeyCode.E);
+		Assert.True(GraveyardCanvas.Instance.isShowingDetails);
+		FrontEndStoryTests.Press(KeyCode.E);
+		Assert.False(GraveyardCanvas.Instance.isShowingDetails);
+		Assert.Equal("Elder", PlayerManager.GetPlayerInSlot(0).playerName);
+		Assert.Equal(PlayerManager.Instance.playerClassDataList[0], PlayerManager.GetPlayerInSlot(0).playerClassData);
+	}
 }
