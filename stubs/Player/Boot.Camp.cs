@@ -369,26 +369,6 @@ namespace PlayerHost
 			return p;
 		}
 
-		// The boss encounter of the graveyard's arena: its phase manager starts each phase behind a flash whose "Active" clip must play
-		// to its end; the one phase holds the boss.
-		public static GameObject BossEncounterPrefab()
-		{
-			GameObject e = Engine.NewPrefab("BossEncounter");
-			e.AddComponent<BossEncounter>();
-			GameObject pm = Child(e, "BossPhaseManager");
-			BossPhaseManager bpm = pm.AddComponent<BossPhaseManager>();
-			Animator flash = Child(pm, "Flash").AddComponent<Animator>();
-			flash.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Active", length = 0.5f } } };
-			GameObject phase = Engine.NewPrefab("BossPhase");
-			BossPhase bp = phase.AddComponent<BossPhase>();
-			bp.spawnFXPrefab = ReviveFXPrefab();
-			bp.bossAnimator = Child(phase, "Boss").AddComponent<Animator>();
-			Set(bpm, "flashAnimator", flash);
-			Set(bpm, "phasePrefabs", new List<BossPhase> { bp });
-			Set(bpm, "finalPhase", bp);
-			return e;
-		}
-
 		// ---- manager values ----
 		static partial void SetUpCampManagers(GameObject gameManager)
 		{

@@ -1,6 +1,7 @@
 // The start: the scenes "Graveyard" (the hub) and "TitleScreen", and the UI canvas's menus (pause, options, key bindings,
 // message pop-up), as the editor's scenes and prefabs would hold them.
 using System.Collections.Generic;
+using Pathfinding;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -26,9 +27,11 @@ namespace PlayerHost
 			info.chunkThemeTag = "graveyard";
 			info.campScene = "CampDesert";
 			mg.mapInfo = info;
+			mapGen.AddComponent<AstarPath>().astarData.graphs = new NavGraph[] { new GridGraph { nodeSize = 0.5f }, new GridGraph { nodeSize = 1f } };
+			Child(sceneParent, "EnemyAIManager").AddComponent<EnemyAIManager>();
 			sceneParent.AddComponent<SceneParent>();
 			ground.AddComponent<BoxCollider2D>();
-			dream.AddComponent<BoxCollider2D>().isTrigger = true;
+			GameObject village = DreamVillage(sceneParent, dream);
 			// The hub's spots: the title menu's Load Game, New Game and Online, the options, the exit, and a hero's revive statue.
 			Spot(sceneParent, "LoadGameStatue", -2.27f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "Load Game", GraveyardManager.GraveyardMenuTarget.LoadGame);
 			Spot(sceneParent, "NewGameStatue", 1.73f, 0f, GraveyardTrigger.GraveyardTriggerType.SceneLoad, "New Game", GraveyardManager.GraveyardMenuTarget.NewGame);
@@ -67,6 +70,22 @@ namespace PlayerHost
 			gy.graveyardGroundObject = ground;
 			gy.roaObject = roa;
 			gy.dreamVillageTrigger = dream;
+			gy.graveyardObjsToActivate = new[] { roa, dream };
+			gy.dreamVillageObjsToActivate = new[] { village };
+			// The arena above the statues (open once the meta flags say so; only heroes may enter), its wave score, and the endless
+			// arena that follows it once Ashur has fallen.
+			GameObject arenaChunk = HubArena(Child(sceneParent, "GraveyardArena"), false);
+			arenaChunk.transform.localPosition = new Vector3(1.73f, 12f);
+			gy.graveyardArenaPrefab = graveyardArenaPrefab = graveyardArenaPrefab ?? HubArena(Engine.NewPrefab("GraveyardArena"), false);
+			EndlessArenaManager endless = Child(sceneParent, "EndlessArenaManager").AddComponent<EndlessArenaManager>();
+			endless.currentArena = arenaChunk;
+			endless.endlessArenaPrefab = endlessArenaPrefab = endlessArenaPrefab ?? HubArena(Engine.NewPrefab("EndlessArena"), true);
+			gy.diedInArenaDialogue = Dialogue("DiedInArena", "Roa", "The arena has claimed you, little wisps.",
+				("Rise", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "DiedInArenaDialogueShown" }));
+			NewDialogueAction ashurDefeated = new NewDialogueAction(ActionTypes.SetMetaFlag) { metaFlag = MetaFlag.ASHUR_DEFEATED, flagSetValue = 1 };
+			gy.enterDreamVillageDialogue = Dialogue("EnterDreamVillage", "Roa", "Ashur has fallen. The way to the dream village is open.",
+				("Enter", "", ashurDefeated));
+			gy.enterDreamVillageDialogue.nodes[0].newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" });
 			gy.ArenaPanel = arena;
 			gy.pressStartPanel = press;
 			gy.currentArenaScoreText = current.AddComponent<Text>();
@@ -87,6 +106,160 @@ namespace PlayerHost
 			sceneParent.SetActive(true);
 			canvas.SetActive(true);
 			cam.SetActive(true);
+		}
+
+		static GameObject graveyardArenaPrefab, endlessArenaPrefab, arenaEncounterPrefab;
+
+		// The dream village's trigger (a wisp enters it with E; a hero is told it can't) and, where it stands, the village with its
+		// teleporter back (E), shown once the party is there.
+		static GameObject DreamVillage(GameObject sceneParent, GameObject dream)
+		{
+			dream.transform.localPosition = new Vector3(-7.27f, -3.2f);
+			BoxCollider2D zone = dream.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(2f, 2f);
+			DreamVillageTriggerEnabler enabler = dream.AddComponent<DreamVillageTriggerEnabler>();
+			enabler.wispSelector = Selector(dream, "Dream", Dialogue("DreamVillageWisp", "Dream village", "A village of dreams shimmers beyond the veil.",
+				("Enter", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
+			enabler.heroSelector = Selector(dream, "Dream", OneLineDialogue("DreamVillageHero", "Dream village", "Only a wisp can pass into the dream."));
+			GameObject village = Child(sceneParent, "DreamVillage");
+			village.transform.localPosition = dream.transform.localPosition;
+			village.SetActive(false);
+			GameObject back = Child(village, "Teleporter");
+			back.transform.localPosition = new Vector3(-3f, 0f);
+			back.AddComponent<BoxCollider2D>().isTrigger = true;
+			back.AddComponent<DreamVillageTeleporter>();
+			Selector(back, "Wake", Dialogue("DreamVillageBack", "Dream village", "Wake from the dream?",
+				("Wake", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
+			return village;
+		}
+
+		static NewDialogueSelector Selector(GameObject g, string verb, NewDialogueGraphInfo dialogue)
+		{
+			NewDialogueSelector s = g.AddComponent<NewDialogueSelector>();
+			s.interactVerb = verb;
+			s.dialogueOptions.Add(new NewDialogueOption { dialogueGraphs = new List<NewDialogueGraphInfo> { dialogue } });
+			return s;
+		}
+
+		// The hub's arena (walls, the spot where the heroes stand, the centre the boss's phases face): a wave of enemies, then the
+		// boss encounter, then the message that clears it. The endless arena holds the wave of enemies again and again.
+		static GameObject HubArena(GameObject g, bool endless)
+		{
+			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.offset = new Vector2(0f, -5f);
+			zone.size = new Vector2(8f, 2f);
+			GameObject walls = Child(g, "Walls");
+			GameObject sound = Child(walls, "WallSound");
+			sound.AddComponent<AudioSource>();
+			sound.AddComponent<ArenaWallSoundPlayer>();
+			for (int i = 0; i < 4; i++)
+			{
+				GameObject w = Child(walls, "Wall" + i);
+				w.transform.localPosition = i < 2 ? new Vector3(i == 0 ? -9f : 9f, 0f) : new Vector3(0f, i == 2 ? -5.5f : 5.5f);
+				w.layer = LayerMask.NameToLayer("Obstacle");
+				w.AddComponent<SpriteRenderer>();
+				w.AddComponent<BoxCollider2D>().size = i < 2 ? new Vector2(1f, 11f) : new Vector2(18f, 1f);
+			}
+			Child(g, "ArenaCenter");
+			GameObject start = Child(g, "PlayerStart");
+			start.transform.localPosition = new Vector3(0f, -3f);
+			ArenaChunkInfo a = g.AddComponent<ArenaChunkInfo>();
+			a.wallSpawnParent = walls;
+			a.playerStartLoc = start.transform;
+			a.spawnFXPrefab = ReviveFXPrefab();
+			a.isGraveyardArena = !endless;
+			a.heroesMustBeRevivedDialogue = OneLineDialogue("HeroesMustBeRevived", "Roa", "Only heroes may fight in the arena. Wake one at a statue first.");
+			a.arenaWaves.Add(EncounterWave(ArenaEncounterPrefab()));
+			if (!endless)
+			{
+				g.AddComponent<GraveyardArena>();
+				a.arenaWaves.Add(EncounterWave(BossEncounterPrefab()));
+			}
+			var cleared = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.Immediate };
+			cleared.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.InvokeFunction, triggerName = endless ? "EndlessArenaCleared" : "OnGraveyardArenaCleared",
+				objectsToActivate = new List<GameObject> { g } });
+			a.arenaWaves.Add(cleared);
+			return g;
+		}
+
+		// A wave that spawns an encounter and lasts until the encounter is gone.
+		static ArenaWave EncounterWave(GameObject encounter)
+		{
+			var wave = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.PrefabDestroyed };
+			wave.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.SpawnPrefab, prefab = encounter });
+			return wave;
+		}
+
+		// An arena wave's encounter: two of the graveyard's enemies at a spot above the centre; when they are dead, health drops, and
+		// the heroes gather at the centre for the next wave.
+		static GameObject ArenaEncounterPrefab()
+		{
+			if (arenaEncounterPrefab != null) return arenaEncounterPrefab;
+			GameObject e = arenaEncounterPrefab = Engine.NewPrefab("ArenaEncounter");
+			GameObject layout = Child(e, "Layout");
+			GameObject spot = Child(layout, "EnemySpot");
+			spot.transform.localPosition = new Vector3(0f, 2f);
+			GameObject prefabs = Child(e, "PrefabSet");
+			GameObject spawns = Child(e, "SpawnSet");
+			spot.AddComponent<EndlessLayoutEntry>();
+			GameObject enemy = EnemyPrefab("graveyard");
+			enemy.GetComponent<BaseStatsManager>().destroyOnDeath = true;
+			EndlessPrefabSet set = prefabs.AddComponent<EndlessPrefabSet>();
+			set.entries.Add(new EndlessPrefabSetEntry { prefab = enemy, count = 2 });
+			EndlessSpawnSet spawnSet = spawns.AddComponent<EndlessSpawnSet>();
+			spawnSet.entries.Add(new EndlessSpawnSetEntry());
+			EndlessEncounter enc = e.AddComponent<EndlessEncounter>();
+			Set(enc, "layouts", new List<EndlessLayout> { layout.AddComponent<EndlessLayout>() });
+			Set(enc, "prefabSets", new List<EndlessPrefabSet> { set });
+			Set(enc, "spawnSets", new List<EndlessSpawnSet> { spawnSet });
+			Set(enc, "spawnFXPrefab", ReviveFXPrefab());
+			GameObject glow = Engine.NewPrefab("ArenaTriggerGlow");
+			glow.AddComponent<Animator>();
+			Set(enc, "endTriggerFXPrefab", glow);
+			GameObject health = Tagged("HealthSmall", "health", "small");
+			Resources.Register("ProcGen/graveyard/HealthSmall", health);
+			return e;
+		}
+
+		// The boss encounter, the hub arena's second wave: its phase manager starts each phase behind a flash whose "Active" clip
+		// must play to its end. The first phase comes back (its heart's health kept) until its heart falls, then the final one.
+		static GameObject BossEncounterPrefab()
+		{
+			GameObject e = Engine.NewPrefab("BossEncounter");
+			e.AddComponent<BossEncounter>();
+			GameObject pm = Child(e, "BossPhaseManager");
+			Animator flash = Child(pm, "Flash").AddComponent<Animator>();
+			flash.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Active", length = 0.5f } } };
+			BossPhaseManager bpm = pm.AddComponent<BossPhaseManager>();
+			Set(bpm, "flashAnimator", flash);
+			Set(bpm, "phasePrefabs", new List<BossPhase> { BossPhasePrefab("BossPhase1", 60) });
+			Set(bpm, "finalPhase", BossPhasePrefab("BossPhaseFinal", 90));
+			return e;
+		}
+
+		// A phase: the boss (its animator powers down when the phase is beaten) and the heart that keeps the phase going.
+		static BossPhase BossPhasePrefab(string name, int health)
+		{
+			GameObject phase = Engine.NewPrefab(name);
+			GameObject boss = Child(phase, "Boss");
+			boss.transform.localPosition = new Vector3(0f, 4f);
+			GameObject heart = Child(phase, "Heart");
+			heart.transform.localPosition = new Vector3(0f, 1f);
+			BossPhase bp = phase.AddComponent<BossPhase>();
+			bp.spawnFXPrefab = ReviveFXPrefab();
+			bp.playerPosition = new Vector2(0f, -2f);
+			boss.AddComponent<SpriteRenderer>();
+			bp.bossAnimator = boss.AddComponent<Animator>();
+			GameObject objective = EnemyPrefab("boss heart");
+			objective.GetComponent<BaseStatsManager>().stats.maxHealth = health;
+			objective.GetComponent<BaseStatsManager>().destroyOnDeath = true;
+			BossPhaseSpawner spawner = heart.AddComponent<BossPhaseSpawner>();
+			Set(spawner, "prefab", objective);
+			Set(spawner, "keepsPhaseAlive", true);
+			Set(spawner, "removeAfterPhase", true);
+			return bp;
 		}
 
 		// A hub spot: a trigger zone with its statue's animator and menu label.

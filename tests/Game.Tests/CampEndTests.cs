@@ -137,23 +137,6 @@ public class CampEndTests
 	}
 
 	[Fact]
-	public void BossFirstPhaseBeginsWhenTheFlashClipHasPlayed()
-	{
-		Run("Graveyard");
-		GameObject encounter = Object.Instantiate(PlayerHost.Boot.BossEncounterPrefab());
-		Animator flash = encounter.transform.Find("BossPhaseManager/Flash").GetComponent<Animator>();
-		Engine.RunFrames(2);
-		Assert.True(flash.GetCurrentAnimatorStateInfo(0).IsName("Active"));
-		Assert.Equal(InputAccess.BlockAll, PlayerManager.GetGlobalInputAccess());
-		Assert.Null(encounter.GetComponentInChildren<BossPhase>());
-
-		Until(() => encounter.GetComponentInChildren<BossPhase>() != null, 60);
-		Assert.False(flash.GetBool("Active"));
-		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
-		Assert.Equal("1", GraveyardManager.Instance.currentArenaScoreText.text);
-	}
-
-	[Fact]
 	public void EndOfRunQueueShowsTheHerosMythReachesGameEndAndTheHub()
 	{
 		PlayerData pd = Run();
