@@ -234,8 +234,8 @@ namespace PlayerHost
 			flash.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Active", length = 0.5f } } };
 			BossPhaseManager bpm = pm.AddComponent<BossPhaseManager>();
 			Set(bpm, "flashAnimator", flash);
-			Set(bpm, "phasePrefabs", new List<BossPhase> { BossPhasePrefab("BossPhase1", 60) });
-			Set(bpm, "finalPhase", BossPhasePrefab("BossPhaseFinal", 90));
+			Set(bpm, "phasePrefabs", new List<BossPhase> { BossPhasePrefab("BossPhase1", 12) });
+			Set(bpm, "finalPhase", BossPhasePrefab("BossPhaseFinal", 18));
 			return e;
 		}
 

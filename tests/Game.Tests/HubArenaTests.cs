@@ -81,5 +81,31 @@ public class HubArenaTests
 		GameObject village = GraveyardManager.Instance.dreamVillageObjsToActivate[0];
 		Until(() => village.activeSelf, 300);
 		Assert.Equal(1, EventFlagManager.GetMetaFlag(MetaFlag.ASHUR_DEFEATED.ToString()));
+		// Its teleporter leads back to the hub's start, as wisps.
+		GameObject back = village.transform.Find("Teleporter").gameObject;
+		Transform hero = PlayerManager.GetPlayerInSlot(0).controls.transform;
+		Hold(KeyCode.A, () => hero.position.x < back.transform.position.x + 0.2f);
+		Hold(hero.position.y > back.transform.position.y ? KeyCode.S : KeyCode.W, () => hero.GetComponent<PlayerControls>().interactables.Contains(back));
+
+		WorldCombatTests.Press(KeyCode.E);
+		Engine.RunFrames(60);
+		WorldCombatTests.Press(KeyCode.E);
+		Until(() => !village.activeSelf && PlayerManager.GetPlayerInSlot(0).playerClassData.defaultName == "Wisp", 300);
+	}
+
+	[Fact]
+	public void TheBossIsFoughtByKeys_ItsPhasesAdvanceAsItsHeartFalls()
+	{
+		PlayerData pd = HeroBelowTheArena("boss");
+		EnterAndClearTheFirstWave(pd);
+		Until(() => Object.FindObjectOfType<BossPhase>() != null, 120);  // behind the flash
+		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
+		BasicEnemyAI heart = null;
+		Until(() => (heart = Object.FindObjectOfType<BasicEnemyAI>()) != null, 300);
+		Assert.StartsWith("BossPhase1", Object.FindObjectOfType<BossPhase>().name);
+		for (int i = 0; i < 60 && heart != null; i++)
+			FrontEndStoryTests.Press(KeyCode.Mouse0, 2, 20);
+		Assert.True(heart == null);
+		Until(() => Object.FindObjectOfType<BossPhase>() != null && Object.FindObjectOfType<BossPhase>().name.StartsWith("BossPhaseFinal"), 900);
 	}
 }
