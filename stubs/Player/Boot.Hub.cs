@@ -312,6 +312,14 @@ namespace PlayerHost
 			d.IconImage = Child(d.IconGroup, "Icon", true).AddComponent<Image>();
 			d.traitControllers = new[] { Child(p, "Trait1", true).AddComponent<TraitController>(), Child(p, "Trait2", true).AddComponent<TraitController>() };
 			d.statsPanel = Child(p, "Stats", true).AddComponent<DetailedStatsPanel>();
+			// Its rows: endurance, spirit, strength, intellect, faith, charisma and opals, each with the value it gives.
+			d.statsPanel.dscs = new DetailedStatController[7];
+			for (int i = 0; i < 7; i++)
+			{
+				DetailedStatController row = d.statsPanel.dscs[i] = Child(d.statsPanel.gameObject, "Stat" + i, true).AddComponent<DetailedStatController>();
+				row.amountText = Child(row.gameObject, "Amount", true).AddComponent<Text>();
+				row.derivedAmountText = Child(row.gameObject, "Derived", true).AddComponent<Text>();
+			}
 			d.upgradeDisplay = Child(p, "Upgrades", true).AddComponent<AbilityUpgradeDisplay>();
 			GameObject button = Child(p, "BecomeHero", true);
 			button.AddComponent<Image>();
