@@ -29,6 +29,8 @@ namespace PlayerHost
 			mg.mapInfo = info;
 			mapGen.AddComponent<AstarPath>().astarData.graphs = new NavGraph[] { new GridGraph { nodeSize = 0.5f }, new GridGraph { nodeSize = 1f } };
 			Child(sceneParent, "EnemyAIManager").AddComponent<EnemyAIManager>();
+			// The health an arena wave drops when its enemies are dead (the graveyard's tagged items, Resources/runtimeTagInfo).
+			Resources.Register("ProcGen/graveyard/HealthSmall", Tagged("HealthSmall", "health", "small"));
 			sceneParent.AddComponent<SceneParent>();
 			ground.AddComponent<BoxCollider2D>();
 			GameObject village = DreamVillage(sceneParent, dream);
@@ -218,8 +220,6 @@ namespace PlayerHost
 			GameObject glow = Engine.NewPrefab("ArenaTriggerGlow");
 			glow.AddComponent<Animator>();
 			Set(enc, "endTriggerFXPrefab", glow);
-			GameObject health = Tagged("HealthSmall", "health", "small");
-			Resources.Register("ProcGen/graveyard/HealthSmall", health);
 			return e;
 		}
 
