@@ -31,15 +31,9 @@ namespace PlayerHost
 			Resources.Register("Cooking/ResultDishes/FishStew", Dish("FishStew", CookingResult.Quality.GREAT, "Fish", "Root", Stat.Endurance, 2));
 		}
 
-		// An arena chunk (the desert map's main route holds one, the final encounter's a boss arena): walking into its trigger
-		// raises its four walls (and their sound player), its wave comes (the theme's enemies, or the boss with its bar), and when
-		// the wave is dead the walls fall and its reward shows.
-		static GameObject ArenaChunk(string theme, string tag, ArenaActionType spawn, ArenaWaveEndCondition end)
+		// An arena's four walls and the sound they make.
+		static GameObject ArenaWalls(GameObject g)
 		{
-			GameObject g = Chunk(theme + " " + tag, 9f, theme, tag);
-			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
-			zone.isTrigger = true;
-			zone.size = new Vector2(6f, 6f);
 			GameObject walls = Child(g, "Walls");
 			GameObject sound = Child(walls, "WallSound");
 			sound.AddComponent<AudioSource>();
@@ -52,6 +46,19 @@ namespace PlayerHost
 				w.AddComponent<SpriteRenderer>();
 				w.AddComponent<BoxCollider2D>().size = i < 2 ? new Vector2(1f, 11f) : new Vector2(18f, 1f);
 			}
+			return walls;
+		}
+
+		// An arena chunk (the desert map's main route holds one, the final encounter's a boss arena): walking into its trigger
+		// raises its four walls (and their sound player), its wave comes (the theme's enemies, or the boss with its bar), and when
+		// the wave is dead the walls fall and its reward shows.
+		static GameObject ArenaChunk(string theme, string tag, ArenaActionType spawn, ArenaWaveEndCondition end)
+		{
+			GameObject g = Chunk(theme + " " + tag, 9f, theme, tag);
+			BoxCollider2D zone = g.AddComponent<BoxCollider2D>();
+			zone.isTrigger = true;
+			zone.size = new Vector2(6f, 6f);
+			GameObject walls = ArenaWalls(g);
 			GameObject reward = Child(g, "Reward");
 			reward.AddComponent<SpriteRenderer>();
 			ArenaChunkInfo a = g.AddComponent<ArenaChunkInfo>();

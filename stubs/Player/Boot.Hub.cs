@@ -156,18 +156,7 @@ namespace PlayerHost
 			zone.isTrigger = true;
 			zone.offset = new Vector2(0f, -5f);
 			zone.size = new Vector2(8f, 2f);
-			GameObject walls = Child(g, "Walls");
-			GameObject sound = Child(walls, "WallSound");
-			sound.AddComponent<AudioSource>();
-			sound.AddComponent<ArenaWallSoundPlayer>();
-			for (int i = 0; i < 4; i++)
-			{
-				GameObject w = Child(walls, "Wall" + i);
-				w.transform.localPosition = i < 2 ? new Vector3(i == 0 ? -9f : 9f, 0f) : new Vector3(0f, i == 2 ? -5.5f : 5.5f);
-				w.layer = LayerMask.NameToLayer("Obstacle");
-				w.AddComponent<SpriteRenderer>();
-				w.AddComponent<BoxCollider2D>().size = i < 2 ? new Vector2(1f, 11f) : new Vector2(18f, 1f);
-			}
+			GameObject walls = ArenaWalls(g);
 			Child(g, "ArenaCenter");
 			GameObject start = Child(g, "PlayerStart");
 			start.transform.localPosition = new Vector3(0f, -3f);
