@@ -14,15 +14,21 @@ namespace PlayerHost
 
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
-			tm.lobbyPanel = Lobby().gameObject;
-			// The online home-town vote hides the lobby's class select (of the lobby kept from the last title, or of this one).
-			GameObject lobby = LobbyManager.s_Singleton != null ? LobbyManager.s_Singleton.gameObject : tm.lobbyPanel;
-			tm.homeSelectPanel.GetComponent<HomeSelectionPanel>().networkClassSelectPanel = lobby.GetComponentInChildren<ClassSelectPanel>(true);
+			// The lobby kept from the first scene (or, in a test that starts at the title, one of its own).
+			LobbyManager lm = LobbyManager.s_Singleton != null ? LobbyManager.s_Singleton : Lobby();
+			tm.lobbyPanel = lm.gameObject;
+			// The online home-town vote hides the lobby's class select.
+			tm.homeSelectPanel.GetComponent<HomeSelectionPanel>().networkClassSelectPanel = lm.GetComponentInChildren<ClassSelectPanel>(true);
 		}
 
-		// The loading scene, the lobby's play scene, holds the game's GameSync, disabled until a server spawns it.
+		// The loading scene, the lobby's play scene, holds the game's GameSync, disabled until a server spawns it. As the first scene it
+		// also holds the LobbyManager, kept over the scenes, which a Steam lobby entered at start (SteamManager.OnLobbyEnter) finds.
 		static partial void AddGameSync()
 		{
+			if (LobbyManager.s_Singleton == null)
+			{
+				Lobby().gameObject.SetActive(true);
+			}
 			GameObject sync = Root("GameSync");
 			sync.AddComponent<NetworkIdentity>();
 			GameSync gs = sync.AddComponent<GameSync>();
@@ -31,7 +37,7 @@ namespace PlayerHost
 		}
 
 		// The root "LobbyManager" (kept over resets by name) with the PlayerHook, its top bar, message panel, main menu and lobby
-		// panel; inactive until the title's Online button opens it.
+		// panel (inactive until the title's Online button opens them).
 		public static LobbyManager Lobby()
 		{
 			GameObject root = CanvasRoot("LobbyManager");

@@ -171,8 +171,7 @@ public class OnlineLobbyTests : IDisposable
 		tm.devMode = new GameObject("DevMode");
 		tm.enabled = false;
 		title.SetActive(true);
-		LobbyManager lm = PlayerHost.Boot.Lobby();
-		lm.gameObject.SetActive(true);
+		LobbyManager lm = LobbyManager.s_Singleton;
 		lm.ChangeTo(lm.mainMenuPanel);
 		Click(lm.mainMenuPanel, "Host");
 		Engine.RunFrames(2);

@@ -1,6 +1,7 @@
 // Stand-in for Steamworks.NET (Steamworks namespace), written for this build: see README.
 // It plays a running Steam client with one signed-in local user. Achievements, stats and lobbies are kept in memory;
-// results (lobby creation and entry, an accepted invite) are queued and delivered by the next SteamAPI.RunCallbacks; a result
+// results (lobby creation and entry, an accepted invite) are queued and delivered by SteamAPI.RunCallbacks (the next one; a
+// lobby's entry a second later, the round trip to Steam's servers); a result
 // asked for in a second peer's process (UnityEngine.Networking.NetworkClient.Act) is delivered there. Nothing is sent.
 using System;
 using System.Collections.Generic;
@@ -68,11 +69,15 @@ namespace Steamworks
 		}
 
 		internal static void Check() { if (!initialized) throw new InvalidOperationException("Steamworks is not initialized."); }
-		internal static void Post<T>(T data, SteamAPICall_t call)
+		// A result that waits on Steam's servers (a lobby entered or refused) comes a second (60 frames) later.
+		internal static void Post<T>(T data, SteamAPICall_t call, int frames = 0)
 		{
 			UnityEngine.Networking.NetworkClient peer = UnityEngine.Networking.NetworkClient.acting;
 			Action dispatch = () => { Callback<T>.Dispatch(data); CallResult<T>.Dispatch(data, call); };
-			queue.Add(() => { if (peer != null) peer.Act(dispatch); else dispatch(); });
+			int due = UnityEngine.Time.frameCount + frames;
+			Action item = null;
+			item = () => { if (UnityEngine.Time.frameCount < due) queue.Add(item); else if (peer != null) peer.Act(dispatch); else dispatch(); };
+			queue.Add(item);
 		}
 	}
 
@@ -158,7 +163,7 @@ namespace Steamworks
 			SteamAPI.Check();
 			SteamAPICall_t call = new SteamAPICall_t(nextCall++);
 			EChatRoomEnterResponse r = lobbies.ContainsKey(steamIDLobby.m_SteamID) ? EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess : EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
-			SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)r }, call);
+			SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = steamIDLobby.m_SteamID, m_EChatRoomEnterResponse = (uint)r }, call, 60);
 			return call;
 		}
 
