@@ -1,6 +1,6 @@
 // A class selector of the online lobby: it shows the class and name that its LobbyPlayer has chosen. Its column joins once its
 // lobby player has entered the lobby, takes keys only for the player of this machine, and its confirm keeps the chosen class and
-// name on the lobby player (the lobby's Ready starts the game).
+// name on the lobby player, and on the server's (the lobby's Ready starts the game).
 using System.Collections.Generic;
 using UnityStandardAssets.Network;
 
@@ -37,6 +37,7 @@ public class LobbyClassSelector : ClassSelector
 		lobbyPlayer.playerClassIndex = classIndex;
 		if (!string.IsNullOrEmpty(tempPlayerName))
 			lobbyPlayer.playerName = tempPlayerName;
+		lobbyPlayer.CallCmdSetChoice(classIndex, lobbyPlayer.playerName);
 		confirmButton.GetComponent<UnityEngine.CanvasGroup>().alpha = 0;
 		readyText.SetActive(true);
 		confirmed = true;

@@ -1,6 +1,6 @@
 // The start: the title screen's online lobby (the LobbyManager object, its panels with the lobby's class select, and the lobby and game
 // player prefabs) and the play scene's GameSync, as the editor's scene and prefabs would hold them, and the start program's own lines
-// for a second peer (see Command).
+// that click a button or a text field (see Command).
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -10,8 +10,6 @@ namespace PlayerHost
 {
 	public static partial class Boot
 	{
-		static NetworkClient peer;
-
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
 			// The lobby kept from the first scene (or, in a test that starts at the title, one of its own).
@@ -149,10 +147,8 @@ namespace PlayerHost
 			return player;
 		}
 
-		// The start program's own lines, which begin with "+": "+click NAME" clicks the first active button of that name, as the mouse
-		// would; "+peer" connects a second peer to the room code of the lobby this machine hosts; "+peer ready" clicks that peer's Ready;
-		// "+peer NAME" clicks a button of that peer's class-select column (Left, Right, ConfirmButton); "+peer sync" has that peer's game
-		// player run its part of a sync operation (start and end), as the peer's game does on the host's data.
+		// The start program's own lines, which begin with "+": "+click NAME" clicks the first active button of that name, or the text
+		// field of that name (which then takes the typed text), as the mouse would.
 		public static void Command(string line)
 		{
 			string[] words = line.Substring(1).Split(new[] { ' ' }, 2, System.StringSplitOptions.RemoveEmptyEntries);
@@ -160,34 +156,12 @@ namespace PlayerHost
 			if (verb == "click" && words.Length > 1)
 			{
 				Button button = System.Array.Find(Object.FindObjectsOfType<Button>(), b => b.name == words[1].Trim() && b.IsInteractable());
+				InputField field = System.Array.Find(Object.FindObjectsOfType<InputField>(), f => f.name == words[1].Trim());
 				if (button != null) button.onClick.Invoke();
+				else if (field != null) field.ActivateInputField();
 				else System.Console.Out.WriteLine("[player] no button " + words[1]);
-			}
-			else if (verb == "peer" && words.Length == 1)
-			{
-				peer = new NetworkClient();
-				peer.Connect(LobbyWaitingText.roomCode, NetworkManager.singleton != null ? NetworkManager.singleton.networkPort : 0);
-				System.Console.Out.WriteLine("[player] peer " + (peer.isConnected ? "joined " : "could not join ") + LobbyWaitingText.roomCode);
-			}
-			else if (verb == "peer" && peer != null && peer.isConnected && words[1].Trim() == "sync")
-			{
-				PlayerSync own = OfPeer<PlayerSync>();
-				if (own != null) peer.Act(() => { own.CallCmdStartSyncOperation(own.playerSlot); own.CallCmdEndSyncOperation(own.playerSlot); });
-				else System.Console.Out.WriteLine("[player] the peer has no game player");
-			}
-			else if (verb == "peer" && peer != null && peer.isConnected)
-			{
-				LobbyPlayer own = OfPeer<LobbyPlayer>();
-				LobbyClassSelector column = System.Array.Find(Object.FindObjectsOfType<LobbyClassSelector>(), c => own != null && c.lobbyPlayer == own);
-				Button button = words[1].Trim() == "ready" ? own?.readyButton
-					: column == null ? null : System.Array.Find(column.GetComponentsInChildren<Button>(), b => b.name == words[1].Trim());
-				if (button != null) peer.Act(() => button.onClick.Invoke());
-				else System.Console.Out.WriteLine("[player] the peer has no button " + words[1]);
 			}
 			else System.Console.Out.WriteLine("[player] unknown line: " + line);
 		}
-
-		// The second peer's own networked object of that type.
-		static T OfPeer<T>() where T : NetworkBehaviour => System.Array.Find(Object.FindObjectsOfType<T>(), b => b.connectionToClient == peer.connection);
 	}
 }

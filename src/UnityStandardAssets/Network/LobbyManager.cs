@@ -179,9 +179,12 @@ namespace UnityStandardAssets.Network
             LobbyWaitingText.roomCode = networkAddress;
         }
 
+        // As for the host, the game is in its first sync, and the lobby's play scene then loads the title.
         public void JoinGameOnIP(string address)
         {
             isHosting = false;
+            GameSync.gameState = GameSync.GameState.INITIAL_SYNCH;
+            GameManager.levelToLoad = "TitleScreen";
             networkAddress = address;
             ChangeTo(lobbyPanel);
             SetServerInfo("Connecting...", networkAddress);
@@ -234,6 +237,15 @@ namespace UnityStandardAssets.Network
         {
             lobbyPanel.GetComponentInChildren<ClassSelectPanel>(true).AssignCharData();
             base.OnLobbyServerPlayersReady();
+        }
+
+        // A joined game's client has loaded the play scene: the lobby players' classes and names go to its party too.
+        public override void OnLobbyClientSceneChanged(NetworkConnection conn)
+        {
+            if (!NetworkServer.active)
+            {
+                LobbyPlayerList._instance.UpdatePlayerManagerList();
+            }
         }
 
         public override bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer)

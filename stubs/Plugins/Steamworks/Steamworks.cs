@@ -1,8 +1,7 @@
 // Stand-in for Steamworks.NET (Steamworks namespace), written for this build: see README.
 // It plays a running Steam client with one signed-in local user. Achievements, stats and lobbies are kept in memory;
-// results (lobby creation and entry, an accepted invite) are queued and delivered by SteamAPI.RunCallbacks (the next one; a
-// lobby's entry a second later, the round trip to Steam's servers); a result
-// asked for in a second peer's process (UnityEngine.Networking.NetworkClient.Act) is delivered there. Nothing is sent.
+// results (lobby creation and entry) are queued and delivered by SteamAPI.RunCallbacks (the next one; a lobby's entry a second
+// later, the round trip to Steam's servers). Nothing is sent, so another game on this machine sees none of these lobbies.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -72,11 +71,10 @@ namespace Steamworks
 		// A result that waits on Steam's servers (a lobby entered or refused) comes a second (60 frames) later.
 		internal static void Post<T>(T data, SteamAPICall_t call, int frames = 0)
 		{
-			UnityEngine.Networking.NetworkClient peer = UnityEngine.Networking.NetworkClient.acting;
 			Action dispatch = () => { Callback<T>.Dispatch(data); CallResult<T>.Dispatch(data, call); };
 			int due = UnityEngine.Time.frameCount + frames;
 			Action item = null;
-			item = () => { if (UnityEngine.Time.frameCount < due) queue.Add(item); else if (peer != null) peer.Act(dispatch); else dispatch(); };
+			item = () => { if (UnityEngine.Time.frameCount < due) queue.Add(item); else dispatch(); };
 			queue.Add(item);
 		}
 	}
@@ -127,15 +125,7 @@ namespace Steamworks
 	public static class SteamFriends
 	{
 		public static void ActivateGameOverlay(string pchDialog) { SteamAPI.Check(); }
-		static CSteamID invitedTo = CSteamID.Nil;
-		// The user invites a friend to the lobby from the overlay; the friend's client holds the invite until it is accepted.
-		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { SteamAPI.Check(); invitedTo = steamIDLobby; }
-		// The invited friend accepts in its client's overlay: the game hears of it on the next RunCallbacks.
-		public static void AcceptGameInvite()
-		{
-			SteamAPI.Check();
-			SteamAPI.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = invitedTo, m_steamIDFriend = SteamUser.local }, default(SteamAPICall_t));
-		}
+		public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby) { SteamAPI.Check(); }
 		public static string GetFriendPersonaName(CSteamID steamIDFriend) { SteamAPI.Check(); return steamIDFriend == SteamUser.local ? Environment.UserName : string.Empty; }
 		public static int GetFriendCount(EFriendFlags iFriendFlags) { SteamAPI.Check(); return 0; }
 		public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) { SteamAPI.Check(); return CSteamID.Nil; }

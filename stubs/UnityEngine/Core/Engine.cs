@@ -385,7 +385,6 @@ namespace UnityEngine
 
 		static void Resume(Coroutine c)
 		{
-			if (c.process != null && Networking.NetworkClient.acting != c.process) { c.process.Act(() => Resume(c)); return; }
 			while (!c.done)
 			{
 				IEnumerator top = c.stack.Peek();

@@ -57,8 +57,6 @@ namespace UnityEngine
 		internal object waitOn;
 		internal bool done;
 		internal readonly List<Coroutine> waiters = new List<Coroutine>();
-		// Started in a peer's process (NetworkClient.Act), it resumes there.
-		internal readonly Networking.NetworkClient process = Networking.NetworkClient.acting;
 	}
 
 	public class AsyncOperation : YieldInstruction

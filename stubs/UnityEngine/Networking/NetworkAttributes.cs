@@ -14,12 +14,16 @@ namespace UnityEngine.Networking
 
 	public class MsgType
 	{
+		public const short ObjectDestroy = 1;
 		public const short Rpc = 2;
 		public const short ObjectSpawn = 3;
+		public const short Owner = 4;
 		public const short Command = 5;
 		public const short UpdateVars = 8;
 		public const short SyncList = 9;
+		public const short Ready = 35;
 		public const short AddPlayer = 37;
+		public const short Scene = 39;
 		public const short LobbyReadyToBegin = 43;
 	}
 

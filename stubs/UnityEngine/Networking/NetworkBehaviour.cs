@@ -63,7 +63,7 @@ namespace UnityEngine.Networking
 			if (!list.Exists(i => i.type == type)) list.Add(new Invoker { type = type, handler = func });
 		}
 
-		// The server hands the RPC to every client: the local one here, a peer as bytes.
+		// The server hands the RPC to every client: the host's own here, the others as bytes.
 		protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
 		{
 			if (!isServer) { Debug.LogWarning("ClientRpc " + rpcName + " called on un-spawned object: " + name); return; }
@@ -75,18 +75,17 @@ namespace UnityEngine.Networking
 			Deliver(s_Rpcs, bytes, rpcName);
 		}
 
-		// A client sends the command to the server; one reaches it only when the server runs in this process. A peer's goes as bytes.
+		// A client sends the command to the server: the host's own client hands it over here, another game's goes as bytes.
 		protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
 		{
-			NetworkClient client = NetworkClient.acting ?? NetworkClient.LocalClient;
+			NetworkClient client = NetworkClient.Current;
 			if (client == null) { Debug.LogError("Command " + cmdName + " sent with no client connected to a server."); return; }
-			if (client == NetworkClient.acting) { client.Send(writer); return; }
-			byte[] bytes = Finish(writer);
-			client.CountOut(bytes.Length);
-			if (NetworkServer.active) Deliver(s_Commands, bytes, cmdName);
+			client.Send(writer);
 		}
 
 		internal static void DeliverCommand(byte[] bytes) => Deliver(s_Commands, bytes, "command");
+		internal static void DeliverRpc(byte[] bytes) => Deliver(s_Rpcs, bytes, "ClientRpc");
+		internal static void DeliverSyncList(byte[] bytes) => Deliver(s_SyncLists, bytes, "SyncList");
 
 		internal static void SendSyncListInternal(NetworkWriter writer)
 		{

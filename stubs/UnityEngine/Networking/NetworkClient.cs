@@ -1,32 +1,21 @@
-// Stand-in for UNET's NetworkClient, written for this build: see README. No sockets: a client connects only to the server running
-// in this process (the host's own client, or a second peer that connects to this machine's address); the byte counters count what
-// passes through it. What the server sends to a peer reaches the handlers registered on that peer's client as bytes.
-using System;
+// Stand-in for UNET's NetworkClient, written for this build: see README. The host's own client is local (its messages are handed to
+// the server in this process); a client of another game connects over TCP to a server on this machine (its address, or the loopback
+// address) and its port, and reads what the server sends in the frame loop (NetworkManager's Update). An address that is not this
+// machine's is not reached. The byte counters count what passes through the client.
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 
 namespace UnityEngine.Networking
 {
-	public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
-
-	public class NetworkMessage
-	{
-		public short msgType;
-		public NetworkConnection conn;
-		public NetworkReader reader;
-	}
-
 	public class NetworkClient
 	{
 		static readonly List<NetworkClient> s_Clients = new List<NetworkClient>();
 		int m_MsgsIn, m_BytesIn, m_MsgsOut, m_BytesOut;
 		bool m_Local;
-		readonly Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
-
-		// The peer whose process the running code stands for (see Act); null while the host's code runs.
-		internal static NetworkClient acting;
-
-		// The peer in whose process (see Act) this client was made; null for the host's.
-		readonly NetworkClient m_Process = acting;
+		// The scene the server changed to, and the frame it said so; the client is ready again once the scene has loaded.
+		string m_Scene;
+		int m_SceneFrame;
 
 		public NetworkClient()
 		{
@@ -34,12 +23,13 @@ namespace UnityEngine.Networking
 			s_Clients.Add(this);
 		}
 
-		// A peer's process has only its own clients.
-		public static List<NetworkClient> allClients => acting == null ? s_Clients : s_Clients.FindAll(c => c == acting || c.m_Process == acting);
+		public static List<NetworkClient> allClients => s_Clients;
 		public static bool active => s_Clients.Exists(c => c.isConnected);
 		public NetworkConnection connection { get; private set; }
 		public bool isConnected => connection != null && connection.isConnected;
 
+		// The connected client of this game: the host's own, or the one that joined another game.
+		internal static NetworkClient Current => s_Clients.Find(c => c.isConnected);
 		internal static NetworkClient LocalClient => s_Clients.Find(c => c.m_Local && c.isConnected);
 
 		// Engine.Reset: a fresh process has no clients.
@@ -47,7 +37,6 @@ namespace UnityEngine.Networking
 		{
 			foreach (NetworkClient c in s_Clients) c.connection?.Disconnect();
 			s_Clients.Clear();
-			acting = null;
 		}
 
 		internal static NetworkClient ConnectLocalServer()
@@ -58,32 +47,39 @@ namespace UnityEngine.Networking
 			return client;
 		}
 
-		// Only a server running in this process can be reached, at this machine's address and the port it listens on; the
-		// peer's connection then asks the server for its player, as a connected client does.
+		// Only a server on this machine can be reached; once connected, the client asks the server for its player.
 		public void Connect(string serverIp, int serverPort)
 		{
-			connection = NetworkServer.AcceptRemote(this, serverIp, serverPort);
-			if (connection == null) { connection = new NetworkConnection(0, serverIp); connection.Disconnect(); return; }
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			try
+			{
+				if (!IsThisMachine(serverIp)) throw new SocketException((int)SocketError.HostUnreachable);
+				socket.Connect(IPAddress.Loopback, serverPort);
+			}
+			catch (SocketException e)
+			{
+				Debug.LogError("Could not connect to " + serverIp + ":" + serverPort + ": " + e.Message);
+				socket.Close();
+				connection = new NetworkConnection(0, serverIp);
+				connection.Disconnect();
+				return;
+			}
+			connection = new NetworkConnection(1, serverIp, socket);
 			NetworkWriter writer = NetworkServer.NewMessage(MsgType.AddPlayer);
 			writer.Write((short)0);
 			Send(writer);
+		}
+
+		static bool IsThisMachine(string address)
+		{
+			if (address == "localhost" || address == Network.player.ipAddress) return true;
+			return IPAddress.TryParse(address ?? "", out IPAddress ip) && IPAddress.IsLoopback(ip);
 		}
 
 		public void Disconnect()
 		{
 			if (connection != null) connection.Disconnect();
 			if (m_Local) NetworkServer.RemoveLocalClient();
-		}
-
-		public void RegisterHandler(short msgType, NetworkMessageDelegate handler) { m_Handlers[msgType] = handler; }
-
-		// Runs code as this peer's own process would: there it is no server, its own player is the local player, and the coroutines
-		// it starts go on running there.
-		public void Act(Action action)
-		{
-			NetworkClient before = acting;
-			acting = this;
-			try { action(); } finally { acting = before; }
 		}
 
 		// A message from this client to the server, as bytes.
@@ -93,19 +89,45 @@ namespace UnityEngine.Networking
 			byte[] bytes = writer.ToArray();
 			CountOut(bytes.Length);
 			if (!isConnected) return;
-			NetworkClient before = acting;
-			acting = null;
-			try { NetworkServer.HandleMessage(m_Local ? NetworkServer.localConnection : connection, bytes); } finally { acting = before; }
+			if (m_Local) NetworkServer.HandleMessage(NetworkServer.localConnection, bytes);
+			else connection.Send(bytes);
 		}
 
-		// A message from the server to this peer.
-		internal void Receive(byte[] bytes)
+		// Once a frame: the messages the server has sent; a connection that has ended tells the manager.
+		internal void Update()
+		{
+			if (m_Local || connection == null) return;
+			bool wasConnected = connection.isConnected;
+			foreach (byte[] message in connection.Receive()) Receive(message);
+			if (wasConnected && !connection.isConnected && NetworkManager.singleton != null) NetworkManager.singleton.OnClientDisconnect(connection);
+			if (m_Scene != null && Time.frameCount > m_SceneFrame && SceneManagement.SceneManager.GetActiveScene().name == m_Scene)
+			{
+				m_Scene = null;
+				Send(NetworkServer.NewMessage(MsgType.Ready));
+				if (NetworkManager.singleton != null) NetworkManager.singleton.OnClientSceneChanged(connection);
+			}
+		}
+
+		// A message from the server to this client.
+		void Receive(byte[] bytes)
 		{
 			CountIn(bytes.Length);
 			NetworkReader reader = new NetworkReader(bytes);
 			reader.ReadUInt16();
-			short msgType = reader.ReadInt16();
-			if (m_Handlers.TryGetValue(msgType, out NetworkMessageDelegate handler)) handler(new NetworkMessage { msgType = msgType, conn = connection, reader = reader });
+			switch (reader.ReadInt16())
+			{
+				case MsgType.ObjectSpawn: ClientScene.OnObjectSpawn(reader); break;
+				case MsgType.ObjectDestroy: ClientScene.OnObjectDestroy(reader); break;
+				case MsgType.Owner: ClientScene.OnOwner(reader); break;
+				case MsgType.UpdateVars: ClientScene.OnUpdateVars(reader); break;
+				case MsgType.Rpc: NetworkBehaviour.DeliverRpc(bytes); break;
+				case MsgType.SyncList: NetworkBehaviour.DeliverSyncList(bytes); break;
+				case MsgType.Scene:
+					m_Scene = reader.ReadString();
+					m_SceneFrame = Time.frameCount;
+					SceneManagement.SceneManager.LoadScene(m_Scene);
+					break;
+			}
 		}
 
 		internal void CountIn(int bytes) { m_MsgsIn++; m_BytesIn += bytes; }

@@ -1,5 +1,9 @@
-// Stand-in for UNET's NetworkConnection, written for this build: see README. The connections between the loopback host's server and the clients in this process.
+// Stand-in for UNET's NetworkConnection, written for this build: see README. A connection between a server and a client: the host's
+// own client's has no socket; another game's goes over TCP on this machine, each message as one frame (its length as 4 bytes, then
+// the message's bytes), read without waiting.
+using System;
 using System.Collections.Generic;
+using System.Net.Sockets;
 
 namespace UnityEngine.Networking
 {
@@ -9,16 +13,63 @@ namespace UnityEngine.Networking
 		public string address;
 		public bool isConnected;
 		public bool isReady;
-		internal NetworkClient peer;
 		internal readonly Dictionary<short, NetworkIdentity> players = new Dictionary<short, NetworkIdentity>();
+		readonly Socket m_Socket;
+		readonly List<byte> m_In = new List<byte>();
 
-		internal NetworkConnection(int connectionId, string address)
+		internal NetworkConnection(int connectionId, string address, Socket socket = null)
 		{
 			this.connectionId = connectionId;
 			this.address = address;
+			m_Socket = socket;
 			isConnected = true;
+			// A game that stops reading can hold a send up for five seconds at most; then the connection ends.
+			if (socket != null) socket.SendTimeout = 5000;
 		}
 
-		public void Disconnect() { isConnected = false; isReady = false; }
+		internal bool isRemote => m_Socket != null;
+
+		public void Disconnect()
+		{
+			isConnected = false;
+			isReady = false;
+			if (m_Socket != null) m_Socket.Close();
+		}
+
+		internal void Send(byte[] bytes)
+		{
+			if (!isConnected || m_Socket == null) return;
+			byte[] frame = new byte[4 + bytes.Length];
+			BitConverter.GetBytes(bytes.Length).CopyTo(frame, 0);
+			bytes.CopyTo(frame, 4);
+			try { m_Socket.Send(frame); }
+			catch (SocketException) { Disconnect(); }
+		}
+
+		// The whole messages that have come in by now; a closed socket ends the connection.
+		internal List<byte[]> Receive()
+		{
+			var messages = new List<byte[]>();
+			if (!isConnected || m_Socket == null) return messages;
+			try
+			{
+				if (m_Socket.Poll(0, SelectMode.SelectRead) && m_Socket.Available == 0) { Disconnect(); return messages; }
+				if (m_Socket.Available > 0)
+				{
+					byte[] buffer = new byte[m_Socket.Available];
+					int n = m_Socket.Receive(buffer);
+					for (int i = 0; i < n; i++) m_In.Add(buffer[i]);
+				}
+			}
+			catch (SocketException) { Disconnect(); return messages; }
+			while (m_In.Count >= 4)
+			{
+				int length = BitConverter.ToInt32(m_In.GetRange(0, 4).ToArray(), 0);
+				if (m_In.Count < 4 + length) break;
+				messages.Add(m_In.GetRange(4, length).ToArray());
+				m_In.RemoveRange(0, 4 + length);
+			}
+			return messages;
+		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for UNET's NetworkIdentity, written for this build: see README. Holds the net id and the server/client/owner state of a spawned object; sends dirty sync vars each frame.
+// Stand-in for UNET's NetworkIdentity, written for this build: see README. Holds the net id and the server/client/owner state of a spawned
+// object; on the server it sends dirty sync vars each frame, and tells the clients of its owner and its end.
 using System;
 
 namespace UnityEngine.Networking
@@ -16,12 +17,22 @@ namespace UnityEngine.Networking
 		public NetworkInstanceId netId => m_NetId;
 		public NetworkHash128 assetId => m_AssetId;
 		public bool isServer => m_IsServer && NetworkServer.active;
-		// In a peer's own process (NetworkClient.Act) the peer has every spawned object; its own player is its local player.
-		static NetworkClient Peer => NetworkClient.acting;
-		public bool isClient => Peer != null ? !m_NetId.IsEmpty() : m_IsClient;
-		public bool isLocalPlayer => Peer != null ? m_PlayerOf != null && m_PlayerOf == Peer.connection : m_IsLocalPlayer;
-		public bool hasAuthority => Peer != null ? m_ConnectionToClient != null && m_ConnectionToClient == Peer.connection : m_HasAuthority;
+		public bool isClient => m_IsClient;
+		public bool isLocalPlayer => m_IsLocalPlayer;
+		public bool hasAuthority => m_HasAuthority;
 		public NetworkConnection connectionToClient => m_ConnectionToClient;
+		internal NetworkConnection PlayerOf => m_PlayerOf;
+
+		// A scene object's scene id: its path in the scene, the same in every game that builds the scene.
+		internal string sceneId
+		{
+			get
+			{
+				string path = name;
+				for (Transform t = transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
+				return path;
+			}
+		}
 
 		internal void OnSpawn(NetworkInstanceId id, bool withLocalClient)
 		{
@@ -34,20 +45,43 @@ namespace UnityEngine.Networking
 			foreach (NetworkBehaviour b in GetComponents<NetworkBehaviour>()) b.OnStartClient();
 		}
 
+		// On a remote client: the server's object, with its net id, state, and whether it is this client's player and in its authority.
+		internal void OnClientSpawn(NetworkInstanceId id, bool authority, bool localPlayer, NetworkReader reader)
+		{
+			bool known = !m_NetId.IsEmpty();
+			m_NetId = id;
+			ClientScene.objects[id] = this;
+			SetClientOwner(localPlayer, authority);
+			foreach (NetworkBehaviour b in GetComponents<NetworkBehaviour>()) b.OnDeserialize(reader, true);
+			if (!gameObject.activeSelf) gameObject.SetActive(true);
+			if (known) return;
+			m_IsClient = true;
+			foreach (NetworkBehaviour b in GetComponents<NetworkBehaviour>()) b.OnStartClient();
+		}
+
+		internal void SetClientOwner(bool localPlayer, bool authority)
+		{
+			m_IsLocalPlayer = localPlayer;
+			m_HasAuthority = authority;
+		}
+
 		internal void SetOwner(NetworkConnection conn, short controllerId)
 		{
 			m_ConnectionToClient = m_PlayerOf = conn;
 			playerControllerId = controllerId;
 			bool local = conn != null && conn == NetworkServer.localConnection;
 			m_HasAuthority = conn == null || local;
+			NetworkServer.SendOwner(this, conn);
 			if (!local) return;
 			m_IsLocalPlayer = true;
 		}
 
 		internal void ClearOwner()
 		{
+			NetworkConnection was = m_PlayerOf;
 			m_IsLocalPlayer = false;
 			m_PlayerOf = null;
+			NetworkServer.SendOwner(this, was);
 		}
 
 		internal void SetAssetId(NetworkHash128 id) { m_AssetId = id; }
@@ -57,10 +91,11 @@ namespace UnityEngine.Networking
 			if (!isServer || conn == null) { Debug.LogError("AssignClientAuthority can only be called on the server for spawned objects."); return false; }
 			m_ConnectionToClient = conn;
 			m_HasAuthority = conn == NetworkServer.localConnection;
+			NetworkServer.SendOwner(this, conn);
 			return true;
 		}
 
-		// After the frame's updates the server sends the changed sync vars of its objects to the peers: netId, then each behaviour's OnSerialize.
+		// After the frame's updates the server sends the changed sync vars of its objects to the clients: netId, then each behaviour's OnSerialize.
 		void LateUpdate()
 		{
 			if (!isServer) return;
@@ -83,6 +118,7 @@ namespace UnityEngine.Networking
 		{
 			if (!m_NetId.IsEmpty() && ClientScene.objects.TryGetValue(m_NetId, out NetworkIdentity known) && ReferenceEquals(known, this))
 				ClientScene.objects.Remove(m_NetId);
+			if (isServer) NetworkServer.SendDestroy(m_NetId);
 		}
 	}
 }

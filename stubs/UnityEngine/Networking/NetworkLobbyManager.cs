@@ -49,6 +49,10 @@ namespace UnityEngine.Networking
 
 		public virtual void OnLobbyServerPlayersReady() { ServerChangeScene(playScene); }
 
+		public override void OnClientSceneChanged(NetworkConnection conn) { OnLobbyClientSceneChanged(conn); }
+
+		public virtual void OnLobbyClientSceneChanged(NetworkConnection conn) { }
+
 		public virtual bool OnLobbyServerSceneLoadedForPlayer(GameObject lobbyPlayer, GameObject gamePlayer) => true;
 	}
 }

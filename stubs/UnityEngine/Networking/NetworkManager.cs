@@ -1,5 +1,5 @@
-// Stand-in for UNET's NetworkManager, written for this build: see README. Starts a loopback host (server + local client in this process);
-// a client connects only to a server in this process; the server changes scene for everyone.
+// Stand-in for UNET's NetworkManager, written for this build: see README. Starts a host (the server, listening on this machine, with its
+// own local client) or a client that joins a server on this machine; runs their messages each frame; the server changes scene for everyone.
 using System.Collections;
 using UnityEngine.Networking.Match;
 using UnityEngine.SceneManagement;
@@ -24,10 +24,17 @@ namespace UnityEngine.Networking
 			DontDestroyOnLoad(gameObject);
 		}
 
+		// The engine runs the network's messages once a frame.
+		void Update()
+		{
+			NetworkServer.Update();
+			if (client != null) client.Update();
+		}
+
 		public NetworkClient StartHost()
 		{
 			if (NetworkServer.active) { Debug.LogError("StartHost: a server is already running."); return null; }
-			NetworkServer.Listen(networkPort);
+			if (!NetworkServer.Listen(networkPort)) return null;
 			isNetworkActive = true;
 			client = NetworkClient.ConnectLocalServer();
 			NetworkServer.SpawnObjects();
@@ -38,8 +45,7 @@ namespace UnityEngine.Networking
 
 		public bool StartServer()
 		{
-			if (NetworkServer.active) return false;
-			NetworkServer.Listen(networkPort);
+			if (NetworkServer.active || !NetworkServer.Listen(networkPort)) return false;
 			isNetworkActive = true;
 			NetworkServer.SpawnObjects();
 			return true;
@@ -102,6 +108,7 @@ namespace UnityEngine.Networking
 		public virtual void ServerChangeScene(string newSceneName)
 		{
 			SceneManager.LoadScene(newSceneName);
+			NetworkServer.SendScene(newSceneName);
 			StartCoroutine(WhenSceneLoaded(newSceneName));
 		}
 
@@ -122,6 +129,9 @@ namespace UnityEngine.Networking
 		}
 
 		public virtual void OnClientDisconnect(NetworkConnection conn) { StopClient(); }
+
+		// A remote client has loaded the scene the server changed to (and told the server it is ready).
+		public virtual void OnClientSceneChanged(NetworkConnection conn) { }
 
 		public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
 		{

@@ -1,7 +1,10 @@
-// Stand-in for UNET's NetworkServer, written for this build: see README. A loopback host: the server runs in this process with the
-// local client; a second peer in this process may connect to this machine's address, and what the server sends it goes as bytes.
+// Stand-in for UNET's NetworkServer, written for this build: see README. The server runs in the host's process with the host's own
+// (local) client; it listens on its port on this machine (127.0.0.1) for other games, whose messages it reads in the frame loop
+// (NetworkManager's Update) and to which it sends its objects, sync vars, RPCs and scene changes as bytes.
+using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 
 namespace UnityEngine.Networking
 {
@@ -9,16 +12,30 @@ namespace UnityEngine.Networking
 	{
 		static uint s_NextNetId = 1;
 		static bool s_Active, s_LocalClientActive;
-		static int s_Port;
+		static TcpListener s_Listener;
 
-		// In a peer's own process (NetworkClient.Act) no server runs.
-		public static bool active => s_Active && NetworkClient.acting == null;
-		public static bool localClientActive => s_LocalClientActive && NetworkClient.acting == null;
+		public static bool active => s_Active;
+		public static bool localClientActive => s_LocalClientActive;
 		// Connections of remote clients; the host's own client is not among them.
 		public static List<NetworkConnection> connections { get; } = new List<NetworkConnection>();
 		internal static NetworkConnection localConnection { get; private set; }
 
-		internal static void Listen(int port) { s_Active = true; s_Port = port; }
+		internal static bool Listen(int port)
+		{
+			try
+			{
+				s_Listener = new TcpListener(IPAddress.Loopback, port);
+				s_Listener.Start();
+			}
+			catch (SocketException e)
+			{
+				Debug.LogError("Server could not listen on port " + port + ": " + e.Message);
+				s_Listener = null;
+				return false;
+			}
+			s_Active = true;
+			return true;
+		}
 
 		internal static void AddLocalClient()
 		{
@@ -32,20 +49,18 @@ namespace UnityEngine.Networking
 			s_LocalClientActive = false;
 		}
 
-		// A peer's connection opens when it asks for the port this server listens on at this machine's address.
-		internal static NetworkConnection AcceptRemote(NetworkClient peer, string address, int port)
+		// Once a frame: takes the games that have connected and the messages that have come in.
+		internal static void Update()
 		{
-			if (!s_Active || port != s_Port || !IsThisMachine(address)) return null;
-			NetworkConnection conn = new NetworkConnection(connections.Count + 1, address) { peer = peer };
-			connections.Add(conn);
-			if (NetworkManager.singleton != null) NetworkManager.singleton.OnServerConnect(conn);
-			return conn;
-		}
-
-		static bool IsThisMachine(string address)
-		{
-			if (address == "localhost" || address == Network.player.ipAddress) return true;
-			return IPAddress.TryParse(address ?? "", out IPAddress ip) && IPAddress.IsLoopback(ip);
+			if (!s_Active) return;
+			while (s_Listener.Pending())
+			{
+				NetworkConnection conn = new NetworkConnection(connections.Count + 1, "127.0.0.1", s_Listener.AcceptSocket());
+				connections.Add(conn);
+				if (NetworkManager.singleton != null) NetworkManager.singleton.OnServerConnect(conn);
+			}
+			foreach (NetworkConnection conn in connections.ToArray())
+				foreach (byte[] message in conn.Receive()) HandleMessage(conn, message);
 		}
 
 		internal static NetworkWriter NewMessage(short msgType)
@@ -65,9 +80,9 @@ namespace UnityEngine.Networking
 			switch (reader.ReadInt16())
 			{
 				case MsgType.Command: NetworkBehaviour.DeliverCommand(bytes); break;
+				case MsgType.Ready: SetReady(conn); break;
 				case MsgType.AddPlayer:
-					conn.isReady = true;
-					foreach (NetworkIdentity identity in new List<NetworkIdentity>(ClientScene.objects.Values)) if (identity != null) SendSpawn(identity, conn);
+					SetReady(conn);
 					if (NetworkManager.singleton != null) NetworkManager.singleton.OnServerAddPlayer(conn, reader.ReadInt16());
 					break;
 				case MsgType.LobbyReadyToBegin:
@@ -76,24 +91,70 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// Sends a message to every ready peer.
+		// A client that has loaded the server's scene is ready: it gets every spawned object.
+		static void SetReady(NetworkConnection conn)
+		{
+			conn.isReady = true;
+			List<NetworkIdentity> spawned = new List<NetworkIdentity>(ClientScene.objects.Values);
+			spawned.Sort((a, b) => a.netId.Value.CompareTo(b.netId.Value));
+			foreach (NetworkIdentity identity in spawned) if (identity != null) SendSpawn(identity, conn);
+		}
+
+		// Sends a message to every ready remote client.
 		internal static void SendToReady(byte[] bytes)
 		{
 			foreach (NetworkConnection conn in connections.ToArray())
-				if (conn.isConnected && conn.isReady && conn.peer != null) conn.peer.Receive(bytes);
+				if (conn.isReady) conn.Send(bytes);
 		}
 
-		// Message: header, netId, asset id, position, the object's state as OnSerialize writes it in full.
+		// The server changes scene: each remote client loads it and is not ready until it has.
+		internal static void SendScene(string sceneName)
+		{
+			NetworkWriter writer = NewMessage(MsgType.Scene);
+			writer.Write(sceneName);
+			writer.FinishMessage();
+			foreach (NetworkConnection conn in connections.ToArray())
+			{
+				conn.isReady = false;
+				conn.Send(writer.ToArray());
+			}
+		}
+
+		// Message: header, netId, asset id (or, for an object of the scene, its scene id), position, the client's authority and local
+		// player, the object's state as OnSerialize writes it in full.
 		static void SendSpawn(NetworkIdentity identity, NetworkConnection conn)
 		{
-			if (conn.peer == null || !conn.isReady) return;
+			if (!conn.isRemote || !conn.isReady) return;
 			NetworkWriter writer = NewMessage(MsgType.ObjectSpawn);
 			writer.Write(identity.netId);
 			writer.Write(identity.assetId);
+			writer.Write(identity.assetId.IsValid() ? "" : identity.sceneId);
 			writer.Write(identity.transform.position);
+			writer.Write(identity.connectionToClient == conn);
+			writer.Write(identity.PlayerOf == conn);
 			foreach (NetworkBehaviour b in identity.GetComponents<NetworkBehaviour>()) b.OnSerialize(writer, true);
 			writer.FinishMessage();
-			conn.peer.Receive(writer.ToArray());
+			conn.Send(writer.ToArray());
+		}
+
+		// Message: header, netId, and whether that client has the object as its local player and has authority over it.
+		internal static void SendOwner(NetworkIdentity identity, NetworkConnection conn)
+		{
+			if (conn == null || !conn.isRemote || !conn.isReady || identity.netId.IsEmpty()) return;
+			NetworkWriter writer = NewMessage(MsgType.Owner);
+			writer.Write(identity.netId);
+			writer.Write(identity.PlayerOf == conn);
+			writer.Write(identity.connectionToClient == conn);
+			writer.FinishMessage();
+			conn.Send(writer.ToArray());
+		}
+
+		internal static void SendDestroy(NetworkInstanceId id)
+		{
+			NetworkWriter writer = NewMessage(MsgType.ObjectDestroy);
+			writer.Write(id);
+			writer.FinishMessage();
+			SendToReady(writer.ToArray());
 		}
 
 		public static bool Spawn(GameObject obj)
@@ -105,7 +166,7 @@ namespace UnityEngine.Networking
 			NetworkInstanceId id = new NetworkInstanceId(s_NextNetId++);
 			ClientScene.objects[id] = identity;
 			identity.OnSpawn(id, localClientActive);
-			foreach (NetworkConnection conn in connections.ToArray()) if (conn.isConnected) SendSpawn(identity, conn);
+			foreach (NetworkConnection conn in connections.ToArray()) SendSpawn(identity, conn);
 			return true;
 		}
 
@@ -135,16 +196,18 @@ namespace UnityEngine.Networking
 			NetworkIdentity identity = player != null ? player.GetComponent<NetworkIdentity>() : null;
 			if (conn == null || identity == null) { Debug.LogError("ReplacePlayerForConnection: needs a connection and a player with a NetworkIdentity."); return false; }
 			if (conn.players.TryGetValue(playerControllerId, out NetworkIdentity old) && old != null && old != identity) old.ClearOwner();
-			if (!Spawn(player)) return false;
+			// The owner first, so that a new player's spawn already tells its client that it is that client's player.
 			conn.players[playerControllerId] = identity;
 			identity.SetOwner(conn, playerControllerId);
-			return true;
+			return Spawn(player);
 		}
 
 		public static void Shutdown()
 		{
 			foreach (NetworkConnection conn in connections) conn.Disconnect();
 			connections.Clear();
+			if (s_Listener != null) s_Listener.Stop();
+			s_Listener = null;
 			RemoveLocalClient();
 			localConnection = null;
 			s_Active = false;
