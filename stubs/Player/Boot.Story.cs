@@ -19,8 +19,9 @@ namespace PlayerHost
 			}
 			ui.tribeManagementPanelPrefab = TribeManagementPanelPrefab();
 			// Every dialogue's close (UIManager.OnDialogueCloseAnimationFinished) reads NewDialogueManager.instance, also when
-			// no dialogue graph has run yet: the canvas holds the manager from the start.
-			canvas.AddComponent<NewDialogueManager>();
+			// no dialogue graph has run yet: the canvas holds the manager from the start, on a child of its own (a second canvas's
+			// manager destroys its own object, not that canvas).
+			Child(canvas, "NewDialogueManager").AddComponent<NewDialogueManager>();
 		}
 
 		// The tribe turn's panel: the map panel with four player icons, the resource bars with ten respect marks, and the

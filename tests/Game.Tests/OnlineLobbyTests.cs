@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
 
-// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on to the home-town vote; a join with no host fails.
+// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote; a join with no host fails.
 public class OnlineLobbyTests : IDisposable
 {
 	// A port on which no test listens.
@@ -63,7 +63,7 @@ public class OnlineLobbyTests : IDisposable
 	// The joining game is a second start program (real time, its own folders) fed typed lines as a user types them; this test's game hosts
 	// on the lobby's own port.
 	[Fact]
-	public void ASecondGameJoinsOverTheSocket_BothPassTheFirstSyncAndTheVoteOpens()
+	public void ASecondGameJoinsOverTheSocket_BothPassTheFirstSyncAndBothVotesStartTheRun()
 	{
 		// The joining game's own folders beside the program, as a returning player's: settings defaulted, start-up note read.
 		string profile = "join-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -97,6 +97,7 @@ public class OnlineLobbyTests : IDisposable
 			At(4, "e");
 			foreach (string k in new[] { "d", "e", "e", "e", "e" }) At(0.3, k);
 			At(2, "+click Ready");
+			At(25, "e");
 			var feeder = new Thread(() =>
 			{
 				var clock = Stopwatch.StartNew();
@@ -123,7 +124,14 @@ public class OnlineLobbyTests : IDisposable
 						picked = true;
 					}
 				}
-				Engine.RunFrames(60);
+				// The host's vote; the joining game's comes as its input.
+				FrontEndStoryTests.Press(KeyCode.E);
+				bool JoinerStarted() { lock (output) return output.ToString().Contains("CutscenePlayer: playing movie Opening"); }
+				while (clock.Elapsed.TotalSeconds < 150 && !(log.Contains("Log: CutscenePlayer: playing movie Opening") && JoinerStarted()))
+				{
+					Engine.Step();
+					Thread.Sleep(10);
+				}
 			}
 			finally
 			{
@@ -138,9 +146,12 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Equal(2, GameSync.instance.playerSyncs.Count);
 		Assert.Same(NetworkServer.connections[0], GameSync.instance.playerSyncs[1].connectionToClient);
 		Assert.Contains("Log: Received FINISH command for player slot 1", log);
-		Assert.IsType<HomeSelectionPanel>(UIManager.Instance.CurrentPanel);
 		Assert.Contains("Replaced meta data with host's meta data", joined);
 		Assert.Contains("TitleManager: actually replacing Home Selection", joined);
+		// Both votes counted: the joining game's reached the host's vote, and the host's start of the run reached the joining game.
+		Assert.Contains("Log: Confirm pressed for player number 2", log);
+		Assert.Contains("Log: CutscenePlayer: playing movie Opening", log);
+		Assert.Contains("CutscenePlayer: playing movie Opening", joined);
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 		Assert.DoesNotContain("Exception", joined);
 	}
