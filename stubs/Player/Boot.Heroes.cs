@@ -216,6 +216,15 @@ namespace PlayerHost
 			hit.AddComponent<AttackColliderManager>();
 			g.GetComponent<PlayerControls>().attackColliders = new List<GameObject> { hit };
 			g.GetComponent<BaseStatsManager>().DamageImpactFX = Placeholder("Impact");
+			// An online game's server spawns the hero on the clients, which make it from the prefab registered under its asset id; its
+			// remote calls go through its RemoteCall.
+			if (g.GetComponent<NetworkIdentity>() == null)
+			{
+				g.AddComponent<NetworkIdentity>();
+			}
+			g.AddComponent<NetworkPlayerManager>();
+			g.AddComponent<RemoteCall>();
+			ClientScene.RegisterPrefab(g);
 			heroPrefab = g;
 			return g;
 		}

@@ -32,6 +32,9 @@ namespace PlayerHost
 			GameSync gs = sync.AddComponent<GameSync>();
 			gs.projectilePrefabs = new GameObject[0];
 			gs.effectPrefabs = new GameObject[0];
+			// The holders of the objects spawned while a level loads and of those to be destroyed.
+			gs.spawnedObjectsHolder = Child(sync, "SpawnedObjects").transform;
+			gs.objectsToDestroyHolder = Child(sync, "ObjectsToDestroy").transform;
 		}
 
 		// The root "LobbyManager" (kept over resets by name) with the PlayerHook, its top bar, message panel, main menu and lobby

@@ -1,7 +1,6 @@
 // Stand-in for UNET's NetworkServer, written for this build: see README. The server runs in the host's process with the host's own
 // (local) client; it listens on its port on this machine (127.0.0.1) for other games, whose messages it reads in the frame loop
 // (NetworkManager's Update) and to which it sends its objects, sync vars, RPCs and scene changes as bytes.
-using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
