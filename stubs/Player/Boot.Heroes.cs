@@ -217,12 +217,13 @@ namespace PlayerHost
 			g.GetComponent<PlayerControls>().attackColliders = new List<GameObject> { hit };
 			g.GetComponent<BaseStatsManager>().DamageImpactFX = Placeholder("Impact");
 			// An online game's server spawns the hero on the clients, which make it from the prefab registered under its asset id; its
-			// remote calls go through its RemoteCall.
+			// position goes to the other games, its remote calls through its RemoteCall.
 			if (g.GetComponent<NetworkIdentity>() == null)
 			{
 				g.AddComponent<NetworkIdentity>();
 			}
 			g.AddComponent<NetworkPlayerManager>();
+			g.AddComponent<NetworkTransform>();
 			g.AddComponent<RemoteCall>();
 			ClientScene.RegisterPrefab(g);
 			heroPrefab = g;

@@ -19,6 +19,7 @@ namespace UnityEngine.Networking
 		public const short ObjectSpawn = 3;
 		public const short Owner = 4;
 		public const short Command = 5;
+		public const short LocalPlayerTransform = 6;
 		public const short UpdateVars = 8;
 		public const short SyncList = 9;
 		public const short Ready = 35;

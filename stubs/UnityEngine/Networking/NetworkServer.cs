@@ -80,6 +80,10 @@ namespace UnityEngine.Networking
 			{
 				case MsgType.Command: NetworkBehaviour.DeliverCommand(bytes); break;
 				case MsgType.Ready: SetReady(conn); break;
+				case MsgType.LocalPlayerTransform:
+					GameObject moved = ClientScene.FindLocalObject(reader.ReadNetworkId());
+					if (moved != null && moved.GetComponent<NetworkIdentity>().connectionToClient == conn) moved.GetComponent<NetworkTransform>().SetFromClient(reader.ReadVector3());
+					break;
 				case MsgType.AddPlayer:
 					SetReady(conn);
 					if (NetworkManager.singleton != null) NetworkManager.singleton.OnServerAddPlayer(conn, reader.ReadInt16());
