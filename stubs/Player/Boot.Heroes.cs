@@ -223,6 +223,16 @@ namespace PlayerHost
 			g.GetComponent<BaseStatsManager>().DamageImpactFX = Placeholder("Impact");
 			g.GetComponent<BaseStatsManager>().chargingFlash = new AnimationCurve { keys = new[] { new Keyframe { time = 0f, value = 0f },
 				new Keyframe { time = 0.5f, value = 1f }, new Keyframe { time = 1f, value = 0f } } };
+			// An online game's server spawns the hero on the clients, which make it from the prefab registered under its asset id; its
+			// position goes to the other games, its remote calls through its RemoteCall.
+			if (g.GetComponent<NetworkIdentity>() == null)
+			{
+				g.AddComponent<NetworkIdentity>();
+			}
+			g.AddComponent<NetworkPlayerManager>();
+			g.AddComponent<NetworkTransform>();
+			g.AddComponent<RemoteCall>();
+			ClientScene.RegisterPrefab(g);
 			heroPrefab = g;
 			return g;
 		}
