@@ -142,7 +142,7 @@ public class OnlineLobbyTests : IDisposable
 		Directory.Delete(Path.Combine(AppContext.BaseDirectory, profile), true);
 
 		string joined = output.ToString();
-		Assert.Contains("Log: PlayerHook for player Player 2", log);
+		Assert.Equal(2, log.FindAll(l => l.StartsWith("Log: PlayerHook for player ")).Count);
 		Assert.Equal(2, GameSync.instance.playerSyncs.Count);
 		Assert.Same(NetworkServer.connections[0], GameSync.instance.playerSyncs[1].connectionToClient);
 		Assert.Contains("Log: Received FINISH command for player slot 1", log);
