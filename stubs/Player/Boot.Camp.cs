@@ -447,7 +447,7 @@ namespace PlayerHost
 				fd.prefab.AddComponent<Rigidbody2D>();
 				fd.prefab.AddComponent<CircleCollider2D>();
 				fd.prefab.AddComponent<BaseStatsManager>().creatureType = CreatureType.FAMILIAR;
-				fd.prefab.AddComponent<BasicEnemyAI>();
+				fd.prefab.AddComponent<BasicEnemyAI>().inRange = true;  // awake from its spawn beside the leader, before its first distance check
 				fd.prefab.AddComponent<Seeker>();
 				fd.prefab.AddComponent<Blackboard>();
 				var leader = new NodeCanvas.Variables.BBGameObject { name = "leader" };
