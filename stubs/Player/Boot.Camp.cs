@@ -194,6 +194,30 @@ namespace PlayerHost
 					cs.stats.Add(new CampStat { stat = s, text = row.AddComponent<Text>() });
 					cs.statChangeAnims.Add(Child(row, "Change", true));
 				}
+				// The detailed stats beside it (six stats and the opals) and its buff rows (icon, duration, amount, stat).
+				GameObject d = Child(cs.gameObject, "DetailedStats", true);
+				cs.dsp = d.AddComponent<DetailedStatsPanel>();
+				cs.dsp.dscs = new DetailedStatController[7];
+				for (int i = 0; i < 7; i++)
+				{
+					GameObject row = Child(d, "Stat" + i, true);
+					cs.dsp.dscs[i] = row.AddComponent<DetailedStatController>();
+					cs.dsp.dscs[i].amountText = Child(row, "Amount", true).AddComponent<Text>();
+					cs.dsp.dscs[i].derivedAmountText = Child(row, "Derived", true).AddComponent<Text>();
+				}
+				GameObject buffs = Child(d, "Buffs", true);
+				buffs.AddComponent<GridLayoutGroup>();
+				cs.dsp.buffDisplay = buffs.AddComponent<BuffInfoDisplay>();
+				cs.dsp.buffDisplay.buffInfos = new BuffInfoRow[4];
+				for (int i = 0; i < 4; i++)
+				{
+					GameObject row = Child(buffs, "BuffInfo" + i, true);
+					BuffInfoRow b = cs.dsp.buffDisplay.buffInfos[i] = row.AddComponent<BuffInfoRow>();
+					b.buffIcon = Child(row, "Icon", true).AddComponent<Image>();
+					b.durationText = Child(row, "Duration", true).AddComponent<Text>();
+					b.statAmount = Child(row, "Amount", true).AddComponent<Text>();
+					b.statName = Child(row, "Name", true).AddComponent<Text>();
+				}
 			}
 			if (ui.adventureBanner == null)
 			{

@@ -43,6 +43,12 @@ public class PlaythroughTests
 		Engine.Step();
 		BuffIcon icon = UIManager.Instance.statPanels[0].buffIconPanel.GetComponentInChildren<BuffIcon>();
 		Assert.NotNull(icon);
+		// At camp the detailed stats' buff row shows it: +2 strength for its 4 half days.
+		LevelRunTests.Load("CampDesert");
+		BuffInfoRow row = UIManager.Instance.campStatPanels[0].dsp.buffDisplay.buffInfos[0];
+		Assert.True(row.gameObject.activeSelf);
+		Assert.Equal("+2", row.statAmount.text);
+		Assert.Equal("[2 days]", row.durationText.text);
 		Assert.True(problems.Count == 0, string.Join("\n", problems));
 	}
 }
