@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class RemoteCall : NetworkBehaviour {
+public partial class RemoteCall : NetworkBehaviour {
 	
 	#region attributes
 	
@@ -118,7 +118,7 @@ public class RemoteCall : NetworkBehaviour {
 			}
 		} else {
 			var data = (args == null) ? null : WriteAll(args);
-			LocalInstance.CmdMessage(key, data);
+			LocalInstance.CallCmdMessage(key, data);
 		}
 	}
 	
@@ -128,7 +128,7 @@ public class RemoteCall : NetworkBehaviour {
 
 	[Command(channel = 1)]
 	void CmdMessage(Key key, byte[] data) {
-		RpcMessage(key, data);
+		CallRpcMessage(key, data);
 	}
 
 	[ClientRpc(channel = 1)]
