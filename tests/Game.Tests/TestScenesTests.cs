@@ -25,13 +25,6 @@ public class TestScenesTests
 		PlayerHost.Host.Prepare(dir);
 	}
 
-	static void Until(Func<bool> done, int frames)
-	{
-		for (int f = 0; f < frames && !done(); f++)
-			Engine.Step();
-		Assert.True(done());
-	}
-
 	[Fact]
 	public void CombatTestOpenedFirstSpawnsTheChosenEncounterAtTheOrigin()
 	{
@@ -39,7 +32,7 @@ public class TestScenesTests
 		// As the start program opens `--scene CombatTest`.
 		PlayerHost.Boot.Install();
 		SceneManager.LoadScene("CombatTest");
-		Until(() => GameManager.Instance != null && !GameManager.LevelIsLoading && PlayerManager.GetRawPlayerInSlot(0).controls != null, 600);
+		CampEndTests.Until(() => GameManager.Instance != null && !GameManager.LevelIsLoading && PlayerManager.GetRawPlayerInSlot(0).controls != null, 600);
 		GameObject menu = Object.FindObjectOfType<CombatTestManager>().encounterSelectionMenu;
 		Assert.True(menu.activeSelf);
 
@@ -70,7 +63,7 @@ public class TestScenesTests
 		try
 		{
 			PlayerHost.Boot.Start();
-			Until(() => SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null && !GameManager.LevelIsLoading, 1500);
+			CampEndTests.Until(() => SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null && !GameManager.LevelIsLoading, 1500);
 		}
 		finally
 		{
