@@ -34,10 +34,11 @@ public class PortalObject : InteractableObject
 		used = true;
 		base.OnInteractSuccessful(interactor);
 
-		if (GameSync.instance != null && GameSync.IsServer() && interactor != null && interactor.GetComponent<PlayerControls>() == GameSync.instance.localPlayerObj)
+		// A networked portal tells the clients; the others are reached there by the interactor's propagated input.
+		NetworkIdentity id = GetComponent<NetworkIdentity>();
+		if (id != null && GameSync.instance != null && GameSync.IsServer() && interactor != null && interactor.GetComponent<PlayerControls>() == GameSync.instance.localPlayerObj)
 		{
-			NetworkIdentity id = GetComponent<NetworkIdentity>();
-			GameSync.instance.localPlayerObj.CallRpcPortalInteraction(gameObject, interactor, id != null ? id.assetId : new NetworkHash128());
+			GameSync.instance.localPlayerObj.CallRpcPortalInteraction(gameObject, interactor, id.assetId);
 		}
 
 		if (WorldMapManager.instance)
@@ -49,13 +50,10 @@ public class PortalObject : InteractableObject
 			EventManager.AddEvent(new EventData(EventDataType.WorldMap, EventEndTrigger.Immediate));
 	}
 
-	// Sent by UIManager to the results screen's source when every player is ready.
+	// Sent by UIManager to the results screen's source when every player is ready; online every game loads, and the server's load leads.
 	void LoadNextLevel()
 	{
-		if (GameSync.IsServerOrOffline())
-		{
-			WorldMapManager.adventureMapInfo = null;
-			GameManager.LoadLevel(GameManager.campLevelToLoad, string.Empty);
-		}
+		WorldMapManager.adventureMapInfo = null;
+		GameManager.LoadLevel(GameManager.campLevelToLoad, string.Empty);
 	}
 }

@@ -86,8 +86,18 @@ public class WorldMapManager : BasePanel
 		if (instance == null)
 			instance = this;
 		mapHasGenerated = false;
+		// Online, every game builds the server's map: the server hands its seed on through GameSync, and a client waits for it.
+		bool client = GameSync.instance != null && !GameSync.IsServer();
+		while (client && spread && GameSync.instance.worldSeed == 0)
+		{
+			yield return null;
+		}
+		if (client && GameSync.instance.worldSeed != 0)
+			seed = GameSync.instance.worldSeed;
 		if (seed == 0)
 			seed = new System.Random().Next(1, int.MaxValue);
+		if (GameSync.IsServer())
+			GameSync.instance.NetworkworldSeed = seed;
 		System.Random rng = new System.Random(seed);
 		EnsurePlayerLists();
 		ClearGenerated();
@@ -692,8 +702,7 @@ public class WorldMapManager : BasePanel
 		UpdateMapChanges();
 		if (UIManager.IsWorldMapShown())
 			UIManager.CloseWorldMap();
-		if (GameSync.IsServerOrOffline())
-			GameManager.LoadSceneFromWorldMap(GetCurrentLocationSceneName());
+		GameManager.LoadSceneFromWorldMap(GetCurrentLocationSceneName());
 	}
 
 	public void CompleteCurrentLocation()

@@ -368,6 +368,8 @@ public class EndOnlineTests
 		TestHost host = new GameObject("NetworkManager").AddComponent<TestHost>();
 		host.player = sync;
 		host.StartHost();
+		// Made here rather than placed in a scene, it is spawned as the server spawns what it makes.
+		NetworkServer.Spawn(gsGo);
 		Engine.Step();
 		return gs;
 	}

@@ -11,7 +11,8 @@ using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
 
-// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote; a join with no host fails.
+// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote, the home town and
+// the world map to the next level; a join with no host fails.
 public class OnlineLobbyTests : IDisposable
 {
 	// A port on which no test listens.
@@ -63,7 +64,7 @@ public class OnlineLobbyTests : IDisposable
 	// The joining game is a second start program (real time, its own folders) fed typed lines as a user types them; this test's game hosts
 	// on the lobby's own port.
 	[Fact]
-	public void ASecondGameJoinsOverTheSocket_BothPassTheFirstSyncAndBothVotesStartTheRun()
+	public void ASecondGameJoinsOverTheSocket_BothVotesStartTheRunAndTheWorldMapTakesBothToOneLevel()
 	{
 		// The joining game's own folders beside the program, as a returning player's: settings defaulted, start-up note read.
 		string profile = "join-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -126,12 +127,28 @@ public class OnlineLobbyTests : IDisposable
 				}
 				// The host's vote; the joining game's comes as its input.
 				FrontEndStoryTests.Press(KeyCode.E);
-				bool JoinerStarted() { lock (output) return output.ToString().Contains("CutscenePlayer: playing movie Opening"); }
-				while (clock.Elapsed.TotalSeconds < 150 && !(log.Contains("Log: CutscenePlayer: playing movie Opening") && JoinerStarted()))
+				bool Joiner(string text, int count = 1)
 				{
-					Engine.Step();
-					Thread.Sleep(10);
+					lock (output) return output.ToString().Split(text).Length > count;
 				}
+				void RunUntil(Func<bool> done)
+				{
+					while (clock.Elapsed.TotalSeconds < 240 && !done())
+					{
+						Engine.Step();
+						Thread.Sleep(10);
+					}
+				}
+				RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
+				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
+				// chooses the location under its cursor; both then load the one level that the server's world seed put there.
+				RunUntil(() => log.Contains("Log: All players spawned everywhere") && Joiner("Player in slot 1 spawned on this client"));
+				CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
+				FrontEndStoryTests.Press(KeyCode.E);
+				RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
+				FrontEndStoryTests.Press(KeyCode.E);
+				joiner.StandardInput.WriteLine("e");
+				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 2 && Joiner("Player in slot 1 spawned on this client", 2));
 			}
 			finally
 			{
@@ -152,6 +169,11 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Contains("Log: Confirm pressed for player number 2", log);
 		Assert.Contains("Log: CutscenePlayer: playing movie Opening", log);
 		Assert.Contains("CutscenePlayer: playing movie Opening", joined);
+		// The world map's choice: the same world in both games, and the same level loaded in both.
+		Assert.Equal(GameSync.instance.worldSeed, WorldMapManager.instance.seed);
+		string level = log.FindLast(l => l.StartsWith("Error: Received network command to load level ")).Substring(7);
+		Assert.NotEqual("Received network command to load level DesertIntro", level);
+		Assert.Contains(level, joined);
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 		Assert.DoesNotContain("Exception", joined);
 	}

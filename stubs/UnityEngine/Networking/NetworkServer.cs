@@ -184,7 +184,7 @@ namespace UnityEngine.Networking
 			}
 			foreach (NetworkIdentity identity in Object.FindObjectsOfType<NetworkIdentity>())
 			{
-				Spawn(identity.gameObject);
+				if (identity.sceneObject) Spawn(identity.gameObject);
 			}
 			return true;
 		}
