@@ -113,32 +113,24 @@ public class OnlineLobbyTests : IDisposable
 			{
 				// The host plays as the joiner does, in real time: its class, then Ready once the joiner has its row.
 				var clock = Stopwatch.StartNew();
-				bool picked = false;
-				while (clock.Elapsed.TotalSeconds < 150 && !(UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel))
+				void RunUntil(Func<bool> done, double seconds = 240)
 				{
-					Engine.Step();
-					Thread.Sleep(10);
-					if (!picked && NetworkServer.connections.Count == 1)
-					{
-						foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
-						PlayerHost.Boot.Command("+click Ready");
-						picked = true;
-					}
-				}
-				// The host's vote; the joining game's comes as its input.
-				FrontEndStoryTests.Press(KeyCode.E);
-				bool Joiner(string text, int count = 1)
-				{
-					lock (output) return output.ToString().Split(text).Length > count;
-				}
-				void RunUntil(Func<bool> done)
-				{
-					while (clock.Elapsed.TotalSeconds < 240 && !done())
+					while (clock.Elapsed.TotalSeconds < seconds && !done())
 					{
 						Engine.Step();
 						Thread.Sleep(10);
 					}
 				}
+				bool Joiner(string text, int count = 1)
+				{
+					lock (output) return output.ToString().Split(text).Length > count;
+				}
+				RunUntil(() => NetworkServer.connections.Count == 1, 150);
+				foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
+				PlayerHost.Boot.Command("+click Ready");
+				RunUntil(() => UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel, 150);
+				// The host's vote; the joining game's comes as its input.
+				FrontEndStoryTests.Press(KeyCode.E);
 				RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
 				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
 				// chooses the location under its cursor; both then load the one level that the server's world seed put there.
