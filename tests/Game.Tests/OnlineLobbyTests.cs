@@ -19,12 +19,14 @@ public class OnlineLobbyTests : IDisposable
 	const int Port = 47977;
 	static readonly List<string> log = new List<string>();
 
-	// Hosting leaves the game in its online state; the next tests start offline.
+	// Hosting leaves the game in its online state, and the world map's choice its adventure; the next tests start offline.
 	public void Dispose()
 	{
 		Engine.Reset();
 		GameSync.instance = null;
 		GameSync.gameState = GameSync.GameState.OFFLINE;
+		WorldMapManager.adventureMapInfo = null;
+		WorldMapManager.adventureMapSeed = 0;
 	}
 
 	static void Click(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
