@@ -3,8 +3,11 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 // Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
-public class CampEndTests
+public class CampEndTests : System.IDisposable
 {
+	// The final encounter's adventure outlives Engine.Reset; other tests' map generators must not pick it up.
+	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
+
 	// The booted game (start program) with one hero of the first class, who joined with the keyboard: in the hub, or in a
 	// level (by default one of this test's own, with the way out to camp).
 	static PlayerData Run(string level = "CampEndLevel")
