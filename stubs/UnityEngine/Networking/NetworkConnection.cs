@@ -1,6 +1,6 @@
 // Stand-in for UNET's NetworkConnection, written for this build: see README. A connection between a server and a client: the host's
-// own client's has no socket; another game's goes over TCP on this machine, each message as one frame (its length as 4 bytes, then
-// the message's bytes), read without waiting.
+// own client's has no socket; another game's goes over TCP on this machine. As UNET sends its buffered messages together, a frame's
+// messages go as one batch (its length as 4 bytes, then each message as its length and bytes), read whole and without waiting.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -16,6 +16,7 @@ namespace UnityEngine.Networking
 		internal readonly Dictionary<short, NetworkIdentity> players = new Dictionary<short, NetworkIdentity>();
 		readonly Socket m_Socket;
 		readonly List<byte> m_In = new List<byte>();
+		readonly List<byte> m_Out = new List<byte>();
 
 		internal NetworkConnection(int connectionId, string address, Socket socket = null)
 		{
@@ -31,6 +32,7 @@ namespace UnityEngine.Networking
 
 		public void Disconnect()
 		{
+			Flush();
 			isConnected = false;
 			isReady = false;
 			if (m_Socket != null) m_Socket.Close();
@@ -39,10 +41,18 @@ namespace UnityEngine.Networking
 		internal void Send(byte[] bytes)
 		{
 			if (!isConnected || m_Socket == null) return;
-			byte[] frame = new byte[4 + bytes.Length];
-			BitConverter.GetBytes(bytes.Length).CopyTo(frame, 0);
-			bytes.CopyTo(frame, 4);
-			try { m_Socket.Send(frame); }
+			m_Out.AddRange(BitConverter.GetBytes(bytes.Length));
+			m_Out.AddRange(bytes);
+		}
+
+		// Once a frame: the messages sent since the last batch.
+		internal void Flush()
+		{
+			if (!isConnected || m_Socket == null || m_Out.Count == 0) return;
+			m_Out.InsertRange(0, BitConverter.GetBytes(m_Out.Count));
+			byte[] batch = m_Out.ToArray();
+			m_Out.Clear();
+			try { m_Socket.Send(batch); }
 			catch (SocketException) { Disconnect(); }
 		}
 
@@ -66,7 +76,12 @@ namespace UnityEngine.Networking
 			{
 				int length = BitConverter.ToInt32(m_In.GetRange(0, 4).ToArray(), 0);
 				if (m_In.Count < 4 + length) break;
-				messages.Add(m_In.GetRange(4, length).ToArray());
+				for (int i = 4; i < 4 + length;)
+				{
+					int size = BitConverter.ToInt32(m_In.GetRange(i, 4).ToArray(), 0);
+					messages.Add(m_In.GetRange(i + 4, size).ToArray());
+					i += 4 + size;
+				}
 				m_In.RemoveRange(0, 4 + length);
 			}
 			return messages;

@@ -24,11 +24,17 @@ namespace UnityEngine.Networking
 			DontDestroyOnLoad(gameObject);
 		}
 
-		// The engine runs the network's messages once a frame.
+		// The engine runs the network's messages once a frame, and sends the frame's messages at its end.
 		void Update()
 		{
 			NetworkServer.Update();
 			if (client != null) client.Update();
+		}
+
+		void LateUpdate()
+		{
+			foreach (NetworkConnection conn in NetworkServer.connections) conn.Flush();
+			if (client != null && client.connection != null) client.connection.Flush();
 		}
 
 		public NetworkClient StartHost()
