@@ -58,6 +58,11 @@ public class DayChangePanel : BasePanel
         if(menuInput.Confirm)
         {
             playerButtonIndex[playerNumber - 1] = 1;
+            // Online, the other games count this confirm too.
+            if (UnityEngine.Networking.NetworkClient.active && playerNumber - 1 == GameSync.instance.localPlayerSlot)
+            {
+                GameSync.instance.localPlayerSync.PropagateLocalInput();
+            }
         }
 
         foreach(PlayerData pd in PlayerManager.Players)

@@ -11,8 +11,8 @@ using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
 
-// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote, the home town and
-// the world map to the next level; a join with no host fails.
+// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote, the home town, the
+// world map, an adventure, camp and the next day's world map to the next level; a join with no host fails.
 public class OnlineLobbyTests : IDisposable
 {
 	// A port on which no test listens.
@@ -27,6 +27,7 @@ public class OnlineLobbyTests : IDisposable
 		GameSync.gameState = GameSync.GameState.OFFLINE;
 		WorldMapManager.adventureMapInfo = null;
 		WorldMapManager.adventureMapSeed = 0;
+		CampManager.campedTimes = 0;
 	}
 
 	static void Click(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
@@ -66,7 +67,7 @@ public class OnlineLobbyTests : IDisposable
 	// The joining game is a second start program (real time, its own folders) fed typed lines as a user types them; this test's game hosts
 	// on the lobby's own port.
 	[Fact]
-	public void ASecondGameJoinsOverTheSocket_BothVotesStartTheRunAndTheWorldMapTakesBothToOneLevel()
+	public void ASecondGameJoinsOverTheSocket_BothVotesStartTheRunAndBothPlayOnThroughTheSameLevelsAndCamp()
 	{
 		// The joining game's own folders beside the program, as a returning player's: settings defaulted, start-up note read.
 		string profile = "join-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -115,7 +116,7 @@ public class OnlineLobbyTests : IDisposable
 			{
 				// The host plays as the joiner does, in real time: its class, then Ready once the joiner has its row.
 				var clock = Stopwatch.StartNew();
-				void RunUntil(Func<bool> done, double seconds = 240)
+				void RunUntil(Func<bool> done, double seconds = 300)
 				{
 					while (clock.Elapsed.TotalSeconds < seconds && !done())
 					{
@@ -123,15 +124,28 @@ public class OnlineLobbyTests : IDisposable
 						Thread.Sleep(10);
 					}
 				}
-				bool Joiner(string text, int count = 1)
+				void Wait(double seconds)
 				{
-					lock (output) return output.ToString().Split(text).Length > count;
+					double end = clock.Elapsed.TotalSeconds + seconds;
+					RunUntil(() => clock.Elapsed.TotalSeconds > end);
+				}
+				int Joined(string text)
+				{
+					lock (output) return output.ToString().Split(text).Length - 1;
+				}
+				bool Joiner(string text, int count = 1) => Joined(text) >= count;
+				// The same key in both games (the host's, then the joiner's typed line).
+				void Both(KeyCode key, string line)
+				{
+					FrontEndStoryTests.Press(key);
+					joiner.StandardInput.WriteLine(line);
 				}
 				RunUntil(() => NetworkServer.connections.Count == 1, 150);
 				foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
 				PlayerHost.Boot.Command("+click Ready");
 				RunUntil(() => UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel, 150);
-				// The host's vote; the joining game's comes as its input.
+				// A world whose location right (D) of the home town is an adventure. The host's vote; the joining game's comes as its input.
+				WorldMapManager.instance.seed = 917455359;
 				FrontEndStoryTests.Press(KeyCode.E);
 				RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
 				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
@@ -140,9 +154,37 @@ public class OnlineLobbyTests : IDisposable
 				CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
 				FrontEndStoryTests.Press(KeyCode.E);
 				RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
-				FrontEndStoryTests.Press(KeyCode.E);
-				joiner.StandardInput.WriteLine("e");
+				Both(KeyCode.D, "d");
+				Wait(0.5);
+				Both(KeyCode.E, "e");
 				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 2 && Joiner("Player in slot 1 spawned on this client", 2));
+				// The host's hero steps beside the adventure's way out (as the arena tests do) and uses it; the results, then camp, in both.
+				PlayerControls hero = GameSync.instance.localPlayerObj;
+				hero.TeleportTo(Array.Find(UnityEngine.Object.FindObjectsOfType<PortalObject>(), p => p.goToCamp).transform.position);
+				CameraManager.Instance.TeleportToTarget(hero.transform);
+				Wait(1);  // its new position reaches the other game
+				FrontEndStoryTests.Press(KeyCode.E);
+				RunUntil(() => log.Contains("Log: Trait change counter: 0") && Joiner("Trait change counter"));
+				Wait(2);  // the cards come up
+				Both(KeyCode.E, "e");
+				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 3 && Joiner("Player in slot 1 spawned on this client", 3));
+				// Each hero walks up to the hunt and takes it; after the night, the day's banner waits for both games' confirm.
+				GameObject hunt = GameObject.Find("Hunting");
+				hero = GameSync.instance.localPlayerObj;
+				Input.SetKey(KeyCode.D, true);
+				CampEndTests.Hold(KeyCode.W, () => hero.interactables.Contains(hunt));
+				Input.SetKey(KeyCode.D, false);
+				FrontEndStoryTests.Press(KeyCode.E);
+				joiner.StandardInput.WriteLine(">w");
+				RunUntil(() => PlayerManager.Players[1].controls.transform.position.y > -1f);
+				joiner.StandardInput.WriteLine("<w");
+				joiner.StandardInput.WriteLine("e");
+				RunUntil(() => UIManager.Instance.OverlayPanel is DayChangePanel && Joiner("setting overlay panel to DayChangePanel"));
+				int closed = Joined("setting overlay panel to null");
+				Both(KeyCode.E, "e");
+				RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("setting overlay panel to null", closed + 1));
+				Both(KeyCode.E, "e");
+				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 4 && Joiner("Player in slot 1 spawned on this client", 4));
 			}
 			finally
 			{
@@ -163,11 +205,13 @@ public class OnlineLobbyTests : IDisposable
 		Assert.Contains("Log: Confirm pressed for player number 2", log);
 		Assert.Contains("Log: CutscenePlayer: playing movie Opening", log);
 		Assert.Contains("CutscenePlayer: playing movie Opening", joined);
-		// The world map's choice: the same world in both games, and the same level loaded in both.
+		// The world map's choices and camp: the same world in both games, and the same levels loaded in both, in order: the home
+		// town, the adventure, camp and the location chosen after the day's banner.
 		Assert.Equal(GameSync.instance.worldSeed, WorldMapManager.instance.seed);
-		string level = log.FindLast(l => l.StartsWith("Error: Received network command to load level ")).Substring(7);
-		Assert.NotEqual("Received network command to load level DesertIntro", level);
-		Assert.Contains(level, joined);
+		const string load = "Error: Received network command to load level ";
+		List<string> levels = log.FindAll(l => l.StartsWith(load)).ConvertAll(l => l.Substring(load.Length));
+		Assert.Equal(new[] { "DesertIntro", "MapGenPlayground", "CampRiver", "MapGenPlayground" }, levels);
+		Assert.Equal(levels, new List<string>(Array.FindAll(joined.Split('\n'), l => l.StartsWith(load))).ConvertAll(l => l.Substring(load.Length).Trim()));
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 		Assert.DoesNotContain("Exception", joined);
 	}
