@@ -134,6 +134,9 @@ public class OnlineLobbyTests : IDisposable
 					lock (output) return output.ToString().Split(text).Length - 1;
 				}
 				bool Joiner(string text, int count = 1) => Joined(text) >= count;
+				// The heroes of a level's load, the given one since the run began, spawned in both games.
+				bool BothSpawned(int load) => log.FindAll(l => l == "Log: All players spawned everywhere").Count == load
+					&& Joiner("Player in slot 1 spawned on this client", load);
 				// The same key in both games (the host's, then the joiner's typed line).
 				void Both(KeyCode key, string line)
 				{
@@ -150,14 +153,14 @@ public class OnlineLobbyTests : IDisposable
 				RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
 				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
 				// chooses the location under its cursor; both then load the one level that the server's world seed put there.
-				RunUntil(() => log.Contains("Log: All players spawned everywhere") && Joiner("Player in slot 1 spawned on this client"));
+				RunUntil(() => BothSpawned(1));
 				CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
 				FrontEndStoryTests.Press(KeyCode.E);
 				RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
 				Both(KeyCode.D, "d");
 				Wait(0.5);
 				Both(KeyCode.E, "e");
-				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 2 && Joiner("Player in slot 1 spawned on this client", 2));
+				RunUntil(() => BothSpawned(2));
 				// The host's hero steps beside the adventure's way out (as the arena tests do) and uses it; the results, then camp, in both.
 				PlayerControls hero = GameSync.instance.localPlayerObj;
 				hero.TeleportTo(Array.Find(UnityEngine.Object.FindObjectsOfType<PortalObject>(), p => p.goToCamp).transform.position);
@@ -167,7 +170,7 @@ public class OnlineLobbyTests : IDisposable
 				RunUntil(() => log.Contains("Log: Trait change counter: 0") && Joiner("Trait change counter"));
 				Wait(2);  // the cards come up
 				Both(KeyCode.E, "e");
-				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 3 && Joiner("Player in slot 1 spawned on this client", 3));
+				RunUntil(() => BothSpawned(3));
 				// Each hero walks up to the hunt and takes it; after the night, the day's banner waits for both games' confirm.
 				GameObject hunt = GameObject.Find("Hunting");
 				hero = GameSync.instance.localPlayerObj;
@@ -184,7 +187,7 @@ public class OnlineLobbyTests : IDisposable
 				Both(KeyCode.E, "e");
 				RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("setting overlay panel to null", closed + 1));
 				Both(KeyCode.E, "e");
-				RunUntil(() => log.FindAll(l => l == "Log: All players spawned everywhere").Count == 4 && Joiner("Player in slot 1 spawned on this client", 4));
+				RunUntil(() => BothSpawned(4));
 			}
 			finally
 			{
