@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 
 // Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
 public class CampEndTests : System.IDisposable
@@ -59,19 +60,6 @@ public class CampEndTests : System.IDisposable
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CameraManager>();
 		root.SetActive(true);
-	}
-
-	internal static void Until(System.Func<bool> done, int frames)
-	{
-		for (int f = 0; f < frames && !done(); f++) Engine.Step();
-		Assert.True(done());
-	}
-
-	internal static void Hold(KeyCode key, System.Func<bool> done, int frames = 300)
-	{
-		Input.SetKey(key, true);
-		try { Until(done, frames); } finally { Input.SetKey(key, false); }
-		Engine.RunFrames(2);
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestSetup;
 
 // The hub's arena as the start program builds it: a hero walks in, its waves run with the wave score, the boss encounter is its
 // second wave, and clearing it opens the dream village.
@@ -28,19 +29,6 @@ public class HubArenaTests
 		PlayerManager.Instance.SpawnCharacterForSlot(0, new Vector2(1.73f, 4.5f));
 		Engine.RunFrames(2);
 		return pd;
-	}
-
-	static void Until(System.Func<bool> done, int frames)
-	{
-		for (int f = 0; f < frames && !done(); f++) Engine.Step();
-		Assert.True(done());
-	}
-
-	static void Hold(KeyCode key, System.Func<bool> done, int frames = 600)
-	{
-		Input.SetKey(key, true);
-		try { Until(done, frames); } finally { Input.SetKey(key, false); }
-		Engine.RunFrames(2);
 	}
 
 	// Walks up into the arena, and clears its first wave: the enemies killed (the cheat window's "Kill All Enemies"), then the

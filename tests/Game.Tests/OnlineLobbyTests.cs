@@ -154,7 +154,7 @@ public class OnlineLobbyTests : IDisposable
 				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
 				// chooses the location under its cursor; both then load the one level that the server's world seed put there.
 				RunUntil(() => BothSpawned(1));
-				CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
+				TestSetup.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
 				FrontEndStoryTests.Press(KeyCode.E);
 				RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
 				Both(KeyCode.D, "d");
@@ -175,7 +175,7 @@ public class OnlineLobbyTests : IDisposable
 				GameObject hunt = GameObject.Find("Hunting");
 				hero = GameSync.instance.localPlayerObj;
 				Input.SetKey(KeyCode.D, true);
-				CampEndTests.Hold(KeyCode.W, () => hero.interactables.Contains(hunt));
+				TestSetup.Hold(KeyCode.W, () => hero.interactables.Contains(hunt));
 				Input.SetKey(KeyCode.D, false);
 				FrontEndStoryTests.Press(KeyCode.E);
 				joiner.StandardInput.WriteLine(">w");

@@ -32,7 +32,7 @@ public class TestScenesTests
 		// As the start program opens `--scene CombatTest`.
 		PlayerHost.Boot.Install();
 		SceneManager.LoadScene("CombatTest");
-		CampEndTests.Until(() => GameManager.Instance != null && !GameManager.LevelIsLoading && PlayerManager.GetRawPlayerInSlot(0).controls != null, 600);
+		TestSetup.Until(() => GameManager.Instance != null && !GameManager.LevelIsLoading && PlayerManager.GetRawPlayerInSlot(0).controls != null, 600);
 		GameObject menu = Object.FindObjectOfType<CombatTestManager>().encounterSelectionMenu;
 		Assert.True(menu.activeSelf);
 
@@ -63,7 +63,7 @@ public class TestScenesTests
 		try
 		{
 			PlayerHost.Boot.Start();
-			CampEndTests.Until(() => SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null && !GameManager.LevelIsLoading, 1500);
+			TestSetup.Until(() => SceneManager.GetActiveScene().name == "Graveyard" && GraveyardManager.Instance != null && !GameManager.LevelIsLoading, 1500);
 		}
 		finally
 		{

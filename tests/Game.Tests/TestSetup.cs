@@ -33,6 +33,21 @@ static class TestSetup
 		throw new MissingFieldException(field);
 	}
 
+	// Runs frames until done (at most `frames`), and asserts it.
+	internal static void Until(Func<bool> done, int frames)
+	{
+		for (int f = 0; f < frames && !done(); f++) Engine.Step();
+		Assert.True(done());
+	}
+
+	// Holds a key down until done.
+	internal static void Hold(KeyCode key, Func<bool> done, int frames = 600)
+	{
+		Input.SetKey(key, true);
+		try { Until(done, frames); } finally { Input.SetKey(key, false); }
+		Engine.RunFrames(2);
+	}
+
 	// A manager object as the scene holds it, without running its Awake (tests set what they need).
 	internal static T Dormant<T>(string name) where T : Component
 	{

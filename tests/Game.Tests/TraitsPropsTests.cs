@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestSetup;
 
 // The shrine of a generated level: its dialogue's answer gives a trait from the trait catalogue; its bushes rustle when a hero walks in.
 public class TraitsPropsTests : System.IDisposable
@@ -24,11 +25,11 @@ public class TraitsPropsTests : System.IDisposable
 		GameObject shrine = GameObject.Find("Shrine");
 		pd.controls.TeleportTo(shrine.transform.position + new Vector3(-3f, 0f));
 		Engine.RunFrames(2);
-		CampEndTests.Hold(KeyCode.D, () => pd.controls.interactables.Contains(shrine));
+		Hold(KeyCode.D, () => pd.controls.interactables.Contains(shrine));
 		WorldCombatTests.Press(KeyCode.E);
 		CampEndTests.Answer("Shrine", "Root");  // Wait in silence
 		CampEndTests.Answer("Shrine", "Wait");
-		CampEndTests.Until(() => pd.traits.Any(t => t.id == "Patient"), 300);
+		Until(() => pd.traits.Any(t => t.id == "Patient"), 300);
 		Assert.Contains("+Patient", pd.GetPlayerHistory());
 		Assert.Equal("Patient", UIManager.Instance.statPanels[0].traitName.text);
 		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
@@ -44,7 +45,7 @@ public class TraitsPropsTests : System.IDisposable
 		Engine.RunFrames(2);
 		Animator anim = bush.GetComponent<Animator>();
 		Assert.False(anim.GetBool("OnTouch"));
-		CampEndTests.Hold(KeyCode.D, () => anim.GetBool("OnTouch"));
+		Hold(KeyCode.D, () => anim.GetBool("OnTouch"));
 		Assert.True(anim.GetBool("OnTouch"));
 	}
 }
