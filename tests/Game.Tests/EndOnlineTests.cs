@@ -742,33 +742,4 @@ public class EndOnlineTests
 		Engine.Step();
 		Assert.Equal(3, log.FindAll(l => l == "are equal: True").Count);
 	}
-
-	[Fact]
-	public void TestTools_CombatTestPlacesAnEncounterAtTheOriginAndRefusesUnknownOnes()
-	{
-		Fresh("CombatTest");
-		var sceneParent = new GameObject("SceneParent");
-		sceneParent.tag = "SceneParent";
-		GameObject wave = Engine.NewPrefab("Wave1");
-		wave.transform.position = new Vector3(9, 9, 0);
-		var menu = new GameObject("EncounterMenu");
-		CombatTestManager ctm = new GameObject("CombatTestManager").AddComponent<CombatTestManager>();
-		ctm.encounters = new List<GameObject> { wave };
-		ctm.encounterSelectionMenu = menu;
-
-		Input.SetKey(KeyCode.Escape, true);
-		Engine.Step();
-		Input.SetKey(KeyCode.Escape, false);
-		Assert.False(menu.activeSelf);
-		menu.SetActive(true);
-
-		ctm.ShowEncounter(1);
-		Assert.Equal(0, sceneParent.transform.childCount);
-		Assert.Contains("Encounters: Index is too high!", log);
-
-		ctm.ShowEncounter(0);
-		Assert.Equal(1, sceneParent.transform.childCount);
-		Assert.Equal(Vector3.zero, sceneParent.transform.GetChild(0).position);
-		Assert.False(menu.activeSelf);
-	}
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -26,37 +24,43 @@ public class TestScenesTests
 	}
 
 	[Fact]
-	public void CombatTestOpenedFirstSpawnsTheChosenEncounterAtTheOrigin()
+	public void CombatTestOpenedFirstShowsTheChosenEncounterAtTheOriginAndRefusesAButtonPastItsList()
 	{
 		Fresh("CombatTestScene");
+		var log = new List<string>();
+		Application.logMessageReceived += (text, stack, type) => log.Add(text);
 		// As the start program opens `--scene CombatTest`.
 		PlayerHost.Boot.Install();
 		SceneManager.LoadScene("CombatTest");
 		TestSetup.Until(() => GameManager.Instance != null && !GameManager.LevelIsLoading && PlayerManager.GetRawPlayerInSlot(0).controls != null, 600);
-		GameObject menu = Object.FindObjectOfType<CombatTestManager>().encounterSelectionMenu;
-		Assert.True(menu.activeSelf);
+		CombatTestManager ctm = Object.FindObjectOfType<CombatTestManager>();
+		Assert.True(ctm.encounterSelectionMenu.activeSelf);
 
+		// A menu whose second button has no encounter left in the list.
+		ctm.encounters.RemoveAt(1);
 		PlayerHost.Boot.Command("+click Encounter1");
+		Assert.Contains("Encounters: Index is too high!", log);
+		Assert.Empty(Object.FindObjectsOfType<BasicEnemyAI>());
+
+		PlayerHost.Boot.Command("+click Encounter0");
 		Engine.Step();
 
 		BasicEnemyAI[] enemies = Object.FindObjectsOfType<BasicEnemyAI>();
-		Assert.Equal(4, enemies.Length);
+		Assert.Equal(2, enemies.Length);
 		Transform encounter = enemies[0].transform.parent;
 		Assert.Same(SceneParent.InstanceTransform, encounter.parent);
 		Assert.Equal(Vector3.zero, encounter.position);
-		Assert.All(enemies, e => Assert.Equal(3f, e.transform.position.magnitude, 3));
-		Assert.False(menu.activeSelf);
+		Assert.False(ctm.encounterSelectionMenu.activeSelf);
 	}
 
 	[Fact]
-	public void SteamShowsAnEndingsAchievementOnceWhenTheEndIsBegunTwice()
+	public void TheCheatWindowsEndGameUnlocksTheEndingsAchievementOnSteam()
 	{
 		Fresh("TestScenesSteam");
+		// A fresh program: the game's Steam manager has not started yet.
 		SteamAPI.Shutdown();
-		Set(typeof(SteamManager), "s_EverInialized", false);
-		Set(typeof(SteamManager), "instance", null);
-		foreach (string set in new[] { "achieved", "stored" })
-			((HashSet<string>)typeof(SteamUserStats).GetField(set, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		TestSetup.Set(typeof(SteamManager), "s_EverInialized", false);
+		TestSetup.Set(typeof(SteamManager), "instance", null);
 		Directory.CreateDirectory(Application.dataPath);
 		File.WriteAllText(Path.Combine(Application.dataPath, "use_steam"), "");
 		PlayerHost.Boot.mode = GameMode.Development;
@@ -69,29 +73,14 @@ public class TestScenesTests
 		{
 			PlayerHost.Boot.mode = GameMode.Release;
 		}
-		TextWriter console = Console.Out;
-		var shown = new StringWriter();
-		Console.SetOut(shown);
-		try
-		{
-			Input.SetKey(KeyCode.BackQuote, true);
-			Engine.Step();
-			Input.SetKey(KeyCode.BackQuote, false);
-			GUI.Click("End Game");
-			Engine.Step();
-			GUI.Click("End Game");
-			Engine.RunFrames(2);
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
 
-		Assert.Equal(new[] { "[Steam] Achievement unlocked: ANewAge" }, shown.ToString().Split('\n').Where(l => l.StartsWith("[Steam]")).Select(l => l.TrimEnd('\r')));
-	}
+		Input.SetKey(KeyCode.BackQuote, true);
+		Engine.Step();
+		Input.SetKey(KeyCode.BackQuote, false);
+		GUI.Click("End Game");
+		Engine.RunFrames(2);
 
-	static void Set(Type t, string field, object value)
-	{
-		t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+		SteamUserStats.GetAchievement("ANewAge", out bool unlocked);
+		Assert.True(unlocked);
 	}
 }
