@@ -12,21 +12,20 @@ namespace PlayerHost
 	{
 		static partial void AddLobby(GameObject titleCanvas, TitleManager tm)
 		{
-			// The lobby kept from the first scene (or, in a test that starts at the title, one of its own).
-			LobbyManager lm = LobbyManager.s_Singleton != null ? LobbyManager.s_Singleton : Lobby();
+			// The title holds no lobby of its own: its lobby is the first scene's, which the engine keeps over the scenes
+			// (DontDestroyOnLoad, in the network manager's Awake), and which the title manager's Start looks up.
+			LobbyManager lm = LobbyManager.s_Singleton;
 			tm.lobbyPanel = lm.gameObject;
 			// The online home-town vote hides the lobby's class select.
 			tm.homeSelectPanel.GetComponent<HomeSelectionPanel>().networkClassSelectPanel = lm.GetComponentInChildren<ClassSelectPanel>(true);
 		}
 
-		// The loading scene, the lobby's play scene, holds the game's GameSync, disabled until a server spawns it. As the first scene it
-		// also holds the LobbyManager, kept over the scenes, which a Steam lobby entered at start (SteamManager.OnLobbyEnter) finds.
+		// The loading scene, the lobby's play scene, holds the game's GameSync, disabled until a server spawns it. It also holds the
+		// LobbyManager, kept over the scenes, which a Steam lobby entered at start (SteamManager.OnLobbyEnter) finds; loaded again as
+		// the play scene, the kept one stays and the scene's own destroys itself in its Awake.
 		static partial void AddGameSync()
 		{
-			if (LobbyManager.s_Singleton == null)
-			{
-				Lobby().gameObject.SetActive(true);
-			}
+			Lobby().gameObject.SetActive(true);
 			GameObject sync = Root("GameSync");
 			sync.AddComponent<NetworkIdentity>();
 			GameSync gs = sync.AddComponent<GameSync>();

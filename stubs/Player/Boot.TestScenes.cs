@@ -23,16 +23,12 @@ namespace PlayerHost
 			SceneManager.sceneBuilders["SteamTests"] = () => Root("SteamTests").AddComponent<SteamTests>().gameObject.SetActive(true);
 		}
 
-		// The game manager's object and the camera, as a test scene holds them; a scene opened first is not unloaded when it is
-		// loaded again, so they stay (as the game manager alone would). The resource loader looks for the scene's map generator
-		// when it wakes.
+		// The game manager's object and the camera, as a test scene holds them (loaded again, the game manager kept from the first
+		// load drops the scene's own). The resource loader looks for the scene's map generator when it wakes.
 		static void TestSceneGameManager()
 		{
-			if (GameManager.Instance == null)
-			{
-				BuildCamera().SetActive(true);
-				BuildGameManager().SetActive(true);
-			}
+			BuildCamera().SetActive(true);
+			BuildGameManager().SetActive(true);
 		}
 
 		// ---- scene "CombatTest": a level holding the combat test manager, its encounters (groups of the desert's enemies), its
