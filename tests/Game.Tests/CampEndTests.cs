@@ -10,11 +10,10 @@ public class CampEndTests : System.IDisposable
 	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
 
 	// The booted game (start program) with one hero of the first class, who joined with the keyboard: in the hub, or in a
-	// level (by default one of this test's own, with the way out to camp).
-	static PlayerData Run(string level = "CampEndLevel")
+	// level of the start program (by default a village).
+	static PlayerData Run(string level = "DesertVillage")
 	{
 		WorldCombatTests.BootGame();
-		SceneManager.sceneBuilders["CampEndLevel"] = BuildLevel;
 		var pd = new PlayerData();
 		PlayerManager.AddPlayerData(pd, 0);
 		pd.AssignClassData(PlayerManager.Instance.playerClassDataList[0]);
@@ -34,41 +33,19 @@ public class CampEndTests : System.IDisposable
 		return pd;
 	}
 
-	// A static level: a spawn point and, two steps to the right, the way out to camp.
-	static void BuildLevel()
-	{
-		var root = new GameObject("SceneParent");
-		root.SetActive(false);
-		root.tag = "SceneParent";
-		root.AddComponent<SceneParent>();
-		GameObject mapGen = new GameObject("MapGenerator");
-		mapGen.transform.SetParent(root.transform, false);
-		mapGen.tag = "MapGenerator";
-		MapGenerator mg = mapGen.AddComponent<MapGenerator>();
-		mg.isAStaticScene = true;
-		mg.mapInfo = Resources.Load<MapInfo>("MapInfo/DesertMapInfo");
-		var spawn = new GameObject("SpawnPoint");
-		spawn.transform.SetParent(root.transform, false);
-		spawn.tag = "SpawnPoint";
-		var portal = new GameObject("Portal");
-		portal.transform.SetParent(root.transform, false);
-		portal.transform.localPosition = new Vector3(2f, 0f);
-		portal.AddComponent<BoxCollider2D>().isTrigger = true;
-		portal.AddComponent<PortalObject>().interactVerb = "Camp";
-		var cam = new GameObject("Main Camera");
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.AddComponent<CameraManager>();
-		root.SetActive(true);
-	}
-
 	[Fact]
 	public void PortalShowsTheResultsAndAllReadyLeadsToCamp()
 	{
-		PlayerData pd = Run();
+		// A generated adventure: its end chunk holds the way out to camp; the hero stands left of it and walks in.
+		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/DesertMapInfo");
+		WorldMapManager.adventureMapSeed = 1234;
+		PlayerData pd = Run("MapGenPlayground");
 		pd.trackingInfo.kills = 3;
 		pd.stats.opals = 12;
-		GameObject portal = GameObject.Find("Portal");
+		GameObject portal = System.Array.Find(Object.FindObjectsOfType<PortalObject>(), p => p.goToCamp).gameObject;
+		pd.controls.TeleportTo(portal.transform.position + new Vector3(-3f, 0f));
+		CameraManager.Instance.TeleportToTarget(pd.controls.transform);  // the camera's bounds would pull the hero back
+		Engine.RunFrames(2);
 
 		Hold(KeyCode.D, () => pd.controls.interactables.Contains(portal));
 		WorldCombatTests.Press(KeyCode.E);
@@ -76,7 +53,7 @@ public class CampEndTests : System.IDisposable
 		Until(() => card.showing, 400);
 		Assert.Equal("Hunter", card.awardText.text);
 		Assert.Equal("3", card.killsText.text);
-		Assert.Equal("CampEndLevel", SceneManager.GetActiveScene().name);
+		Assert.Equal("MapGenPlayground", SceneManager.GetActiveScene().name);
 
 		WorldCombatTests.Press(KeyCode.E);
 		Until(() => SceneManager.GetActiveScene().name == "CampDesert" && CampManager.Instance != null && UIManager.Instance.campPanel.gameObject.activeSelf, 600);
