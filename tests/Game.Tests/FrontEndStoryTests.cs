@@ -306,85 +306,40 @@ public class FrontEndStoryTests
 	}
 
 	// ---- J11 home-town vote ----
-	static HomeSelectionPanel BuildHomePanel(params HomeTown[] towns)
-	{
-		GameObject g = Ui("HomeSelectionPanel", null, false);
-		HomeSelectionPanel hsp = g.AddComponent<HomeSelectionPanel>();
-		foreach (HomeTown town in towns)
-		{
-			AnimatedButton b = Button(town.ToString(), g.transform);
-			b.gameObject.SetActive(false);
-			HomeTownButton htb = b.gameObject.AddComponent<HomeTownButton>();
-			htb.homeTown = town;
-			htb.BG_banner = b.gameObject.AddComponent<Image>();
-			htb.descriptionText = Ui("Desc", b.transform).AddComponent<Text>();
-			htb.villageImage = Ui("Village", b.transform).AddComponent<Image>();
-			htb.villageImageBG = Ui("VillageBG", b.transform).AddComponent<Image>();
-			htb.villageName = Ui("Name", b.transform).AddComponent<Text>();
-			htb.villageName.text = town.ToString();
-			b.gameObject.SetActive(true);
-			hsp.animatedButtons.Add(b);
-			hsp.hometownButtons.Add(htb);
-		}
-		g.SetActive(true);
-		return hsp;
-	}
-
 	[Fact]
-	public void J11_ChoosingAHomeTownStartsTheRunInItsIntroLevel()
+	public void J11_TheVoteGreysTheLockedTowns_ATieGoesTheLeadersWay_AndStartsTheRunInItsIntroLevel()
 	{
+		// The booted hub: the wisp walks up to New Game; in the title's class select both keyboard players join and confirm, and
+		// after the countdown the home-town vote opens.
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j11");
-		Party(0);
-		TitleManager tm = BuildTitle(GameMode.Release, GraveyardManager.GraveyardMenuTarget.LoadGame);
-		tm.desertIntroLevel = "DesertIntro";
-		tm.mountainIntroLevel = "MountainIntro";
-		tm.openingCutscene = null;
-		HomeSelectionPanel hsp = BuildHomePanel(HomeTown.HomeDesert, HomeTown.HomeMountain);
-		hsp.tm = tm;
-		hsp.ShowWindow();
-
-		hsp.OnSelectionMade(1, 1);
-		Assert.Equal(HomeTown.HomeMountain, PlayerManager.Instance.partyData.homeTown);
-		Assert.Equal(1, EventFlagManager.GetEventFlag(HomeTown.HomeMountain.ToString()));
-		Assert.False(GameManager.Instance.hasGameStarted);
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		Press(KeyCode.E);
+		Input.SetKey(KeyCode.W, true);
+		Engine.RunFrames(25);
+		Input.SetKey(KeyCode.W, false);
+		Press(KeyCode.E, 2, 120);
+		Press(KeyCode.E);
+		Press(KeyCode.Return);
+		for (int i = 0; i < 4; i++) { Press(KeyCode.E); Press(KeyCode.Return); }
+		Until(() => UnityEngine.Object.FindObjectOfType<HomeSelectionPanel>() != null, 300);
+		HomeSelectionPanel hsp = UnityEngine.Object.FindObjectOfType<HomeSelectionPanel>();
+		HomeTownButton snow = hsp.hometownButtons.Find(b => b.homeTown == HomeTown.HomeSnow);
+		Assert.False(snow.unlocked);
+		Assert.False(snow.GetComponent<AnimatedButton>().enabled);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Title/Locked", false), snow.villageName.text);
 		RunSeconds(1f);
 
+		Press(KeyCode.S);
+		Press(KeyCode.E);  // the leader: Mountain
+		Press(KeyCode.Return);  // the second player: Desert
+
+		Assert.Equal(HomeTown.HomeMountain, PlayerManager.Instance.partyData.homeTown);
+		Assert.Equal(1, EventFlagManager.GetEventFlag(HomeTown.HomeMountain.ToString()));
+		Until(() => GameManager.levelToLoad == "MountainIntro", 900);
 		Assert.True(GameManager.Instance.hasGameStarted);
-		Assert.Equal("MountainIntro", GameManager.levelToLoad);
 		Assert.Equal(1, SaveManager.Instance.currentSaveSlot);
 		Assert.Equal(0, CampManager.campedTimes);
-	}
-
-	[Fact]
-	public void J11_TheMajorityOutvotesTheLeader()
-	{
-		UnityEngine.Engine.Reset();
-		BootToGraveyard("j11vote");
-		List<PlayerData> party = Party(0, 1, 2);
-		Assert.Same(party[0], PlayerManager.GetLeader());
-		HomeSelectionPanel hsp = BuildHomePanel(HomeTown.HomeDesert, HomeTown.HomeMountain, HomeTown.HomeForest);
-
-		hsp.OnSelectionMade(1, 0);
-		hsp.OnSelectionMade(2, 2);
-		hsp.OnSelectionMade(3, 2);
-
-		Assert.Equal(HomeTown.HomeForest, PlayerManager.Instance.partyData.homeTown);
-		Assert.Equal(0, EventFlagManager.GetEventFlag(HomeTown.HomeDesert.ToString()));
-	}
-
-	[Fact]
-	public void J11_LockedTownsAreGreyed()
-	{
-		UnityEngine.Engine.Reset();
-		BootToGraveyard("j11lock");
-		EventFlagManager.SetMetaFlagNoPlaythroughUnlock(MetaFlag.HOME_SNOW_VILLAGE.ToString(), 0);
-		HomeSelectionPanel hsp = BuildHomePanel(HomeTown.HomeDesert, HomeTown.HomeSnow);
-
-		Assert.True(hsp.hometownButtons[0].unlocked);
-		Assert.False(hsp.hometownButtons[1].unlocked);
-		Assert.False(hsp.animatedButtons[1].enabled);
-		Assert.Equal(I2.Loc.ScriptLocalization.Get("Title/Locked", false), hsp.hometownButtons[1].villageName.text);
 	}
 
 	// ---- J12 save slots ----
@@ -842,31 +797,29 @@ public class FrontEndStoryTests
 	[Fact]
 	public void J17_TheDayBannerWaitsForEveryPlayerEachDay()
 	{
+		// The booted hub's canvas holds the calendar and its banner; two wisps joined, by E and by Return.
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j17banner");
-		Party(0, 1);
-		GameObject g = Ui("DayChangePanel", null, false);
-		Animator anim = g.AddComponent<Animator>();
-		DayChangePanel panel = g.AddComponent<DayChangePanel>();
-		Set(panel, "titleText", Ui("Title", g.transform).AddComponent<Text>());
-		g.SetActive(true);
-		CalendarLogic.instance.currentDateIndex = 2;
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		Press(KeyCode.E);
+		Press(KeyCode.Return);
+		DayChangePanel panel = UICalendarManager.instance.dayChangePanel;
+		CalendarLogic.Reset();
+		Advance(1);
 
-		panel.ShowWindow();
-		panel.UpdateInput(1, null);
-		Assert.False(anim.GetBool("FadeOut"));
-		panel.playerButtonIndex[0] = panel.playerButtonIndex[1] = 1;
-		panel.UpdateInput(2, null);
-		Assert.True(anim.GetBool("FadeOut"));
-		panel.OnFadeOutComplete();
-		anim.ResetTrigger("FadeOut");
+		UICalendarManager.UpdateCalendarUI();  // as the world map opens in the first morning
+		Press(KeyCode.E);
+		Assert.Same(panel, UIManager.Instance.OverlayPanel);
+		Press(KeyCode.Return);
+		Until(() => !panel.gameObject.activeSelf, 60);
+		Assert.Null(UIManager.Instance.OverlayPanel);
 
 		CalendarLogic.instance.currentDateIndex = 5;
-		panel.ShowWindow();
-		panel.UpdateInput(1, null);
+		UICalendarManager.UpdateCalendarUI();
+		Press(KeyCode.E);
 
-		Assert.False(anim.GetBool("FadeOut"));
+		Assert.Same(panel, UIManager.Instance.OverlayPanel);
 		Assert.Equal(I2.Loc.ScriptLocalization.Get("WorldMap/FinalDay"), Get<Text>(panel, "titleText").text);
-		Assert.Equal(5, anim.GetInteger("Day"));
+		Assert.Equal(5, panel.GetComponent<Animator>().GetInteger("Day"));
 	}
 }
