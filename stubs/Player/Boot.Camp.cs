@@ -2,6 +2,7 @@
 // camp, cooking, revive and end-of-run screens, and the managers' dialogues and familiars, as the editor's scenes and prefabs
 // would hold them. No game logic lives here.
 using System.Collections.Generic;
+using System.Linq;
 using NodeCanvas;
 using Pathfinding;
 using UnityEngine;
@@ -22,8 +23,14 @@ namespace PlayerHost
 			foreach (string theme in new[] { "Desert", "Mountain", "River", "Snow", "Jungle" })
 				SceneManager.sceneBuilders["Camp" + theme] = () => BuildCamp("Camp" + theme, theme.ToLowerInvariant());
 			Resources.Register("ProcGen/desert/Arena", ArenaChunk("desert", "arena", ArenaActionType.SpawnEnemies, ArenaWaveEndCondition.AllEnemiesDead));
-			// The final encounter's boss arena (FinalEncounterMapInfo) and its boss.
-			Resources.Register("ProcGen/desert/BossArena", ArenaChunk("desert", "boss", ArenaActionType.SpawnBossEnemy, ArenaWaveEndCondition.BossDead));
+			// The final encounter's boss arena (FinalEncounterMapInfo) and its boss; the boss's defeat brings the party's last
+			// words, and their end begins the run's end (the basic ending's win).
+			GameObject bossArena = ArenaChunk("desert", "boss", ArenaActionType.SpawnBossEnemy, ArenaWaveEndCondition.BossDead);
+			var bossDead = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.EndOfDialogue };
+			bossDead.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.Dialogue, dialogue = Dialogue("BossDefeated", "Victory", "The great foe has fallen. The last day ends.",
+				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.BasicWin })) });
+			bossArena.GetComponent<ArenaChunkInfo>().bossDeadWaves.Add(bossDead);
+			Resources.Register("ProcGen/desert/BossArena", bossArena);
 			GameObject boss = EnemyPrefab("boss");
 			boss.GetComponent<BaseStatsManager>().stats.maxHealth = 300;
 			Resources.Register("ProcGen/desert/Boss", boss);
@@ -408,8 +415,11 @@ namespace PlayerHost
 			NewDialogueAction toCamp = new NewDialogueAction(ActionTypes.DeathPanelClosed);
 			pm.soloDeathDialogueGraph = Dialogue("SoloDeath", "Fallen", "Your light fades. You wake by the fire.", ("Rise", "", toCamp));
 			pm.multiDeathDialogueGraph = Dialogue("MultiDeath", "Fallen", "The whole party has fallen. You wake by the fire.", ("Rise", "", toCamp));
-			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
-			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
+			// On the final day the party's fall ends the run (the basic or the advanced ending's fail).
+			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.",
+				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.BasicFail }));
+			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.",
+				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.AdvancedFail }));
 			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "Leave the party?",
 				("Leave", "The others go on without you.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "DropPlayer" }), ("Stay", "", null));
 			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
@@ -440,6 +450,19 @@ namespace PlayerHost
 				cd.flag = f;
 				cd.constellationSprite = new Sprite { name = f + "Constellation" };
 				mud.constellations.Add(cd);
+			}
+			// The night sky's fixed constellations: the home towns and lands a run unlocks (those open from the start are
+			// unlocked at start) and the classes; the end of a run shows those that it unlocked.
+			MetaFlag[] atStart = { MetaFlag.HOME_DESERT_VILLAGE, MetaFlag.HOME_FOREST_VILLAGE, MetaFlag.HOME_MOUNTAIN_VILLAGE, MetaFlag.BIOME_DESERT, MetaFlag.BIOME_FOREST, MetaFlag.BIOME_MOUNTAIN };
+			foreach (MetaFlag f in atStart.Concat(new[] { MetaFlag.HOME_RIVER_VILLAGE, MetaFlag.BIOME_RIVER, MetaFlag.HOME_SNOW_VILLAGE, MetaFlag.BIOME_SNOW,
+				MetaFlag.CHAR_SUNCULTIST, MetaFlag.CHAR_SONGWEAVER, MetaFlag.CHAR_SNOWDANCER }))
+			{
+				ConstellationData cd = ScriptableObject.CreateInstance<ConstellationData>();
+				cd.name = f.ToString();
+				cd.flag = f;
+				cd.unlockedAtStart = atStart.Contains(f);
+				cd.constellationSprite = new Sprite { name = f + "Constellation" };
+				mud.staticConstellations.Add(cd);
 			}
 
 			// Every kind of familiar: its data and the creature that follows the leader.

@@ -139,22 +139,35 @@ public class CampEndTests : System.IDisposable
 		}
 	}
 
-	[Fact]
-	public void EndOfRunQueueShowsTheHerosMythReachesGameEndAndTheHub()
+	// The party's fall on the final day (the final morning sets it up; a deadly blow as the cheat window's "Damage Players" sends
+	// it): the start program's ending death dialogue begins the run's end, and the hero's final myth shows.
+	static void FallOnTheFinalDay(PlayerData pd)
 	{
-		PlayerData pd = Run();
-		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
-		var node = new NewDialogueNode { isRoot = true };
-		node.newDialogueInfo.ID = last.rootDialogueID = "Root";
-		node.newDialogueInfo.dialogueText = "The sun sets on the last day.";
-		node.newDialogueInfo.responseList[0].nodeLinkType = NodeLinkType.ExitDialogue;
-		node.newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.EndGameStart));
-		last.nodes.Add(node);
 		SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;  // as the run's last save holds it
-		NewDialogueManager.InitializeDialogue(last, pd, false);
-		Answer(last.dialogueGraphId, "Root");
-		Until(() => UIManager.Instance.CurrentPanel is FinalMythsPanel && UIManager.Instance.CurrentPanel.transform.Find("MythPanel").gameObject.activeSelf, 900);
+		GameManager.SetUpFinalDayEvents();
+		Vector3 at = pd.controls.transform.position;
+		pd.controls.SendMessage("Damage", new DamageInfo(pd.controls.transform, AttackType.Unblockable, at, at, 1000));
+		Answer("BasicEndingDeath", "Root");
+		MythShown();
+	}
+
+	static void MythShown() => Until(() => UIManager.Instance.CurrentPanel is FinalMythsPanel && UIManager.Instance.CurrentPanel.transform.Find("MythPanel").gameObject.activeSelf, 900);
+
+	[Fact]
+	public void FinalDaysFallEndsTheRun_MythUnlocksGameEndAndTheHub()
+	{
+		PlayerData pd = Adventure("DesertMapInfo");
+		FallOnTheFinalDay(pd);
+		Assert.Equal(EndingType.BasicFail, GameManager.Instance.ending);
 		Assert.True(ConstellationPanel.EndGameMode);
+		WorldCombatTests.Press(KeyCode.E);
+		// The first run's end unlocks the river's tribe and land: a panel for each.
+		Until(() => UIManager.Instance.CurrentPanel is ConstellationUnlockPanel, 300);
+		Assert.Equal("The River Tribe", ((ConstellationUnlockPanel)UIManager.Instance.CurrentPanel).titleText.text);
+		Engine.RunFrames(2);
+		WorldCombatTests.Press(KeyCode.E);
+		Until(() => UIManager.Instance.CurrentPanel is ConstellationUnlockPanel && ((ConstellationUnlockPanel)UIManager.Instance.CurrentPanel).titleText.text == "The River", 300);
+		Engine.RunFrames(2);
 		WorldCombatTests.Press(KeyCode.E);
 		Until(() => !ConstellationPanel.EndGameMode, 600);  // GameEnd: the meta save takes the run's constellations
 		Assert.Contains(GameManager.Instance.EndGameManager.metaUnlockData.constellations, c => EventFlagManager.GetMetaFlag(c.flag.ToString()) == 1);
@@ -164,13 +177,30 @@ public class CampEndTests : System.IDisposable
 		Until(() => PlayerManager.PlayerCount == 0 && SceneManager.GetActiveScene().name == "Graveyard" && !EventManager.IsProcessingEvents, 600);
 	}
 
-	// A generated adventure of the map info, with its arena: the hero stands left of the arena and walks right into its trigger.
-	static ArenaChunkInfo EnterArena(string mapInfo)
+	[Fact]
+	public void FinalMythIsWrittenFromTheRunsHomeDeedsAndTraits()
+	{
+		PlayerData pd = Adventure("DesertMapInfo");
+		pd.traitQueue.Add(new TraitQueueInfo(Resources.Load<TraitData>("Traits/Patient"), 1));  // as the shrine's "Wait in silence" queues it
+		FallOnTheFinalDay(pd);
+		string myth = UIManager.Instance.CurrentPanel.transform.Find("MythPanel/Text").GetComponent<UnityEngine.UI.Text>().text;
+		Assert.Contains(pd.playerName + " came out of the desert tribes", myth);
+		Assert.Contains(pd.playerName + " waited in silence", myth);
+		Assert.Contains(pd.playerName + " fell on the last day", myth);
+	}
+
+	// A generated adventure of the map info (seed 1234).
+	static PlayerData Adventure(string mapInfo)
 	{
 		WorldMapManager.adventureMapInfo = Resources.Load<MapInfo>("MapInfo/" + mapInfo);
 		WorldMapManager.adventureMapSeed = 1234;
-		PlayerData pd;
-		try { pd = Run("MapGenPlayground"); } finally { WorldMapManager.adventureMapInfo = null; }
+		try { return Run("MapGenPlayground"); } finally { WorldMapManager.adventureMapInfo = null; }
+	}
+
+	// A generated adventure of the map info, with its arena: the hero stands left of the arena and walks right into its trigger.
+	static ArenaChunkInfo EnterArena(string mapInfo)
+	{
+		PlayerData pd = Adventure(mapInfo);
 		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
 		Assert.False(arena.wallSpawnParent.transform.Find("Wall0").gameObject.activeSelf);
 		pd.controls.TeleportTo(arena.transform.position + new Vector3(-5f, 0f));
@@ -195,11 +225,17 @@ public class CampEndTests : System.IDisposable
 	}
 
 	[Fact]
-	public void FinalEncountersBossArenaShowsTheBossBarAndItsBoss()
+	public void FinalEncountersBossArenaShowsTheBossBarAndItsBoss_ItsDefeatEndsTheRun()
 	{
 		ArenaChunkInfo arena = EnterArena("FinalEncounterMapInfo");
 		Until(() => UIManager.Instance.bossHealthBar.gameObject.activeSelf, 300);
-		Assert.Contains(Object.FindObjectsOfType<BasicEnemyAI>(), e => e.name.StartsWith("boss enemy") && Vector2.Distance(e.transform.position, arena.transform.position) < 6f);
+		BasicEnemyAI boss = System.Array.Find(Object.FindObjectsOfType<BasicEnemyAI>(), e => e.name.StartsWith("boss enemy") && Vector2.Distance(e.transform.position, arena.transform.position) < 6f);
+		Assert.NotNull(boss);
+		SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;  // as the run's last save holds it
+		boss.SendMessage("Damage", new DamageInfo(null, AttackType.Physical, boss.transform.position, boss.transform.position, 1000));
+		Answer("BossDefeated", "Root");  // the boss arena's last words
+		MythShown();
+		Assert.Equal(EndingType.BasicWin, GameManager.Instance.ending);
 	}
 
 	[Fact]
@@ -298,18 +334,9 @@ public class CampEndTests : System.IDisposable
 	[Fact]
 	public void FinalMythOfAConstellationThatHoldsAHeroOffersBothAndKeepsTheNewOne()
 	{
-		PlayerData pd = Run();
+		PlayerData pd = Adventure("DesertMapInfo");
 		EarlierHeroes("Elder");
-		NewDialogueGraphInfo last = ScriptableObject.CreateInstance<NewDialogueGraphInfo>();
-		var node = new NewDialogueNode { isRoot = true };
-		node.newDialogueInfo.ID = last.rootDialogueID = "Root";
-		node.newDialogueInfo.responseList[0].nodeLinkType = NodeLinkType.ExitDialogue;
-		node.newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.EndGameStart));
-		last.nodes.Add(node);
-		SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;
-		NewDialogueManager.InitializeDialogue(last, pd, false);
-		Answer(last.dialogueGraphId, "Root");
-		Until(() => UIManager.Instance.CurrentPanel is FinalMythsPanel && UIManager.Instance.CurrentPanel.transform.Find("MythPanel").gameObject.activeSelf, 900);
+		FallOnTheFinalDay(pd);
 		GameObject swap = UIManager.Instance.CurrentPanel.transform.Find("SwapPanel").gameObject;
 
 		WorldCombatTests.Press(KeyCode.E);
@@ -318,6 +345,7 @@ public class CampEndTests : System.IDisposable
 		Assert.Contains("Elder", heroes);
 		Assert.Contains(pd.playerName, heroes);
 		WorldCombatTests.Press(KeyCode.E);  // the new myth stays
+		for (int i = 0; i < 4 && ConstellationPanel.EndGameMode; i++) { Engine.RunFrames(30); WorldCombatTests.Press(KeyCode.E); }  // the unlocks
 		Until(() => !ConstellationPanel.EndGameMode, 600);
 		Assert.Contains(SaveManager.Instance.msd.constellationData.Values, d => d.playerName == pd.playerName);
 	}
