@@ -34,6 +34,7 @@ public class TribeWorkAnimController : MonoBehaviour {
 
 	public void Deactivate()
 	{
-		animator.gameObject.SetActive(false);
+		if (animator)
+			animator.gameObject.SetActive(false);
 	}
 }

@@ -29,7 +29,7 @@ namespace PlayerHost
 		}
 
 		// The tribe turn's panel: the map panel with four player icons, the resource bars with ten respect marks, and the
-		// results window with four hero images.
+		// results window with four hero images and its Continue button.
 		static GameObject TribeManagementPanelPrefab()
 		{
 			GameObject p = UiPrefab("TribeManagementPanel");
@@ -72,6 +72,8 @@ namespace PlayerHost
 				rs.heroImages.Add(hero.AddComponent<Image>());
 			}
 			rs.resultStartWindow = Child(results, "ResultStartWindow", true);
+			// Its Continue button ends the tribe turn: the panel closes and the party plays on.
+			Button(rs.resultStartWindow, "Continue").onClick.AddListener(() => TribeManager.Instance.EndTribeManagement());
 			return p;
 		}
 

@@ -130,7 +130,7 @@ public class StoryTraitTests
 	}
 
 	[Fact]
-	public void TheTribeTurnStartedAtTheHomeTownsFireRunsToItsResults()
+	public void TheTribeTurnStartedAtTheHomeTownsFireRunsToItsResults_ContinueEndsIt()
 	{
 		HomeTown();
 		PlayerData p = PlayerManager.Players[0];
@@ -145,6 +145,15 @@ public class StoryTraitTests
 		Assert.True(panel.tribeResultsPanel.gameObject.activeSelf);
 		Assert.Equal(p.playerName + " started working...", panel.tribeResultsPanel.text.text);
 		Assert.Equal(2, ResourceLoader.Instance.tribeEvents.Count);
+
+		// The results window's Continue ends the turn: the panel closes and the hero walks again.
+		PlayerHost.Boot.Command("+click Continue");
+		Engine.RunFrames(10);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Null(UIManager.Instance.CurrentPanel);
+		float x = p.controls.transform.position.x;
+		WalkTo(p.controls, x + 1f);
+		Assert.True(p.controls.transform.position.x > x + 0.5f);
 		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
 	}
 
