@@ -70,7 +70,7 @@ public class StoryTraitTests
 		reformed.conditions.Add(new RuleTraitPair { rule = RuleType.Lost, traitData = coward });
 		deeds.rules.Add(plain);
 		deeds.rules.Add(reformed);
-		ResourceLoader.Instance.rulesets.Add(deeds);
+		ResourceLoader.Instance.rulesets.Insert(0, deeds);  // before the shipped Deeds of the same name
 		MythGenerationManager mgm = GameManager.Instance.GetComponent<MythGenerationManager>();
 		mgm.mythFormulas = new List<string> { "@Deeds" };
 		var log = new List<string>();
