@@ -497,8 +497,9 @@ namespace PlayerHost
 			cook.ingredientUnlockedDialogue = Dialogue("CookIngredient", "Cooking", "A new ingredient.", ("Continue", "", null));
 		}
 
-		// A dialogue graph: a root node whose answers each lead to a node that closes the dialogue with the answer's action
-		// (a single answer with no text of its own closes from the root).
+		// A dialogue graph: a root node whose answers each lead to a node that closes the dialogue with the answer's action.
+		// An answer with no text of its own closes from the root: the root's end actions run for every answer, so only a
+		// lone answer's action goes there.
 		static NewDialogueGraphInfo Dialogue(string id, string title, string text, params (string verb, string reply, NewDialogueAction action)[] answers)
 		{
 			NewDialogueGraphInfo g = OneLineDialogue(id, title, text);
@@ -512,7 +513,7 @@ namespace PlayerHost
 				n.newDialogueInfo.dialogueText = answers[i].reply;
 				if (answers[i].action != null) n.newDialogueInfo.endActionsList.Add(answers[i].action);
 				n.newDialogueInfo.responseList[0].verb = "Continue";
-				bool direct = answers[i].reply == "";
+				bool direct = answers[i].reply == "" && (answers.Length == 1 || answers[i].action == null);
 				if (direct) root.endActionsList.AddRange(n.newDialogueInfo.endActionsList);
 				else g.nodes.Add(n);
 				root.responseList.Add(new NewDialogueResponse { verb = answers[i].verb, nodeLinkType = direct ? NodeLinkType.ExitDialogue : NodeLinkType.Internal, localLinkedNodeID = n.newDialogueInfo.ID });

@@ -126,7 +126,7 @@ namespace PlayerHost
 			zone.size = new Vector2(2f, 2f);
 			DreamVillageTriggerEnabler enabler = dream.AddComponent<DreamVillageTriggerEnabler>();
 			enabler.wispSelector = Selector(dream, "Dream", Dialogue("DreamVillageWisp", "Dream village", "A village of dreams shimmers beyond the veil.",
-				("Enter", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
+				("Enter", "The veil parts.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
 			enabler.heroSelector = Selector(dream, "Dream", OneLineDialogue("DreamVillageHero", "Dream village", "Only a wisp can pass into the dream."));
 			GameObject village = Child(sceneParent, "DreamVillage");
 			village.transform.localPosition = dream.transform.localPosition;
@@ -136,7 +136,7 @@ namespace PlayerHost
 			back.AddComponent<BoxCollider2D>().isTrigger = true;
 			back.AddComponent<DreamVillageTeleporter>();
 			Selector(back, "Wake", Dialogue("DreamVillageBack", "Dream village", "Wake from the dream?",
-				("Wake", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
+				("Wake", "The dream fades.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
 			return village;
 		}
 
