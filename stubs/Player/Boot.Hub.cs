@@ -440,6 +440,7 @@ namespace PlayerHost
 			var buttons = new List<AnimatedButton>();
 			foreach (HomeTown town in System.Enum.GetValues(typeof(HomeTown)))
 			{
+				if (town == HomeTown.None) continue;
 				AnimatedButton b = MenuButton<AnimatedButton>(p, town.ToString());
 				b.allowMultipleSelection = true;
 				HomeTownButton htb = b.gameObject.AddComponent<HomeTownButton>();
