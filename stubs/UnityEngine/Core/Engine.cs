@@ -73,8 +73,14 @@ namespace UnityEngine
 			foreach (AsyncOperation op in asyncOps.ToList()) { try { op.Tick(); } catch (Exception e) { Debug.LogException(e); } }
 			asyncOps.RemoveAll(o => o.isDone);
 			ForEachLive("LateUpdate");
+			RunDestroys(now);  // the frame's destroys are done before it renders (OnGUI)
 			ForEachLive("OnGUI");
 			ResumeWhere(c => c.kind == Wait.EndOfFrame);
+			RunDestroys(now);
+		}
+
+		static void RunDestroys(double now)
+		{
 			foreach (var kv in timedDestroy.Where(kv => kv.Value <= now + 1e-6).ToList()) { timedDestroy.Remove(kv); pendingDestroy.Add(kv.Key); }
 			while (pendingDestroy.Count > 0)
 			{
