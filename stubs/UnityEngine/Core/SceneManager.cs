@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's SceneManager and Scene (scripting API), written for this build: see README.
 // Scenes are not written: a loaded scene holds no objects of its own. Host/test hook: SceneManager.sceneBuilders[name]
-// (an Action) is called right after the switch to scene `name` so the host can create that scene's objects;
-// SceneManager.buildScenes lists scene names in build order (buildIndex; unknown names are appended on first load).
+// (an Action) is called right after the switch to scene `name` so the host can create that scene's objects; a name with
+// no builder is not in the build (its load logs an error and loads nothing). SceneManager.buildScenes lists scene names
+// in build order (buildIndex; names are appended on first load).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,6 +36,14 @@ namespace UnityEngine.SceneManagement
 		}
 		internal static string SceneForNewObject => creating ?? active;
 
+		// A scene with no builder is not in the build: the engine loads nothing and says so.
+		static bool InBuild(string n)
+		{
+			if (n != null && sceneBuilders.ContainsKey(n)) return true;
+			Debug.LogError("Scene '" + n + "' couldn't be loaded because it has not been added to the build settings");
+			return false;
+		}
+
 		public static Scene GetActiveScene() => new Scene { sceneName = active };
 		public static Scene GetSceneByName(string name) => loaded.Contains(name) ? new Scene { sceneName = name } : default(Scene);
 		public static bool SetActiveScene(Scene scene)
@@ -45,11 +54,15 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-		public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (InBuild(sceneName)) pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
+		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
+			if (!InBuild(sceneName)) return null;
 			var op = new SceneLoad { scene = sceneName, mode = mode };
 			Engine.asyncOps.Add(op);
 			return op;
