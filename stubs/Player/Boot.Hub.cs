@@ -59,6 +59,7 @@ namespace PlayerHost
 			GameObject arena = Child(canvas, "ArenaPanel", true);
 			GameObject current = Child(arena, "CurrentScore", true);
 			GameObject best = Child(arena, "HighestScore", true);
+			arena.SetActive(false);  // shown while heroes fight in the arena
 			GameObject press = Child(canvas, "PressStartPanel", true);
 			press.SetActive(false);
 			canvas.AddComponent<GraveyardCanvas>().heroMythPanelPrefab = HeroMythPanelPrefab();
