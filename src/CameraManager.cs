@@ -32,9 +32,10 @@ public class CameraManager : MonoBehaviour
 	// Shakes use their own generator so that the seeded UnityEngine.Random sequence stays untouched.
 	readonly System.Random shakeRandom = new System.Random();
 
+	// Not while the camera catches up with a target out of its view (a party moved away at once): the bounds would pull it back.
 	public bool EnforceBounds
 	{
-		get { return !boundingPaused && mode == CameraMode.Tracking && !moving; }
+		get { return !boundingPaused && mode == CameraMode.Tracking && !moving && GetVectorIntoCameraBounds(Destination()) == Vector2.zero; }
 	}
 
 	void Awake()
