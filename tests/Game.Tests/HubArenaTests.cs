@@ -90,6 +90,8 @@ public class HubArenaTests
 		WorldCombatTests.Press(KeyCode.E);
 		Engine.RunFrames(60);
 		WorldCombatTests.Press(KeyCode.E);
+		Engine.RunFrames(120);
+		WorldCombatTests.Press(KeyCode.E);  // the reply closes
 		Until(() => !village.activeSelf && PlayerManager.GetPlayerInSlot(0).playerClassData.defaultName == "Wisp", 300);
 	}
 

@@ -81,6 +81,29 @@ public class HubTitleTests
 		Assert.True(one.Confirmed && two.Confirmed);
 		Assert.Equal(2, one.classIndex);
 		Engine.RunFrames(240);
-		Assert.NotNull(Object.FindObjectOfType<HomeSelectionPanel>());
+		HomeSelectionPanel vote = Object.FindObjectOfType<HomeSelectionPanel>();
+		Assert.Equal(new[] { HomeTown.HomeDesert, HomeTown.HomeMountain, HomeTown.HomeForest, HomeTown.HomeRiver, HomeTown.HomeSnow },
+			vote.hometownButtons.ConvertAll(b => b.homeTown));
+	}
+
+	// The soft-reset keys held together ask whether to go back to the title; No (S, E) carries on in the hub.
+	[Fact]
+	public void TheSoftResetsNoCarriesOn()
+	{
+		BootAndJoin("softreset");
+		GameManager game = GameManager.Instance;
+		KeyCode[] softReset = { KeyCode.Mouse0, KeyCode.Space, KeyCode.Mouse1, KeyCode.LeftShift, KeyCode.M };
+		foreach (KeyCode k in softReset) Input.SetKey(k, true);
+		Engine.RunFrames(2);
+		foreach (KeyCode k in softReset) Input.SetKey(k, false);
+		Engine.RunFrames(180);
+		Assert.Equal("QuitGame", NewDialogueManager.CurrentDialogueGraph.dialogueGraphId);
+
+		Press(KeyCode.S);
+		Press(KeyCode.E, 240);
+
+		Assert.False(NewDialogueManager.showingDialogue);
+		Assert.Same(game, GameManager.Instance);
+		Assert.Equal("Graveyard", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 }
