@@ -389,6 +389,7 @@ public class CoreJobsTests
 	public void LoadingScreen_SkipsTheSplashAfterAReset_AndHoldsTheSceneFor5Seconds()
 	{
 		Fresh("LoadingScreen");
+		SceneManager.sceneBuilders["DesertVillage"] = () => { };  // in the build
 		PlayerPrefs.SetInt("hasGameBeenReset", 1);
 		GameManager.levelToLoad = "DesertVillage";
 		GameManager.LevelIsLoading = true;
