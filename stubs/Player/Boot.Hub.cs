@@ -59,6 +59,7 @@ namespace PlayerHost
 			GameObject arena = Child(canvas, "ArenaPanel", true);
 			GameObject current = Child(arena, "CurrentScore", true);
 			GameObject best = Child(arena, "HighestScore", true);
+			arena.SetActive(false);  // shown while heroes fight in the arena
 			GameObject press = Child(canvas, "PressStartPanel", true);
 			press.SetActive(false);
 			canvas.AddComponent<GraveyardCanvas>().heroMythPanelPrefab = HeroMythPanelPrefab();
@@ -126,7 +127,7 @@ namespace PlayerHost
 			zone.size = new Vector2(2f, 2f);
 			DreamVillageTriggerEnabler enabler = dream.AddComponent<DreamVillageTriggerEnabler>();
 			enabler.wispSelector = Selector(dream, "Dream", Dialogue("DreamVillageWisp", "Dream village", "A village of dreams shimmers beyond the veil.",
-				("Enter", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
+				("Enter", "The veil parts.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
 			enabler.heroSelector = Selector(dream, "Dream", OneLineDialogue("DreamVillageHero", "Dream village", "Only a wisp can pass into the dream."));
 			GameObject village = Child(sceneParent, "DreamVillage");
 			village.transform.localPosition = dream.transform.localPosition;
@@ -136,7 +137,7 @@ namespace PlayerHost
 			back.AddComponent<BoxCollider2D>().isTrigger = true;
 			back.AddComponent<DreamVillageTeleporter>();
 			Selector(back, "Wake", Dialogue("DreamVillageBack", "Dream village", "Wake from the dream?",
-				("Wake", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
+				("Wake", "The dream fades.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
 			return village;
 		}
 
@@ -440,6 +441,7 @@ namespace PlayerHost
 			var buttons = new List<AnimatedButton>();
 			foreach (HomeTown town in System.Enum.GetValues(typeof(HomeTown)))
 			{
+				if (town == HomeTown.None) continue;
 				AnimatedButton b = MenuButton<AnimatedButton>(p, town.ToString());
 				b.allowMultipleSelection = true;
 				HomeTownButton htb = b.gameObject.AddComponent<HomeTownButton>();
