@@ -579,6 +579,7 @@ namespace PlayerHost
 			foreach (string n in new[] { "OK", "Yes", "No" })
 			{
 				AnimatedButton b = MenuButton<AnimatedButton>(m.panelObject, n);
+				b.allowMultipleSelection = n != "OK";  // every player answers a team choice
 				Child(b.gameObject, "Text", true).AddComponent<Text>().text = n;
 				buttons.Add(b);
 			}

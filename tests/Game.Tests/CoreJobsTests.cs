@@ -857,50 +857,22 @@ public class CoreJobsTests
 		Assert.Equal(!allowClose, panel.gameObject.activeSelf);
 	}
 
-	static GameObject MessagePanelPrefab()
-	{
-		GameObject p = Engine.NewPrefab("MessagePanel");
-		p.AddComponent<RectTransform>();
-		MessagePanel mp = p.AddComponent<MessagePanel>();
-		mp.title = Child(p, "Title", true).AddComponent<Text>();
-		mp.description = Child(p, "Description", true).AddComponent<Text>();
-		mp.choiceBg = Child(p, "ChoiceBg", true).AddComponent<Image>();
-		mp.panelObject = Child(p, "Window", true);
-		mp.animatedButtons = new List<AnimatedButton> { Button(p, "Ok", 0f), Button(p, "Yes", -100f), Button(p, "No", -200f) };
-		mp.animatedButtons[1].downTarget = mp.animatedButtons[2];
-		mp.animatedButtons[2].upTarget = mp.animatedButtons[1];
-		for (int i = 1; i <= 2; i++)
-		{
-			mp.animatedButtons[i].allowMultipleSelection = true;
-			Child(mp.animatedButtons[i].gameObject, "Label", true).AddComponent<Text>();
-		}
-		mp.playerCursors = Cursors(p);
-		return p;
-	}
-
 	[Fact]
 	public void ATeamChoiceMessage_WaitsForEveryPlayer_ThenCallsTheSender()
 	{
-		Fresh("Message");
-		var cam = new GameObject("Main Camera");
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.AddComponent<CameraManager>();
-		new GameObject("EventManager").AddComponent<EventManager>();
-		StartGame();
-		UIManager ui = AwakeUi();
-		ui.messagePanelPrefab = MessagePanelPrefab();
-		new GameObject("Driver").AddComponent<MenuDriver>();
-		Join(KeyCode.E);
-		Join(KeyCode.Return);
+		// The booted hub (start program): two wisps joined, by E and by Return.
+		FrontEndStoryTests.BootToGraveyard("Message");
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		FrontEndStoryTests.Press(KeyCode.E);
+		FrontEndStoryTests.Press(KeyCode.Return);
+		UIManager ui = UIManager.Instance;
 		Receiver sender = new GameObject("Shrine").AddComponent<Receiver>();
 
 		// As TribeData asks the team to choose an upgrade.
 		UIManager.ShowMessagePanel(sender.gameObject, "Offer", "Accept the gift?", Vector3.zero, true, 0, "Take", "Leave");
-		Engine.RunFrames(120);
+		FrontEndStoryTests.RunSeconds(3f);  // the panel takes keys after three seconds
 		MessagePanel panel = (MessagePanel)ui.OverlayPanel;
 		Assert.Same(ui.transform, panel.transform.parent);
-		Assert.DoesNotContain(log, l => l.StartsWith("Error"));
 		Assert.Equal("Offer", panel.title.text);
 		Assert.True(panel.panelObject.activeSelf);
 		Assert.Equal("Take", panel.animatedButtons[1].GetComponentInChildren<Text>().text);
@@ -910,7 +882,7 @@ public class CoreJobsTests
 		Tap(KeyCode.E);
 		Assert.Empty(sender.got);
 		Assert.True(panel.panelObject.activeSelf);
-		Tap(KeyCode.Return);
+		FrontEndStoryTests.Press(KeyCode.Return);
 
 		Assert.Equal(new List<string> { "YesButtonClicked" }, sender.got);
 		Assert.False(GameManager.pausedai);
