@@ -225,6 +225,11 @@ public class PlayerData
 			return;
 		}
 
+		// one of each buff (the save keeps one entry a buff): the new one takes the old one's place, its days renewed
+		foreach(LongTermBuffEffect old in longTermBuffs.FindAll(b => b.id == buff.id))
+		{
+			RemoveLongTermBuff(old);
+		}
 		longTermBuffs.Add(buff);
 		if(controls != null && controls.baseStats != null && controls.baseStats.stats != null)
 		{

@@ -25,7 +25,8 @@ namespace PlayerHost
 				d.stats = new BaseStatData { strength = 20, intellect = 20, spirit = 10 };  // hits of 10, energy back at 7 a second
 				var clips = new List<AnimationClip>();
 				d.prefab = HeroPrefab(pc, d, clips);
-				clips.Add(State("AttackOther", 0.3f, null, -1, "Attack"));  // a skill that sets no skill number
+				if (pc != PlayerClass.Songweaver)  // its notes and songs set their skill numbers: no state takes the notes' (1) while a song plays
+					clips.Add(State("AttackOther", 0.3f, null, -1, "Attack"));  // a skill that sets no skill number
 				foreach (BasicSkillInfo skill in d.skills) skill.playerClass = pc;
 				d.paletteSwaps = new PaletteSwap[5];
 				for (int i = 0; i < 5; i++)
@@ -111,11 +112,12 @@ namespace PlayerHost
 					field.damageLayerMask = LayerMask.GetMask("Enemy");
 					field.tick = 0.5f;
 					field.duration = 5f;
-					ChargeCollider(g, true).GetComponent<Collider2D>().enabled = false;
+					ChargeCollider(g, false).GetComponent<Collider2D>().enabled = false;
 					d.skills = new List<BasicSkillInfo> { stab, beam, charge, blood };
 					clips.Add(State("Stab", 0.3f, null, 1, "Attack", Event("TriggerAttack", 0.1f)));
 					clips.Add(State("Beam", 0.2f, null, 2, "Attack", Event("AnimationContinueTriggerEvent", 0.1f, -1)));
-					clips.Add(State("ChargeStab", 0.4f, null, 3, "Attack", Event("AnimationContinueTriggerEvent", 0.3f, -1)));
+					clips.Add(State("ChargeStab", 0.4f, null, 3, "Attack", Event("EnableChargeCollider", 0f), Event("AnimationContinueTriggerEvent", 0.3f, -1),
+						Event("DisableChargeCollider", 0.4f)));
 					clips.Add(State("BloodField", 0.3f, null, 4, "Attack", Event("AnimationDelayedStartTrigger", 0.1f)));
 					break;
 				}

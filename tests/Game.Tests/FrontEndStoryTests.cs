@@ -827,7 +827,7 @@ public class FrontEndStoryTests
 		var data = ScriptableObject.CreateInstance<BuffData>();
 		data.duration = 2;
 		var meal = new LongTermBuffEffect(data, true);
-		var blessing = new LongTermBuffEffect(data, CalendarLogic.GetCurrentHalfDays(), false, true);
+		var blessing = new LongTermBuffEffect(UnityEngine.Object.Instantiate(data), CalendarLogic.GetCurrentHalfDays(), false, true);  // another buff
 		pd.AddLongTermBuff(meal);
 		pd.AddLongTermBuff(blessing);
 

@@ -43,7 +43,7 @@ public class HeroSkillTests
 	}
 
 	[Fact]
-	public void SunCultist_HeldSolarPrayerDropsAFireballWhereTheReticleIsLetGo()
+	public void SunCultist_HeldSolarPrayerDropsAFireballWhereTheReticleIsLetGoAndAFlameSwipeHitsAfter()
 	{
 		BootGame();
 		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.SunCultist, Vector2.zero);
@@ -57,6 +57,11 @@ public class HeroSkillTests
 		Input.SetKey(KeyCode.LeftShift, false);
 		Engine.RunFrames(10);
 		Assert.True(e.stats.Health < e.stats.MaxHealth);
+		Engine.RunFrames(20);
+		e = Enemy(new Vector2(0.8f, 0));
+		Hold(0, 4);
+		Engine.RunFrames(30);
+		Assert.Equal(e.stats.MaxHealth - 10, e.stats.Health);
 	}
 
 	[Fact]
@@ -80,6 +85,33 @@ public class HeroSkillTests
 		Hold(0, 2);
 		Engine.RunFrames(20);
 		Assert.True(e.stats.Health < health);
+	}
+
+	[Fact]
+	public void Songweaver_SongsPlayOutWhileMoreNotesCome()
+	{
+		BootGame();
+		SongweaverControls sw = ClassHero<SongweaverControls>(PlayerClass.Songweaver, Vector2.zero);
+		sw.baseStats.stats.Energy = 40;
+		Hold(0, 2);
+		Hold(1, 2);  // while the first song starts
+		Engine.RunFrames(20);
+		Press(KeyCode.Space);  // while a song plays
+		Engine.RunFrames(120);  // the three songs play out, and the music bar closes
+		Assert.False(sw.Playing);
+		Assert.False(sw.musicBarAnimator.GetBool("Visible"));
+	}
+
+	[Fact]
+	public void Witch_ChargeColliderIsOffAfterTheChargeStab()
+	{
+		BootGame();
+		PlayerControls pc = ClassHero<PlayerControls>(PlayerClass.Witch, Vector2.zero);
+		Press(KeyCode.Space);  // defend: the charge stab
+		Engine.RunFrames(40);
+		BaseStatsManager e = Enemy(pc.transform.position);
+		Engine.RunFrames(10);
+		Assert.Equal(e.stats.MaxHealth, e.stats.Health);
 	}
 
 	[Fact]

@@ -31,7 +31,7 @@ public class PlaythroughTests
 	}
 
 	[Fact]
-	public void LongTermBuff_FromTheCheatWindow_ShowsInTheStatPanelsRow()
+	public void LongTermBuff_FromTheCheatWindowTwice_ShowsInTheStatPanelsRowAndSaves()
 	{
 		PlayerHost.Boot.mode = GameMode.Development;
 		BootInto("DesertIntro");
@@ -40,6 +40,8 @@ public class PlaythroughTests
 		GUI.Click(">> SHOW PLAYER OPTIONS");
 		Engine.Step();
 		GUI.Click("Add Long Term Buff");
+		Engine.Step();
+		GUI.Click("Add Long Term Buff");  // again: one buff, its days renewed, and the next level's save takes it
 		Engine.Step();
 		BuffIcon icon = UIManager.Instance.statPanels[0].buffIconPanel.GetComponentInChildren<BuffIcon>();
 		Assert.NotNull(icon);

@@ -34,7 +34,8 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { Get(name, AnimatorControllerParameterType.Bool, true).b = value; if (value) Enter(name, false); }
 		public bool GetBool(string name) => Get(name, 0, false)?.b ?? false;
-		public void SetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger, true).b = true; Enter(name, false); }
+		// A trigger stays set until a transition takes it (or ResetTrigger).
+		public void SetTrigger(string name) { Get(name, AnimatorControllerParameterType.Trigger, true).b = !Enter(name, false); }
 		public void ResetTrigger(string name) => Get(name, AnimatorControllerParameterType.Trigger, true).b = false;
 		public void SetFloat(string name, float value) => Get(name, AnimatorControllerParameterType.Float, true).f = value;
 		public float GetFloat(string name) => Get(name, 0, false)?.f ?? 0f;
@@ -46,18 +47,19 @@ namespace UnityEngine
 		public void Play(string stateName) => Enter(stateName, true);
 		public bool IsInTransition(int layerIndex) => false;
 
-		void Enter(string name, bool always)
+		bool Enter(string name, bool always)
 		{
 			AnimationClip c = runtimeAnimatorController == null ? null
 				: Array.Find(runtimeAnimatorController.animationClips, x => x != null && (x.name == name
 					|| x.trigger == name && (x.condition == null || GetInteger(x.condition) == x.conditionValue)));
-			if (c == null && !always) return;
+			if (c == null && !always) return false;
 			// A trigger or bool for the state that is still playing starts no new transition.
-			if (!always && c == clip && Elapsed < c.length) return;
+			if (!always && c == clip && Elapsed < c.length) return false;
 			state = c != null ? c.name : name;
 			clip = c;
 			stateStart = Time.time;
 			sent = -1f;
+			return true;
 		}
 
 		float Elapsed => (Time.time - stateStart) * speed;
