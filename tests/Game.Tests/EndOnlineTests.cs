@@ -392,6 +392,7 @@ public class EndOnlineTests
 		Assert.Equal(0, ran);
 
 		gs.EndSyncOperation();
+		Engine.Step();  // the host's own client takes the server's RPC on its next update
 		Assert.Equal(1, ran);
 		Assert.False(GameManager.waitingForSync);
 		Assert.Equal(GameSync.SyncState.NOT_STARTED, gs.syncState[0]);
@@ -410,9 +411,11 @@ public class EndOnlineTests
 		Assert.NotEqual(party[0].controls.netId, party[1].controls.netId);
 
 		GameManager.GainCurrency(2, 40);
+		Engine.Step();
 		Assert.All(party, p => Assert.Equal(0, p.stats.opals));
 
 		GameManager.GainCurrency(1, 40);
+		Engine.Step();  // the host's own client takes the server's RPC on its next update
 		Assert.All(party, p => Assert.Equal(40, p.stats.opals));
 		Assert.Equal(40, party[0].trackingInfo.opalsCollected);
 		Assert.Contains(log, l => l.Contains("Player 1 collected 40 opals"));

@@ -63,16 +63,14 @@ namespace UnityEngine.Networking
 			if (!list.Exists(i => i.type == type)) list.Add(new Invoker { type = type, handler = func });
 		}
 
-		// The server hands the RPC to every client: the host's own here, the others as bytes.
+		// The server sends the RPC to every client as bytes; the host's own client handles it on its next update.
 		protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
 		{
 			if (!isServer) { Debug.LogWarning("ClientRpc " + rpcName + " called on un-spawned object: " + name); return; }
 			byte[] bytes = Finish(writer);
 			NetworkServer.SendToReady(bytes);
 			NetworkClient local = NetworkClient.LocalClient;
-			if (local == null) return;
-			local.CountIn(bytes.Length);
-			Deliver(s_Rpcs, bytes, rpcName);
+			if (local != null) local.QueueLocal(bytes);
 		}
 
 		// A client sends the command to the server: the host's own client hands it over here, another game's goes as bytes.

@@ -1,7 +1,7 @@
 // Stand-in for UNET's NetworkClient, written for this build: see README. The host's own client is local (its messages are handed to
-// the server in this process); a client of another game connects over TCP to a server on this machine (its address, or the loopback
-// address) and its port, and reads what the server sends in the frame loop (NetworkManager's Update). An address that is not this
-// machine's is not reached. The byte counters count what passes through the client.
+// the server in this process; the server's to it wait for its next update); a client of another game connects over TCP to a server on
+// this machine (its address, or the loopback address) and its port, and reads what the server sends in the frame loop (NetworkManager's
+// Update). An address that is not this machine's is not reached. The byte counters count what passes through the client.
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -16,6 +16,8 @@ namespace UnityEngine.Networking
 		// The scene the server changed to, and the frame it said so; the client is ready again once the scene has loaded.
 		string m_Scene;
 		int m_SceneFrame;
+		// The host's own client: the server's messages to it, handled on its next update (those they send wait for the one after).
+		List<byte[]> m_LocalIn = new List<byte[]>();
 
 		public NetworkClient()
 		{
@@ -96,6 +98,12 @@ namespace UnityEngine.Networking
 		// Once a frame: the messages the server has sent; a connection that has ended tells the manager.
 		internal void Update()
 		{
+			if (m_Local)
+			{
+				List<byte[]> messages = m_LocalIn;
+				m_LocalIn = new List<byte[]>();
+				foreach (byte[] message in messages) Receive(message);
+			}
 			if (m_Local || connection == null) return;
 			bool wasConnected = connection.isConnected;
 			foreach (byte[] message in connection.Receive()) Receive(message);
@@ -129,6 +137,8 @@ namespace UnityEngine.Networking
 					break;
 			}
 		}
+
+		internal void QueueLocal(byte[] bytes) { m_LocalIn.Add(bytes); }
 
 		internal void CountIn(int bytes) { m_MsgsIn++; m_BytesIn += bytes; }
 		internal void CountOut(int bytes) { m_MsgsOut++; m_BytesOut += bytes; }
