@@ -863,7 +863,7 @@ public class DialoguePanel : BasePanel {
 		if (GameSync.instance != null && pd.controls != null && pd.controls.IsLocalBmm) {
 			if (lastSyncedLocalButtonIndex != playerButtonIndex [pd.playerNumber - 1]) {
 				lastSyncedLocalButtonIndex = playerButtonIndex [pd.playerNumber - 1];
-				RemoteCall.Send<string, string, int, int>(CursorChangedFromNetwork, NewDialogueManager.CurrentDialogueGraph.dialogueGraphId, NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID, playerNumber, lastSyncedLocalButtonIndex);
+				RemoteCall.Send<string, string, int, int>(CursorChangedFromNetwork, CurrentDialogueID, CurrentNodeID, playerNumber, lastSyncedLocalButtonIndex);
 			}
 		}
 	}
@@ -879,7 +879,7 @@ public class DialoguePanel : BasePanel {
 			if (GameSync.instance == null) {
 				OnSelectionMadeInternal(playerNumber, buttonNumber);
 			} else {
-				RemoteCall.Send<string, string, int, int>(SelectionMadeFromNetwork, NewDialogueManager.CurrentDialogueGraph.dialogueGraphId, NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID, playerNumber, buttonNumber);
+				RemoteCall.Send<string, string, int, int>(SelectionMadeFromNetwork, CurrentDialogueID, CurrentNodeID, playerNumber, buttonNumber);
 			}
 		}
 	}
@@ -895,20 +895,38 @@ public class DialoguePanel : BasePanel {
 			if (GameSync.instance == null) {
 				OnSelectionClearedInternal(playerNumber);
 			} else  {
-				RemoteCall.Send<string, string, int>(SelectionClearedFromNetwork, NewDialogueManager.CurrentDialogueGraph.dialogueGraphId, NewDialogueManager.CurrentDialogueNode.newDialogueInfo.ID, playerNumber);
+				RemoteCall.Send<string, string, int>(SelectionClearedFromNetwork, CurrentDialogueID, CurrentNodeID, playerNumber);
 			}
 		}
 	}
 
-	static bool IsCurrentDialogueNode(string dialogueID, string nodeID) {
-		var dialogue = NewDialogueManager.CurrentDialogueGraph;
-		var node = NewDialogueManager.CurrentDialogueNode;
+	// The dialogue and node on show, as every game names them: a graph's ids, or a legacy dialogue's NPC and text.
+	string CurrentDialogueID {
+		get {
+			if (dManager != null) {
+				return dManager.npcData.npcName;
+			}
+			var dialogue = NewDialogueManager.CurrentDialogueGraph;
+			return dialogue != null ? dialogue.dialogueGraphId : null;
+		}
+	}
 
-		return UIManager.Instance && UIManager.Instance.dialoguePanel
-			&& dialogue != null
-			&& dialogueID == dialogue.dialogueGraphId
-			&& node != null
-			&& nodeID == node.newDialogueInfo.ID;
+	string CurrentNodeID {
+		get {
+			if (dManager != null) {
+				return descString;
+			}
+			var node = NewDialogueManager.CurrentDialogueNode;
+			return node != null ? node.newDialogueInfo.ID : null;
+		}
+	}
+
+	static bool IsCurrentDialogueNode(string dialogueID, string nodeID) {
+		var panel = UIManager.Instance ? UIManager.Instance.dialoguePanel : null;
+
+		return panel
+			&& dialogueID == panel.CurrentDialogueID
+			&& nodeID == panel.CurrentNodeID;
 	}
 
 	private static void SelectionMadeFromNetwork(string dialogueID, string nodeID, int playerNumber, int buttonNumber) {
@@ -1048,7 +1066,8 @@ public class DialoguePanel : BasePanel {
 			if (dManager != null && majorityResponse.nodeLinkType == NodeLinkType.Internal) {
 				DialogueManager.ShowNextNode (responseList.IndexOf (majorityResponse));
 			} else if (dManager != null) {
-				DialogueManager.CloseDialogue ();
+				// Every game has the answer: each closes its own box.
+				DialogueManager.CloseDialogueInternal ();
 			} else if (majorityResponse.nodeLinkType == NodeLinkType.Internal) {
 				if (responseList.Count == 1) {
 					StartCoroutine (ShowButtonSelectionThenNextNode (majorityResponse.localLinkedNodeID, 0.0f));
