@@ -407,7 +407,8 @@ namespace PlayerHost
 			PlayerManager pm = gameManager.transform.Find("PlayerManager").GetComponent<PlayerManager>();
 			NewDialogueAction toCamp = new NewDialogueAction(ActionTypes.DeathPanelClosed);
 			pm.soloDeathDialogueGraph = Dialogue("SoloDeath", "Fallen", "Your light fades. You wake by the fire.", ("Rise", "", toCamp));
-			pm.multiDeathDialogueGraph = Dialogue("MultiDeath", "Fallen", "The whole party has fallen. You wake by the fire.", ("Rise", "", toCamp));
+			// A party's death online opens its dialogue on every game by its id: the dialogue asset of the list.
+			pm.multiDeathDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/MultiDeath");
 			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
 			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.", ("Rise", "", toCamp));
 			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "Leave the party?",
