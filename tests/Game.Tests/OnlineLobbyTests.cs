@@ -28,14 +28,19 @@ public class OnlineLobbyTests : IDisposable
 		WorldMapManager.adventureMapInfo = null;
 		WorldMapManager.adventureMapSeed = 0;
 		CampManager.campedTimes = 0;
+		if (joiner == null) return;
+		if (!joiner.HasExited) joiner.Kill();
+		joiner.Dispose();
+		joiner = null;
+		Directory.Delete(Path.Combine(AppContext.BaseDirectory, profile), true);
 	}
 
 	static void Click(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
 	// The booted game's title opened on its lobby menu (the hub's Online spot).
-	static LobbyManager LobbyMenu(string name)
+	static LobbyManager LobbyMenu(string name, Action beforeBoot = null)
 	{
-		FrontEndStoryTests.BootToGraveyard(name);
+		FrontEndStoryTests.BootToGraveyard(name, GameMode.Release, beforeBoot);
 		log.Clear();
 		Application.logMessageReceived += (text, stack, type) => log.Add(type + ": " + text + (type == LogType.Exception ? stack : ""));
 		GraveyardManager.selectedMenuTarget = GraveyardManager.GraveyardMenuTarget.Online;
@@ -64,138 +69,149 @@ public class OnlineLobbyTests : IDisposable
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 	}
 
-	// The joining game is a second start program (real time, its own folders) fed typed lines as a user types them; this test's game hosts
-	// on the lobby's own port.
-	[Fact]
-	public void ASecondGameJoinsOverTheSocket_BothVotesStartTheRunAndBothPlayOnThroughTheSameLevelsAndCamp()
+	// The joining game: a second start program (real time, its own folders) fed typed lines as a user types them; what it logged.
+	static Process joiner;
+	static string profile;
+	static readonly StringBuilder output = new StringBuilder();
+	static Stopwatch clock;
+
+	// The host plays as the joiner does, in real time.
+	static void RunUntil(Func<bool> done, double seconds = 300)
+	{
+		while (clock.Elapsed.TotalSeconds < seconds && !done())
+		{
+			Engine.Step();
+			Thread.Sleep(10);
+		}
+	}
+
+	static void Wait(double seconds)
+	{
+		double end = clock.Elapsed.TotalSeconds + seconds;
+		RunUntil(() => clock.Elapsed.TotalSeconds > end);
+	}
+
+	static int Joined(string text)
+	{
+		lock (output) return output.ToString().Split(text).Length - 1;
+	}
+
+	static bool Joiner(string text, int count = 1) => Joined(text) >= count;
+
+	// The heroes of a level's load, the given one since the run began, spawned in both games.
+	static bool BothSpawned(int load) => log.FindAll(l => l == "Log: All players spawned everywhere").Count == load
+		&& Joiner("Player in slot 1 spawned on this client", load);
+
+	// The same key in both games (the host's, then the joiner's typed line).
+	static void Both(KeyCode key, string line)
+	{
+		FrontEndStoryTests.Press(key);
+		joiner.StandardInput.WriteLine(line);
+	}
+
+	// This test's game hosts on the lobby's own port and a second start program joins (with `mode`, and the mod files `mod` writes in
+	// each game's data folder): lobby, class, Ready and the home-town vote, until both heroes have spawned in the home town on both.
+	static void BothInTheHomeTown(string mode = "Release", Action<string> mod = null)
 	{
 		// The joining game's own folders beside the program, as a returning player's: settings defaulted, start-up note read.
-		string profile = "join-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		profile = "join-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		Engine.Reset();
 		PlayerHost.Host.Prepare(Path.Combine(AppContext.BaseDirectory, profile));
 		PlayerPrefs.SetInt("DefaultSettingsTriggered", 2);
 		PlayerPrefs.SetInt("ShowedStartUpMessage", 1);
 		PlayerPrefs.Save();
-		LobbyManager lm = LobbyMenu("Host");
+		mod?.Invoke(Application.dataPath);
+		LobbyManager lm = LobbyMenu("Host", () => mod?.Invoke(Application.dataPath));
 		Click(lm.mainMenuPanel, "Host");
 		Engine.RunFrames(2);
 		Assert.True(NetworkServer.active);
 
-		var output = new StringBuilder();
-		var psi = new ProcessStartInfo("dotnet", "Player.dll --profile " + profile)
+		lock (output) output.Clear();
+		var psi = new ProcessStartInfo("dotnet", "Player.dll --profile " + profile + " --mode " + mode)
 		{
 			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
 		};
-		using (Process joiner = Process.Start(psi))
+		joiner = Process.Start(psi);
+		joiner.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		joiner.BeginOutputReadLine();
+		// Its hub, the first join's greeting, the walk to the Online spot, the room code, a class, Ready; later its vote.
+		var lines = new List<KeyValuePair<double, string>>();
+		double t = 21;
+		void At(double wait, string line) { t += wait; lines.Add(new KeyValuePair<double, string>(t, line)); }
+		At(0, "e"); At(4, "e"); At(4, "d");
+		for (int i = 0; i < 5; i++) At(0.3, "d");
+		for (int i = 0; i < 4; i++) At(0.3, "w");
+		At(0.3, "e"); At(11, "+click IPInput"); At(0.5, "\"127.0.0.1"); At(0.5, "");
+		At(4, "e");
+		foreach (string k in new[] { "d", "e", "e", "e", "e" }) At(0.3, k);
+		At(2, "+click Ready");
+		At(25, "e");
+		Process typing = joiner;
+		var feeder = new Thread(() =>
 		{
-			joiner.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-			joiner.BeginOutputReadLine();
-			// Its hub, the first join's greeting, the walk to the Online spot, the room code, a class, Ready; later its vote.
-			var lines = new List<KeyValuePair<double, string>>();
-			double t = 21;
-			void At(double wait, string line) { t += wait; lines.Add(new KeyValuePair<double, string>(t, line)); }
-			At(0, "e"); At(4, "e"); At(4, "d");
-			for (int i = 0; i < 5; i++) At(0.3, "d");
-			for (int i = 0; i < 4; i++) At(0.3, "w");
-			At(0.3, "e"); At(11, "+click IPInput"); At(0.5, "\"127.0.0.1"); At(0.5, "");
-			At(4, "e");
-			foreach (string k in new[] { "d", "e", "e", "e", "e" }) At(0.3, k);
-			At(2, "+click Ready");
-			At(25, "e");
-			var feeder = new Thread(() =>
+			var started = Stopwatch.StartNew();
+			foreach (var l in lines)
 			{
-				var clock = Stopwatch.StartNew();
-				foreach (var l in lines)
-				{
-					while (clock.Elapsed.TotalSeconds < l.Key) Thread.Sleep(50);
-					joiner.StandardInput.WriteLine(l.Value);
-				}
-			}) { IsBackground = true };
-			feeder.Start();
-			try
-			{
-				// The host plays as the joiner does, in real time: its class, then Ready once the joiner has its row.
-				var clock = Stopwatch.StartNew();
-				void RunUntil(Func<bool> done, double seconds = 300)
-				{
-					while (clock.Elapsed.TotalSeconds < seconds && !done())
-					{
-						Engine.Step();
-						Thread.Sleep(10);
-					}
-				}
-				void Wait(double seconds)
-				{
-					double end = clock.Elapsed.TotalSeconds + seconds;
-					RunUntil(() => clock.Elapsed.TotalSeconds > end);
-				}
-				int Joined(string text)
-				{
-					lock (output) return output.ToString().Split(text).Length - 1;
-				}
-				bool Joiner(string text, int count = 1) => Joined(text) >= count;
-				// The heroes of a level's load, the given one since the run began, spawned in both games.
-				bool BothSpawned(int load) => log.FindAll(l => l == "Log: All players spawned everywhere").Count == load
-					&& Joiner("Player in slot 1 spawned on this client", load);
-				// The same key in both games (the host's, then the joiner's typed line).
-				void Both(KeyCode key, string line)
-				{
-					FrontEndStoryTests.Press(key);
-					joiner.StandardInput.WriteLine(line);
-				}
-				RunUntil(() => NetworkServer.connections.Count == 1, 150);
-				foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
-				PlayerHost.Boot.Command("+click Ready");
-				RunUntil(() => UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel, 150);
-				// A world whose location right (D) of the home town is an adventure. The host's vote; the joining game's comes as its input.
-				WorldMapManager.instance.seed = 917455359;
-				FrontEndStoryTests.Press(KeyCode.E);
-				RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
-				// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
-				// chooses the location under its cursor; both then load the one level that the server's world seed put there.
-				RunUntil(() => BothSpawned(1));
-				CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
-				FrontEndStoryTests.Press(KeyCode.E);
-				RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
-				Both(KeyCode.D, "d");
-				Wait(0.5);
-				Both(KeyCode.E, "e");
-				RunUntil(() => BothSpawned(2));
-				// The host's hero steps beside the adventure's way out (as the arena tests do) and uses it; the results, then camp, in both.
-				PlayerControls hero = GameSync.instance.localPlayerObj;
-				hero.TeleportTo(Array.Find(UnityEngine.Object.FindObjectsOfType<PortalObject>(), p => p.goToCamp).transform.position);
-				CameraManager.Instance.TeleportToTarget(hero.transform);
-				Wait(1);  // its new position reaches the other game
-				FrontEndStoryTests.Press(KeyCode.E);
-				RunUntil(() => log.Contains("Log: Trait change counter: 0") && Joiner("Trait change counter"));
-				Wait(2);  // the cards come up
-				Both(KeyCode.E, "e");
-				RunUntil(() => BothSpawned(3));
-				// Each hero walks up to the hunt and takes it; after the night, the day's banner waits for both games' confirm.
-				GameObject hunt = GameObject.Find("Hunting");
-				hero = GameSync.instance.localPlayerObj;
-				Input.SetKey(KeyCode.D, true);
-				CampEndTests.Hold(KeyCode.W, () => hero.interactables.Contains(hunt));
-				Input.SetKey(KeyCode.D, false);
-				FrontEndStoryTests.Press(KeyCode.E);
-				joiner.StandardInput.WriteLine(">w");
-				RunUntil(() => PlayerManager.Players[1].controls.transform.position.y > -1f);
-				joiner.StandardInput.WriteLine("<w");
-				joiner.StandardInput.WriteLine("e");
-				RunUntil(() => UIManager.Instance.OverlayPanel is DayChangePanel && Joiner("setting overlay panel to DayChangePanel"));
-				int closed = Joined("setting overlay panel to null");
-				Both(KeyCode.E, "e");
-				RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("setting overlay panel to null", closed + 1));
-				Both(KeyCode.E, "e");
-				RunUntil(() => BothSpawned(4));
+				while (started.Elapsed.TotalSeconds < l.Key) Thread.Sleep(50);
+				typing.StandardInput.WriteLine(l.Value);
 			}
-			finally
-			{
-				joiner.StandardInput.Close();
-				if (!joiner.WaitForExit(5000)) joiner.Kill();
-			}
-		}
-		Directory.Delete(Path.Combine(AppContext.BaseDirectory, profile), true);
+		}) { IsBackground = true };
+		feeder.Start();
+		// The host's class, then Ready once the joiner has its row; its vote, for a world whose location right (D) of the home town is
+		// an adventure (the joining game's vote comes as its input).
+		clock = Stopwatch.StartNew();
+		RunUntil(() => NetworkServer.connections.Count == 1, 150);
+		foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
+		PlayerHost.Boot.Command("+click Ready");
+		RunUntil(() => UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel, 150);
+		WorldMapManager.instance.seed = 917455359;
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
+		RunUntil(() => BothSpawned(1));
+		feeder.Join();
+	}
+
+	[Fact]
+	public void ASecondGameJoinsOverTheSocket_BothVotesStartTheRunAndBothPlayOnThroughTheSameLevelsAndCamp()
+	{
+		BothInTheHomeTown();
+		// In the home town the host's hero walks up into the way out and uses it: the world map opens in both games, and each
+		// chooses the location under its cursor; both then load the one level that the server's world seed put there.
+		CampEndTests.Hold(KeyCode.W, () => GameSync.instance.localPlayerObj.transform.position.y > 3.5f);
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => UIManager.Instance.CurrentPanel is WorldMapManager && Joiner("setting current panel to WorldMapPanel"));
+		Both(KeyCode.D, "d");
+		Wait(0.5);
+		Both(KeyCode.E, "e");
+		RunUntil(() => BothSpawned(2));
+		// The host's hero steps beside the adventure's way out (as the arena tests do) and uses it; the results, then camp, in both.
+		PlayerControls hero = GameSync.instance.localPlayerObj;
+		hero.TeleportTo(Array.Find(UnityEngine.Object.FindObjectsOfType<PortalObject>(), p => p.goToCamp).transform.position);
+		CameraManager.Instance.TeleportToTarget(hero.transform);
+		Wait(1);  // its new position reaches the other game
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => log.Contains("Log: Trait change counter: 0") && Joiner("Trait change counter"));
+		Wait(2);  // the cards come up
+		Both(KeyCode.E, "e");
+		RunUntil(() => BothSpawned(3));
+		// Each hero walks up to the hunt and takes it; after the night, the day's banner waits for both games' confirm.
+		GameObject hunt = GameObject.Find("Hunting");
+		hero = GameSync.instance.localPlayerObj;
+		Input.SetKey(KeyCode.D, true);
+		CampEndTests.Hold(KeyCode.W, () => hero.interactables.Contains(hunt));
+		Input.SetKey(KeyCode.D, false);
+		FrontEndStoryTests.Press(KeyCode.E);
+		joiner.StandardInput.WriteLine(">w");
+		RunUntil(() => PlayerManager.Players[1].controls.transform.position.y > -1f);
+		joiner.StandardInput.WriteLine("<w");
+		joiner.StandardInput.WriteLine("e");
+		RunUntil(() => UIManager.Instance.OverlayPanel is DayChangePanel && Joiner("setting overlay panel to DayChangePanel"));
+		int closed = Joined("setting overlay panel to null");
+		Both(KeyCode.E, "e");
+		RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("setting overlay panel to null", closed + 1));
+		Both(KeyCode.E, "e");
+		RunUntil(() => BothSpawned(4));
+		EndJoiner();
 
 		string joined = output.ToString();
 		Assert.Equal(2, log.FindAll(l => l.StartsWith("Log: PlayerHook for player ")).Count);
@@ -211,11 +227,71 @@ public class OnlineLobbyTests : IDisposable
 		// The world map's choices and camp: the same world in both games, and the same levels loaded in both, in order: the home
 		// town, the adventure, camp and the location chosen after the day's banner.
 		Assert.Equal(GameSync.instance.worldSeed, WorldMapManager.instance.seed);
-		const string load = "Error: Received network command to load level ";
-		List<string> levels = log.FindAll(l => l.StartsWith(load)).ConvertAll(l => l.Substring(load.Length));
-		Assert.Equal(new[] { "DesertIntro", "MapGenPlayground", "CampRiver", "MapGenPlayground" }, levels);
-		Assert.Equal(levels, new List<string>(Array.FindAll(joined.Split('\n'), l => l.StartsWith(load))).ConvertAll(l => l.Substring(load.Length).Trim()));
+		Assert.Equal(new[] { "DesertIntro", "MapGenPlayground", "CampRiver", "MapGenPlayground" }, Levels(log));
+		Assert.Equal(Levels(log), Levels(new List<string>(joined.Split('\n'))));
+		NoException();
+	}
+
+	// Issue 39: online, a hero's death went back into itself until the host's stack overflowed. Each hero falls in its own game (the
+	// joining game's by its cheat window); the party's death dialogue comes up in both, each answers, and both wake at camp.
+	[Fact]
+	public void OnlineThePartysWipeTakesBothGamesToCamp()
+	{
+		BothInTheHomeTown("Development");
+		Wait(2);
+		PlayerControls hero = GameSync.instance.localPlayerObj;
+		hero.SendMessage("Damage", new DamageInfo(hero.transform, AttackType.Unblockable, hero.transform.position, hero.transform.position, 200));
+		foreach (string line in new[] { "BackQuote", "[>> SHOW PLAYER OPTIONS]", "[Damage Players]", "[Damage Players]", "[Hide Cheats]" })
+		{
+			joiner.StandardInput.WriteLine(line);
+			Wait(0.5);
+		}
+		RunUntil(() => UIManager.Instance.OverlayPanel is DialoguePanel && Joiner("Processing Dialogue event from queue: MultiDeath"));
+		Wait(2);
+		Both(KeyCode.E, "e");
+		RunUntil(() => BothSpawned(2));
+		EndJoiner();
+
+		Assert.Equal(new[] { "DesertIntro", "CampDesert" }, Levels(log));
+		Assert.Equal(Levels(log), Levels(new List<string>(output.ToString().Split('\n'))));
+		NoException();
+	}
+
+	// Issue 39: the README's mod NPC, in both games' data folders, answered online by the host's hero: both boxes go on to the answer's
+	// node and close.
+	[Fact]
+	public void OnlineTheModNpcIsAnsweredInBothGames()
+	{
+		BothInTheHomeTown(mod: StoryTraitTests.ElderMod);
+		PlayerControls hero = GameSync.instance.localPlayerObj;
+		CampEndTests.Hold(KeyCode.A, () => hero.interactables.Contains(GameObject.Find("Elder")));
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => Joiner("Sprite name: ElderIdle"));
+		Wait(2);  // the text has come
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => Joiner("key: rested  value: 1"));
+		Wait(2);
+		FrontEndStoryTests.Press(KeyCode.E);
+		RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("On dialogue close finished"));
+		EndJoiner();
+
+		Assert.Equal(1, EventFlagManager.GetEventFlag("rested"));
+		NoException();
+	}
+
+	const string load = "Error: Received network command to load level ";
+
+	static List<string> Levels(List<string> lines) => lines.FindAll(l => l.StartsWith(load)).ConvertAll(l => l.Substring(load.Length).Trim());
+
+	static void NoException()
+	{
 		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
-		Assert.DoesNotContain("Exception", joined);
+		Assert.DoesNotContain("Exception", output.ToString());
+	}
+
+	static void EndJoiner()
+	{
+		joiner.StandardInput.Close();
+		if (!joiner.WaitForExit(5000)) joiner.Kill();
 	}
 }

@@ -148,11 +148,10 @@ public class StoryTraitTests
 		Assert.True(LevelRunTests.problems.Count == 0, string.Join("\n----\n", LevelRunTests.problems));
 	}
 
-	[Fact]
-	public void AModNpcReadFromTheDataFolderIsSpawnedAndItsChoiceLeadsToItsNextNode()
+	// The README's mod NPC and its dialogue, in a game's data folder.
+	internal static void ElderMod(string dataPath)
 	{
-		LevelRunTests.Boot();
-		string mod = Path.Combine(Application.dataPath, "ModData");
+		string mod = Path.Combine(dataPath, "ModData");
 		Directory.CreateDirectory(Path.Combine(mod, "NPCs"));
 		Directory.CreateDirectory(Path.Combine(mod, "Dialogues"));
 		File.WriteAllText(Path.Combine(mod, "NPCs", "Elder.json"), "{\"npcName\":\"Elder\",\"spawnCoords\":{\"x\":-2,\"y\":0},"
@@ -160,6 +159,13 @@ public class StoryTraitTests
 		File.WriteAllText(Path.Combine(mod, "Dialogues", "Elder.txt"), "{\"firstNode\":{\"description\":\"Stay a while?\",\"choices\":["
 			+ "{\"choiceName\":\"Yes\",\"node\":{\"description\":\"Then rest.\",\"eventFlagKey\":\"rested\",\"eventFlagValue\":1,\"choices\":[]}},"
 			+ "{\"choiceName\":\"No\",\"node\":{\"description\":\"Farewell.\",\"choices\":[]}}]}}");
+	}
+
+	[Fact]
+	public void AModNpcReadFromTheDataFolderIsSpawnedAndItsChoiceLeadsToItsNextNode()
+	{
+		LevelRunTests.Boot();
+		ElderMod(Application.dataPath);
 		LevelRunTests.Load("DesertIntro");
 		PlayerData p = PlayerManager.Players[0];
 		Assert.NotNull(GameObject.Find("Elder").GetComponent<DialogueNPC>());
