@@ -32,7 +32,7 @@ public class HubArenaTests
 	}
 
 	// Walks up into the arena, and clears its first wave: the enemies killed (the cheat window's "Kill All Enemies"), then the
-	// hero walks to the centre, where the boss encounter begins.
+	// boss encounter begins with the hero at the centre.
 	static ArenaChunkInfo EnterAndClearTheFirstWave(PlayerData pd)
 	{
 		ArenaChunkInfo arena = Object.FindObjectOfType<ArenaChunkInfo>();
@@ -43,8 +43,8 @@ public class HubArenaTests
 		Assert.True(GraveyardManager.Instance.ArenaPanel.activeSelf);
 		GameManager.Instance.SendMessage("KillAllEnemies");
 		Until(() => Object.FindObjectsOfType<BasicEnemyAI>().Length == 0, 900);
-		Hold(KeyCode.W, () => Vector2.Distance(pd.controls.transform.position, arena.transform.position) < 0.5f);
 		Until(() => Object.FindObjectOfType<BossEncounter>() != null, 300);
+		Assert.True(Vector2.Distance(pd.controls.transform.position, arena.transform.position) < 0.5f);
 		Until(() => GraveyardManager.Instance.currentArenaScoreText.text == "2", 5);
 		return arena;
 	}
