@@ -34,6 +34,7 @@ namespace PlayerHost
 		{
 			GameObject p = UiPrefab("TribeManagementPanel");
 			TribeManagementPanel panel = p.AddComponent<TribeManagementPanel>();
+			panel.allowManualWindowClose = false;  // the turn is played to its results, as the home-town vote is
 
 			GameObject map = Child(p, "TribeMapPanel", true);
 			panel.tribeMapPanel = map.AddComponent<TribeMapPanel>();

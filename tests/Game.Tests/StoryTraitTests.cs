@@ -140,6 +140,9 @@ public class StoryTraitTests
 		TribeManagementPanel panel = UIManager.Instance.GetComponentInChildren<TribeManagementPanel>();
 		Assert.Same(panel, UIManager.Instance.CurrentPanel);
 		Assert.Equal(2, panel.tribeMapPanel.tribeMap.uiPlots.Count);
+		// Q can't close the panel before the pick: the turn is played to its results.
+		LevelRunTests.Press(KeyCode.Q);
+		Assert.True(panel.gameObject.activeSelf);
 		LevelRunTests.Press(KeyCode.E);
 
 		Assert.True(panel.tribeResultsPanel.gameObject.activeSelf);
