@@ -42,16 +42,22 @@ namespace PlayerHost
 			Spot(sceneParent, "OptionsStatue", -2.27f, -3.2f, GraveyardTrigger.GraveyardTriggerType.OptionsMenu, "Options");
 			Spot(sceneParent, "ExitGameStatue", 5.73f, -3.2f, GraveyardTrigger.GraveyardTriggerType.ExitGame, "Exit Game");
 			for (int i = 0; i < runConstellations.Length; i++)
+				SkyConstellation(Spot(sceneParent, "HeroStatue" + (i + 1), -2.27f + 4f * i, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive"),
+					runConstellations[i]).hasDynamicData = true;
+			// High in the sky, out of the wisps' way, the fixed constellations a run's end unlocks (the meta unlock data's home towns,
+			// lands and classes not open from the start), each with its statue placed: the end of a run pans to those it unlocked.
+			int sky = 0;
+			foreach (ConstellationData cd in GameManager.Instance.EndGameManager.metaUnlockData.staticConstellations)
 			{
-				GraveyardTrigger statue = Spot(sceneParent, "HeroStatue" + (i + 1), -2.27f + 4f * i, 4f, GraveyardTrigger.GraveyardTriggerType.HeroRevive, "Revive");
-				Constellation constellation = statue.gameObject.AddComponent<Constellation>();
-				constellation.metaFlag = runConstellations[i];
-				constellation.hasDynamicData = true;
-				constellation.stars = Child(statue.gameObject, "Stars");
-				constellation.connections = Child(statue.gameObject, "Connections");
-				constellation.connections.AddComponent<Image>();
-				constellation.drawing = Child(statue.gameObject, "Drawing");
-				constellation.drawing.AddComponent<Image>();
+				if (cd.unlockedAtStart) continue;
+				GameObject g = Child(sceneParent, cd.flag + "Constellation");
+				g.transform.localPosition = new Vector3(-10.27f + 4f * sky++, 30f);
+				GraveyardTrigger t = g.AddComponent<GraveyardTrigger>();
+				t.constellationAnimator = Child(g, "Constellation").AddComponent<Animator>();
+				SkyConstellation(t, cd.flag);
+				GameObject statue = Object.Instantiate(HeroStatuePrefab());
+				statue.transform.SetParent(g.transform);
+				statue.transform.localPosition = Vector3.zero;
 			}
 
 			GameObject canvas = CanvasRoot("GraveyardCanvas");
@@ -277,7 +283,20 @@ namespace PlayerHost
 			return t;
 		}
 
-		// The statue a revive spot raises for a hero's constellation.
+		// A spot's constellation in the night sky: its stars, their connections and its drawing.
+		static Constellation SkyConstellation(GraveyardTrigger spot, MetaFlag flag)
+		{
+			Constellation constellation = spot.gameObject.AddComponent<Constellation>();
+			constellation.metaFlag = flag;
+			constellation.stars = Child(spot.gameObject, "Stars");
+			constellation.connections = Child(spot.gameObject, "Connections");
+			constellation.connections.AddComponent<Image>();
+			constellation.drawing = Child(spot.gameObject, "Drawing");
+			constellation.drawing.AddComponent<Image>();
+			return constellation;
+		}
+
+		// The statue a revive spot raises for a hero's constellation (a fixed constellation's is placed).
 		static GameObject heroStatuePrefab, heroMythPanelPrefab;
 
 		static GameObject HeroStatuePrefab()

@@ -128,7 +128,10 @@ public class CampEndTests : System.IDisposable
 		WorldCombatTests.Press(KeyCode.E);
 		// The first run's end unlocks the river's tribe and land: a panel for each.
 		Until(() => UIManager.Instance.CurrentPanel is ConstellationUnlockPanel, 300);
-		Assert.Equal("The River Tribe", ((ConstellationUnlockPanel)UIManager.Instance.CurrentPanel).titleText.text);
+		// The camera pans to its constellation in the hub's sky and lights it; then the panel shows it.
+		GraveyardTrigger river = GraveyardManager.Instance.Constellations.Find(c => c.metaFlag == MetaFlag.HOME_RIVER_VILLAGE).GetComponent<GraveyardTrigger>();
+		Until(() => river.constellationAnimator.GetBool("Active"), 300);
+		Until(() => ((ConstellationUnlockPanel)UIManager.Instance.CurrentPanel).titleText.text == "The River Tribe", 300);
 		Engine.RunFrames(2);
 		WorldCombatTests.Press(KeyCode.E);
 		Until(() => UIManager.Instance.CurrentPanel is ConstellationUnlockPanel && ((ConstellationUnlockPanel)UIManager.Instance.CurrentPanel).titleText.text == "The River", 300);
