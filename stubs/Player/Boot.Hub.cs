@@ -93,12 +93,9 @@ namespace PlayerHost
 			EndlessArenaManager endless = Child(sceneParent, "EndlessArenaManager").AddComponent<EndlessArenaManager>();
 			endless.currentArena = arenaChunk;
 			endless.endlessArenaPrefab = endlessArenaPrefab = endlessArenaPrefab ?? HubArena(Engine.NewPrefab("EndlessArena"), true);
-			gy.diedInArenaDialogue = Dialogue("DiedInArena", "Roa", "The arena has claimed you, little wisps.",
-				("Rise", "", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "DiedInArenaDialogueShown" }));
-			NewDialogueAction ashurDefeated = new NewDialogueAction(ActionTypes.SetMetaFlag) { metaFlag = MetaFlag.ASHUR_DEFEATED, flagSetValue = 1 };
-			gy.enterDreamVillageDialogue = Dialogue("EnterDreamVillage", "Roa", "Ashur has fallen. The way to the dream village is open.",
-				("Enter", "", ashurDefeated));
-			gy.enterDreamVillageDialogue.nodes[0].newDialogueInfo.endActionsList.Add(new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" });
+			// The hub's dialogues are dialogue assets of the list (src/Resources/Dialogues), as online each game opens them by their id.
+			gy.diedInArenaDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/DiedInArena");
+			gy.enterDreamVillageDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/EnterDreamVillage");
 			gy.ArenaPanel = arena;
 			gy.pressStartPanel = press;
 			gy.currentArenaScoreText = current.AddComponent<Text>();
@@ -108,12 +105,12 @@ namespace PlayerHost
 			wisp.defaultName = "Wisp";
 			wisp.prefab = WispPrefab();
 			Set(gy, "wispClassData", wisp);
-			gy.roaGreetingFirst = OneLineDialogue("RoaGreetingFirst", "Roa", "Welcome, little wisp.");
-			gy.roaGreetingFirstOldFan = OneLineDialogue("RoaGreetingFirstOldFan", "Roa", "Welcome back, little wisp.");
+			gy.roaGreetingFirst = Resources.Load<NewDialogueGraphInfo>("Dialogues/RoaGreetingFirst");
+			gy.roaGreetingFirstOldFan = Resources.Load<NewDialogueGraphInfo>("Dialogues/RoaGreetingFirstOldFan");
 			// The game-end dialogues, by playthroughs and the arena's state.
 			gy.roaScriptedDialogues = new NewDialogueGraphInfo[5];
 			for (int i = 0; i < 5; i++)
-				gy.roaScriptedDialogues[i] = OneLineDialogue("RoaGameEnd" + (i + 1), "Roa", "Another tale is told, little wisp.");
+				gy.roaScriptedDialogues[i] = Resources.Load<NewDialogueGraphInfo>("Dialogues/RoaGameEnd" + (i + 1));
 
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
@@ -132,9 +129,8 @@ namespace PlayerHost
 			zone.isTrigger = true;
 			zone.size = new Vector2(2f, 2f);
 			DreamVillageTriggerEnabler enabler = dream.AddComponent<DreamVillageTriggerEnabler>();
-			enabler.wispSelector = Selector(dream, "Dream", Dialogue("DreamVillageWisp", "Dream village", "A village of dreams shimmers beyond the veil.",
-				("Enter", "The veil parts.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportToDreamVillage" }), ("Stay", "", null)));
-			enabler.heroSelector = Selector(dream, "Dream", OneLineDialogue("DreamVillageHero", "Dream village", "Only a wisp can pass into the dream."));
+			enabler.wispSelector = Selector(dream, "Dream", Resources.Load<NewDialogueGraphInfo>("Dialogues/DreamVillageWisp"));
+			enabler.heroSelector = Selector(dream, "Dream", Resources.Load<NewDialogueGraphInfo>("Dialogues/DreamVillageHero"));
 			GameObject village = Child(sceneParent, "DreamVillage");
 			village.transform.localPosition = dream.transform.localPosition;
 			village.SetActive(false);
@@ -142,8 +138,7 @@ namespace PlayerHost
 			back.transform.localPosition = new Vector3(-3f, 0f);
 			back.AddComponent<BoxCollider2D>().isTrigger = true;
 			back.AddComponent<DreamVillageTeleporter>();
-			Selector(back, "Wake", Dialogue("DreamVillageBack", "Dream village", "Wake from the dream?",
-				("Wake", "The dream fades.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "TeleportBackFromDreamVillage" }), ("Stay", "", null)));
+			Selector(back, "Wake", Resources.Load<NewDialogueGraphInfo>("Dialogues/DreamVillageBack"));
 			return village;
 		}
 
@@ -172,7 +167,7 @@ namespace PlayerHost
 			a.playerStartLoc = start.transform;
 			a.spawnFXPrefab = ReviveFXPrefab();
 			a.isGraveyardArena = !endless;
-			a.heroesMustBeRevivedDialogue = OneLineDialogue("HeroesMustBeRevived", "Roa", "Only heroes may fight in the arena. Wake one at a statue first.");
+			a.heroesMustBeRevivedDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/HeroesMustBeRevived");
 			a.arenaWaves.Add(EncounterWave(ArenaEncounterPrefab()));
 			if (!endless)
 			{
