@@ -27,8 +27,7 @@ namespace PlayerHost
 			// words, and their end begins the run's end (the basic ending's win).
 			GameObject bossArena = ArenaChunk("desert", "boss", ArenaActionType.SpawnBossEnemy, ArenaWaveEndCondition.BossDead);
 			var bossDead = new ArenaWave { waveEndCondition = ArenaWaveEndCondition.EndOfDialogue };
-			bossDead.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.Dialogue, dialogue = Dialogue("BossDefeated", "Victory", "The great foe has fallen. The last day ends.",
-				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.BasicWin })) });
+			bossDead.arenaActions.Add(new ArenaAction { actionType = ArenaActionType.Dialogue, dialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/BossDefeated") });
 			bossArena.GetComponent<ArenaChunkInfo>().bossDeadWaves.Add(bossDead);
 			Resources.Register("ProcGen/desert/BossArena", bossArena);
 			GameObject boss = EnemyPrefab("boss");
@@ -153,11 +152,11 @@ namespace PlayerHost
 			}
 
 			// The shopkeeper, right of the heroes' spots: E asks whether to browse, and "Browse" opens the upgrade shop.
-			Talker(sceneParent, "Shopkeeper", new Vector3(4f, -3f), "Talk", Dialogue("Shopkeeper", "Shopkeeper", "Care to see my wares?",
-				("Browse", "Take a look.", new NewDialogueAction(ActionTypes.ShowUpgradeShopPanel) { shopkeeperData = UIManager.Instance.defaultShopkeeperData }), ("Leave", "Come again.", null)));
+			// The shop's wares are an asset that the shopkeeper's dialogue names by its path.
+			Resources.Register("Shopkeepers/Default", UIManager.Instance.defaultShopkeeperData);
+			Talker(sceneParent, "Shopkeeper", new Vector3(4f, -3f), "Talk", Resources.Load<NewDialogueGraphInfo>("Dialogues/Shopkeeper"));
 			// A stray at the fire, left of the heroes' spots: "Take it along" makes it the party's familiar from the next level on.
-			Talker(sceneParent, "Stray", new Vector3(-4f, -3f), "Pet", Dialogue("Stray", "A stray", "A stray creature warms itself by the fire.",
-				("Take it along", "It follows the party.", new NewDialogueAction(ActionTypes.AcquireFamiliar) { familiar = FamiliarManager.Instance.familiarDataList[0] }), ("Leave it", "It stays by the fire.", null)));
+			Talker(sceneParent, "Stray", new Vector3(-4f, -3f), "Pet", Resources.Load<NewDialogueGraphInfo>("Dialogues/Stray"));
 
 			GameObject cam = BuildCamera();
 			sceneParent.SetActive(true);
@@ -412,18 +411,14 @@ namespace PlayerHost
 		static partial void SetUpCampManagers(GameObject gameManager)
 		{
 			PlayerManager pm = gameManager.transform.Find("PlayerManager").GetComponent<PlayerManager>();
-			NewDialogueAction toCamp = new NewDialogueAction(ActionTypes.DeathPanelClosed);
-			pm.soloDeathDialogueGraph = Dialogue("SoloDeath", "Fallen", "Your light fades. You wake by the fire.", ("Rise", "", toCamp));
+			pm.soloDeathDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/SoloDeath");
 			// A party's death online opens its dialogue on every game by its id: the dialogue asset of the list.
 			pm.multiDeathDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/MultiDeath");
 			// On the final day the party's fall ends the run (the basic or the advanced ending's fail).
-			pm.basicEndingDeathDialogueGraph = Dialogue("BasicEndingDeath", "Fallen", "On the last day, the party has fallen.",
-				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.BasicFail }));
-			pm.advancedEndingDeathDialogueGraph = Dialogue("AdvancedEndingDeath", "Fallen", "On the last day, the party has fallen.",
-				("Go on", "", new NewDialogueAction(ActionTypes.BeginEndGameSequence) { endingType = EndingType.AdvancedFail }));
-			pm.dropOutDialogueGraph = Dialogue("DropOut", "Farewell", "Leave the party?",
-				("Leave", "The others go on without you.", new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "DropPlayer" }), ("Stay", "", null));
-			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Dialogue("NewLeader", "A new leader", "The party follows a new leader.", ("Continue", "", null)) };
+			pm.basicEndingDeathDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/BasicEndingDeath");
+			pm.advancedEndingDeathDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/AdvancedEndingDeath");
+			pm.dropOutDialogueGraph = Resources.Load<NewDialogueGraphInfo>("Dialogues/DropOut");
+			pm.newLeaderDialogues = new List<NewDialogueGraphInfo> { Resources.Load<NewDialogueGraphInfo>("Dialogues/NewLeader") };
 
 			// The upgrade shop's wares for each class: a cheap upgrade of its first skill and a dear one of its second.
 			foreach (PlayerClassData cd in pm.playerClassDataList)
@@ -494,9 +489,9 @@ namespace PlayerHost
 				};
 				fd.prefab.AddComponent<Familiar>().familiarData = fd;
 				fm.familiarDataList.Add(fd);
+				Resources.Register("Familiars/" + t, fd);  // an asset that a dialogue (the stray's) names by its path
 			}
-			fm.replaceFamiliarDialogue = Dialogue("ReplaceFamiliar", "A new friend", "Take the new familiar along?",
-				("Yes", "It joins the party.", new NewDialogueAction(ActionTypes.ReplaceFamiliar)), ("No", "It stays behind.", null));
+			fm.replaceFamiliarDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/ReplaceFamiliar");
 
 			// The ending movies (blank placeholders: the cutscene player plays them as named).
 			GameManager gm = gameManager.GetComponent<GameManager>();
@@ -512,13 +507,10 @@ namespace PlayerHost
 			CookingManager cook = gameManager.transform.Find("CookingManager").GetComponent<CookingManager>();
 			cook.defaultIngredients = Resources.LoadAll<CookingIngredient>("Cooking/Ingredients");
 			cook.fallbackBadDish = Dish("BurntMush", CookingResult.Quality.BAD, null, null, Stat.Spirit, -1);
-			cook.recipeConfirmationDialogue = Dialogue("CookConfirm", "Cooking", "Cook these two together?",
-				("Cook", "The pot bubbles.", new NewDialogueAction(ActionTypes.RunScript) { scriptName = "cookCurrentRecipe" }),
-				("Not yet", "Later, then.", new NewDialogueAction(ActionTypes.RunScript) { scriptName = "cookingCanceled" }));
-			NewDialogueAction served = new NewDialogueAction(ActionTypes.SendMessageToSource) { scriptName = "OnCookingPanelEnded" };
-			cook.knownRecipeResultDialogue = Dialogue("CookKnown", "Cooking", "The dish is served.", ("Eat", "", served));
-			cook.unknownRecipeResultDialogue = Dialogue("CookNew", "Cooking", "A new recipe! The dish is served.", ("Eat", "", served));
-			cook.ingredientUnlockedDialogue = Dialogue("CookIngredient", "Cooking", "A new ingredient.", ("Continue", "", null));
+			cook.recipeConfirmationDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/CookConfirm");
+			cook.knownRecipeResultDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/CookKnown");
+			cook.unknownRecipeResultDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/CookNew");
+			cook.ingredientUnlockedDialogue = Resources.Load<NewDialogueGraphInfo>("Dialogues/CookIngredient");
 		}
 
 		// A dialogue graph: a root node whose answers each lead to a node that closes the dialogue with the answer's action.

@@ -279,6 +279,40 @@ public class OnlineLobbyTests : IDisposable
 		NoException();
 	}
 
+	// Issue 43: online, a dialogue opens on every game by its id, which each game looks up in the dialogue list. Every dialogue that
+	// the booted start program's managers and selectors hold (in the hub, at camp, and the boss arena's) is found there by its id.
+	[Fact]
+	public void EveryDialogueOfTheStartProgram_IsFoundByItsIdInTheDialogueList()
+	{
+		FrontEndStoryTests.BootToGraveyard("Dialogues");
+		var held = new List<NewDialogueGraphInfo>();
+		HeldInScene(held);
+		GameManager.LoadLevel("CampDesert", string.Empty);
+		TestSetup.Until(() => SceneManager.GetActiveScene().name == "CampDesert" && !GameManager.LevelIsLoading, 600);
+		HeldInScene(held);
+		Held(Resources.Load<GameObject>("ProcGen/desert/BossArena").GetComponent<ArenaChunkInfo>(), held, 0);
+
+		Assert.Superset(new HashSet<string> { "Day2", "Shopkeeper", "CookConfirm", "FinalMorningMulti", "BasicEndingDeath", "BossDefeated" }, new HashSet<string>(held.ConvertAll(g => g.dialogueGraphId)));
+		Assert.Empty(held.ConvertAll(g => g.dialogueGraphId).FindAll(id => ResourceLoader.Instance.GetDialogueGraph(id)?.dialogueGraphId != id));
+	}
+
+	// The dialogues that the live objects' components hold, and those of their inactive children (a village shown later).
+	static void HeldInScene(List<NewDialogueGraphInfo> held)
+	{
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+			if (t.parent == null) foreach (MonoBehaviour b in t.GetComponentsInChildren<MonoBehaviour>(true)) Held(b, held, 0);
+	}
+
+	// The dialogues an object holds: in its fields, in their lists, and in the plain objects of those (a selector's options, a wave's actions).
+	static void Held(object o, List<NewDialogueGraphInfo> held, int depth)
+	{
+		if (o is NewDialogueGraphInfo g) held.Add(g);
+		else if (o == null || depth > 5 || o is string || depth > 0 && o is UnityEngine.Object || o.GetType().IsPrimitive) return;
+		else if (o is System.Collections.IEnumerable list) foreach (object e in list) Held(e, held, depth + 1);
+		else foreach (System.Reflection.FieldInfo f in o.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+			Held(f.GetValue(o), held, depth + 1);
+	}
+
 	const string load = "Error: Received network command to load level ";
 
 	static List<string> Levels(List<string> lines) => lines.FindAll(l => l.StartsWith(load)).ConvertAll(l => l.Substring(load.Length).Trim());
