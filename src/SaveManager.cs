@@ -179,7 +179,8 @@ public class SaveManager : MonoBehaviour
         else
         {
             Debug.Log("Location name: " + WorldMapManager.instance.GetCurrentLocation().locationName + " at " + WorldMapManager.instance.GetCurrentLocation().coordinate.x + ", " + WorldMapManager.instance.GetCurrentLocation().coordinate.y);
-            string biome = WorldMapManager.instance.GetCurrentLocation().locationInfo.baseTileType.ToString();
+            // The prefabs of the map that loads, as the world-map route loads them (GameManager.LoadSceneFromWorldMap).
+            string biome = WorldMapManager.adventureMapInfo != null ? WorldMapManager.adventureMapInfo.chunkThemeTag : WorldMapManager.instance.GetCurrentLocation().locationInfo.baseTileType.ToString();
             Debug.Log("Loading resources for biome: " + biome);
 
             ResourceLoader.Instance.LoadByBiome(biome);

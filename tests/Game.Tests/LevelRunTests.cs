@@ -14,11 +14,11 @@ public class LevelRunTests : System.IDisposable
 	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
 
 	// Boots the start program to the hub, then gives the party one hero on the keyboard, as the title's class select would.
-	internal static void Boot()
+	internal static void Boot(bool fresh = true)
 	{
 		Engine.Reset();
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "LevelRun");
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		if (fresh && Directory.Exists(dir)) Directory.Delete(dir, true);
 		PlayerHost.Host.Prepare(dir);
 		// Not the very first start, whose one-time message waits for a hero.
 		PlayerPrefs.SetInt("DefaultSettingsTriggered", 2);
@@ -72,6 +72,38 @@ public class LevelRunTests : System.IDisposable
 		GameManager.LoadSceneFromWorldMap("MapGenPlayground");
 		Load(null);
 		return Layout();
+	}
+
+	// A run saved in a river adventure (the level load saves it) loads into its map from the title's Load Game at the next start.
+	[Fact]
+	public void LoadGame_OfARunSavedInARiverAdventure_LoadsItsMap()
+	{
+		Boot();
+		WorldMapManager map = UIManager.Instance.worldMapManager;
+		map.seed = 5;
+		map.GenerateWorldMap();
+		WorldMapHexInfo river = map.worldMap.Cast<WorldMapHexInfo>().First(h => h.locationInfo != null && h.locationInfo.name == "RiverAdventure");
+		map.currentGroupCoord = river.coordinate;
+		WorldMapManager.adventureMapInfo = river.locationInfo.mapInfo;
+		WorldMapManager.adventureMapSeed = 7;
+		GameManager.LoadSceneFromWorldMap("MapGenPlayground");
+		Load(null);
+		PlayerPrefs.Save();  // as the program does when it ends
+
+		Boot(false);
+		WorldMapManager.adventureMapInfo = null;
+		GraveyardManager.selectedMenuTarget = GraveyardManager.GraveyardMenuTarget.LoadGame;
+		// As the hub's Load Game spot does: the reset's destroys take effect at the frame's end, then the title loads.
+		GameManager.Instance.Reset_Internal(false);
+		Engine.Step();
+		SceneManager.LoadScene("TitleScreen");
+		Engine.RunFrames(60);
+		Press(KeyCode.E);  // the first slot
+		Load(null);
+		Assert.Equal("MapGenPlayground", SceneManager.GetActiveScene().name);
+		Assert.Equal("RiverMapInfo", GameObject.FindWithTag("MapGenerator").GetComponent<MapGenerator>().mapInfo.name);
+		Assert.NotNull(GameObject.Find("river start(Clone)"));
+		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
 	}
 
 	[Fact]
