@@ -116,11 +116,19 @@ namespace UnityEngine
 				MonoBehaviour mb = startQueue[0];
 				startQueue.RemoveAt(0);
 				mb.startQueued = false;
-				if (mb.destroyed || mb.started || !mb.enabledState) continue;
+				// An object destroyed before its first frame (as a duplicate singleton destroys itself in Awake) is never started.
+				if (mb.destroyed || mb.started || !mb.enabledState || DestroyPending(mb)) continue;
 				mb.started = true;
 				object r = Call(mb, "Start");
 				if (r is IEnumerator e && mb) StartRoutine(mb, e, null);
 			}
+		}
+
+		static bool DestroyPending(Component c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent)
+				if (pendingDestroy.Contains(t.gameObject)) return true;
+			return pendingDestroy.Contains(c);
 		}
 
 		static void ForEachLive(string message)
