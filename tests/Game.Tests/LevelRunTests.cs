@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestSetup;
 
 // A run: the home town, the world map, generated adventure levels and their enemies, as the start program builds them.
 public class LevelRunTests : System.IDisposable
@@ -128,6 +129,22 @@ public class LevelRunTests : System.IDisposable
 		for (int f = 0; f < 900 && Hero.baseStats.stats.Health == health; f++) Engine.Step();
 		Assert.True(Vector2.Distance(enemy.transform.position, Hero.transform.position) < distance);
 		Assert.True(Hero.baseStats.stats.Health < health);
+		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
+	}
+
+	[Fact]
+	public void EnemyAggroingWhileAnotherChases_ComesToTheHeroToo()
+	{
+		Boot();
+		Adventure(1234);
+		BasicEnemyAI[] enemies = Object.FindObjectsOfType<BasicEnemyAI>();
+		BasicEnemyAI first = enemies[0], second = enemies[1];
+		first.TeleportTo(Hero.transform.position + new Vector3(3f, 0f));
+		Until(() => Vector2.Distance(first.transform.position, Hero.transform.position) < 2.5f, 900);
+		// The first still walks up (as the arena's two enemies come): the second walks up on its own, not the hero to it.
+		second.TeleportTo(Hero.transform.position + new Vector3(0f, 4f));
+		Vector2 placed = second.transform.position;
+		Until(() => Vector2.Distance(second.transform.position, Hero.transform.position) < 1.5f && Vector2.Distance(second.transform.position, placed) > 2f, 1200);
 		Assert.True(problems.Count == 0, string.Join("\n----\n", problems));
 	}
 }

@@ -17,11 +17,12 @@ namespace NodeCanvas
 		// The agent is the graph owner's component: the callers reach the agent's object through it.
 		public Component agent { get { return owner; } }
 
-		// Binds the task to an owner: each blackboard variable field is bound to the owner's Blackboard under its
-		// variable name (the field's name unless one was given). A task already bound elsewhere is copied first.
+		// Binds a copy of the task to an owner (an instantiated owner's list holds its prefab's tasks, which stay unrun, so
+		// no owner starts from another's running state): each blackboard variable field is bound to the owner's Blackboard
+		// under its variable name (the field's name unless one was given).
 		internal Task BindTo(GraphOwner o)
 		{
-			Task t = owner == null ? this : (Task)MemberwiseClone();
+			Task t = (Task)MemberwiseClone();
 			t.owner = o;
 			Blackboard bb = o.GetComponent<Blackboard>();
 			for (Type ty = t.GetType(); ty != typeof(Task); ty = ty.BaseType)
