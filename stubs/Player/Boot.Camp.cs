@@ -122,6 +122,10 @@ namespace PlayerHost
 
 			GameObject manager = Child(sceneParent, "CampManager");
 			CampManager cm = manager.AddComponent<CampManager>();
+			// Online, the cooked dish's dialogues name the camp's manager as their source: every game finds it by the network asset id
+			// that the editor's prefab instance carries (the engine stand-in gives one by the name when registered).
+			manager.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+			UnityEngine.Networking.ClientScene.RegisterPrefab(manager);
 			cm.generalEventSelector = Child(manager, "GeneralEvent").AddComponent<NewDialogueSelector>();
 			cm.enterCampMessage = Child(manager, "EnterCamp").AddComponent<NewDialogueSelector>();
 			cm.exitCampMessage = Child(manager, "ExitCamp").AddComponent<NewDialogueSelector>();

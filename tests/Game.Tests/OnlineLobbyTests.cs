@@ -88,7 +88,7 @@ public class OnlineLobbyTests : IDisposable
 	static void Wait(double seconds)
 	{
 		double end = clock.Elapsed.TotalSeconds + seconds;
-		RunUntil(() => clock.Elapsed.TotalSeconds > end);
+		RunUntil(() => clock.Elapsed.TotalSeconds > end, end + 1);
 	}
 
 	static int Joined(string text)
@@ -250,8 +250,39 @@ public class OnlineLobbyTests : IDisposable
 		Wait(2);
 		Both(KeyCode.E, "e");
 		RunUntil(() => BothSpawned(2));
+		// Issue 50: at camp the host's hero cooks and the joining game's hunts; the cooking's dialogues, whose source is the camp's
+		// manager, come up in both games and each answers; the dish is cooked and both games go on through the night to the next day.
+		Wait(2);
+		hero = GameSync.instance.localPlayerObj;
+		GameObject cook = GameObject.Find("Cooking");
+		Input.SetKey(KeyCode.W, true);
+		TestSetup.Hold(KeyCode.A, () => hero.interactables.Contains(cook));
+		Input.SetKey(KeyCode.W, false);
+		FrontEndStoryTests.Press(KeyCode.E);
+		joiner.StandardInput.WriteLine(">w");
+		RunUntil(() => PlayerManager.Players[1].controls.transform.position.y > -1f, 600);
+		joiner.StandardInput.WriteLine("<w");
+		joiner.StandardInput.WriteLine("e");
+		RunUntil(() => UIManager.Instance.cookingPanel != null && UIManager.Instance.cookingPanel.gameObject.activeSelf
+			&& Joiner("setting current panel to CookingPanel"), 600);
+		Wait(1);
+		foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E }) FrontEndStoryTests.Press(k);  // Fish, Ice
+		foreach (string graph in new[] { "CookConfirm", "CookNew" })
+		{
+			RunUntil(() => NewDialogueManager.CurrentDialogueGraph?.dialogueGraphId == graph && Joiner("Processing Dialogue event from queue: " + graph), 600);
+			for (int i = 0; i < 2 && NewDialogueManager.CurrentDialogueGraph?.dialogueGraphId == graph; i++)
+			{
+				Wait(2);
+				Both(KeyCode.E, "e");
+			}
+		}
+		RunUntil(() => UIManager.Instance.OverlayPanel is DayChangePanel && Joiner("setting overlay panel to DayChangePanel"), 600);
 		EndJoiner();
 
+		Assert.Contains("Log: Received message OnCookingPanelEnded", log);
+		Assert.Contains("Received message OnCookingPanelEnded", output.ToString());
+		Assert.Contains("Attempting to cook", output.ToString());
+		Assert.True(UIManager.Instance.OverlayPanel is DayChangePanel);
 		Assert.Equal(new[] { "DesertIntro", "CampDesert" }, Levels(log));
 		Assert.Equal(Levels(log), Levels(new List<string>(output.ToString().Split('\n'))));
 		NoException();

@@ -105,6 +105,12 @@ namespace UnityEngine.SceneManagement
 				creating = name;
 				try { build(); } catch (Exception e) { Debug.LogException(e); }
 				finally { creating = null; }
+				int n = 0;
+				foreach (GameObject g in Engine.gameObjects.ToList())
+				{
+					Networking.NetworkIdentity identity = g.isAsset ? null : g.GetComponent<Networking.NetworkIdentity>();
+					if (identity != null && identity.sceneObject && identity.sceneId == null) identity.sceneId = name + "/" + ++n;
+				}
 			}
 			if (mode == LoadSceneMode.Single)
 				foreach (MonoBehaviour mb in Engine.behaviours.ToList())

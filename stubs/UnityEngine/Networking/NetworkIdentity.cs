@@ -23,16 +23,9 @@ namespace UnityEngine.Networking
 		public NetworkConnection connectionToClient => m_ConnectionToClient;
 		internal NetworkConnection PlayerOf => m_PlayerOf;
 
-		// A scene object's scene id: its path in the scene, the same in every game that builds the scene.
-		internal string sceneId
-		{
-			get
-			{
-				string path = name;
-				for (Transform t = transform.parent; t != null; t = t.parent) path = t.name + "/" + path;
-				return path;
-			}
-		}
+		// A scene object's scene id, given when its scene is built (SceneManager): the scene's name and the object's place among its
+		// networked objects, as the editor numbers them; the same in every game that builds the scene, whatever the object is named since.
+		[NonSerialized] internal string sceneId;
 
 		internal void OnSpawn(NetworkInstanceId id, bool withLocalClient)
 		{
