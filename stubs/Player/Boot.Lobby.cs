@@ -45,6 +45,7 @@ namespace PlayerHost
 			root.AddComponent<PlayerHook>();
 			lm.lobbyPlayerNoSavePrefab = LobbyPlayerPrefab<LobbyPlayer>("LobbyPlayer");
 			lm.lobbyPlayerFromSavePrefab = LobbyPlayerPrefab<LobbyPlayerFromSave>("LobbyPlayerFromSave");
+			lm.lobbyPlayerPrefab = lm.lobbyPlayerNoSavePrefab;  // the dedicated server's, which the menu does not set
 			lm.gamePlayerPrefab = Engine.NewPrefab("NetworkPlayer");
 			lm.gamePlayerPrefab.AddComponent<NetworkIdentity>();
 			lm.gamePlayerPrefab.AddComponent<PlayerSync>();
@@ -91,6 +92,8 @@ namespace PlayerHost
 			menu.joinWaitingText = Child(menuGo, "JoinWaitingText", true);
 			Button(menuGo, "Host").onClick.AddListener(menu.OnClickHost);
 			Button(menuGo, "Join").onClick.AddListener(menu.OnClickJoin);
+			Button(menuGo, "Dedicated").onClick.AddListener(menu.OnClickDedicated);
+			Button(menuGo, "Server List").onClick.AddListener(menu.OnClickOpenServerList);
 			lm.mainMenuPanel = menuGo.GetComponent<RectTransform>();
 			return lm;
 		}
