@@ -117,7 +117,7 @@ public class BaseStatData
 		set
 		{
 			var stat = Mathf.Clamp(value, 0, MaxEnergy);
-			if (GameSync.instance && PlayerManager.GetPlayerInSlot(GameSync.instance.localPlayerSlot).stats == this)
+			if (GameSync.instance && PlayerManager.GetPlayerInSlot(GameSync.instance.localPlayerSlot)?.stats == this)
 			{
 				if (GameSync.instance.localPlayerObj != null)
 				{

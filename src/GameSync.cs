@@ -106,6 +106,7 @@ public class GameSync : NetworkBehaviour
     private static int kRpcRpcStartGame;
     private static int kRpcRpcLoadLevel;
     private static int kRpcRpcUseHostMetaData;
+    private static int kRpcRpcUseHostSaveData;
     private static int kRpcRpcOnSyncRunDelegate;
     private static int kRpcRpcTeleportParty;
     private static int kRpcRpcResultsAllReady;
@@ -124,6 +125,8 @@ public class GameSync : NetworkBehaviour
         NetworkBehaviour.RegisterRpcDelegate(typeof(GameSync), kRpcRpcLoadLevel, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcLoadLevel));
         kRpcRpcUseHostMetaData = 1673397211;
         NetworkBehaviour.RegisterRpcDelegate(typeof(GameSync), kRpcRpcUseHostMetaData, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUseHostMetaData));
+        kRpcRpcUseHostSaveData = -1046218931;
+        NetworkBehaviour.RegisterRpcDelegate(typeof(GameSync), kRpcRpcUseHostSaveData, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcUseHostSaveData));
         kRpcRpcOnSyncRunDelegate = -633903085;
         NetworkBehaviour.RegisterRpcDelegate(typeof(GameSync), kRpcRpcOnSyncRunDelegate, new NetworkBehaviour.CmdDelegate(InvokeRpcRpcOnSyncRunDelegate));
         kRpcRpcTeleportParty = -1331620520;
@@ -494,6 +497,26 @@ public class GameSync : NetworkBehaviour
         
         var serializedData = JsonConvert.SerializeObject(netMetaData);
         CallRpcUseHostMetaData( CompressionHelper.Compress(System.Text.Encoding.UTF8.GetBytes(serializedData)) );
+
+        // A saved game goes on (the lobby hosted it, and its save is loaded): every game takes the host's save.
+        if (UnityStandardAssets.Network.LobbyManager.s_Singleton.isLoadingGame && SaveManager.isLoadingOnlineGame)
+        {
+            string saveData = System.IO.File.ReadAllText(SaveManager.SaveDataPath + SaveManager.onlineGameSaveDataName + SaveManager.Instance.currentSaveSlot + SaveManager.saveFileExtension);
+            CallRpcUseHostSaveData(CompressionHelper.Compress(System.Text.Encoding.UTF8.GetBytes(saveData)));
+        }
+    }
+
+    // The host's save starts the saved game: a joined game loads it, and each game rebuilds the saved world map and loads the
+    // saved level.
+    [ClientRpc]
+    void RpcUseHostSaveData(byte[] compressedData)
+    {
+        if (!IsServer())
+        {
+            SaveManager.LoadReceivedOnlineGameData(System.Text.Encoding.UTF8.GetString(CompressionHelper.Decompress(compressedData)));
+        }
+        SaveManager.Instance.StartCoroutine("GenerateSavedWorldMap");
+        gameState = GameState.PLAYING;
     }
 
     [ClientRpc(channel = 1)]
@@ -1237,6 +1260,12 @@ public class GameSync : NetworkBehaviour
         ((GameSync)obj).RpcUseHostMetaData(reader.ReadBytesAndSize());
     }
 
+    protected static void InvokeRpcRpcUseHostSaveData(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!CheckRpcOnClient("RpcUseHostSaveData")) return;
+        ((GameSync)obj).RpcUseHostSaveData(reader.ReadBytesAndSize());
+    }
+
     protected static void InvokeRpcRpcOnSyncRunDelegate(NetworkBehaviour obj, NetworkReader reader)
     {
         if (!CheckRpcOnClient("RpcOnSyncRunDelegate")) return;
@@ -1343,6 +1372,14 @@ public class GameSync : NetworkBehaviour
         var writer = CreateRpcWriter(kRpcRpcUseHostMetaData);
         writer.WriteBytesFull(compressedData);
         SendRPCInternal(writer, 0, "RpcUseHostMetaData");
+    }
+
+    public void CallRpcUseHostSaveData(byte[] compressedData)
+    {
+        if (!CheckRpcOnServer("RpcUseHostSaveData")) return;
+        var writer = CreateRpcWriter(kRpcRpcUseHostSaveData);
+        writer.WriteBytesFull(compressedData);
+        SendRPCInternal(writer, 0, "RpcUseHostSaveData");
     }
 
     public void CallRpcOnSyncRunDelegate()

@@ -375,22 +375,7 @@ namespace PlayerHost
 
 			LoadGamePanel lgp = load.AddComponent<LoadGamePanel>();
 			Set(lgp, "tm", tm);
-			var slots = new SaveSlot[SaveManager.MAX_SAVES];
-			for (int i = 0; i < slots.Length; i++)
-			{
-				GameObject g = Child(load, "SaveSlot" + (i + 1), true);
-				g.AddComponent<Animator>();
-				SaveSlot slot = slots[i] = g.AddComponent<SaveSlot>();
-				slot.emptyLabel = Child(g, "NewGame", true);
-				slot.locationText = Child(g, "Location", true).AddComponent<Text>();
-				slot.dateText = Child(g, "Date", true).AddComponent<Text>();
-				for (int n = 0; n < 4; n++)
-				{
-					slot.playerNameTexts.Add(Child(g, "Player" + (n + 1), true).AddComponent<Text>());
-					slot.joinPrompts.Add(Child(g, "JoinPrompt" + (n + 1), true));
-				}
-			}
-			Set(lgp, "slots", slots);
+			SaveSlots(lgp);
 
 			ClassSelectPanel csp = select.AddComponent<ClassSelectPanel>();
 			csp.tm = tm;
@@ -405,6 +390,27 @@ namespace PlayerHost
 			ui.SetActive(true);
 			cam.SetActive(true);
 			canvas.SetActive(true);
+		}
+
+		// A load panel's five save slots.
+		static void SaveSlots(LoadGamePanel panel)
+		{
+			var slots = new SaveSlot[SaveManager.MAX_SAVES];
+			for (int i = 0; i < slots.Length; i++)
+			{
+				GameObject g = Child(panel.gameObject, "SaveSlot" + (i + 1), true);
+				g.AddComponent<Animator>();
+				SaveSlot slot = slots[i] = g.AddComponent<SaveSlot>();
+				slot.emptyLabel = Child(g, "NewGame", true);
+				slot.locationText = Child(g, "Location", true).AddComponent<Text>();
+				slot.dateText = Child(g, "Date", true).AddComponent<Text>();
+				for (int n = 0; n < 4; n++)
+				{
+					slot.playerNameTexts.Add(Child(g, "Player" + (n + 1), true).AddComponent<Text>());
+					slot.joinPrompts.Add(Child(g, "JoinPrompt" + (n + 1), true));
+				}
+			}
+			Set(panel, "slots", slots);
 		}
 
 		// A player's column: join message, portrait, class name/type/description with arrows, the name field (section 2), five palette

@@ -36,6 +36,17 @@ namespace PlayerHost
 			gs.objectsToDestroyHolder = Child(sync, "ObjectsToDestroy").transform;
 		}
 
+		// The scene that a saved online game's loading screen loads, where the host's save is handed on: a scene root with a disabled
+		// map generator, as the loading scene holds.
+		public static void BuildOnlineLoadProxy()
+		{
+			GameObject sceneParent = SceneRoot(out GameObject mapGen);
+			MapGenerator mg = mapGen.AddComponent<MapGenerator>();
+			mg.isAStaticScene = true;
+			mg.enabled = false;
+			sceneParent.SetActive(true);
+		}
+
 		// The root "LobbyManager" (kept over resets by name) with the PlayerHook, its top bar, message panel, main menu and lobby
 		// panel (inactive until the title's Online button opens them).
 		public static LobbyManager Lobby()
@@ -76,8 +87,12 @@ namespace PlayerHost
 			LobbyClassSelect(lobby);
 			lobby.SetActive(false);
 			lm.lobbyPanel = lobby.GetComponent<RectTransform>();
+			// The online load panel: the online runs' save slots, and its Cancel button.
 			lm.onlineLoadPanel = Child(root, "OnlineLoadPanel", true).GetComponent<RectTransform>();
 			lm.onlineLoadPanel.gameObject.SetActive(false);
+			OnlineLoadGamePanel olp = lm.onlineLoadPanel.gameObject.AddComponent<OnlineLoadGamePanel>();
+			SaveSlots(olp);
+			Button(olp.gameObject, "Cancel").onClick.AddListener(olp.OnCancel);
 			GameObject serverList = Child(root, "ServerListPanel", true);
 			serverList.SetActive(false);
 
@@ -92,6 +107,7 @@ namespace PlayerHost
 			menu.joinWaitingText = Child(menuGo, "JoinWaitingText", true);
 			Button(menuGo, "Host").onClick.AddListener(menu.OnClickHost);
 			Button(menuGo, "Join").onClick.AddListener(menu.OnClickJoin);
+			Button(menuGo, "Host Saved Game").onClick.AddListener(menu.OnClickHostSavedGame);
 			Button(menuGo, "Dedicated").onClick.AddListener(menu.OnClickDedicated);
 			Button(menuGo, "Server List").onClick.AddListener(menu.OnClickOpenServerList);
 			lm.mainMenuPanel = menuGo.GetComponent<RectTransform>();

@@ -126,37 +126,7 @@ public class OnlineLobbyTests : IDisposable
 		Engine.RunFrames(2);
 		Assert.True(NetworkServer.active);
 
-		lock (output) output.Clear();
-		var psi = new ProcessStartInfo("dotnet", "Player.dll --profile " + profile + " --mode " + mode)
-		{
-			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-		};
-		joiner = Process.Start(psi);
-		joiner.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-		joiner.BeginOutputReadLine();
-		// Its hub, the first join's greeting, the walk to the Online spot, the room code, a class, Ready; later its vote.
-		var lines = new List<KeyValuePair<double, string>>();
-		double t = 21;
-		void At(double wait, string line) { t += wait; lines.Add(new KeyValuePair<double, string>(t, line)); }
-		At(0, "e"); At(4, "e"); At(4, "d");
-		for (int i = 0; i < 5; i++) At(0.3, "d");
-		for (int i = 0; i < 4; i++) At(0.3, "w");
-		At(0.3, "e"); At(11, "+click IPInput"); At(0.5, "\"127.0.0.1"); At(0.5, "");
-		At(4, "e");
-		foreach (string k in new[] { "d", "e", "e", "e", "e" }) At(0.3, k);
-		At(2, "+click Ready");
-		At(25, "e");
-		Process typing = joiner;
-		var feeder = new Thread(() =>
-		{
-			var started = Stopwatch.StartNew();
-			foreach (var l in lines)
-			{
-				while (started.Elapsed.TotalSeconds < l.Key) Thread.Sleep(50);
-				typing.StandardInput.WriteLine(l.Value);
-			}
-		}) { IsBackground = true };
-		feeder.Start();
+		Thread feeder = StartJoiner(mode, true);
 		// The host's class, then Ready once the joiner has its row; its vote, for a world whose location right (D) of the home town is
 		// an adventure (the joining game's vote comes as its input).
 		clock = Stopwatch.StartNew();
@@ -169,6 +139,46 @@ public class OnlineLobbyTests : IDisposable
 		RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
 		RunUntil(() => BothSpawned(1));
 		feeder.Join();
+	}
+
+	// The joining game's start program (with `mode`, in its profile's folders): its hub, the first join's greeting, the walk to the
+	// Online spot, the room code, for a new game a class, Ready, and later its vote; the thread that types them.
+	static Thread StartJoiner(string mode, bool newGame)
+	{
+		lock (output) output.Clear();
+		var psi = new ProcessStartInfo("dotnet", "Player.dll --profile " + profile + " --mode " + mode)
+		{
+			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+		};
+		joiner = Process.Start(psi);
+		joiner.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+		joiner.BeginOutputReadLine();
+		var lines = new List<KeyValuePair<double, string>>();
+		double t = 21;
+		void At(double wait, string line) { t += wait; lines.Add(new KeyValuePair<double, string>(t, line)); }
+		At(0, "e"); At(4, "e"); At(4, "d");
+		for (int i = 0; i < 5; i++) At(0.3, "d");
+		for (int i = 0; i < 4; i++) At(0.3, "w");
+		At(0.3, "e"); At(11, "+click IPInput"); At(0.5, "\"127.0.0.1"); At(0.5, "");
+		At(4, newGame ? "e" : "+click Ready");
+		if (newGame)
+		{
+			foreach (string k in new[] { "d", "e", "e", "e", "e" }) At(0.3, k);
+			At(2, "+click Ready");
+			At(25, "e");
+		}
+		Process typing = joiner;
+		var feeder = new Thread(() =>
+		{
+			var started = Stopwatch.StartNew();
+			foreach (var l in lines)
+			{
+				while (started.Elapsed.TotalSeconds < l.Key) Thread.Sleep(50);
+				typing.StandardInput.WriteLine(l.Value);
+			}
+		}) { IsBackground = true };
+		feeder.Start();
+		return feeder;
 	}
 
 	[Fact]
@@ -327,5 +337,45 @@ public class OnlineLobbyTests : IDisposable
 	{
 		joiner.StandardInput.Close();
 		if (!joiner.WaitForExit(5000)) joiner.Kill();
+	}
+
+	// Issue 52: an online run saved in the home town is hosted again from the lobby menu's Host Saved Game (E on its slot in the
+	// online load panel); a second start of the joining game joins and takes the host's save, both Ready, and both games rebuild
+	// the saved world map and load the saved level with the saved heroes.
+	[Fact]
+	public void ASavedOnlineRunIsHostedAgain_BothGamesLoadTheSavedLevelWithTheSavedHeroes()
+	{
+		BothInTheHomeTown();
+		EndJoiner();
+		// The host's save goes with it into its second start's folders.
+		const string file = SaveManager.onlineGameSaveDataName + "1" + SaveManager.saveFileExtension;
+		string saved = File.ReadAllText(SaveManager.SaveDataPath + file);
+		GameSync.instance = null;
+		GameSync.gameState = GameSync.GameState.OFFLINE;
+		LobbyManager lm = LobbyMenu("Host", () => { Directory.CreateDirectory(SaveManager.SaveDataPath); File.WriteAllText(SaveManager.SaveDataPath + file, saved); });
+		Click(lm.mainMenuPanel, "Host Saved Game");
+		Engine.RunFrames(10);
+		FrontEndStoryTests.Press(KeyCode.E);
+		Engine.RunFrames(2);
+		Assert.True(NetworkServer.active);
+		Thread feeder = StartJoiner("Release", false);
+		clock = Stopwatch.StartNew();
+		RunUntil(() => NetworkServer.connections.Count == 1, 150);
+		PlayerHost.Boot.Command("+click Ready");
+		RunUntil(() => BothSpawned(1));
+		feeder.Join();
+		EndJoiner();
+
+		GameSaveData save = JSONParser.LoadJSONString<GameSaveData>(saved);
+		Assert.Equal("DesertIntro", save.townSceneName);
+		Assert.Equal(new[] { "DesertIntro" }, Levels(log));
+		Assert.Equal(Levels(log), Levels(new List<string>(output.ToString().Split('\n'))));
+		Assert.Equal(save.worldMapSeed, WorldMapManager.instance.seed);
+		Assert.Contains("WM seed: " + save.worldMapSeed + " ", output.ToString());
+		Assert.Equal(save.currentDateIndex, CalendarLogic.instance.currentDateIndex);
+		Assert.Equal(save.psds.ConvertAll(p => p.playerName + p.playerClass), PlayerManager.Players.ConvertAll(p => p.playerName + p.playerClass));
+		Assert.Equal(save.psds[1].bsd.maxHealth, PlayerManager.Players[1].stats.maxHealth);
+		Assert.Contains("PlayerStats synced: slot 1 data: {\"playerName\":\"" + save.psds[1].playerName + "\",\"playerClass\":" + (int)save.psds[1].playerClass, output.ToString());
+		NoException();
 	}
 }

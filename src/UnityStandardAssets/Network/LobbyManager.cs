@@ -232,10 +232,19 @@ namespace UnityStandardAssets.Network
             }
         }
 
-        // Everyone is ready: the lobby's class select hands each player's class, name and slot to the party before the game loads.
+        // Everyone is ready: the lobby's class select hands each player's class, name and slot to the party before the game loads
+        // (a saved game's party is its save's, loaded again as the lobby's class select cleared the party when it showed).
         public override void OnLobbyServerPlayersReady()
         {
-            lobbyPanel.GetComponentInChildren<ClassSelectPanel>(true).AssignCharData();
+            if (isLoadingGame)
+            {
+                SaveManager.LoadOnlineGameData(SaveManager.Instance.currentSaveSlot);
+                GameManager.levelToLoad = "OnlineLoadProxy";
+            }
+            else
+            {
+                lobbyPanel.GetComponentInChildren<ClassSelectPanel>(true).AssignCharData();
+            }
             base.OnLobbyServerPlayersReady();
         }
 
