@@ -124,7 +124,7 @@ namespace UnityEngine
 			}
 		}
 
-		static bool DestroyPending(Component c)
+		internal static bool DestroyPending(Component c)
 		{
 			for (Transform t = c.transform; t != null; t = t.parent)
 				if (pendingDestroy.Contains(t.gameObject)) return true;

@@ -173,18 +173,19 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
-		// Spawns the scene's networked objects, enabling those the scene holds disabled (Spawn skips those already spawned).
+		// Spawns the scene's networked objects, enabling those the scene holds disabled (Spawn skips those already spawned). Objects
+		// destroyed as the scene loaded (a duplicate singleton's) are gone by then in the engine, which spawns in a later frame.
 		public static bool SpawnObjects()
 		{
 			if (!active) return false;
 			foreach (GameObject g in Engine.gameObjects.ToArray())
 			{
 				NetworkIdentity identity = g.destroyed || g.isAsset ? null : g.GetComponent<NetworkIdentity>();
-				if (identity != null && identity.sceneObject && identity.netId.IsEmpty() && !g.activeSelf) g.SetActive(true);
+				if (identity != null && identity.sceneObject && identity.netId.IsEmpty() && !g.activeSelf && !Engine.DestroyPending(identity)) g.SetActive(true);
 			}
 			foreach (NetworkIdentity identity in Object.FindObjectsOfType<NetworkIdentity>())
 			{
-				if (identity.sceneObject) Spawn(identity.gameObject);
+				if (identity.sceneObject && !Engine.DestroyPending(identity)) Spawn(identity.gameObject);
 			}
 			return true;
 		}
