@@ -610,6 +610,7 @@ public class GameSync : NetworkBehaviour
                 SaveManager.Instance.msd.metaEventFlags = JsonConvert.DeserializeObject<Dictionary<string, int>>(netMetaData.metaEventFlags);
                 EventFlagManager.Instance.eventFlagDict = JsonConvert.DeserializeObject<Dictionary<string, int>>(netMetaData.eventFlags);
                 EventFlagManager.Instance.metaFlagDict = SaveManager.Instance.msd.metaEventFlags;
+                SaveManager.Instance.gsd.temporaryMetaSave = SaveManager.Instance.msd;  // the run's meta data, which a joining game never saves
                 Debug.Log("Replaced meta data with host's meta data. It contained " + SaveManager.Instance.msd.metaEventFlags.Count + " flags.\n" + netMetaData.metaEventFlags + netMetaData.eventFlags);
                 if (gameState == GameState.INITIAL_SYNCH)
                 {
