@@ -159,9 +159,10 @@ namespace UnityStandardAssets.Network
             GameManager.Instance.Reset(false);
         }
 
+        // The end of an online run: the session ends and its GameSync goes, as the reset's offline path ends one; the game state stays
+        // online until the relaunch dialog's Yes, so that the end's steps run as for an online game over.
         public void DisconnectEveryone()
         {
-            GameSync.gameState = GameSync.GameState.OFFLINE;
             if (NetworkServer.active)
             {
                 StopHost();
@@ -170,6 +171,7 @@ namespace UnityStandardAssets.Network
             {
                 StopClient();
             }
+            Destroy(GameSync.instance.gameObject);
         }
 
         // The room code is this machine's address.

@@ -95,7 +95,8 @@ namespace UnityEngine.Networking
 			else connection.Send(bytes);
 		}
 
-		// Once a frame: the messages the server has sent; a connection that has ended tells the manager.
+		// Once a frame: the messages the server has sent; a connection that has ended tells the manager, unless the game stopped this
+		// client itself (in a message's handling), as the engine's stopped client is shut down and reports nothing.
 		internal void Update()
 		{
 			if (m_Local)
@@ -107,7 +108,7 @@ namespace UnityEngine.Networking
 			if (m_Local || connection == null) return;
 			bool wasConnected = connection.isConnected;
 			foreach (byte[] message in connection.Receive()) Receive(message);
-			if (wasConnected && !connection.isConnected && NetworkManager.singleton != null) NetworkManager.singleton.OnClientDisconnect(connection);
+			if (wasConnected && !connection.isConnected && NetworkManager.singleton != null && NetworkManager.singleton.client == this) NetworkManager.singleton.OnClientDisconnect(connection);
 			if (m_Scene != null && Time.frameCount > m_SceneFrame && SceneManagement.SceneManager.GetActiveScene().name == m_Scene)
 			{
 				m_Scene = null;
