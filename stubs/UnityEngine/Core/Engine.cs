@@ -46,6 +46,9 @@ namespace UnityEngine
 		{
 			Time.BeginFrame(frameTime);
 			Input.BeginFrame();
+			// What a click between frames (the start program's, a test's) destroyed is gone before the frame's scene load, as the engine
+			// handles a click inside a frame and destroys at that frame's end.
+			RunDestroys(double.NegativeInfinity);
 			SceneManagement.SceneManager.RunPendingLoad();
 			RunStarts();
 			fixedAccum += Time.deltaTime;
