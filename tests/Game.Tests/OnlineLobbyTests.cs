@@ -88,7 +88,7 @@ public class OnlineLobbyTests : IDisposable
 	static void Wait(double seconds)
 	{
 		double end = clock.Elapsed.TotalSeconds + seconds;
-		RunUntil(() => clock.Elapsed.TotalSeconds > end);
+		RunUntil(() => clock.Elapsed.TotalSeconds > end, end + 1);
 	}
 
 	static int Joined(string text)
@@ -276,6 +276,82 @@ public class OnlineLobbyTests : IDisposable
 		EndJoiner();
 
 		Assert.Equal(1, EventFlagManager.GetEventFlag("rested"));
+		NoException();
+	}
+
+	// Issue 51: online, the party's fall on the final day ends the run in both games: each goes through its myths to GameEnd, the
+	// relaunch dialog and Roa's game-end dialogue (the joining game threw for want of the run's meta data, its own stop showed the
+	// failed join's message, and the ended session's GameSync stayed on, so Roa's dialogue was lost); Yes takes each back to the hub,
+	// offline, where a wisp joins.
+	[Fact]
+	public void OnlineTheFinalDaysFallEndsTheRunInBothGames_AndYesGoesBackToTheOfflineHub()
+	{
+		BothInTheHomeTown("Development");
+		// The host's cheat window (a development build's, as `--mode Development` starts it) moves the calendar on to the final
+		// morning; each game closes the calendar's messages.
+		GameManager.Instance.mode = GameMode.Development;
+		FrontEndStoryTests.Press(KeyCode.BackQuote);
+		int shown = Joined("Processing Dialogue event from queue");
+		for (int i = 0; i < 9; i++)
+		{
+			GUI.Click(">>");
+			Wait(2);
+			if (!(UIManager.Instance.OverlayPanel is DialoguePanel)) continue;
+			RunUntil(() => Joiner("Processing Dialogue event from queue", shown + 1), 480);
+			shown++;
+			Wait(2);
+			int closed = Joined("On dialogue close finished");
+			Both(KeyCode.E, "e");
+			RunUntil(() => UIManager.Instance.OverlayPanel == null && Joiner("On dialogue close finished", closed + 1), 480);
+		}
+		// Each hero falls in its own game (the joining game's by its cheat window); the ending's death dialogue, then the movie.
+		PlayerControls hero = GameSync.instance.localPlayerObj;
+		hero.SendMessage("Damage", new DamageInfo(hero.transform, AttackType.Unblockable, hero.transform.position, hero.transform.position, 200));
+		foreach (string line in new[] { "BackQuote", "[>> SHOW PLAYER OPTIONS]", "[Damage Players]", "[Damage Players]", "[Hide Cheats]" })
+		{
+			joiner.StandardInput.WriteLine(line);
+			Wait(0.5);
+		}
+		RunUntil(() => UIManager.Instance.OverlayPanel is DialoguePanel && Joiner("Processing Dialogue event from queue: BasicEndingDeath"), 480);
+		Wait(2);
+		Both(KeyCode.E, "e");
+		// Each game's two myths (E in each), GameEnd, Roa's game-end dialogue (E) and the relaunch dialog.
+		for (int k = 1; k <= 2; k++)
+		{
+			RunUntil(() => log.FindAll(l => l.EndsWith("OnEventStarted FinalMyth")).Count == k && Joiner("OnEventStarted FinalMyth", k), 480);
+			Wait(4);
+			Both(KeyCode.E, "e");
+		}
+		RunUntil(() => log.Exists(l => l.StartsWith("Log: Processing Dialogue event from queue: RoaGameEnd"))
+			&& Joiner("Processing Dialogue event from queue: RoaGameEnd"), 480);
+		Wait(2);
+		Both(KeyCode.E, "e");
+		RunUntil(() => log.Contains("Warning: LogLive: EventManager OnEventFinished ResetGraveyard") && Joiner("OnEventFinished ResetGraveyard"), 480);
+		Assert.True(LobbyManager.s_Singleton.infoPanel.gameObject.activeInHierarchy);
+		// Yes in each: the hub loads again, offline, and E makes a wisp join.
+		const string hub = "Resource Loader: loading graveyard took";
+		int hubs = log.FindAll(l => l.Contains(hub)).Count, joinerHubs = Joined(hub);
+		int wisps = log.FindAll(l => l.EndsWith(" joined: 0")).Count, joinerWisps = Joined(" joined: 0");
+		PlayerHost.Boot.Command("+click Yes");
+		joiner.StandardInput.WriteLine("+click Yes");
+		RunUntil(() => log.FindAll(l => l.Contains(hub)).Count > hubs && Joiner(hub, joinerHubs + 1), 480);
+		Wait(2);
+		Both(KeyCode.E, "e");
+		RunUntil(() => log.FindAll(l => l.EndsWith(" joined: 0")).Count > wisps && Joiner(" joined: 0", joinerWisps + 1), 480);
+		EndJoiner();
+
+		string joined = output.ToString();
+		foreach (string step in new[] { "OnEventStarted GameEnd", "OnEventStarted ShowRelaunchDialog", "Processing Dialogue event from queue: RoaGameEnd" })
+		{
+			Assert.Contains(log, l => l.Contains(step));
+			Assert.Contains(step, joined);
+		}
+		Assert.DoesNotContain("The online game could not be joined.", joined);
+		Assert.DoesNotContain(log, l => l.Contains("called on server"));
+		Assert.True(GameSync.instance == null);
+		Assert.True(log.FindAll(l => l.EndsWith(" joined: 0")).Count > wisps && Joined(" joined: 0") > joinerWisps);
+		Assert.False(NetworkServer.active);
+		Assert.Equal(GameSync.GameState.OFFLINE, GameSync.gameState);
 		NoException();
 	}
 
