@@ -850,6 +850,8 @@ public class GraveyardManager : MonoBehaviour
       PlayerManager.AddPlayerData(placeholderPlayer);
       PlayerManager.GetPlayerInSlot(0).player = ReInput.players.SystemPlayer;
       OnShowFirstTimeSequenceStep(1);
+      // The hidden wisp that answers Roa is held with the run's hidden heroes, which the graveyard's reset takes away.
+      PlayerManager.GetPlayerInSlot(0).controls.transform.parent = GameObject.Find("PlayerHolder").transform;
     }
 
     GameManager.Instance.endGameSequenceStarted = false;
