@@ -306,6 +306,7 @@ public class OnlineLobbyTests : IDisposable
 		BothInTheHomeTown(mod: StoryTraitTests.ElderMod);
 		PlayerControls hero = GameSync.instance.localPlayerObj;
 		TestSetup.Hold(KeyCode.A, () => hero.interactables.Contains(GameObject.Find("Elder")));
+		Wait(1);  // its new position reaches the other game
 		FrontEndStoryTests.Press(KeyCode.E);
 		RunUntil(() => Joiner("Sprite name: ElderIdle"));
 		Wait(2);  // the text has come
