@@ -468,7 +468,8 @@ public class OnlineLobbyTests : IDisposable
 		Assert.True(NetworkServer.active);
 		Thread feeder = StartJoiner("Release", false);
 		clock = Stopwatch.StartNew();
-		RunUntil(() => NetworkServer.connections.Count == 1, 150);
+		// Issue 55: the host is Ready once the joiner's lobby row is there; Ready alone starts the game without it.
+		RunUntil(() => UnityEngine.Object.FindObjectsOfType<LobbyPlayer>().Length == 2, 150);
 		PlayerHost.Boot.Command("+click Ready");
 		RunUntil(() => BothSpawned(1));
 		feeder.Join();
