@@ -19,12 +19,14 @@ public class OnlineLobbyTests : IDisposable
 	const int Port = 47977;
 	static readonly List<string> log = new List<string>();
 
-	// Hosting leaves the game in its online state, and the world map's choice its adventure; the next tests start offline.
+	// Hosting leaves the game in its online state, and the world map's choice its adventure (a saved game's load cut short, its
+	// online save loading); the next tests start offline.
 	public void Dispose()
 	{
 		Engine.Reset();
 		GameSync.instance = null;
 		GameSync.gameState = GameSync.GameState.OFFLINE;
+		SaveManager.isLoadingOnlineGame = false;
 		WorldMapManager.adventureMapInfo = null;
 		WorldMapManager.adventureMapSeed = 0;
 		CampManager.campedTimes = 0;
