@@ -160,9 +160,12 @@ namespace UnityStandardAssets.Network
         }
 
         // The end of an online run: the session ends and its GameSync goes, as the reset's offline path ends one; the game state stays
-        // online until the relaunch dialog's Yes, so that the end's steps run as for an online game over.
+        // online until the relaunch dialog's Yes, so that the end's steps run as for an online game over. It loads no offline scene, as
+        // the run's end set, though a level loaded since (the end's graveyard, when the other game's part of the sync came late) set
+        // it again.
         public void DisconnectEveryone()
         {
+            offlineScene = null;
             if (NetworkServer.active)
             {
                 StopHost();
