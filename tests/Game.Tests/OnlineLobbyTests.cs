@@ -132,7 +132,7 @@ public class OnlineLobbyTests : IDisposable
 		// The host's class, then Ready once the joiner has its row; its vote, for a world whose location right (D) of the home town is
 		// an adventure (the joining game's vote comes as its input).
 		clock = Stopwatch.StartNew();
-		RunUntil(() => NetworkServer.connections.Count == 1, 150);
+		RunUntil(() => UnityEngine.Object.FindObjectsOfType<LobbyPlayer>().Length == 2, 150);
 		foreach (KeyCode k in new[] { KeyCode.E, KeyCode.D, KeyCode.E, KeyCode.E, KeyCode.E, KeyCode.E }) FrontEndStoryTests.Press(k);
 		PlayerHost.Boot.Command("+click Ready");
 		RunUntil(() => UIManager.Instance != null && UIManager.Instance.CurrentPanel is HomeSelectionPanel, 150);
