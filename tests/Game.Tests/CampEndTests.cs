@@ -6,8 +6,9 @@ using static TestSetup;
 // Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
 public class CampEndTests : System.IDisposable
 {
-	// The final encounter's adventure outlives Engine.Reset; other tests' map generators must not pick it up.
-	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; }
+	// The final encounter's adventure outlives Engine.Reset; other tests' map generators must not pick it up. Nor must the
+	// next test find the hub's greeting still showing (Issue 58).
+	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; NoDialogueShowing(); }
 
 	// The booted game (start program) with one hero of the first class, who joined with the keyboard: in the hub, or in a
 	// level of the start program (by default a village).

@@ -20,9 +20,10 @@ public class OnlineLobbyTests : IDisposable
 	static readonly List<string> log = new List<string>();
 
 	// Hosting leaves the game in its online state, and the world map's choice its adventure (a saved game's load cut short, its
-	// online save loading); the next tests start offline.
+	// online save loading, the hub's greeting on show); the next tests start offline, with no dialogue showing.
 	public void Dispose()
 	{
+		TestSetup.NoDialogueShowing();
 		Engine.Reset();
 		GameSync.instance = null;
 		GameSync.gameState = GameSync.GameState.OFFLINE;

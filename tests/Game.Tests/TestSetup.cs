@@ -33,6 +33,16 @@ static class TestSetup
 		throw new MissingFieldException(field);
 	}
 
+	// The dialogue on show lives in NewDialogueManager's statics, which outlast Engine.Reset: a test that leaves one open ends
+	// with none showing, or the next test's E starts no dialogue.
+	internal static void NoDialogueShowing()
+	{
+		NewDialogueManager.showingDialogue = false;
+		NewDialogueManager.CurrentSelector = null;
+		NewDialogueManager.CurrentDialogueGraph = null;
+		NewDialogueManager.CurrentDialogueNode = null;
+	}
+
 	// Runs frames until done (at most `frames`), and asserts it.
 	internal static void Until(Func<bool> done, int frames)
 	{
