@@ -113,7 +113,9 @@ public class OnlineLobbyTests : IDisposable
 	}
 
 	// This test's game hosts on the lobby's own port and a second start program joins (with `mode`, and the mod files `mod` writes in
-	// each game's data folder): lobby, class, Ready and the home-town vote, until both heroes have spawned in the home town on both.
+	// each game's data folder): lobby, class, Ready and the home-town vote, until both heroes have spawned in the home town on both
+	// and the joining game has set the town up (Issue 61: its second "Delegates called!", the hub's being the first; a hero that
+	// moved before it could walk into a trigger that reached the joining game's interact panel unassigned).
 	static void BothInTheHomeTown(string mode = "Release", Action<string> mod = null)
 	{
 		// The joining game's own folders beside the program, as a returning player's: settings defaulted, start-up note read.
@@ -140,7 +142,7 @@ public class OnlineLobbyTests : IDisposable
 		WorldMapManager.instance.seed = 917455359;
 		FrontEndStoryTests.Press(KeyCode.E);
 		RunUntil(() => log.Contains("Log: CutscenePlayer: playing movie Opening") && Joiner("CutscenePlayer: playing movie Opening"));
-		RunUntil(() => BothSpawned(1));
+		RunUntil(() => BothSpawned(1) && Joiner("Delegates called!", 2));
 		feeder.Join();
 	}
 
