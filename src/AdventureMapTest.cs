@@ -204,7 +204,7 @@ public class AdventureMapTest : MonoBehaviour
         }
 
         PortalObject portal = mapGenerator.endChunk.GetComponentInChildren<PortalObject>();
-        dummyPlayer.MovementInput = mapInfo.mainRouteDirection;
+        dummyPlayer.MovementInput = mapGenerator.mapInfo.mainRouteDirection;
 
         // Start test
         if (portal != null)
