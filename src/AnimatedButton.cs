@@ -192,7 +192,7 @@ public class AnimatedButton : Selectable
                     selectedImage.SetNativeSize();
                     selectedImage.enabled = true;
                 }
-                else if (allowMultipleSelection && multiselectImages.Count >= playerNumber)
+                else if (allowMultipleSelection && playerNumber > 0 && multiselectImages.Count >= playerNumber)
                 {
                     multiselectImages[playerNumber - 1].color = PlayerManager.GetPlayerInSlot(playerNumber - 1).color;
                     multiselectImages[playerNumber - 1].enabled = true;
@@ -274,7 +274,7 @@ public class AnimatedButton : Selectable
 
             if (selectedImage && !allowMultipleSelection)
                 selectedImage.enabled = false;
-            else if(multiselectImages.Count >= playerNumber && allowMultipleSelection)
+            else if(playerNumber > 0 && multiselectImages.Count >= playerNumber && allowMultipleSelection)
             {
                 Debug.Log("Disabling image");
                 multiselectImages[playerNumber-1].enabled = false;
