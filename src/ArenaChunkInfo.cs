@@ -40,6 +40,8 @@ public class ArenaChunkInfo : MonoBehaviour {
 
 		private GameObject spawnedPrefab;
 
+		private GameObject cameraCenterObj;
+
 		public List<GameObject> arenaObjects = new List<GameObject>();
 
 		public List<ArenaWave> arenaWaves = new List<ArenaWave>();
@@ -181,8 +183,10 @@ public class ArenaChunkInfo : MonoBehaviour {
 					CameraManager.SetCameraMode(CameraMode.Focused, new Vector3(cameraLoc.position.x, cameraLoc.position.y, -100), cameraLoc, 2f);
 				} else {
 					Transform centerTrans = ((GameObject)Instantiate(go, new Vector3(wallRect.x,wallRect.y,0)+transform.position, Quaternion.identity)).transform;
+					cameraCenterObj = centerTrans.gameObject;
 					CameraManager.SetCameraMode(CameraMode.Focused, new Vector3(wallRect.x, wallRect.y, -100)+transform.position, centerTrans, 2f);
 				}
+				Destroy(go);
 				
 			} else {
 				CameraManager.TrackingBounds = new Rect((Vector2)transform.position-wallRect.size/2, wallRect.size);
@@ -383,6 +387,9 @@ public class ArenaChunkInfo : MonoBehaviour {
 								}
 							} else {
 							foreach (GameObject obj in action.objectsToActivate) {
+								if (!GameSync.instance) {
+									obj.SetActive(false);
+								} else {
 								Debug.Log("Sending SetArenaObjectActive false msg");
 								for (int k=0; k<arenaObjects.Count; k++) {
 									if (obj == arenaObjects[k]) {
@@ -392,6 +399,7 @@ public class ArenaChunkInfo : MonoBehaviour {
 											arenaObjects[k].SetActive(false);
 										}
 									}
+								}
 								}
 
 								if (action.enableAsEnemy) {
@@ -629,6 +637,10 @@ public class ArenaChunkInfo : MonoBehaviour {
 				MusicManager.PlayExploration(string.Empty);
 			
 			CameraManager.SetCameraMode(CameraMode.Tracking, Vector3.zero, null, 10f);
+			
+			if (cameraCenterObj != null) {
+				Destroy(cameraCenterObj);
+			}
 			
 			CameraManager.TrackingBounds = null;
 		}
