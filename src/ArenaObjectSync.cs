@@ -46,6 +46,18 @@ public partial class ArenaObjectSync : NetworkBehaviour
         }
     }
 
+    public override void OnStartClient()
+    {
+        if (!isActive)
+        {
+            SetActive(isActive);
+        }
+        if (pos != Vector3.zero)
+        {
+            SetPosition(pos);
+        }
+    }
+
     public void SetActive(bool active)
     {
         if (col)
