@@ -523,8 +523,9 @@ public abstract class BaseMovementManager : NetworkBehaviour
 		// Wait until the delay clears
 		if (nudgeDelay > 0)
 		{
+			float remainingDt = Mathf.Max(0, dt - nudgeDelay);
 			nudgeDelay = Mathf.Max(0, nudgeDelay - dt);
-			dt = Mathf.Max(0, dt - nudgeDelay);
+			dt = remainingDt;
 		}
 
 		// Nudge over time
@@ -613,7 +614,7 @@ public abstract class BaseMovementManager : NetworkBehaviour
 	public void ApplyDirForce(float amount, Vector2 dir, float time = 0.1f)
 	{
 		// Convert force to movement, roughly. Don' ask.
-		Nudge(amount / 15f * dir, 0.1f);
+		Nudge(amount / 15f * dir, time);
 	}
 
 	public void Nudge(Vector2 movement, float time = 0.1f, float delay = 0)
