@@ -330,8 +330,7 @@ public class BasePanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Takes the button id explicitly, but records the selection under the player's current index
-    /// in playerButtonIndex.
+    /// Takes the button id explicitly and records the selection under that button id.
     /// </summary>
     protected virtual void OnButtonConfirm(int playerNumber, int buttonID)
     {
@@ -339,7 +338,7 @@ public class BasePanel : MonoBehaviour {
 
         if (currButton.OnPress(playerNumber, !currButton.allowMultipleSelection))
         {
-            OnSelectionMade(playerNumber, playerButtonIndex[playerNumber - 1]);
+            OnSelectionMade(playerNumber, buttonID);
         }
     }
 
