@@ -37,8 +37,10 @@ public class BaseStatCounter : MonoBehaviour {
 
         var delta = image.rectTransform.sizeDelta.x;
         var start = -delta/2;
-        for (int i = 0; i < amt; i++) {
-            ticks[i].localPosition = new Vector3(start + delta * ((i+1) * tickInterval) / max, 0, 0);
+        for (int i = 0; i < ticks.Count; i++) {
+            ticks[i].gameObject.SetActive(i < amt);
+            if (i < amt)
+                ticks[i].localPosition = new Vector3(start + delta * ((i+1) * tickInterval) / max, 0, 0);
         }
     }
 
