@@ -552,7 +552,7 @@ public class BaseStatsManager: MonoBehaviour
         if (damageInfo.damageData.knockbackAmount != 0)
         {
             Vector2 knockbackForce = damageInfo.damageData.knockbackForce;
-            if (LayerMask.LayerToName(gameObject.layer) == "Player" && stats.health <= 0)
+            if (LayerMask.LayerToName(gameObject.layer) == "Player" && stats.Health <= 0)
             {
                 knockbackForce = Vector2.zero;
             }
@@ -738,7 +738,7 @@ public class BaseStatsManager: MonoBehaviour
         {
             return;
         }
-        Revive();
+        Revive(true);
     }
 
     public void Revive()
@@ -798,6 +798,11 @@ public class BaseStatsManager: MonoBehaviour
             bsm.stats.Health = bsm.stats.MaxHealth;
             bsm.stats.dead = false;
             bsm.gameObject.layer = bsm.originalLayer;
+            bsm.GetComponent<Collider2D>().enabled = true;
+            if (bsm.animator)
+            {
+                bsm.animator.SetBool("Dead", false);
+            }
             bsm.gameObject.SetActive(true);
         }
     }

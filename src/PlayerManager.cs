@@ -679,7 +679,7 @@ public class PlayerManager : MonoBehaviour {
   void MakeAllNotDead() {
     foreach (PlayerData pd in Players) {
       if (pd.controls) {
-        pd.controls.gameObject.SendMessage ("ReviveTrigger");
+        pd.controls.baseStats.Revive ();
       }
     }
     UIManager.HideRevivePanels ();

@@ -414,6 +414,7 @@ public class WorldCombatTests
 		for (int f = 0; f < 200 && pc.attachedTotemObject == null; f++) Engine.Step();
 		Input.SetKey(KeyCode.D, false);
 		Assert.NotNull(pc.attachedTotemObject);
+		int revives = pc.baseStats.stats.revivesRemaining;
 		Input.SetKey(KeyCode.E, true);
 		for (int f = 0; f < 300 && pc.baseStats.stats.dead; f++) Engine.Step();
 		Input.SetKey(KeyCode.E, false);
@@ -421,6 +422,7 @@ public class WorldCombatTests
 		Assert.False(pc.totemCollider.activeSelf);
 		Assert.Equal(pc.baseStats.stats.MaxHealth / 2, pc.baseStats.stats.Health);
 		Assert.Equal(1, helper.pData.trackingInfo.revivedOther);
+		Assert.Equal(revives - 1, pc.baseStats.stats.revivesRemaining);
 	}
 
 	[Theory]
