@@ -108,7 +108,8 @@ public class BasicSkillInfo : ScriptableObject
 		{
 			baseMovementManager.baseStats.stats.Energy -= realActivateCost;
             
-            baseMovementManager.animator.SetInteger("SkillNumber", skillAnimationIndexList[currentAnimationIndex++]);
+            if(skillAnimationIndexList.Count > 0)
+                baseMovementManager.animator.SetInteger("SkillNumber", skillAnimationIndexList[currentAnimationIndex++]);
 			baseMovementManager.animator.SetTrigger("Attack");
 
 			PlaySound(baseMovementManager, "activate");
