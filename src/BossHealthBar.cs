@@ -41,6 +41,7 @@ public class BossHealthBar : MonoBehaviour
         if (visible)
         {
             gameObject.SetActive(true);
+            StopAllCoroutines();
             healthBarIsLerping = false;
             targetRatio = 1f;
             image.fillAmount = 1f;
