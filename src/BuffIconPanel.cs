@@ -29,6 +29,7 @@ public class BuffIconPanel : MonoBehaviour {
             // Removing the listener first keeps repeated Init calls from subscribing it twice.
             pc.pData.longTermBuffAdded.RemoveListener(AddBuffIcon);
             pc.pData.longTermBuffAdded.AddListener(AddBuffIcon);
+            pc.activeEffectAdded.RemoveListener(AddBuffIcon);
             pc.activeEffectAdded.AddListener(AddBuffIcon);
             foreach (LongTermBuffEffect buff in pc.pData.longTermBuffs)
             {
