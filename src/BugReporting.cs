@@ -375,6 +375,7 @@ public class BugReporting : MonoBehaviour
         yield return new WaitForSeconds(2f);
 
         // Done!
+        request.Dispose();
         request = null;
         showProgress = false;
 
@@ -680,6 +681,7 @@ public class BugReporting : MonoBehaviour
         if (Instance == this && logFileStream != null)
         {
             logFileStream.Close();
+            logFileStream = null;
         }
     }
 }

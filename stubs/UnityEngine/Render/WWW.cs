@@ -36,6 +36,7 @@ namespace UnityEngine
 		public string text => Encoding.UTF8.GetString(bytes);
 		public float uploadProgress => done ? 1f : 0f;
 		public override bool keepWaiting => !done;
+		public void Dispose() { }
 	}
 
 	public class WWWForm
