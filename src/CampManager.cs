@@ -288,8 +288,6 @@ public partial class CampManager : MonoBehaviour
 		foreach (PlayerData pd in PlayerManager.Players)
 		{
 			int i = pd.playerNumber -1;
-			if (selectedActivities[i] == "Cook")
-				continue;
 			
 			TribeResultData trd = new TribeResultData();
 			
@@ -551,7 +549,7 @@ public partial class CampManager : MonoBehaviour
         foreach (PlayerData pd in PlayerManager.Players)
         {
             pd.controls.GetComponent<SpriteRenderer>().enabled = true;
-            pd.controls.shadow.enabled = false;
+            pd.controls.shadow.enabled = true;
             pd.controls.GetComponent<Animator>().enabled = true;
             pd.controls.GetComponent<Animator>().Play("Idle");
         }
