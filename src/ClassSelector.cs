@@ -432,6 +432,14 @@ public class ClassSelector : MonoBehaviour, IScreen {
 		}
 		joinGameMsg.SetActive(true);
 
+		if (confirmed) {
+			confirmButton.GetComponent<CanvasGroup>().alpha = 1;
+			readyText.SetActive(false);
+			confirmed = false;
+		}
+		sectionIndex = 1;
+		arrows [0].enabled = arrows [1].enabled = true;
+
 		ControllerManager.ClearControllersForPlayerSlot(slotIndex);
 		csp.OnPlayerQuit(csIndex);
 	}	
@@ -475,7 +483,7 @@ public class ClassSelector : MonoBehaviour, IScreen {
 
 	public virtual void OnConfirmButtonClick() {
 		OnPlayerConfirm();
-		sectionIndex = 1;
+		sectionIndex = 4;
 
 		arrows[0].enabled = arrows[1].enabled = false;
 	}
