@@ -87,9 +87,9 @@ public class ConstellationDetailViewPanel : MonoBehaviour {
         }
 
         // The constellation counts as unlocked when the save holds either constellation data for
-        // this flag or a meta event flag with its name. Otherwise the panel shows the locked title
-        // and empty text.
-        isLocked = !(SaveManager.Instance.msd.constellationData.ContainsKey(constellation.metaFlag) || SaveManager.Instance.msd.metaEventFlags.ContainsKey(constellation.metaFlag.ToString()));
+        // this flag or, for a constellation without dynamic data, a meta event flag with its name.
+        // Otherwise the panel shows the locked title and empty text.
+        isLocked = !(SaveManager.Instance.msd.constellationData.ContainsKey(constellation.metaFlag) || (!constellation.hasDynamicData && SaveManager.Instance.msd.metaEventFlags.ContainsKey(constellation.metaFlag.ToString())));
         mainText.text = string.Empty;
         titleText.text = ScriptLocalization.Get("Title/Locked", false);
 
