@@ -36,6 +36,7 @@ public class ConstellationPanel : MonoBehaviour {
     float targetOrthSize = 5f;
 
     bool showingConstellation;
+    Coroutine zoomCoroutine;
     /// <summary>
     /// Tells ZoomOnConstellation whether to offset the camera below the constellation and pull the
     /// cursor onto it.
@@ -176,7 +177,7 @@ public class ConstellationPanel : MonoBehaviour {
             cameraTarget.transform.position = newPos;
             setSelectedConstellation(null);
         }
-        if ((systemPlayer.GetButtonDown("Confirm") || systemPlayer.GetButton("Mouse Left Click")) && selectedConstellation != null) {
+        if ((systemPlayer.GetButtonDown("Confirm") || (!showingConstellation && systemPlayer.GetButton("Mouse Left Click"))) && selectedConstellation != null) {
             showConstellation();
         } else if (systemPlayer.GetButtonDown("Cancel")) {
             if (showingConstellation) {
@@ -303,8 +304,8 @@ public class ConstellationPanel : MonoBehaviour {
             detailViewPanel.SetActive(true);
         }
         zoomingIn = true;
-        StopCoroutine(ZoomOnConstellation());
-        StartCoroutine(ZoomOnConstellation());
+        if (zoomCoroutine != null) StopCoroutine(zoomCoroutine);
+        zoomCoroutine = StartCoroutine(ZoomOnConstellation());
 
         // Display sfx
         abm.Play("activate");
@@ -316,8 +317,8 @@ public class ConstellationPanel : MonoBehaviour {
         skyViewPanel.SetActive(true);
         detailViewPanel.SetActive(false);
         zoomingIn = false;
-        StopCoroutine(ZoomOnConstellation());
-        StartCoroutine(ZoomOnConstellation());
+        if (zoomCoroutine != null) StopCoroutine(zoomCoroutine);
+        zoomCoroutine = StartCoroutine(ZoomOnConstellation());
 
     }
 

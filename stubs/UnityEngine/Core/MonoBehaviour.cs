@@ -19,6 +19,7 @@ namespace UnityEngine
 		}
 		public void StopCoroutine(IEnumerator routine) => Engine.StopRoutines(this, c => c.root == routine);
 		public void StopCoroutine(string methodName) => Engine.StopRoutines(this, c => c.methodName == methodName);
+		public void StopCoroutine(Coroutine routine) => Engine.StopRoutines(this, c => c == routine);
 		public void StopAllCoroutines() => Engine.StopRoutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
