@@ -67,9 +67,9 @@ public static class ControllerManager
         if (lastJoiningController != null)
         {
             PlayerData playerInSlot = PlayerManager.GetRawPlayerInSlot(playerSlot);
-            if (!IsControllerBeingUsed(lastJoiningController, false))
+            if (!IsControllerBeingUsed(lastJoiningController, lastJoiningWasSecondKeyboardPlayer))
             {
-                AddControllerToPlayer(lastJoiningController, playerInSlot.player, false);
+                AddControllerToPlayer(lastJoiningController, playerInSlot.player, lastJoiningWasSecondKeyboardPlayer);
             }
         }
     }
