@@ -238,7 +238,7 @@ public class CookingPanel : BasePanel
         {
             button.OnCancel(playerNumber);
             var toCancel = selectedButtons[selectedButtons.Count - 1];
-            selectedButtons.Remove(toCancel);
+            selectedButtons.RemoveAt(selectedButtons.Count - 1);
             toCancel.playerConfirmation.Clear();
             toCancel.OnReset();
             toCancel.OnHighlight(playerNumber, true);
