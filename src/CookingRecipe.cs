@@ -21,6 +21,7 @@ public struct CookingRecipe
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();   
+        return System.Collections.Generic.EqualityComparer<CookingIngredient>.Default.GetHashCode(Ingredient1) ^
+               System.Collections.Generic.EqualityComparer<CookingIngredient>.Default.GetHashCode(Ingredient2);
     }
 }
