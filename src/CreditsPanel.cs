@@ -58,7 +58,7 @@ public class CreditsPanel : BasePanel
 
         if (input.Confirm) {
             StopCoroutine("DelayedClose");
-            StartCoroutine(DelayedClose());
+            StartCoroutine("DelayedClose");
         }
     }
 
