@@ -44,6 +44,7 @@ public class Dash : BasicSkillInfo
 
                 return base.ActivateSkill(baseMovementManager, aggregateData);
             }
+            return null;
         }
         UIManager.PlayStaminaNeededSound();
         return null;
