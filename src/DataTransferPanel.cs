@@ -42,6 +42,8 @@ public class DataTransferPanel : MonoBehaviour
             {
                 lastBytesIn = bytesIn;
                 lastBytesOut = bytesOut;
+                bytesIn = 0;
+                bytesOut = 0;
                 foreach (NetworkClient client in NetworkClient.allClients)
                 {
                     if (client == null) { continue; }
@@ -52,9 +54,9 @@ public class DataTransferPanel : MonoBehaviour
                     bytesIn += tempBytesIn;
                     bytesOut += tempBytesOut;
                 }
-                inText.text = "In: " + bytesIn / 1024f + " kb/s";
-                outText.text = "Out: " + bytesOut / 1024f + " kb/s";
-                totalText.text = "Total: " + (bytesIn / 1024f + bytesOut / 1024f) + " kb/s";
+                inText.text = "In: " + (bytesIn - lastBytesIn) / 1024f + " kb/s";
+                outText.text = "Out: " + (bytesOut - lastBytesOut) / 1024f + " kb/s";
+                totalText.text = "Total: " + ((bytesIn - lastBytesIn) / 1024f + (bytesOut - lastBytesOut) / 1024f) + " kb/s";
             }
             else
             {
