@@ -23,6 +23,11 @@ public class DeathTotemPointerManager : MonoBehaviour
         Init();
     }
 
+    private void OnEnable()
+    {
+        Enabled();
+    }
+
     void Init()
     {
         for (int i = 0; i < pointers.Count; i++)
