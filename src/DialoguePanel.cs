@@ -215,6 +215,7 @@ public class DialoguePanel : BasePanel {
 			break;
 		case NewDialogueInfo.NPCPortraitOptions.Familiar:
 			portrait.sprite = FamiliarManager.Instance.newFamiliar.portrait;
+			newPortrait.sprite = portrait.sprite;
 			portrait.enabled = true;
 			break;
 		}
@@ -781,6 +782,7 @@ public class DialoguePanel : BasePanel {
 				totalCharCount += lineCharCount;
 				temp = "\n";
 				displayText = displayText.Insert (totalCharCount, "\n");
+				totalCharCount++;
 				lineCharCount = addedLength;
 			} else {
 				lineCharCount += addedLength;
@@ -801,7 +803,7 @@ public class DialoguePanel : BasePanel {
 			}
 			descText.text = tempText;
 			if (displayText [letterIndex] == '<') {
-				string formatTag = displayText.Substring (letterIndex, 3);
+				string formatTag = letterIndex + 3 <= displayText.Length ? displayText.Substring (letterIndex, 3) : string.Empty;
 				if (formatTag == "<b>") {
 					boldTagFound = true;
 					letterIndex += 3;
@@ -814,6 +816,8 @@ public class DialoguePanel : BasePanel {
 				} else if (formatTag == "</i") {
 					italicsTagFound = false;
 					letterIndex += 4;
+				} else {
+					letterIndex++;
 				}
 			}
 			else {

@@ -694,9 +694,12 @@ public class FrontEndStoryTests
 	{
 		UnityEngine.Engine.Reset();
 		BootToGraveyard("j16");
-		List<PlayerData> party = Party(0);
+		EventFlagManager.SetMetaFlag(MetaFlag.SUPERINTRO_SHOWN.ToString(), 1);
+		Press(KeyCode.E);  // joins by keyboard, so E answers the dialogue
+		List<PlayerData> party = PlayerManager.Players;
 		DialogueNPC npc = LegacyNpc(party[0]);
-		string json = "{\"firstNode\":{\"description\":\"Welcome.\",\"eventFlagKey\":\"met_elder\",\"eventFlagValue\":1,\"choices\":[]}}";
+		// A '<' that opens no tag, mid-line and among the last two characters.
+		string json = "{\"firstNode\":{\"description\":\"Welcome. I <3 you <3\",\"eventFlagKey\":\"met_elder\",\"eventFlagValue\":1,\"choices\":[]}}";
 		new GameObject("DialogueManager").AddComponent<DialogueManager>();
 
 		DialogueManager.InitializeDialogue(json, npc, 1);
@@ -705,6 +708,12 @@ public class FrontEndStoryTests
 		Assert.Equal(new[] { EventDataType.Dialogue, EventDataType.Camera }, queued);
 		Engine.RunFrames(3);
 		Assert.Equal(1, EventFlagManager.GetEventFlag("met_elder"));
+		// Timed, so a text animation that never yields fails the test instead of hanging it.
+		Assert.True(System.Threading.Tasks.Task.Run(() => RunSeconds(3f)).Wait(30000));
+		Assert.Equal("Welcome. I <3 you <3", UIManager.Instance.dialoguePanel.descText.text);
+		Press(KeyCode.E, 2, 1);
+		RunSeconds(3f);
+		Assert.Null(UIManager.Instance.OverlayPanel);
 	}
 
 	[Fact]
