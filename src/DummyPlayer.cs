@@ -13,6 +13,7 @@ public class DummyPlayer : BaseMovementManager
             seeker = GetComponent<Seeker>();
         }
         startPoint.z = endPoint.z = 0;
+        currentWaypoint = 0;
         this.gameObject.transform.position = startPoint; 
         path = seeker.StartPath(startPoint, endPoint, OnPathComplete, 1 << pathfindingLayer);
         this.gameObject.SetActive(true);
