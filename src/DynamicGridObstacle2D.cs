@@ -87,6 +87,10 @@ public class DynamicGridObstacle2D : MonoBehaviour {
 		if(hasInitialized)
 		{
 			DoUpdateGraphs();
+			if(!isStaticObject)
+			{
+				StartCoroutine("UpdateGraphs");
+			}
 		}
 	}
 	
