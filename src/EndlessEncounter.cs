@@ -119,6 +119,11 @@ public class EndlessEncounter : MonoBehaviour
         EndlessPrefabSetEntry prefabSetEntry = ChooseRandomlyFromMatching(prefabSet.entries,
             candidate => candidate.type == spawnSetEntry.type && candidate.rank == spawnSetEntry.rank
         );
+        if (prefabSetEntry == null)
+        {
+            Debug.LogError("Couldn't find prefab entry for " + spawnSetEntry.type + " " + spawnSetEntry.rank);
+            yield break;
+        }
 
         // Count how many we'll spawn. 
         float difficultyMultiplier = 1f;
