@@ -12,6 +12,18 @@ public class EnemyGroupSpawner : MonoBehaviour
 
     public float Difficulty { get; set; }
 
+    bool groupSpawnInProgress = false;
+
+    void OnDisable()
+    {
+        //Coroutines on this object stop here, so release the shared spawning flag if one of ours held it.
+        if (groupSpawnInProgress)
+        {
+            isSpawning = false;
+            groupSpawnInProgress = false;
+        }
+    }
+
     void Awake()
     {
         Difficulty = -1;
@@ -36,7 +48,9 @@ public class EnemyGroupSpawner : MonoBehaviour
         {
             enemyList[i].spawnerName = realName;
             Debug.Log("Spawning: " + this.name, this);
+            groupSpawnInProgress = true;
             yield return StartCoroutine(SpawnGroupOfEnemies(egd, enemyList[i], transform.position, Difficulty));
+            groupSpawnInProgress = false;
         }
     }
 
