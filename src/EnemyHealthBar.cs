@@ -85,7 +85,7 @@ public class EnemyHealthBar : MonoBehaviour
 		{
 			yield return null;
 		}
-		yield return 1f;
+		yield return new WaitForSeconds(1f);
 		while (timer < duration)
 		{
 			timer += Time.deltaTime;

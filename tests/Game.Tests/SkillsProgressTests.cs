@@ -234,6 +234,8 @@ public class SkillsProgressTests
 		Engine.RunFrames(30);
 		Assert.True(bar.gameObject.activeSelf);
 		Assert.Equal(0.4f, bar.healthBar.fillAmount, 3);
+		Assert.Equal(1f, bar.damageBar.fillAmount, 3);
+		Engine.RunFrames(60);
 		Assert.Equal(0.4f, bar.damageBar.fillAmount, 3);
 	}
 
