@@ -67,7 +67,7 @@ public class EventFlagManager : MonoBehaviour {
 
 	public static void ModifyEventFlag(string key, int value)
 	{
-		if (instance.eventFlagDict.ContainsKey (key)) {
+		if (Instance.eventFlagDict.ContainsKey (key)) {
 			value += instance.eventFlagDict [key];
 		}
 		SetEventFlag (key, value);
@@ -75,7 +75,7 @@ public class EventFlagManager : MonoBehaviour {
 
 	public static void DeleteEventFlags()
 	{
-		instance.eventFlagDict.Clear ();
+		Instance.eventFlagDict.Clear ();
 		instance.Init ();
 	}
 
