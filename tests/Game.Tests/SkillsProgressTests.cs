@@ -633,6 +633,9 @@ public class SkillsProgressTests
 		BuffData buff = ScriptableObject.CreateInstance<BuffData>();
 		buff.name = "Purr";
 		FamiliarData cat = FamiliarKind(FamiliarType.CATBLACKWHITE, buff);
+		// A body the distance check can teleport; its own movement stays off.
+		cat.prefab.AddComponent<Rigidbody2D>();
+		cat.prefab.AddComponent<DummyPlayer>().enabled = false;
 		FamiliarManager fm = Familiars(cat);
 
 		fm.acquireFamiliar(cat);
@@ -643,6 +646,14 @@ public class SkillsProgressTests
 		Assert.NotNull(fm.familiarInst);
 		Assert.Equal(new Vector3(4, 1, 0), fm.familiarInst.transform.position);
 		Assert.All(party, p => Assert.Contains(p.longTermBuffs, b => b.id == "Purr"));
+
+		// It keeps up with the leader every time the leader gets far away, not just the first.
+		foreach (float x in new[] { 30f, 60f })
+		{
+			party[0].controls.transform.position = new Vector3(x, 2, 0);
+			Engine.RunFrames(90);
+			Assert.Equal(new Vector3(x, 1, 0), fm.familiarInst.transform.position);
+		}
 
 		fm.familiarDied();
 		fm.releaseFamiliar();
