@@ -17,6 +17,6 @@ public class FamiliarData : ScriptableObject
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return type.GetHashCode();
     }
 }
