@@ -175,8 +175,8 @@ public class GameManager : MonoBehaviour
 
         lastLoadedLevel = UnityEngine.Application.loadedLevelName;
 
-        VersionCheck();
         DefaultSettingsCheck();
+        VersionCheck();
 
         Mode = this.mode;
 
@@ -859,7 +859,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("Desert Adventure"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/DesertMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -867,7 +867,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("Forest Adventure"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/JungleMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -875,7 +875,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("Mountain Adventure"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/MountainMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -884,7 +884,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("River Adventure"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/RiverMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -892,7 +892,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("Snow Adventure"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/SnowMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -900,7 +900,7 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("DevTestMapInfo"))
             {
                 MapInfo mapInfo = Resources.Load("MapInfo/DevTestMapInfo") as MapInfo;
-                WorldMapManager.adventureMapSeed = Int32.Parse(cheatsAdventureSeed);
+                WorldMapManager.adventureMapSeed = ParseAdventureSeed(cheatsAdventureSeed);
                 WorldMapManager.adventureMapInfo = mapInfo;
                 ResourceLoader.Instance.LoadByBiome(WorldMapManager.adventureMapInfo.chunkThemeTag);
                 LoadLevel("MapGenPlayground");
@@ -1009,14 +1009,21 @@ public class GameManager : MonoBehaviour
         }
     }
 
+    private static int ParseAdventureSeed(string text)
+    {
+        int seed = 0;
+        Int32.TryParse(text, out seed);
+        return seed;
+    }
+
     void OnDestroy()
     {
         if (GameManager.instance == this)
         {
             GameManager.instance = null;
-        }
 
-        ControllerManager.Uninit();
+            ControllerManager.Uninit();
+        }
     }
 
     private void OnLevelWasLoaded(int level)
@@ -1271,7 +1278,7 @@ public class GameManager : MonoBehaviour
 
         CalendarLogic.Reset();
 
-        Destroy(inputManagerInstance.gameObject);
+        Destroy(inputManagerInstance);
 
         if (UIManager.Instance)
         {
@@ -1360,6 +1367,7 @@ public class GameManager : MonoBehaviour
         {
             Destroy(this.gameObject);
             instance = null;
+            ControllerManager.Uninit();
             levelToLoad = string.Empty;
             UnityEngine.Application.LoadLevel("LoadingScreen");
         }
