@@ -34,6 +34,8 @@ public class TrackingInfo
 		deaths = 0;
 		kills = 0;
 
+		damageTaken = 0;
+		damageInflicted = 0;
 		bossDamageInflicted = 0;
 		specialDamageInflicted = 0;
 		revivedOther = 0;
