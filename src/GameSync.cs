@@ -701,7 +701,7 @@ public class GameSync : NetworkBehaviour
 
         while (FindObjectOfType<TitleManager>() == null && TitleManager.currentTitleManager == null && elapsedTime < 2.0f)
         {
-            elapsedTime += Time.deltaTime;
+            elapsedTime += 0.3f;
             yield return new WaitForSeconds(0.3f);
         }
 
@@ -728,7 +728,7 @@ public class GameSync : NetworkBehaviour
         {
             postSyncDelegate = null;
         }
-        if (localPlayerObj == null || localPlayerSync.isLocalPlayer)
+        if (localPlayerObj == null || (localPlayerSync != null && localPlayerSync.isLocalPlayer))
         {
             localPlayerSync.CallCmdStartSyncOperation(localPlayerSlot);
         }
