@@ -28,7 +28,11 @@ public class GeneratePatrolRoute : MonoBehaviour {
 
         foreach(Transform tempTransform in patrolPoints)
         {
-            // The previous points' objects are destroyed before the list is emptied.
+            // The previous points' objects and their holder are destroyed before the list is emptied.
+            if (tempTransform.parent != null && tempTransform.parent.name == gameObject.name + " Patrol Points")
+            {
+                Object.Destroy(tempTransform.parent.gameObject);
+            }
             Object.Destroy(tempTransform.gameObject);
         }
 
@@ -89,11 +93,14 @@ public class GeneratePatrolRoute : MonoBehaviour {
                 }
             } while (tempDist > maxRange || hitColliders.Length > 0 || !reassignPoint);
 
-            // A success on the twentieth try is also dropped, because the counter has already
-            // reached 20.
-            if (attempts < 20)
+            // The point is kept if its last attempt succeeded; otherwise its object is destroyed.
+            if (!(tempDist > maxRange || hitColliders.Length > 0 || !reassignPoint))
             {
                 patrolPoints.Add(tempTransform);
+            }
+            else
+            {
+                Object.Destroy(tempTransform.gameObject);
             }
         }
 
