@@ -415,6 +415,7 @@ public class GraveyardManager : MonoBehaviour
       if (playersInStartZone[i] == null || playersInStartZone[i].gameObject == null)
       {
         playersInStartZone.RemoveAt(i);
+        i--;
       }
     }
 
