@@ -30,8 +30,16 @@ public class HomeTownButton : MonoBehaviour
             GetComponent<AnimatedButton>().enabled = false;
             GetComponent<Animator>().enabled = false;
         }
-        org_villageName = villageName.text;
-        unlockedTextColor = villageName.color;
+        else
+        {
+            GetComponent<AnimatedButton>().enabled = true;
+            GetComponent<Animator>().enabled = true;
+        }
+        if(org_villageName == null)
+        {
+            org_villageName = villageName.text;
+            unlockedTextColor = villageName.color;
+        }
         UpdateButtonState();
     }
 
