@@ -48,6 +48,8 @@ public class InnerStormProjectileLogic : ProjectileLogic
             var dt = (Vector2)approachTarget.position - (Vector2)transform.position;
             if (dt.magnitude < .2f)
             {
+                if (GameSync.instance)
+                    playerControls.GetComponent<SnowdancerControls>().onlineProjectilesList.Remove(this);
                 Destroy(gameObject);
                 return;
             }
