@@ -9,6 +9,7 @@ public class JapaneseFontReplacer : MonoBehaviour
 	private Text text;
 	private Font startingFont;
 	private FontStyle startingStyle;
+	private Coroutine fontRoutine;
 
 	private void Awake()
 	{
@@ -27,7 +28,11 @@ public class JapaneseFontReplacer : MonoBehaviour
 	private void Start()
 	{
 		LocalizationManager.OnLocalizeEvent += ChangeFont;
-		StartCoroutine(ChangeFontRoutine());
+		if (fontRoutine != null)
+		{
+			StopCoroutine(fontRoutine);
+		}
+		fontRoutine = StartCoroutine(ChangeFontRoutine());
 	}
 
 	private void OnEnable()
@@ -37,8 +42,11 @@ public class JapaneseFontReplacer : MonoBehaviour
 
 	public void ChangeFont()
 	{
-		StopCoroutine("ChangeFontRoutine");
-		StartCoroutine(ChangeFontRoutine());
+		if (fontRoutine != null)
+		{
+			StopCoroutine(fontRoutine);
+		}
+		fontRoutine = StartCoroutine(ChangeFontRoutine());
 	}
 
 	private IEnumerator ChangeFontRoutine()
