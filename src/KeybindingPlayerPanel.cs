@@ -358,7 +358,6 @@ public class KeybindingPlayerPanel : BasePanel
 				else if (systemMenuInput.Cancel || queueClose)
 				{
 					Debug.Log("Cancel pressed");
-					kbp.OnEditFinished(playerNumber);
 					FinishEdit();
 
 				}
@@ -712,7 +711,10 @@ public class KeybindingPlayerPanel : BasePanel
 				if(map.controllerType == ControllerType.Keyboard)
 				{
 					if(enabledMapCount > 1)
-						continue;//turn off sublayouts
+					{
+						map.enabled = false;//turn off sublayouts
+						continue;
+					}
 					else if(enabledMapCount == 1)
 					{
 						controllerMap = map;
@@ -860,6 +862,11 @@ public class KeybindingPlayerPanel : BasePanel
 	{
 		Debug.Log("Player " + playerNumber + " at index " + systemPlayerIndex);
 		keybindSelector = keybindingSelectors[systemPlayerIndex-1];
+
+		if (controllerMap == null)
+		{
+			return;
+		}
 
 		Debug.Log ("Polling for " + keybindSelector.action + " on " + controllerMap.controllerType);
 
