@@ -10,6 +10,6 @@ public class LavaGiant_ArmBlade : SkillBasicMeleeAttack
 		angle *= -1;
 		lgc.SetArmBladeAngle(angle);
 
-		return base.ActivateSkill(baseMovementManager);
+		return base.ActivateSkill(baseMovementManager, aggregateData);
 	}
 }
