@@ -97,6 +97,7 @@ public class LoadNextScene : MonoBehaviour {
 		// Snaps the bar to 0.45 once the scene is active.
 		progressBar.fillAmount = 0.45f;
 		elapsedTime = 0;
+		previousTime = Time.timeSinceLevelLoad;
 		while (true) {
 			yield return null;
 			// With nothing counted yet, the bar holds at 0.45.
