@@ -137,7 +137,7 @@ public class MHCondition
                     return false;
                 }
                 else
-                    return CheckStat(pDataToUse);
+                    return pDataToUse != null && CheckStat(pDataToUse);
 
             case ResponseConditionType.MetaFlagSet:
                 Debug.Log(metaFlag + " " + metaFlagSet.ToString() + " " + EventFlagManager.GetMetaFlag(metaFlag.ToString()));
@@ -196,6 +196,8 @@ public class MHCondition
 
                     return true;
                 }
+                if (pDataToUse == null)
+                    return false;
                 Debug.Log(pDataToUse.playerClass);
                 // Other targets compare the chosen hero's class directly.
                 return (pDataToUse.playerClass == playerClass);
@@ -301,6 +303,10 @@ public class MHCondition
             case ResponseConditionType.PlaythroughsCompleted:
                 // Compared against the playthroughs field, with the same check types as the
                 // calendar date.
+                if (SaveManager.Instance == null || SaveManager.Instance.msd == null)
+                {
+                    return false;
+                }
                 int playthroughsCompleted = SaveManager.Instance.msd.playthroughsCompleted;
                 switch(flagCheckType)
                 {
@@ -377,7 +383,7 @@ public class MHCondition
         if (checkPlayerNumber)
         {
             Debug.Log("Checking for currentValue " + currentValue);
-            return (currentValue == pData.playerNumber);
+            return (pData != null && currentValue == pData.playerNumber);
         }
         else
         {
