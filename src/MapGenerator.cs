@@ -683,10 +683,12 @@ public class MapGenerator : MonoBehaviour
                     for (int d = 0; d < 4; d++)
                     {
                         float val = VectorToAngle(orthdirections[d]);
+                        if (val < 0)
+                            val += (Mathf.PI * 2);
                         // The angle must lie within 30 degrees of one of the orthdirections angles
                         // as VectorToAngle returns them. Example: a difference of (1, 0.2) gives
                         // about 1.77 rad, within 0.2 rad of the pi/2 for right, so it passes.
-                        if (Mathf.Abs(angle - val) < 0.5235988f)  //30 degrees
+                        if (Mathf.Abs(Mathf.DeltaAngle(angle * Mathf.Rad2Deg, val * Mathf.Rad2Deg)) < 30f)  //30 degrees
                         {
                             tooClose = false;
                             break;
@@ -711,7 +713,7 @@ public class MapGenerator : MonoBehaviour
                         if (p2angle < 0)
                             p2angle += (Mathf.PI * 2);
 
-                        if (Mathf.Abs(angle - p2angle) < 0.62831855f)     // 36 degrees
+                        if (Mathf.Abs(Mathf.DeltaAngle(angle * Mathf.Rad2Deg, p2angle * Mathf.Rad2Deg)) < 36f)     // 36 degrees
                         {
                             tooClose = true;
                             break;
@@ -733,6 +735,8 @@ public class MapGenerator : MonoBehaviour
                     // directions from j to its own neighbours, under the same 36 and 45 degree
                     // rules.
                     angle = VectorToAngle((mapGenData.mapNodes[j].position - mapGenData.mapNodes[i].position));
+                    if (angle < 0)
+                        angle += (Mathf.PI * 2);
                     for (int d = 0; d < mapGenData.mapNodes[j].connectingPaths.Count; d++)
                     {
                         p2angle = VectorToAngle((mapGenData.mapNodes[j] == mapGenData.mapNodes[j].connectingPaths[d].connectingNodes[0] ? //this node is connected to node1, so get the vector towards node2
@@ -742,7 +746,7 @@ public class MapGenerator : MonoBehaviour
                         if (p2angle < 0)
                             p2angle += (Mathf.PI * 2);
 
-                        if (Mathf.Abs(angle - p2angle) < 0.62831855f)    // 36 degrees
+                        if (Mathf.Abs(Mathf.DeltaAngle(angle * Mathf.Rad2Deg, p2angle * Mathf.Rad2Deg)) < 36f)    // 36 degrees
                         {
                             tooClose = true;
                             break;
@@ -780,7 +784,7 @@ public class MapGenerator : MonoBehaviour
                     //Check for nodes nearby affecting the potential path of this node
                     for (int n = 0; n < mapGenData.mapNodes.Count; n++)
                     {
-                        if (mapGenData.mapNodes[n] == mapGenData.mapNodes[i])
+                        if (mapGenData.mapNodes[n] == mapGenData.mapNodes[i] || mapGenData.mapNodes[n] == mapGenData.mapNodes[j])
                             continue;
 
                         float d = MapGenerator.DistanceFromPointToLine(mapGenData.mapNodes[n].position, mapGenData.mapNodes[i].position, mapGenData.mapNodes[j].position);
@@ -790,6 +794,9 @@ public class MapGenerator : MonoBehaviour
                             break;
                         }
                     }
+
+                    if (tooClose)
+                        continue;
 
                     possiblePaths.Add(mapGenData.mapNodes[j]);
                 }
@@ -993,7 +1000,7 @@ public class MapGenerator : MonoBehaviour
                     ch.transform.parent = SceneParent.InstanceTransform;
                 }
 
-                if (noiseRandomizer < 0.5f)
+                if (noiseRandomizer < 0.5f && tilesSmall != null && tilesSmall.Count > 0)
                 {
                     float randomOffset = 0.25f;
                     Vector2 randomOffsetVector = new Vector2(UnityEngine.Random.Range(-randomOffset, randomOffset), UnityEngine.Random.Range(-randomOffset, randomOffset));
@@ -1004,8 +1011,8 @@ public class MapGenerator : MonoBehaviour
                     tileMinor.transform.parent = SceneParent.InstanceTransform;
 
                     tileObject = TagsInfo.GetRandomGameobjectFromList(tilesSmall);
-                    offset = new Vector2(UnityEngine.Random.Range(-randomOffset, randomOffset), UnityEngine.Random.Range(-randomOffset, randomOffset));
-                    tileMinor = (GameObject)Instantiate(tileObject, position + offset + (-perpen * 0.6f) + (offset), Quaternion.identity);
+                    randomOffsetVector = new Vector2(UnityEngine.Random.Range(-randomOffset, randomOffset), UnityEngine.Random.Range(-randomOffset, randomOffset));
+                    tileMinor = (GameObject)Instantiate(tileObject, position + offset + (-perpen * 0.6f) + randomOffsetVector, Quaternion.identity);
                     tileMinor.transform.parent = SceneParent.InstanceTransform;
                 }
             }
@@ -2009,7 +2016,7 @@ public class MapGenerator : MonoBehaviour
                 if (vector2Angle < 0)
                     vector2Angle += (Mathf.PI * 2);
 
-                if (Mathf.Abs(vector2Angle - vector1Angle) < 0.62831855f)     // 36 degrees
+                if (Mathf.Abs(Mathf.DeltaAngle(vector2Angle * Mathf.Rad2Deg, vector1Angle * Mathf.Rad2Deg)) < 36f)     // 36 degrees
                 {
                     foundFirstInvalidPosition = true;
                     break;
