@@ -230,11 +230,13 @@ public class MessagePanel : BasePanel{
             CallbackToListener(callBackFunction);
         else
             CallbackToListener("YesButtonClicked");
+        callBackFunction = string.Empty;
         CloseButtonClicked();
     }
 
     public void NoButtonClicked() {
         CallbackToListener("NoButtonClicked");
+        callBackFunction = string.Empty;
         CloseButtonClicked();
     }
 
