@@ -202,6 +202,14 @@ public class MiniMapLogic : MonoBehaviour {
         // A 100 by 80 grid with tileSize 4 gives 400 by 320 pixel textures.
         instance.width = _width * instance.tileSize;
         instance.height = _height * instance.tileSize;
+        if (instance.rt != null)
+            instance.rt.Release();
+        if (instance.rtFog != null)
+            instance.rtFog.Release();
+        if (instance.mapTexture != null)
+            Destroy(instance.mapTexture);
+        if (instance.mapFogTexture != null)
+            Destroy(instance.mapFogTexture);
         instance.rt = new RenderTexture(instance.width, instance.height, 32, RenderTextureFormat.ARGB32);
         instance.rt.Create();
         instance.rtFog = new RenderTexture(instance.width, instance.height, 32, RenderTextureFormat.ARGB32);
@@ -245,7 +253,7 @@ public class MiniMapLogic : MonoBehaviour {
                 if (mapInfo[i, j] == 0) {
                     Graphics.DrawTexture(new Rect(
                         (i) * instance.tileSize, // screen X
-                        ((_height - j) * instance.tileSize), // screen Y
+                        ((_height - 1 - j) * instance.tileSize), // screen Y
                         instance.tileSize, // screen width
                         instance.tileSize), // screen height
                         instance.tileTexture); // alpha-transparent overlay texture
@@ -266,7 +274,7 @@ public class MiniMapLogic : MonoBehaviour {
                     if (isOutline) {
                         Graphics.DrawTexture(new Rect(
                         (i) * instance.tileSize, // screen X
-                        ((_height - j) * instance.tileSize), // screen Y
+                        ((_height - 1 - j) * instance.tileSize), // screen Y
                         instance.tileSize, // screen width
                         instance.tileSize), // screen height
                         instance.outlineTexture); // alpha-transparent overlay texture

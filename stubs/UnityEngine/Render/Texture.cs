@@ -40,6 +40,7 @@ namespace UnityEngine
 		public static RenderTexture active { get; set; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Resize(width, height); }
 		public bool Create() => true;
+		public void Release() { }
 	}
 
 	public class Texture2D : Texture
