@@ -190,6 +190,7 @@ public class MythSplashPanel : BasePanel
         playerPortraitImage.SetNativeSize();
 
         showingPanel = true;
+        shownTimer = 0f;
         showingFinal = false;
         finalTimer = 0f;
 
