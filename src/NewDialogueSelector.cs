@@ -199,10 +199,10 @@ public class NewDialogueSelector : InteractableObject
                         return option.dialogueGraphs[0];
                     break;
                 case NewDialogueSelectionType.RandomList:
-                    int random = UnityEngine.Random.Range(0, option.dialogueGraphs.Count);
+                    List<NewDialogueGraphInfo> validGraphs = option.dialogueGraphs.FindAll(g => g != null && CheckIfDialogueUsed(g) == false);
 
-                    if (option.dialogueGraphs[random] != null && CheckIfDialogueUsed(option.dialogueGraphs[random]) == false)
-                            return option.dialogueGraphs[random];
+                    if (validGraphs.Count > 0)
+                            return validGraphs[UnityEngine.Random.Range(0, validGraphs.Count)];
                     break;
             }
         }
