@@ -1109,7 +1109,8 @@ public partial class PlayerControls : BaseMovementManager
 
   public void TimedInputBlock (float duration, bool usePreviousState = true, InputAccess _newInputAccess = InputAccess.AllowAll) {
     if (usePreviousState) {
-      newInputAccess = inputAccess;
+      if (!IsInvoking ("UnblockInput"))
+        newInputAccess = inputAccess;
     } else {
       newInputAccess = _newInputAccess;
     }
@@ -1639,7 +1640,7 @@ public partial class PlayerControls : BaseMovementManager
     {
         if (GameSync.IsServer())
         {
-            CallRpcRemoteCall2Integers(RPCType.SetBossHealthBarRatio, Mathf.RoundToInt(Mathf.Clamp01(ratio)*((float)int.MaxValue)), 0);
+            CallRpcRemoteCall2Integers(RPCType.SetBossHealthBarRatio, (int)Math.Round(Mathf.Clamp01(ratio) * (double)int.MaxValue), 0);
         }
     }
 
@@ -1911,6 +1912,7 @@ public partial class PlayerControls : BaseMovementManager
             if (info == null)
             {
                 Debug.LogError("No arena found!");
+                return;
             }
             switch (type)
             {
@@ -2102,7 +2104,7 @@ public partial class PlayerControls : BaseMovementManager
                     break;
 
                 case RPCType.SnowDancerSpawnPuppet:
-                    UnityEngine.Object.Instantiate(GameSync.instance.GetProjectilePrefab(ProjectileLogic.ProjectileRef.SNOWDANCER_ICYSURFACE), new Vector3(arg1, arg2), new Quaternion());
+                    UnityEngine.Object.Instantiate(GameSync.instance.GetProjectilePrefab(ProjectileLogic.ProjectileRef.SNOWDANCER_ICYSURFACE), new Vector3(arg1, arg2), Quaternion.identity);
                     break;
 
                 default:
