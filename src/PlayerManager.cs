@@ -109,9 +109,13 @@ public class PlayerManager : MonoBehaviour {
   public static List<PlayerData> LivePlayers {
     get {
       bool needsRefresh = false;
+      int liveCount = 0;
       for (int i = 0; i < instance.playerDataList.Count; i++) {
         PlayerData playerData = instance.playerDataList[i];
         bool isLive = IsPlayerActive(playerData) && playerData.stats != null && !playerData.stats.dead;
+        if (isLive) {
+          liveCount++;
+        }
         if (isLive && !livePlayers.Contains(playerData)) {
           needsRefresh = true;
           break;
@@ -120,6 +124,9 @@ public class PlayerManager : MonoBehaviour {
           needsRefresh = true;
           break;
         }
+      }
+      if (!needsRefresh && liveCount != livePlayers.Count) {
+        needsRefresh = true;
       }
       if (needsRefresh) {
         livePlayers = new List<PlayerData>(Instance.playerDataList.Where((PlayerData p) => IsPlayerActive(p) && p.stats != null && !p.stats.dead));
@@ -659,7 +666,7 @@ public class PlayerManager : MonoBehaviour {
   /// </summary>
   public void DeathPanelClosed () {
     StopCoroutine ("DelayedDeathPanelClosed");
-    StartCoroutine (DelayedDeathPanelClosed ());
+    StartCoroutine ("DelayedDeathPanelClosed");
   }
   /// <summary>
   /// Fades out, waits 0.6 seconds and revives every character. It then sets night, clears the
