@@ -220,7 +220,10 @@ public class PlayerSaveData
 			}
 		}
 		foreach (string tr in traits) {
-			pd.traits.Add(ResourceLoader.Instance.traits.Find (t => t.id == tr));
+			var trait = ResourceLoader.Instance.traits.Find (t => t.id == tr);
+			if (trait != null) {
+				pd.traits.Add (trait);
+			}
 		}
 		pd.trait_scores = traitScores;
 
