@@ -193,7 +193,7 @@ public class ProjectileLogic : MonoBehaviour
     protected virtual void UpdateBulletLifeTime()
     {
         // Time also stops counting while AI is paused.
-        if (destroyOnFinished && !GameManager.pausedai)
+        if (destroyOnFinished && !GameManager.pausedai && !isBeingDestroyed)
         {
             t += Time.deltaTime;
             if (t > bulletLifeTime)
@@ -276,7 +276,7 @@ public class ProjectileLogic : MonoBehaviour
     protected virtual void OnTriggerEnter2D(Collider2D col)
     {
         // dInfo is null until the projectile is fired, so hits before that are ignored.
-        if (dInfo == null)
+        if (dInfo == null || isBeingDestroyed)
         {
             return;
         }
