@@ -143,6 +143,7 @@ public class ResourceLoader : MonoBehaviour
         loadedBiomes.Add("snow", false);
         loadedBiomes.Add("graveyard", false);
         loadedBiomes.Add("all", false);
+        loadedBiomes.Add("static", true);
 
         tagInfo = Resources.Load("runtimeTagInfo") as TagsInfo;
         TagsInfo.instance = tagInfo;
@@ -296,6 +297,7 @@ public class ResourceLoader : MonoBehaviour
         string path = string.Empty;
         loadCounter = 0;
         loadItemsTotal = taggedItemsPath.Count;
+        List<GameObject> loadedItems = new List<GameObject>();
 
         yield return null;
 
@@ -311,13 +313,14 @@ public class ResourceLoader : MonoBehaviour
             }
             
             itemsList.Add(rq.asset as GameObject);
+            loadedItems.Add(rq.asset as GameObject);
             
             yield return null;
         }
 
         if(biome == "general")
         {
-            generalItemsList = new List<GameObject>(itemsList);
+            generalItemsList = loadedItems;
         }
 
         loadedBiomes[biome] = true;
@@ -440,6 +443,7 @@ public class ResourceLoader : MonoBehaviour
             loadedBiomes["jungle"] = true;
             loadedBiomes["mountain"] = true;
             loadedBiomes["river"] = true;
+            loadedBiomes["snow"] = true;
         }
 
         finishedRegistering = true;
