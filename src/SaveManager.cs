@@ -52,6 +52,12 @@ public class SaveManager : MonoBehaviour
 		{ 
 			Debug.Log("Online GameData successfully read!"); 
 		}
+		else
+		{
+			Debug.LogError("Online GameData could not be read!");
+			isLoadingOnlineGame = false;
+			return;
+		}
         Instance.OnLoadSuccessful();
 		GameManager.levelToLoad = Instance.gsd.townSceneName;
 	}
@@ -74,6 +80,10 @@ public class SaveManager : MonoBehaviour
             Instance.gsd = JSONParser.LoadJSONFile<GameSaveData>(saveFileName);
             Debug.Log("Got the GSD!");
             Instance.OnLoadSuccessful();
+        }
+        else
+        {
+            isLoadingOnlineGame = false;
         }
     }
 
@@ -172,7 +182,11 @@ public class SaveManager : MonoBehaviour
                     WorldMapManager.adventureMapInfo = WorldMapManager.instance.GetCurrentLocation().locationInfo.mapInfo;
         }
 
-        if (WorldMapManager.instance.GetCurrentLocation().locationInfo == null)
+        if (WorldMapManager.instance == null)
+        {
+            Debug.LogError("SaveManager: World map manager is missing!");
+        }
+        else if (WorldMapManager.instance.GetCurrentLocation().locationInfo == null)
         {
             Debug.LogError("Location info is null at " + WorldMapManager.instance.GetCurrentLocation().coordinate.x + ", " + WorldMapManager.instance.GetCurrentLocation().coordinate.y);
         }
@@ -203,6 +217,12 @@ public class SaveManager : MonoBehaviour
 			return;
 		}
 
+        if (WorldMapManager.instance.GetCurrentLocation() == null)
+        {
+            Debug.LogWarning("WorldMapManager: Location is invalid, won't save.");
+            return;
+        }
+
         PlaythroughUnlocks unlocks = SaveManager.Instance.gsd.playthroughUnlocks;
         SaveManager.Instance.gsd = new GameSaveData();
         SaveManager.Instance.gsd.playthroughUnlocks = unlocks;
@@ -225,12 +245,6 @@ public class SaveManager : MonoBehaviour
 		SaveManager.Instance.gsd.worldMapSeed = WorldMapManager.instance.seed;
 		SaveManager.Instance.gsd.adventureMapSeed = WorldMapManager.adventureMapSeed;
 		SaveManager.Instance.gsd.townSceneName = GameManager.lastLoadedLevel;
-
-        if (WorldMapManager.instance.GetCurrentLocation() == null)
-        {
-            Debug.LogWarning("WorldMapManager: Location is invalid, won't save.");
-            return;
-        }
 
 		SaveManager.Instance.gsd.locationName = WorldMapManager.instance.GetCurrentLocation().locationName;
 		SaveManager.Instance.gsd.partyData = PlayerManager.Instance.partyData;
@@ -656,10 +670,7 @@ public class SaveManager : MonoBehaviour
 			newFileName = SaveDataPath + gameSaveDataName + i + saveFileExtension;
 			backupFileName = SaveDataPath + gameSaveDataName + i + ".bkp";
 
-			if(System.IO.File.Exists(newFileName))
-				continue;
-			
-            if (System.IO.File.Exists(oldFileName))
+            if (!System.IO.File.Exists(newFileName) && System.IO.File.Exists(oldFileName))
             {
                 File.Create(newFileName).Close();
                 File.Replace(oldFileName, newFileName, backupFileName);
@@ -755,7 +766,7 @@ public class SaveManager : MonoBehaviour
         string MetaSaveData = SaveDataPath + metaSaveDataName + ".bin";
         string metaBackup = backupFolderName + "/" + metaSaveDataName + ".bin";
 
-        if (File.Exists(MetaSaveData))
+        if (File.Exists(MetaSaveData) && !File.Exists(metaBackup))
         {
             File.Copy(MetaSaveData, metaBackup);
         }
@@ -767,11 +778,11 @@ public class SaveManager : MonoBehaviour
             string gameBackup = backupFolderName + "/" + gameSaveDataName + i + saveFileExtension;
             string onlineBackup = backupFolderName + "/" + onlineGameSaveDataName + i + saveFileExtension;
 
-            if (File.Exists(gameSaveData))
+            if (File.Exists(gameSaveData) && !File.Exists(gameBackup))
             {
                 File.Copy(gameSaveData, gameBackup);
             }
-            if (File.Exists(onlineSaveData))
+            if (File.Exists(onlineSaveData) && !File.Exists(onlineBackup))
             {
                 File.Copy(onlineSaveData, onlineBackup);
             }
