@@ -91,7 +91,10 @@ public class SceneParent : MonoBehaviour
 				if (particleSystems[index] == null)
 				{
 					index++;
-					localcount++;
+					if (index >= particleSystems.Length)
+					{
+						index = 0;
+					}
 				}
 				else
 				{
