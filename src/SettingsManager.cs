@@ -216,8 +216,8 @@ public class SettingsManager : MonoBehaviour
 
         SetScreenResolution(resolutionIndex);
 
-        PlayerPrefs.SetInt("Screen_Width", Screen.width);
-        PlayerPrefs.SetInt("Screen_Height", Screen.height);
+        PlayerPrefs.SetInt("Screen_Width", instance.resolutions[resolutionIndex].width);
+        PlayerPrefs.SetInt("Screen_Height", instance.resolutions[resolutionIndex].height);
 
         PlayerPrefs.SetInt("FullScreen", Convert.ToInt32(WantsFullScreen));
 
