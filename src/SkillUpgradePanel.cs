@@ -32,7 +32,7 @@ public class SkillUpgradePanel : BasePanel {
                 List<UpgradeShopData> tier1Upgrades = pData.playerClassData.upgrades.FindAll(u => u.tier == 1);
 
                 // Fill out the rest of the list with upgrades according to the count set in the shopkeeper data.
-                while (pData.playerClassData.upgrades.Count > 0 && availableUpgrades.Count < shopkeeperData.itemCount && pData.playerClassData.upgrades.Count != availableUpgrades.Count) {
+                while (pData.playerClassData.upgrades.Count > 0 && availableUpgrades.Count < shopkeeperData.itemCount && pData.playerClassData.upgrades.Exists(u => !availableUpgrades.Contains(u))) {
 					UpgradeShopData random;
 					if(tier1Upgrades.Count > 0 && !addedTier1) {
                         random = tier1Upgrades[rand.Next(0, tier1Upgrades.Count)];

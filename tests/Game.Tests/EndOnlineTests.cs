@@ -175,6 +175,16 @@ public class EndOnlineTests
 		Assert.False(UIManager.GetUpgradeShopPanel().gameObject.activeSelf);
 		Assert.Null(UIManager.Instance.CurrentPanel);
 		Assert.Equal(InputAccess.AllowAll, PlayerManager.GetGlobalInputAccess());
+
+		// A fixed offer the class's list lacks, with more items asked than there are to give, still opens the shop.
+		pd.playerClassData.upgrades.Add(first);
+		UpgradeShopkeeperData keeper = ScriptableObject.CreateInstance<UpgradeShopkeeperData>();
+		keeper.itemCount = 3;
+		keeper.fixedUpgrades = new List<UpgradeShopData> { second, first };
+		Assert.True(System.Threading.Tasks.Task.Run(() => UIManager.ShowUpgradeShopPanel(keeper)).Wait(5000), "the shop never opened");
+		Assert.Same(second, panel.slots[0].upgradeData);
+		Assert.Same(first, panel.slots[1].upgradeData);
+		Assert.True(panel.slots[1].gameObject.activeSelf);
 	}
 
 	// ---- J40 Traits ----
