@@ -28,7 +28,7 @@ public class SongSkillInfo : AttackSkillInfo
     {
         base.SetupSkill(baseMovementManager, aggregateData);
 
-        GameObject chosenPrefab = (aggregateData.prefab != null && aggregateData.prefabPriority < prefabPriority) ? aggregateData.prefab : prefab;
+        GameObject chosenPrefab = (aggregateData != null && aggregateData.prefab != null && aggregateData.prefabPriority < prefabPriority) ? aggregateData.prefab : prefab;
         GameObject spawnedObject = Instantiate(chosenPrefab, baseMovementManager.transform.position, Quaternion.identity) as GameObject;
         spawnedObject.transform.parent = baseMovementManager.transform;
 
@@ -36,8 +36,8 @@ public class SongSkillInfo : AttackSkillInfo
         if (songField)
         {
             DamageInfo d = new DamageInfo(baseMovementManager, this, aggregateData);
-            songField.duration = duration + aggregateData.durationBonus;
-            songField.Init(attackRadius + aggregateData.attackRadiusBonus, d, effectMultiplierBonus + aggregateData.effectMultiplierBonus);
+            songField.duration = duration + (aggregateData != null ? aggregateData.durationBonus : 0);
+            songField.Init(attackRadius + (aggregateData != null ? aggregateData.attackRadiusBonus : 0), d, effectMultiplierBonus + (aggregateData != null ? aggregateData.effectMultiplierBonus : 0));
             songField.id = id;
         }
 
