@@ -42,6 +42,7 @@ public class SpiritGuardianBombingLogic : MonoBehaviour
     private void InternalEndBombing()
     {
         CancelInvoke("SpawnReticlesOnAllPlayers");
+        StopAllCoroutines();
 
         for (int i = 0; i < aimingReticles.Count; i++)
         {
