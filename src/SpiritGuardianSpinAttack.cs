@@ -21,10 +21,10 @@ public class SpiritGuardianSpinAttack : MonoBehaviour
         if (col.tag == "Player")
         {
             col.SendMessage("Damage", new DamageInfo(transform.parent,
-                                                     AttackType.Physical,
+                                                     attackType,
                                                      transform.position,
                                                      col.transform.position,
-                                                     Mathf.FloorToInt(bsm.stats.GetAttack(AttackType.Physical) * skill.damageMultiplier),
+                                                     Mathf.FloorToInt(bsm.stats.GetAttack(attackType) * skill.damageMultiplier),
                                                      knockback,
                                                      transform.position,
                                                      hurtPause,
