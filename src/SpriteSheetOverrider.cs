@@ -7,6 +7,7 @@ public class SpriteSheetOverrider : MonoBehaviour {
     string appDataPath;
     public string spriteSheetName;
     SpriteRenderer loadedRenderer;
+    Sprite createdSprite;
 
 	[Tooltip("If enabled, loads the spritesheet override upon Awake()")]
 	public bool initializeOnAwake = false;
@@ -39,10 +40,20 @@ public class SpriteSheetOverrider : MonoBehaviour {
 
         t.filterMode = FilterMode.Point;
 
-        loadedRenderer.sprite = Sprite.Create(t, loadedRenderer.sprite.rect, new Vector2(0.5f, 0.5f), 33);
+        Sprite previousSprite = createdSprite;
+        createdSprite = Sprite.Create(t, loadedRenderer.sprite.rect, new Vector2(0.5f, 0.5f), 33);
+        loadedRenderer.sprite = createdSprite;
+        if (previousSprite != null)
+            Destroy(previousSprite);
 		loadedRenderer.sprite.name = this.name + "_sprite";
         loadedRenderer.material.mainTexture = t;
         loadedRenderer.material.shader = Shader.Find("Sprites/Diffuse");
+    }
+
+    void OnDestroy()
+    {
+        if (createdSprite != null)
+            Destroy(createdSprite);
     }
 
 }
