@@ -9,6 +9,7 @@ public class SteamTests : MonoBehaviour {
     private CallResult<LobbyCreated_t> m_LobbyCreation;
 
     bool lobbyCreated = false;
+    bool lobbyFailed = false;
     CSteamID lobbyID;
 
 	private void OnEnable() {
@@ -20,6 +21,7 @@ public class SteamTests : MonoBehaviour {
     private void OnNumberOfCurrentPlayers(LobbyCreated_t pCallback, bool bIOFailure) {
         if(pCallback.m_eResult != EResult.k_EResultOK || bIOFailure) {
             Debug.Log("There was an error creating the lobby.");
+            lobbyFailed = true;
         }
         else {
             Debug.Log("Lobby created successfully.");
@@ -40,10 +42,14 @@ public class SteamTests : MonoBehaviour {
         
 
         lobbyCreated = false;
+        lobbyFailed = false;
         SteamAPICall_t handle = SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 4); // 4 is max lobby size
         m_LobbyCreation.Set(handle);
-        while(!lobbyCreated) {
+        while(!lobbyCreated && !lobbyFailed) {
             yield return null;
+        }
+        if(!lobbyCreated) {
+            yield break;
         }
         SteamMatchmaking.SetLobbyData(lobbyID, "HostIP", "192.168.101.68");
         SteamFriends.ActivateGameOverlay("LobbyInvite");
