@@ -57,7 +57,7 @@ public class TagsInfo : ScriptableObject
 
     public static void AddTag(string _newTag, GameObject _tagObject)
     {
-        if (!TagExists(_newTag))
+        if (!TagExists(_newTag.ToLower()))
         {
             instance.tagnames.Add(_newTag.ToLower());
         }
@@ -170,7 +170,7 @@ public class TagsInfo : ScriptableObject
         {
             if (tagsKeywordArray[i].StartsWith("-"))
             {
-                string reducedString = tagsKeywordArray[i].Replace("-", string.Empty).Trim();
+                string reducedString = tagsKeywordArray[i].Substring(1).Trim();
 
                 if (reducedString != string.Empty)
                 {
