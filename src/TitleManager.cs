@@ -113,6 +113,8 @@ public class TitleManager : MonoBehaviour
 				index = 2;
 				break;
 		}
+		if (curButton != buttons[index])
+			curButton.OnExit(1);
 
 	    
 		curButton = buttons[index];
