@@ -71,9 +71,15 @@ public class Trait {
 
 	public string GetLossString(Gender g) {
 		if( (int) g == 0 ) { // if male
-            return "Traits/Trait_Loss_" + title + "_m_" + Random.Range(0, traitLossTextMale.Count);
+			if(traitLossTextMale.Count > 0) {
+				return "Traits/Trait_Loss_" + title + "_m_" + Random.Range(0, traitLossTextMale.Count);
+			}
+			return string.Empty;
 		}
 		// otherwise female
-		return "Traits/Trait_Loss_" + title + "_f_" + Random.Range(0, traitLossTextFemale.Count);
+		if(traitLossTextFemale.Count > 0) {
+			return "Traits/Trait_Loss_" + title + "_f_" + Random.Range(0, traitLossTextFemale.Count);
+		}
+		return string.Empty;
 	}
 } // end Trait class
