@@ -26,10 +26,10 @@ public class TribeActionsPanel : BasePanel
 			playerButtonIndex[i] = 0;	//all buttons start at 0
 		}
 
-		animatedButtons.Remove(returnButton);
-		animatedButtons.Insert(td.plots.Count - 1, returnButton);
-
 		List<TribePlot> plots = td.GetAvailablePlots();
+
+		animatedButtons.Remove(returnButton);
+		animatedButtons.Insert(plots.Count, returnButton);
 
         for (int i = 0; i < animatedButtons.Count; i++)
         {
@@ -43,7 +43,7 @@ public class TribeActionsPanel : BasePanel
 				if (i == plots.Count - 1)	//last button
 				{
 					Debug.Log("Disabling down target");
-					animatedButtons[i].upTarget = animatedButtons[i - 1];
+					animatedButtons[i].upTarget = i > 0 ? animatedButtons[i - 1] : null;
 					animatedButtons[i].downTarget = null;
 				}
 				if (i == plots.Count - 2)
@@ -61,7 +61,7 @@ public class TribeActionsPanel : BasePanel
 			}
 			else
 			{
-				animatedButtons[i].gameObject.SetActive(false);
+				animatedButtons[i].gameObject.SetActive(animatedButtons[i] == returnButton);
 			}
 		}
 
