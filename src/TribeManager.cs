@@ -124,6 +124,7 @@ public class TribeManager : MonoBehaviour
         TribePlot tp = tribeData.UpgradePlot(ts);
         if (tp.structureInstance)
         {
+            structures.Remove(tp.structureInstance);
             Destroy(tp.structureInstance);
         }
 
@@ -136,6 +137,7 @@ public class TribeManager : MonoBehaviour
         g.transform.parent = parent;
         g.transform.localPosition = tp.pos;
         tp.structureInstance = g;
+        structures.Add(g);
         //Add layer changes on assets in prefabs as well.
         g.BroadcastMessage("SetLayerThenDestroy", SendMessageOptions.DontRequireReceiver);
     }
