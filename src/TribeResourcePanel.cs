@@ -28,7 +28,7 @@ public class TribeResourcePanel : MonoBehaviour
 
 	private void UpdateBar(Image image, int value)
 	{
-		float scale = Mathf.Min(new float[]{value / 20f });
+		float scale = Mathf.Min(new float[]{value / 20f, 1f });
 
 		image.transform.localScale = new Vector3(scale, 1, 1);
 		image.color = Color.Lerp(barStart, barEnd, scale);
