@@ -42,5 +42,6 @@ public class TribeUIPopup : MonoBehaviour
 	{
 		actionText.text = action;
 		structureText.text = structure;
+		bonusText.text = bonus;
 	}
 }

@@ -176,6 +176,7 @@ namespace PlayerHost
 				TribeUIPopup popUp = Child(plot.gameObject, "PopUp", true).AddComponent<TribeUIPopup>();
 				popUp.actionText = Child(popUp.gameObject, "Action", true).AddComponent<Text>();
 				popUp.structureText = Child(popUp.gameObject, "Structure", true).AddComponent<Text>();
+				popUp.bonusText = Child(popUp.gameObject, "Bonus", true).AddComponent<Text>();
 				plot.popUps = new[] { popUp };
 				if (i == names.Length)
 				{
