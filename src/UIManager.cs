@@ -944,7 +944,7 @@ public class UIManager : MonoBehaviour {
 
 	public static void CloseEndOfDemoPanel () {
 		Instance.mythSplashPanel.gameObject.SetActive (false);
-		Instance.CurrentPanel = null;
+		Instance.OverlayPanel = null;
 		PlayerManager.SetGlobalInputAccess (InputAccess.AllowAll);
 		GameManager.ResumeAI ();
 	}
@@ -1132,7 +1132,7 @@ public class UIManager : MonoBehaviour {
 		Instance.HideStatPanels ();
 
 		Instance.worldMapManager.gameObject.SetActive(true);
-		Instance.CurrentPanel = Instance.worldMapPanelPrefab.GetComponent<WorldMapManager>();
+		Instance.CurrentPanel = Instance.worldMapManager;
 		PlayerManager.SetGlobalInputAccess(InputAccess.OnlyMenu);
 
 		CalendarLogic.CheckForFinalDay();
@@ -1367,7 +1367,7 @@ public class UIManager : MonoBehaviour {
 	}
 
 	public static bool IsShowingMessages() {
-		return Instance.messagePanel == null || Instance.messagePanel.gameObject.activeSelf;
+		return Instance.messagePanel != null && Instance.messagePanel.gameObject.activeSelf;
 	}
 
 	public static void FadeIn() {
