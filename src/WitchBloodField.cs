@@ -49,9 +49,12 @@ public class WitchBloodField : SpawnedObject
     {
         base.Tick();
         targetList.RemoveAll(t => t == null);
-        foreach (var t in targetList)
+        if (damageTargets)
         {
-            t.SendMessage("Damage", dInfo, SendMessageOptions.DontRequireReceiver);
+            foreach (var t in targetList)
+            {
+                t.SendMessage("Damage", dInfo, SendMessageOptions.DontRequireReceiver);
+            }
         }
     }
 

@@ -110,6 +110,7 @@ namespace PlayerHost
 					WitchBloodField field = blood.prefab.AddComponent<WitchBloodField>();
 					field.objects = new List<GameObject>();
 					field.damageLayerMask = LayerMask.GetMask("Enemy");
+					field.damageTargets = true;
 					field.tick = 0.5f;
 					field.duration = 5f;
 					ChargeCollider(g, false).GetComponent<Collider2D>().enabled = false;
