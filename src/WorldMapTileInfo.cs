@@ -286,7 +286,10 @@ public class WorldMapTileInfo : MonoBehaviour
 			// hides; otherwise it shows for unfinished locations and hides for completed ones.
 			if (cursorOnLocation && confirmedCount >= cursorCount)
 			{
-				AButtonObject.SetActive(value: false);
+				if ((bool)AButtonObject)
+				{
+					AButtonObject.SetActive(value: false);
+				}
 			}
 			else if (!_hex.completed)
 			{
