@@ -64,8 +64,11 @@ public class ZLayerBasedOnY : MonoBehaviour
 
     public void SetLayer()
     {
-        spriteRend = GetComponent<SpriteRenderer>();
-        targetRenderer = spriteRend.GetComponent<Renderer>();
+        if (targetRenderer == null)
+        {
+            spriteRend = GetComponent<SpriteRenderer>();
+            targetRenderer = spriteRend.GetComponent<Renderer>();
+        }
         if (target == null)
             target = transform;
 
