@@ -15,6 +15,7 @@ public class PeriodicEnemySpawner : MonoBehaviour
 
 	EnemyGroupData egd = new EnemyGroupData();
 	bool smashed;
+	bool spawning;
 
 	IEnumerator Start()
 	{
@@ -25,7 +26,11 @@ public class PeriodicEnemySpawner : MonoBehaviour
 				yield break;
 			egd.enemies.RemoveAll(e => e == null);
 			if ((GameSync.instance == null || GameSync.IsServer()) && egd.enemies.Count < maxAlive && PlayerNear())
+			{
+				spawning = true;
 				yield return StartCoroutine(EnemyGroupSpawner.SpawnGroupOfEnemies(egd, new EnemySpawnInfo(enemyTags, spawnRadius, minSpawns, maxSpawns), transform.position, -1f));
+				spawning = false;
+			}
 		}
 	}
 
@@ -43,5 +48,7 @@ public class PeriodicEnemySpawner : MonoBehaviour
 	{
 		smashed = true;
 		StopAllCoroutines();
+		if (spawning)
+			EnemyGroupSpawner.isSpawning = false;
 	}
 }
