@@ -85,7 +85,7 @@ public class StormGodLogic : MonoBehaviour
     {
         for (int i = 0; i < snakesToSpawn; i++)
         {
-            GameObject newSnake = (Instantiate(snakePrefab, transform.position, new Quaternion()) as GameObject);
+            GameObject newSnake = (Instantiate(snakePrefab, transform.position, Quaternion.identity) as GameObject);
             newSnake.transform.parent = transform;
 
         }
@@ -98,15 +98,15 @@ public class StormGodLogic : MonoBehaviour
 
     IEnumerator CastThunder()
     {
-        GameObject newThunder = (Instantiate(thunderPrefab, quadrants.currentQuadrant.transform.position, new Quaternion()) as GameObject);
+        GameObject newThunder = (Instantiate(thunderPrefab, quadrants.currentQuadrant.transform.position, Quaternion.identity) as GameObject);
 		newThunder.transform.parent = transform;
         yield return new WaitForSeconds(0.3f);
         GameObject[] targetQuadrants = quadrants.getAdjacentQuadrants();
-        newThunder = (Instantiate(thunderPrefab, targetQuadrants[0].transform.position, new Quaternion()) as GameObject);
+        newThunder = (Instantiate(thunderPrefab, targetQuadrants[0].transform.position, Quaternion.identity) as GameObject);
 		newThunder.transform.parent = transform;
 
         yield return new WaitForSeconds(0.1f);
-        newThunder = (Instantiate(thunderPrefab, targetQuadrants[1].transform.position, new Quaternion()) as GameObject);
+        newThunder = (Instantiate(thunderPrefab, targetQuadrants[1].transform.position, Quaternion.identity) as GameObject);
 		newThunder.transform.parent = transform;
 
     }
@@ -136,7 +136,7 @@ public class StormGodLogic : MonoBehaviour
             if (snakeSpawnElapsedTime > teleportSnakeSpawnDelay)
             {
                 snakeSpawnElapsedTime = 0;
-                GameObject newSnake = (Instantiate(snakePrefab, transform.position, new Quaternion()) as GameObject);
+                GameObject newSnake = (Instantiate(snakePrefab, transform.position, Quaternion.identity) as GameObject);
                 newSnake.transform.parent = transform;
             }
             yield return null;
