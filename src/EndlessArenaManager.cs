@@ -34,7 +34,7 @@ public class EndlessArenaManager : MonoBehaviour {
 
     public void OnStartEndlessArena()
     {
-        currentArena = Instantiate(endlessArenaPrefab, arenaPosition, new Quaternion()) as GameObject;
+        currentArena = Instantiate(endlessArenaPrefab, arenaPosition, Quaternion.identity) as GameObject;
         currentArena.GetComponent<ArenaChunkInfo>().TriggerArena();
     }
 
@@ -42,7 +42,7 @@ public class EndlessArenaManager : MonoBehaviour {
     {
         AchievementManager.OnGraveyardArenaCleared(GraveyardManager.Instance.CurrentArenaWave);
 
-        GameObject newArena = Instantiate(endlessArenaPrefab, arenaPosition, new Quaternion()) as GameObject;
+        GameObject newArena = Instantiate(endlessArenaPrefab, arenaPosition, Quaternion.identity) as GameObject;
         Destroy(currentArena);
         currentArena = newArena;
         currentArena.GetComponent<ArenaChunkInfo>().TriggerArena();
