@@ -223,6 +223,7 @@ public class LavaGiantControls : BasicEnemyAI
             kneeStats.stats.Health = kneeStats.stats.MaxHealth;
             kneeStats.stats.dead = false;
             kneeStats.gameObject.layer = kneeStats.originalLayer;
+            kneeStats.GetComponent<Collider2D>().enabled = true;
             kneeStats.gameObject.SetActive(true);
         }
     }
