@@ -12,7 +12,7 @@ public class WitchBloodFieldSkill : AttackSkillInfo
     public override void SetupSkill(BaseMovementManager baseMovementManager, SkillUpgradeAggregateData aggregateData)
     {
         base.SetupSkill(baseMovementManager, aggregateData);
-        GameObject prefabToUse = aggregateData.prefab != null && aggregateData.prefabPriority < prefabPriority ? 
+        GameObject prefabToUse = aggregateData != null && aggregateData.prefab != null && aggregateData.prefabPriority < prefabPriority ? 
             aggregateData.prefab : prefab;
 
         List<GameObject> prefabList = new List<GameObject>();
