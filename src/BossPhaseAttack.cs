@@ -75,10 +75,10 @@ public class BossPhaseAttack : MonoBehaviour
     private float SmootherStep(float t)
     {
         t = Mathf.Clamp01(t);
-        float t2 = t * t * t;
-        float t3 = t2 * t;
+        float t3 = t * t * t;
         float t4 = t3 * t;
-        return 6f * t4 - 15f * t3 + 10 * t2;
+        float t5 = t4 * t;
+        return 6f * t5 - 15f * t4 + 10 * t3;
     }
 
     private void UpdateAttack()
