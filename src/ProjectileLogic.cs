@@ -350,11 +350,11 @@ public class ProjectileLogic : MonoBehaviour
         {
             GameObject o = Instantiate(prefabToSpawn, transform.position, Quaternion.identity) as GameObject;
             o.transform.SetParent(SceneParent.InstanceTransform);
-            ProjectileLogic sdfo = o.GetComponent<ProjectileLogic>();
-            if (sdfo)
+            ProjectileLogic spawnedProjectile = o.GetComponent<ProjectileLogic>();
+            if (spawnedProjectile)
             {
                 // The child gets this very DamageInfo object, not a copy, so both share its state.
-                sdfo.dInfo = dInfo;
+                spawnedProjectile.dInfo = dInfo;
             }
             if (abm)
             {
