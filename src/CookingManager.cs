@@ -314,11 +314,11 @@ public class CookingManager : MonoBehaviour
 
     public CookingIngredient getIngredient(CookingIngredient.IngredientType type)
     {
-        foreach (CookingIngredient kvp in AllIngredients)
+        foreach (CookingIngredient ingredient in AllIngredients)
         {
-            if (kvp.type == type)
+            if (ingredient.type == type)
             {
-                return kvp;
+                return ingredient;
             }
         }
         Debug.LogError("Could not find ingredient object with type " + type);
