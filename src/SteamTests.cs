@@ -14,11 +14,11 @@ public class SteamTests : MonoBehaviour {
 
 	private void OnEnable() {
 		if(SteamManager.Initialized) {
-            m_LobbyCreation = CallResult<LobbyCreated_t>.Create(OnNumberOfCurrentPlayers);
+            m_LobbyCreation = CallResult<LobbyCreated_t>.Create(OnLobbyCreated);
 		}
 	}
 
-    private void OnNumberOfCurrentPlayers(LobbyCreated_t pCallback, bool bIOFailure) {
+    private void OnLobbyCreated(LobbyCreated_t pCallback, bool bIOFailure) {
         if(pCallback.m_eResult != EResult.k_EResultOK || bIOFailure) {
             Debug.Log("There was an error creating the lobby.");
             lobbyFailed = true;
