@@ -498,7 +498,7 @@ public class UIManager : MonoBehaviour {
 		instance.abm.Play("DialogueWhoosh");
 	}
 
-	public static void PlayMoneyConnectedSound()
+	public static void PlayMoneyCollectedSound()
 	{
 		instance.abm.Play("MoneyCollected");
 	}
