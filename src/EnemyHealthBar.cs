@@ -33,16 +33,16 @@ public class EnemyHealthBar : MonoBehaviour
 
 	public void UpdateHealthBar(int current, int max)
 	{
-		float num = (float)current / (float)max;
+		float ratio = (float)current / (float)max;
 		if (!base.gameObject.activeSelf)
 		{
 			base.gameObject.SetActive(true);
 		}
-		this.targetRatio = num;
+		this.targetRatio = ratio;
 		base.StopCoroutine("HealthBarLerp");
 		base.StartCoroutine("HealthBarLerp");
-		int num2 = (max - 1) / (this.tickInterval * PlayerManager.PlayerCount);
-		while (this.ticks.Count < num2)
+		int tickCount = (max - 1) / (this.tickInterval * PlayerManager.PlayerCount);
+		while (this.ticks.Count < tickCount)
 		{
 			RectTransform rectTransform = global::UnityEngine.Object.Instantiate<RectTransform>(this.tickPrefab);
 			rectTransform.SetParent(base.transform);
@@ -50,10 +50,10 @@ public class EnemyHealthBar : MonoBehaviour
 			this.ticks.Add(rectTransform);
 		}
 		float x = this.healthBar.rectTransform.sizeDelta.x;
-		float num3 = -x / 2f;
-		for (int i = 0; i < num2; i++)
+		float left = -x / 2f;
+		for (int i = 0; i < tickCount; i++)
 		{
-			this.ticks[i].localPosition = new Vector3(num3 + x * ((float)(i + 1) * (float)this.tickInterval * PlayerManager.PlayerCount) / (float)max, 0f, 0f);
+			this.ticks[i].localPosition = new Vector3(left + x * ((float)(i + 1) * (float)this.tickInterval * PlayerManager.PlayerCount) / (float)max, 0f, 0f);
 		}
 	}
 

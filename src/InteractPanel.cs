@@ -84,10 +84,10 @@ public class InteractPanel : MonoBehaviour
 			return;
 
 		Vector3 vector = Camera.main.WorldToScreenPoint(target.position + new Vector3(0f, 1.3f, 0f));
-		float num = 1920f / (float)Screen.width;
-		float num2 = 1080f / (float)Screen.height;
-		vector.x *= num;
-		vector.y *= num2 * UIManager.YScale;
+		float screenRatioX = 1920f / (float)Screen.width;
+		float screenRatioY = 1080f / (float)Screen.height;
+		vector.x *= screenRatioX;
+		vector.y *= screenRatioY * UIManager.YScale;
 		this.rect.anchoredPosition = vector;
 	}
 
