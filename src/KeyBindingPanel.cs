@@ -90,16 +90,16 @@ public class KeyBindingPanel : BasePanel
 
 	private void Update()
 	{
-		bool flag = false;
+		bool anyPolling = false;
 		for (int i = 0; i < keybindingPlayerPanels.Length; i++)
 		{
-			flag |= keybindingPlayerPanels[i].IsPolling;
+			anyPolling |= keybindingPlayerPanels[i].IsPolling;
 		}
-		bindingBlocker.SetActive(flag);
+		bindingBlocker.SetActive(anyPolling);
 		UpdateSystemInput();
-		for (int num = 0; num < keybindingPlayerPanels.Length; num++)
+		for (int i = 0; i < keybindingPlayerPanels.Length; i++)
 		{
-			if (keybindingPlayerPanels[num].gameObject.activeSelf)
+			if (keybindingPlayerPanels[i].gameObject.activeSelf)
 			{
 				return;
 			}
@@ -110,40 +110,40 @@ public class KeyBindingPanel : BasePanel
 	public override void UpdateSystemInput()
 	{
 		MenuInput systemMenuInput = GameManager.GetSystemMenuInput();
-		for (int num = 0; num < keybindingPlayerPanels.Length; num++)
+		for (int i = 0; i < keybindingPlayerPanels.Length; i++)
 		{
-			if (!keybindingPlayerPanels[num].isBeingEdited)
+			if (!keybindingPlayerPanels[i].isBeingEdited)
 			{
 				continue;
 			}
 
-			keybindingPlayerPanels[num].UpdateSystemInput();
+			keybindingPlayerPanels[i].UpdateSystemInput();
 			return;
 		}
 		if (systemMenuInput.Left || systemMenuInput.Right)
 		{
-			int num2 = index;
-			keybindingPlayerPanels[num2].OnDeselect();
+			int newIndex = index;
+			keybindingPlayerPanels[newIndex].OnDeselect();
 			if (systemMenuInput.Left)
 			{
-				num2--;
+				newIndex--;
 			}
 			if (systemMenuInput.Right)
 			{
-				num2++;
+				newIndex++;
 			}
-			if (num2 < 0)
+			if (newIndex < 0)
 			{
-				num2 = 0;
+				newIndex = 0;
 			}
-			else if (num2 >= 3)
+			else if (newIndex >= 3)
 			{
-				num2 = 3;
+				newIndex = 3;
 			}
-			if (keybindingPlayerPanels[num2].gameObject.activeSelf)
+			if (keybindingPlayerPanels[newIndex].gameObject.activeSelf)
 			{
-				keybindingPlayerPanels[num2].OnSelect();
-				index = num2;
+				keybindingPlayerPanels[newIndex].OnSelect();
+				index = newIndex;
 			}
 			else
 			{
