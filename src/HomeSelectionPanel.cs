@@ -88,29 +88,29 @@ public class HomeSelectionPanel : BasePanel
     public override void OnSelectionMade(int playerNumber, int buttonNumber)
     {
         base.OnSelectionMade(playerNumber, buttonNumber);
-        int num = 0;
+        int selectedCount = 0;
         for (int i = 0; i < this.playerSelectedActions.Count; i++)
         {
             if (this.playerSelectedActions[i] >= 0)
             {
-                num++;
+                selectedCount++;
             }
         }
-        if (num == PlayerManager.PlayerCount)
+        if (selectedCount == PlayerManager.PlayerCount)
         {
-            int buttonNumber2 = this.chooseWinningOption();
+            int winningButton = this.chooseWinningOption();
             PlayerManager.SetGlobalInputAccess(InputAccess.BlockAll);
             this.alreadySelected = true;
             if (GameSync.instance)
             {
                 if (GameSync.IsServer())
                 {
-                    GameSync.instance.CallRpcStartGame(buttonNumber2);
+                    GameSync.instance.CallRpcStartGame(winningButton);
                 }
             }
             else
             {
-                this.StartGame(buttonNumber2);
+                this.StartGame(winningButton);
             }
         }
     }
@@ -121,42 +121,42 @@ public class HomeSelectionPanel : BasePanel
 
     private int chooseWinningOption()
     {
-        List<int> list = new List<int>();
+        List<int> votes = new List<int>();
         for (int i = 0; i < this.animatedButtons.Count; i++)
         {
-            list.Add(0);
+            votes.Add(0);
         }
         foreach (int a in this.playerSelectedActions)
         {
             if (a >= 0)
             {
-                list[a]++;
+                votes[a]++;
             }
         }
-        int num = list[0];
-        for (int i2 = 1; i2 < list.Count; i2++)
+        int mostVotes = votes[0];
+        for (int i = 1; i < votes.Count; i++)
         {
-            num = Mathf.Max(num, list[i2]);
+            mostVotes = Mathf.Max(mostVotes, votes[i]);
         }
-        List<int> list2 = new List<int>();
-        for (int j = 0; j < list.Count; j++)
+        List<int> tiedButtons = new List<int>();
+        for (int j = 0; j < votes.Count; j++)
         {
-            if (list[j] == num)
+            if (votes[j] == mostVotes)
             {
-                list2.Add(j);
+                tiedButtons.Add(j);
             }
         }
-        int num2 = UnityEngine.Random.Range(0, list2.Count);
-        for (int k = 0; k < list2.Count; k++)
+        int pick = UnityEngine.Random.Range(0, tiedButtons.Count);
+        for (int k = 0; k < tiedButtons.Count; k++)
         {
             int playerNumber = PlayerManager.GetLeader().playerNumber;
-            if (this.playerSelectedActions[playerNumber - 1] == list2[k])
+            if (this.playerSelectedActions[playerNumber - 1] == tiedButtons[k])
             {
-                num2 = k;
+                pick = k;
                 break;
             }
         }
-        return list2[num2];
+        return tiedButtons[pick];
     }
 
     public void StartGame(int winningButton)
@@ -197,17 +197,17 @@ public class HomeSelectionPanel : BasePanel
     {
         if (!hometownButtons[buttonNumber].unlocked)
             return;
-        int num = PlayerManager.MousePlayerSlot;
-        if (num >= 0)
+        int mouseSlot = PlayerManager.MousePlayerSlot;
+        if (mouseSlot >= 0)
         {
             if (GameSync.instance)
             {
-                GameManager.playerInput[num].buttonID = buttonNumber + 1;
-                GameManager.ForceMenuConfirmForPlayerSlot(num);
+                GameManager.playerInput[mouseSlot].buttonID = buttonNumber + 1;
+                GameManager.ForceMenuConfirmForPlayerSlot(mouseSlot);
                 GameSync.instance.localPlayerSync.PropagateLocalInput();
-                GameManager.mustFlushInput[num] = true;
+                GameManager.mustFlushInput[mouseSlot] = true;
             }
-            this.UpdateSelection(num + 1, buttonNumber);
+            this.UpdateSelection(mouseSlot + 1, buttonNumber);
         }
     }
 
@@ -233,16 +233,16 @@ public class HomeSelectionPanel : BasePanel
     {
         if (!hometownButtons[buttonNumber].unlocked)
             return;
-        int num = PlayerManager.MousePlayerSlot;
-        if (num >= 0)
+        int mouseSlot = PlayerManager.MousePlayerSlot;
+        if (mouseSlot >= 0)
         {
             if (GameSync.instance && GameSync.instance.localPlayerSync)
             {
-                GameManager.playerInput[num].buttonID = buttonNumber + 1;
+                GameManager.playerInput[mouseSlot].buttonID = buttonNumber + 1;
                 GameSync.instance.localPlayerSync.PropagateLocalInput();
-                GameManager.mustFlushInput[num] = true;
+                GameManager.mustFlushInput[mouseSlot] = true;
             }
-            this.UpdateCursor(num + 1, buttonNumber + 1);
+            this.UpdateCursor(mouseSlot + 1, buttonNumber + 1);
         }
     }
 
