@@ -128,9 +128,9 @@ public class BasePanel : MonoBehaviour {
     protected void UpdateCursors(int playerNumber, Player unused, AnimatedButton ab)
     {
         // Player numbers beyond the length of the cursor list are ignored.
-        bool flag = playerCursors.Count >= playerNumber;
+        bool hasCursor = playerCursors.Count >= playerNumber;
 
-        if (!flag)
+        if (!hasCursor)
             return;
 
         if (scrollVertically)

@@ -79,9 +79,9 @@ public class FinalMythsPanel : BasePanel
 			}
 		}
 		this.text.text = mythText;
-		int num1 = this.text.text.Length/36 + 4;
+		int multiplier = this.text.text.Length/36 + 4;
 
-		Debug.Log("Multiplier: " + num1);
+		Debug.Log("Multiplier: " + multiplier);
 
 
 		this.maxY = this.text.GetComponent<RectTransform>().rect.height;

@@ -696,8 +696,8 @@ public class GameManager : MonoBehaviour
             if (GUILayout.Button("Get familiar"))
             {
                 FamiliarManager fm = FamiliarManager.Instance;
-                int num = fm.familiarDataList.Count;
-                fm.acquireFamiliar(fm.familiarDataList[UnityEngine.Random.Range(0, num)]);
+                int familiarCount = fm.familiarDataList.Count;
+                fm.acquireFamiliar(fm.familiarDataList[UnityEngine.Random.Range(0, familiarCount)]);
             }
             if (GUILayout.Button("Add random trait"))
             {
