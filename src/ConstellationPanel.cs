@@ -191,9 +191,8 @@ public class ConstellationPanel : MonoBehaviour {
             // default factor of 4 moves 4 units per second, about 0.067 per frame at 60 fps. It
             // stays put while a constellation is open.
             Vector3 cursorNewPos = selectionCursor.transform.position + cameraMove * Time.deltaTime * cursorMoveFactor;
-            Vector3 newVec = cursorNewPos;
-            selectionCursor.transform.position = newVec;
-            cameraTarget.transform.position = newVec;
+            selectionCursor.transform.position = cursorNewPos;
+            cameraTarget.transform.position = cursorNewPos;
         }
         // Clamping runs on every call, so a cursor at (20, 10) ends at (15, 16).
         Vector3 clampedCursorPos = new Vector3(Mathf.Clamp(selectionCursor.transform.position.x, lowCameraLimit.x, highCameraLimit.x), Mathf.Clamp(selectionCursor.transform.position.y, lowCameraLimit.y, highCameraLimit.y), selectionCursor.transform.position.z);

@@ -265,8 +265,7 @@ public class MapGenerator : MonoBehaviour
     /// </summary>
     int GetRandomSeed()
     {
-        int num = Random.Range(0, int.MaxValue);
-        return num;
+        return Random.Range(0, int.MaxValue);
     }
 
     /// <summary>

@@ -24,8 +24,7 @@ public class PooledResource : MonoBehaviour
 
 	IEnumerator delayedDeactivate ()
 	{
-		WaitForSeconds delay = new WaitForSeconds (lifeTime);
-		yield return delay;
+		yield return new WaitForSeconds (lifeTime);
 
 		gameObject.SetActive (false);
 	}

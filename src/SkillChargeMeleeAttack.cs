@@ -63,7 +63,6 @@ public class SkillChargeMeleeAttack : AttackSkillInfo
 
 	protected virtual void ApplyForceOverTime(BaseMovementManager bmm, Vector2 dir)
 	{
-		float force = chargeSpeed;
-		bmm.ApplyForceOverTime(force, dir, time);
+		bmm.ApplyForceOverTime(chargeSpeed, dir, time);
 	}
 }

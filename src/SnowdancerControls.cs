@@ -351,9 +351,7 @@ public class SnowdancerControls : PlayerControls
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool flag = default(bool);
-        bool result = base.OnSerialize(writer, forceAll) || flag;
-        return result;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

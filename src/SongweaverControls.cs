@@ -274,9 +274,7 @@ public class SongweaverControls : PlayerControls
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool writeDirtyBits = base.OnSerialize(writer, forceAll);
-
-        return writeDirtyBits;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -42,10 +42,9 @@ public class TribeResultsPanel : MonoBehaviour
 
 		resultStartWindow.SetActive(true);
 
-		int i2 = 0;
 		if (playerCount == 1)
 		{
-			text.text = PlayerManager.Players[i2].playerName + " started working...";
+			text.text = PlayerManager.Players[0].playerName + " started working...";
 		}
 		else
 		{
