@@ -527,7 +527,7 @@ public class BugReporting : MonoBehaviour
             {
                 // Samples the full texture at each target pixel's centre in normalized
                 // coordinates, so bilinear filtering blends the source pixels around it.
-                smallerTexture.SetPixel(x, y, fullSizedTexture.GetPixelBilinear((float)(x + 0.5f) / width, (float)(y + 0.5f) / screenshotHeight));
+                smallerTexture.SetPixel(x, y, fullSizedTexture.GetPixelBilinear((x + 0.5f) / width, (y + 0.5f) / screenshotHeight));
             }
         }
         smallerTexture.Apply();

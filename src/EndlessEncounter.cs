@@ -181,7 +181,7 @@ public class EndlessEncounter : MonoBehaviour
 
         for (int i = 0; i < 100; i++)
         {
-            Vector2 pos = (Vector2)position + UnityEngine.Random.insideUnitCircle * radius;
+            Vector2 pos = position + UnityEngine.Random.insideUnitCircle * radius;
             
             if (Physics2D.OverlapCircle(pos, objectRadius, mask) == null)
             {

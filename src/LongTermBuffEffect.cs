@@ -29,6 +29,6 @@ public class LongTermBuffEffect : BuffEffect {
 	}
 	
 	public override bool CheckTimer(BaseMovementManager bmm) {
-		return ((bool)this.isPermanentBuff || (int)this.RemainingHalfDays > 0);
+		return (this.isPermanentBuff || this.RemainingHalfDays > 0);
 	}
 }

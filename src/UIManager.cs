@@ -996,14 +996,14 @@ public class UIManager : MonoBehaviour {
 	}
 
 	public static void ShowCampStatResult(int playerNumber, StatNames stat, int amount) {
-		((CampStatPanel)Instance.campStatPanels [playerNumber - 1]).ShowStatChange(PlayerManager.GetPlayerInSlot(playerNumber - 1), stat, amount);
+		Instance.campStatPanels [playerNumber - 1].ShowStatChange(PlayerManager.GetPlayerInSlot(playerNumber - 1), stat, amount);
 		if (!GameManager.lastLoadedLevel.Contains ("Camp")) {
-			((CampStatPanel)Instance.campStatPanels [playerNumber - 1]).Invoke ("CloseWindow", 3f);
+			Instance.campStatPanels [playerNumber - 1].Invoke ("CloseWindow", 3f);
 		}
 	}
 
 	public static void HideCampStatResult(int playerNumber) {
-		((CampStatPanel)Instance.campStatPanels [playerNumber - 1]).ResetStatText(PlayerManager.GetPlayerInSlot(playerNumber - 1));
+		Instance.campStatPanels [playerNumber - 1].ResetStatText(PlayerManager.GetPlayerInSlot(playerNumber - 1));
 	}
 
 	public static void CloseCampStatPanels() {

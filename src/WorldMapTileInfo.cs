@@ -94,7 +94,7 @@ public class WorldMapTileInfo : MonoBehaviour
 	{
 		get
 		{
-			if ((bool)selectionCircleSpriteObject)
+			if (selectionCircleSpriteObject)
 			{
 				return selectionCircleSpriteObject.GetComponent<Image>().overrideSprite;
 			}
@@ -102,7 +102,7 @@ public class WorldMapTileInfo : MonoBehaviour
 		}
 		set
 		{
-			if ((bool)selectionCircleSpriteObject)
+			if (selectionCircleSpriteObject)
 			{
 				selectionCircleSpriteObject.GetComponent<Image>().overrideSprite = value;
 			}
@@ -132,7 +132,7 @@ public class WorldMapTileInfo : MonoBehaviour
 		// is accessible.
 		for (int i = 0; i < WorldMapManager.instance.currentCursorCoordinate.Count; i++)
 		{
-			if (WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].coordinate.x == _hex.coordinate.x && WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].coordinate.y == _hex.coordinate.y && (bool)WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].locationInfo && WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].accessable)
+			if (WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].coordinate.x == _hex.coordinate.x && WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].coordinate.y == _hex.coordinate.y && WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].locationInfo && WorldMapManager.instance.worldMap[WorldMapManager.instance.currentCursorCoordinate[i].x, WorldMapManager.instance.currentCursorCoordinate[i].y].accessable)
 			{
 				cursorOnLocation = true;
 				break;
@@ -140,7 +140,7 @@ public class WorldMapTileInfo : MonoBehaviour
 		}
 		if (cursorOnLocation)
 		{
-			if ((bool)nameplateTransform)
+			if (nameplateTransform)
 			{
 				// As the last child of the cursors container, the nameplate draws after the
 				// cursors already in it.
@@ -151,25 +151,25 @@ public class WorldMapTileInfo : MonoBehaviour
 				bss.SpriteSwap();
 			}
 		}
-		else if ((bool)nameplateTransform)
+		else if (nameplateTransform)
 		{
 			nameplateTransform.gameObject.SetActive(false);
 		}
 		// The circle is cleared and hidden up front; only the location branch below can show it
 		// again.
 		spriteSelectionCircle = null;
-		if ((bool)selectionCircleSpriteObject)
+		if (selectionCircleSpriteObject)
 		{
 			selectionCircleSpriteObject.SetActive(false);
 		}
-		if ((bool)_hex.locationInfo)
+		if (_hex.locationInfo)
 		{
 			tileSpriteLayer2 = _hex.locationInfo.locationSprite;
 			// The placeholder names "Random" and "???" show the name generated into the hex; other
 			// locations are looked up by asset name under WorldMap/World_Map_Location_Name_.
 			if (_hex.locationInfo.locationName == "Random" || _hex.locationInfo.locationName == "???")
 			{
-				if ((bool)locationNameText)
+				if (locationNameText)
 				{
 					locationNameText.text = _hex.locationName;
 				}
@@ -177,12 +177,12 @@ public class WorldMapTileInfo : MonoBehaviour
 			else
 			{
 				string locationKey = "WorldMap/World_Map_Location_Name_" + _hex.locationInfo.name;
-				if ((bool)locationNameText)
+				if (locationNameText)
 				{
 					locationNameText.text = I2.Loc.ScriptLocalization.Get(locationKey, false);
 				}
 			}
-			if ((bool)selectionCircleSpriteObject)
+			if (selectionCircleSpriteObject)
 			{
 				// Index 1 for an accessible, unfinished location under a cursor, 0 for one that is
 				// only accessible and unfinished, 2 for an accessible completed one; inaccessible
@@ -209,7 +209,7 @@ public class WorldMapTileInfo : MonoBehaviour
 			}
 			// Modifier icons and text are refreshed only while the circle is visible, so only for
 			// accessible locations.
-			if ((bool)selectionCircleSpriteObject && selectionCircleSpriteObject.activeSelf)
+			if (selectionCircleSpriteObject && selectionCircleSpriteObject.activeSelf)
 			{
 				bool hasMods = false;
 				string modDescriptions = string.Empty;
@@ -259,7 +259,7 @@ public class WorldMapTileInfo : MonoBehaviour
 				if (WorldMapManager.instance.confirmedLocation[k] && WorldMapManager.instance.selectedHex[k].x == _hex.coordinate.x && WorldMapManager.instance.selectedHex[k].y == _hex.coordinate.y)
 				{
 					confirmedCount++;
-					if ((bool)confirmationIcons[k])
+					if (confirmationIcons[k])
 					{
 						confirmationIcons[k].color = PlayerManager.GetPlayerInSlot(k).color;
 						confirmationIcons[k].gameObject.SetActive(value: true);
@@ -269,7 +269,7 @@ public class WorldMapTileInfo : MonoBehaviour
 						Debug.LogError("Confirmation icon for " + _hex.coordinate.x + "," + _hex.coordinate.y + " was deleted but shouldn't have.");
 					}
 				}
-				else if ((bool)confirmationIcons[k])
+				else if (confirmationIcons[k])
 				{
 					confirmationIcons[k].gameObject.SetActive(value: false);
 				}
@@ -286,19 +286,19 @@ public class WorldMapTileInfo : MonoBehaviour
 			// hides; otherwise it shows for unfinished locations and hides for completed ones.
 			if (cursorOnLocation && confirmedCount >= cursorCount)
 			{
-				if ((bool)AButtonObject)
+				if (AButtonObject)
 				{
 					AButtonObject.SetActive(value: false);
 				}
 			}
 			else if (!_hex.completed)
 			{
-				if ((bool)AButtonObject)
+				if (AButtonObject)
 				{
 					AButtonObject.SetActive(value: true);
 				}
 			}
-			else if ((bool)AButtonObject)
+			else if (AButtonObject)
 			{
 				AButtonObject.SetActive(value: false);
 			}
@@ -326,7 +326,7 @@ public class WorldMapTileInfo : MonoBehaviour
 		{
 			// Jungle uses its alternate sprite once a calendar exists and its current date index
 			// is 4 or more.
-			if ((bool)CalendarLogic.instance && CalendarLogic.GetCurrentDateIndex() >= 4)
+			if (CalendarLogic.instance && CalendarLogic.GetCurrentDateIndex() >= 4)
 			{
 				tileSpriteLayer2 = WorldMapManager.instance.tileSprites[9];
 			}
@@ -347,7 +347,7 @@ public class WorldMapTileInfo : MonoBehaviour
 		{
 			tileSpriteLayer2 = WorldMapManager.instance.tileSprites[8];
 		}
-		else if ((bool)layer2SpriteObject)
+		else if (layer2SpriteObject)
 		{
 			// With no location and no known terrain flag, the second layer is hidden rather than
 			// given a sprite.
@@ -356,14 +356,14 @@ public class WorldMapTileInfo : MonoBehaviour
 		// Each reparented layer gets this tile's anchored position, its native size and unit
 		// scale, so it lines up with this tile inside its shared container.
 		Vector2 anchoredPosition = GetComponent<RectTransform>().anchoredPosition;
-		if ((bool)layer2SpriteObject)
+		if (layer2SpriteObject)
 		{
 			layer2SpriteObject.transform.SetParent(WorldMapManager.instance.tileChild2.transform);
 			layer2SpriteObject.GetComponent<Image>().SetNativeSize();
 			layer2SpriteObject.GetComponent<RectTransform>().localScale = Vector2.one;
 			layer2SpriteObject.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
 		}
-		if ((bool)selectionCircleSpriteObject)
+		if (selectionCircleSpriteObject)
 		{
 			selectionCircleSpriteObject.transform.SetParent(WorldMapManager.instance.selectionCirclesParent.transform);
 			selectionCircleSpriteObject.GetComponent<Image>().SetNativeSize();
@@ -414,7 +414,7 @@ public class WorldMapTileInfo : MonoBehaviour
 			// With GameSync the selection goes out as the local player's network command;
 			// otherwise WorldMapManager applies it directly. Both calls pass revertPrevious as
 			// false.
-			if ((bool)GameSync.instance)
+			if (GameSync.instance)
 			{
 				GameSync.instance.localPlayerObj.CallCmdWorldMapSelectSpot(playerNumber, coord, revertPrevious: false);
 			}

@@ -103,7 +103,7 @@ namespace UnityStandardAssets.Network
             lobbyManager.errorShown = false;
             // The no-save prefab goes with the default online scene below, while the saved-game
             // path uses the from-save prefab and the load scene.
-            lobbyManager.lobbyPlayerPrefab = (NetworkLobbyPlayer)lobbyManager.lobbyPlayerNoSavePrefab;
+            lobbyManager.lobbyPlayerPrefab = lobbyManager.lobbyPlayerNoSavePrefab;
 
             lobbyManager.playScene = lobbyManager.defaultOnlineScene;
 
@@ -126,7 +126,7 @@ namespace UnityStandardAssets.Network
             lobbyManager.isLoadingGame = true;
 
             lobbyManager.errorShown = false;
-            lobbyManager.lobbyPlayerPrefab = (NetworkLobbyPlayer)lobbyManager.lobbyPlayerFromSavePrefab;
+            lobbyManager.lobbyPlayerPrefab = lobbyManager.lobbyPlayerFromSavePrefab;
 
             // Unlike OnClickHost, this path leaves GameManager.levelToLoad unchanged.
             lobbyManager.playScene = lobbyManager.onlineLoadScene;
