@@ -355,7 +355,7 @@ public abstract class BaseMovementManager : NetworkBehaviour
 			}
 			
 			int modifiedDir = Util.ConvertVector2ToDirection(normalDir);
-			if (modifiedDir < 5)
+			if (modifiedDir < Util.NoDirection)
 			{
 				_direction = modifiedDir;
 			}

@@ -212,7 +212,7 @@ public class ConstellationDetailViewPanel : MonoBehaviour {
         Player systemPlayer = ReInput.players.GetSystemPlayer();
         MenuInput systemInput = GameManager.GetSystemMenuInput();
         float yAxis = (systemInput.Down ? -1 : 0) + (systemInput.Up ? 1 : 0);
-        scrollOffset = Mathf.Clamp(scrollOffset + (yAxis * -1) * 40, minTextPos, maxTextPos);
+        scrollOffset = Mathf.Clamp(scrollOffset + (yAxis * -1) * BasePanel.ScrollSpeed, minTextPos, maxTextPos);
     }
 
     public void BecomeHeroButtonPressed() {

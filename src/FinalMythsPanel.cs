@@ -161,7 +161,7 @@ public class FinalMythsPanel : BasePanel
 
 	private void Scroll(float y)
 	{
-		this.scrollOffset = Mathf.Clamp(this.scrollOffset + -y * 40f, this.minY, this.maxY);
+		this.scrollOffset = Mathf.Clamp(this.scrollOffset + -y * ScrollSpeed, this.minY, this.maxY);
 	}
 
 	public void OnConfirmPressed()

@@ -1056,7 +1056,7 @@ public class GameManager : MonoBehaviour
     {
         Debug.Log("Erasing All Progress");
         SaveManager.DeleteMetaSave();
-        for (int i = 1; i <= 5; ++i)
+        for (int i = 1; i <= SaveManager.MAX_SAVES; ++i)
         {
             SaveManager.DeleteSave("gameSaveData" + i);
             SaveManager.DeleteSave("onlineGameSaveData" + i);

@@ -231,7 +231,7 @@ public class SnowdancerControls : PlayerControls
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SnowdancerControls.kCmdCmdSpawnSnowPuppet);
         networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)ownerSlot);
@@ -254,7 +254,7 @@ public class SnowdancerControls : PlayerControls
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SnowdancerControls.kCmdCmdShardsApproachTarget);
         networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(position);
@@ -275,7 +275,7 @@ public class SnowdancerControls : PlayerControls
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SnowdancerControls.kCmdCmdShardsReleaseInDirection);
         networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(position);
@@ -311,7 +311,7 @@ public class SnowdancerControls : PlayerControls
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)SnowdancerControls.kRpcRpcShardsApproachTarget);
         networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(position);
@@ -327,7 +327,7 @@ public class SnowdancerControls : PlayerControls
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
+        networkWriter.Write(MsgType.Rpc);
         networkWriter.WritePackedUInt32((uint)SnowdancerControls.kRpcRpcShardsReleaseInDirection);
         networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
         networkWriter.Write(position);

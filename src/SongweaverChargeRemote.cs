@@ -171,7 +171,7 @@ public class SongweaverChargeRemote : NetworkBehaviour
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SongweaverChargeRemote.kCmdCmdChargeSpawn);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         Unity.GeneratedNetworkCode._WriteChargeSpawnData_SongweaverChargeManager(networkWriter, chargeSpawnData);
@@ -192,7 +192,7 @@ public class SongweaverChargeRemote : NetworkBehaviour
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SongweaverChargeRemote.kCmdCmdChargeSetTarget);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)chargeId);
@@ -214,7 +214,7 @@ public class SongweaverChargeRemote : NetworkBehaviour
         }
         NetworkWriter networkWriter = new NetworkWriter();
         networkWriter.Write((short)0);
-        networkWriter.Write((short)5);
+        networkWriter.Write(MsgType.Command);
         networkWriter.WritePackedUInt32((uint)SongweaverChargeRemote.kCmdCmdChargeTrigger);
         networkWriter.Write(GetComponent<NetworkIdentity>().netId);
         networkWriter.WritePackedUInt32((uint)chargeId);
