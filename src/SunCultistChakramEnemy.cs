@@ -5,10 +5,10 @@ public class SunCultistChakramEnemy : SkillBasicRangedAttack
     protected override void SpawnPrefab(BaseMovementManager bmm, GameObject _prefab,
         Vector3 pos, Vector2 dir, DamageInfo dInfo)
     {
-        GameObject tor = (GameObject)GameObject.Instantiate(_prefab, pos, Quaternion.identity);
-        HomingProjectileLogic pLogic = tor.GetComponent<HomingProjectileLogic>();
+        GameObject chakram = (GameObject)GameObject.Instantiate(_prefab, pos, Quaternion.identity);
+        HomingProjectileLogic pLogic = chakram.GetComponent<HomingProjectileLogic>();
         pLogic.target = bmm.transform;
         pLogic.ShootProjectile(dir, dInfo, targetBuffs);
-        tor.GetComponent<LinearSpawner>().enabled = bmm.baseStats.ChargeLevel == 2;
+        chakram.GetComponent<LinearSpawner>().enabled = bmm.baseStats.ChargeLevel == 2;
     }
 }

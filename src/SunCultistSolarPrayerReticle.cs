@@ -21,12 +21,12 @@ public class SunCultistSolarPrayerReticle : ControllableProjectileLogic
 
     private void SpawnFireball()
     {
-        GameObject envi = (GameObject)GameObject.Instantiate(prefabToSpawn, transform.position, Quaternion.identity);
-        SunCultistSolarPrayerFireball envis = envi.GetComponent<SunCultistSolarPrayerFireball>();
-        envis.dInfo = dInfo;
-        envis.SelfBuffTarget = SelfBuffTarget;
-        envis.SelfBuff = SelfBuff;
-        envis.ShootProjectile(Vector2.zero, dInfo, buffDataList);
+        GameObject fireball = (GameObject)GameObject.Instantiate(prefabToSpawn, transform.position, Quaternion.identity);
+        SunCultistSolarPrayerFireball fireballLogic = fireball.GetComponent<SunCultistSolarPrayerFireball>();
+        fireballLogic.dInfo = dInfo;
+        fireballLogic.SelfBuffTarget = SelfBuffTarget;
+        fireballLogic.SelfBuff = SelfBuff;
+        fireballLogic.ShootProjectile(Vector2.zero, dInfo, buffDataList);
         FlareIndicator();
     }
 
