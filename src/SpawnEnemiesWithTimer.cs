@@ -27,9 +27,9 @@ public class SpawnEnemiesWithTimer : MonoBehaviour
     void Start()
     {
         // With 2 players, a minToSpawn of 3 becomes 6 and a radius of 1.4 becomes 1.6.
-        minToSpawn *= PlayerManager.PlayerCount; ;
-        maxToSpawn *= PlayerManager.PlayerCount; ;
-        radius += PlayerManager.PlayerCount * 0.1f; ;
+        minToSpawn *= PlayerManager.PlayerCount;
+        maxToSpawn *= PlayerManager.PlayerCount;
+        radius += PlayerManager.PlayerCount * 0.1f;
     }
 
     // Update is called once per frame

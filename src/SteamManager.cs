@@ -159,7 +159,7 @@ public class SteamManager : MonoBehaviour
                     return;
                 }
 
-                joinedLobby = new CSteamID(parsedLobby); ;
+                joinedLobby = new CSteamID(parsedLobby);
                 m_joinState = JoinState.CLIENT_INVITE_ACCEPTED;
                 SteamMatchmaking.JoinLobby(joinedLobby);
 

@@ -33,7 +33,6 @@ public class UrsaMajorHeavy : SkillBasicMeleeAttack
             dInfo.damageData.targetPos = hits[i].collider.transform.position;
             dInfo.CalcKnockback();
             hits[i].collider.gameObject.SendMessage("Damage", dInfo, SendMessageOptions.DontRequireReceiver);
-            BaseMovementManager targetBmm = hits[i].collider.gameObject.GetComponent<BaseMovementManager>();
         }
     }
 }
