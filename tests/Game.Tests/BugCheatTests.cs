@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 22: the bug-report form used through the IMGUI (typed text, Tab, clicks) and sent to the report server on this
+// The bug-report form used through the IMGUI (typed text, Tab, clicks) and sent to the report server on this
 // machine; the cheat window's buttons.
 public class BugCheatTests
 {

@@ -3,11 +3,11 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static TestSetup;
 
-// Issue 19: the end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
+// The end of an adventure (results, camp, cooking), revives, a boss's first phase and the end of a run, through the start program.
 public class CampEndTests : System.IDisposable
 {
 	// The final encounter's adventure outlives Engine.Reset; other tests' map generators must not pick it up. Nor must the
-	// next test find the hub's greeting still showing (Issue 58).
+	// next test find the hub's greeting still showing.
 	public void Dispose() { WorldMapManager.adventureMapInfo = null; WorldMapManager.adventureMapSeed = 0; NoDialogueShowing(); }
 
 	// The booted game (start program) with one hero of the first class, who joined with the keyboard: in the hub, or in a
@@ -254,7 +254,7 @@ public class CampEndTests : System.IDisposable
 		Assert.True(Vector2.Distance(familiar.position, pd.controls.transform.position) < 4f);
 	}
 
-	// Issue 32: the last days, the final myths and the reset; issue 26: the hub's statues.
+	// The last days, the final myths and the reset; the hub's statues.
 	[Fact]
 	public void Day4sCampBringsTheLastNightThenTheFinalMorningAndTheFinalEncounter()
 	{

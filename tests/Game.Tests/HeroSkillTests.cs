@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using static WorldCombatTests;
 
-// Issues 18 and 27: the start program's heroes use their class skills by key (held and aimed too), through the clips their events come from.
+// The start program's heroes use their class skills by key (held and aimed too), through the clips their events come from.
 public class HeroSkillTests
 {
 	static void Hold(int mouseButton, int frames)

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using UnityStandardAssets.Network;
 using Xunit;
 
-// Issue 29: a second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote, the home town, the
+// A second game on this machine joins the hosted lobby over TCP and plays on through the home-town vote, the home town, the
 // world map, an adventure, camp and the next day's world map to the next level; a join with no host fails.
 public class OnlineLobbyTests : IDisposable
 {
@@ -114,7 +114,7 @@ public class OnlineLobbyTests : IDisposable
 
 	// This test's game hosts on the lobby's own port and a second start program joins (with `mode`, and the mod files `mod` writes in
 	// each game's data folder): lobby, class, Ready and the home-town vote, until both heroes have spawned in the home town on both
-	// and the joining game has set the town up (Issue 61: its second "Delegates called!", the hub's being the first; a hero that
+	// and the joining game has set the town up (its second "Delegates called!", the hub's being the first; a hero that
 	// moved before it could walk into a trigger that reached the joining game's interact panel unassigned).
 	static void BothInTheHomeTown(string mode = "Release", Action<string> mod = null)
 	{
@@ -247,7 +247,7 @@ public class OnlineLobbyTests : IDisposable
 		NoException();
 	}
 
-	// Issue 39: online, a hero's death went back into itself until the host's stack overflowed. Each hero falls in its own game (the
+	// Online, a hero's death went back into itself until the host's stack overflowed. Each hero falls in its own game (the
 	// joining game's by its cheat window); the party's death dialogue comes up in both, each answers, and both wake at camp.
 	[Fact]
 	public void OnlineThePartysWipeTakesBothGamesToCamp()
@@ -265,7 +265,7 @@ public class OnlineLobbyTests : IDisposable
 		Wait(2);
 		Both(KeyCode.E, "e");
 		RunUntil(() => BothSpawned(2));
-		// Issue 50: at camp the host's hero cooks and the joining game's hunts; the cooking's dialogues, whose source is the camp's
+		// At camp the host's hero cooks and the joining game's hunts; the cooking's dialogues, whose source is the camp's
 		// manager, come up in both games and each answers; the dish is cooked and both games go on through the night to the next day.
 		Wait(2);
 		hero = GameSync.instance.localPlayerObj;
@@ -303,7 +303,7 @@ public class OnlineLobbyTests : IDisposable
 		NoException();
 	}
 
-	// Issue 39: the README's mod NPC, in both games' data folders, answered online by the host's hero: both boxes go on to the answer's
+	// The README's mod NPC, in both games' data folders, answered online by the host's hero: both boxes go on to the answer's
 	// node and close.
 	[Fact]
 	public void OnlineTheModNpcIsAnsweredInBothGames()
@@ -326,7 +326,7 @@ public class OnlineLobbyTests : IDisposable
 		NoException();
 	}
 
-	// Issue 51: online, the party's fall on the final day ends the run in both games: each goes through its myths to GameEnd, the
+	// Online, the party's fall on the final day ends the run in both games: each goes through its myths to GameEnd, the
 	// relaunch dialog and Roa's game-end dialogue (the joining game threw for want of the run's meta data, its own stop showed the
 	// failed join's message, and the ended session's GameSync stayed on, so Roa's dialogue was lost); Yes takes each back to the hub,
 	// offline, where a wisp joins.
@@ -402,7 +402,7 @@ public class OnlineLobbyTests : IDisposable
 		NoException();
 	}
 
-	// Issue 43: online, a dialogue opens on every game by its id, which each game looks up in the dialogue list. Every dialogue that
+	// Online, a dialogue opens on every game by its id, which each game looks up in the dialogue list. Every dialogue that
 	// the booted start program's managers and selectors hold (in the hub, at camp, and the boss arena's) is found there by its id.
 	[Fact]
 	public void EveryDialogueOfTheStartProgram_IsFoundByItsIdInTheDialogueList()
@@ -452,7 +452,7 @@ public class OnlineLobbyTests : IDisposable
 		if (!joiner.WaitForExit(5000)) joiner.Kill();
 	}
 
-	// Issue 52: an online run saved in the home town is hosted again from the lobby menu's Host Saved Game (E on its slot in the
+	// An online run saved in the home town is hosted again from the lobby menu's Host Saved Game (E on its slot in the
 	// online load panel); a second start of the joining game joins and takes the host's save, both Ready, and both games rebuild
 	// the saved world map and load the saved level with the saved heroes.
 	[Fact]
@@ -473,7 +473,7 @@ public class OnlineLobbyTests : IDisposable
 		Assert.True(NetworkServer.active);
 		Thread feeder = StartJoiner("Release", false);
 		clock = Stopwatch.StartNew();
-		// Issue 55: the host is Ready once the joiner's lobby row is there; Ready alone starts the game without it.
+		// The host is Ready once the joiner's lobby row is there; Ready alone starts the game without it.
 		RunUntil(() => UnityEngine.Object.FindObjectsOfType<LobbyPlayer>().Length == 2, 150);
 		PlayerHost.Boot.Command("+click Ready");
 		RunUntil(() => BothSpawned(1));
