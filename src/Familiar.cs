@@ -74,7 +74,6 @@ public class Familiar : MonoBehaviour
 					if (Vector3.Distance(transform.position, playerPosition) > maxDistance)
 					{
 						gameObject.GetComponent<BaseMovementManager>().TeleportTo(new Vector2(playerPosition.x, playerPosition.y - 1));
-						continue;
 					}
 				}
 			}
