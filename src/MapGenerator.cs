@@ -682,8 +682,6 @@ public class MapGenerator : MonoBehaviour
                     for (int d = 0; d < 4; d++)
                     {
                         float val = VectorToAngle(orthdirections[d]);
-                        if (val < 0)
-                            val += (Mathf.PI * 2);
                         // The angle must lie within 30 degrees of one of the orthdirections angles
                         // as VectorToAngle returns them. Example: a difference of (1, 0.2) gives
                         // about 1.77 rad, within 0.2 rad of the pi/2 for right, so it passes.
