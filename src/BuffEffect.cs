@@ -102,9 +102,10 @@ public class BuffEffect : ActiveEffect
 			if(svp.mode == StatMode.Normal) {
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
+					int maxHealth = bmm.baseStats.stats.MaxHealth;
 					bmm.baseStats.stats.tempMaxHealth += (int)svp.value;
 					// heal for the difference
-					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
+					bmm.baseStats.stats.Health += bmm.baseStats.stats.MaxHealth - maxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergy += (int)(svp.value*modifier);
@@ -137,9 +138,10 @@ public class BuffEffect : ActiveEffect
 			} else if(svp.mode == StatMode.Percentage) {
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
+					int maxHealth = bmm.baseStats.stats.MaxHealth;
 					bmm.baseStats.stats.tempMaxHealthModifier += svp.value*modifier/100f;
 					// heal for the difference
-					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
+					bmm.baseStats.stats.Health += bmm.baseStats.stats.MaxHealth - maxHealth;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergyModifier += svp.value*modifier/100f;
@@ -239,8 +241,8 @@ public class BuffEffect : ActiveEffect
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
 					bmm.baseStats.stats.tempMaxHealth -= (int)svp.value;
-					// heal for the difference
-					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
+					// keep health within the lowered maximum
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.Health;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergy -= (int)(svp.value*modifier);
@@ -274,8 +276,8 @@ public class BuffEffect : ActiveEffect
 				switch(svp.stat) {
 				case DerivedStat.MaxHealth:
 					bmm.baseStats.stats.tempMaxHealthModifier -= svp.value*modifier/100f;
-					// heal for the difference
-					bmm.baseStats.stats.Health = bmm.baseStats.stats.MaxHealth;
+					// keep health within the lowered maximum
+					bmm.baseStats.stats.Health = bmm.baseStats.stats.Health;
 					break;
 				case DerivedStat.MaxEnergy:
 					bmm.baseStats.stats.tempMaxEnergyModifier -= svp.value*modifier/100f;

@@ -502,13 +502,22 @@ public class WorldCombatTests
 	}
 
 	[Fact]
-	public void J23_FlatMaxEnergyBuffRaisesMaxEnergy()
+	public void J23_FlatMaxBuffsRaiseTheirMaximums_HealthHealsOnlyTheDifference()
 	{
 		BootGame();
 		PlayerControls pc = Hero(0, Vector2.zero);
 		int max = pc.baseStats.stats.MaxEnergy;
 		pc.AddActiveEffect(new BuffEffect(DerivedBuff("Focus", 5f, DerivedStat.MaxEnergy, 15)));
 		Assert.Equal(max + 15, pc.baseStats.stats.MaxEnergy);
+
+		max = pc.baseStats.stats.MaxHealth;
+		pc.baseStats.stats.Health = 10;
+		pc.AddActiveEffect(new BuffEffect(DerivedBuff("Vigour", 0.5f, DerivedStat.MaxHealth, 20)));
+		Assert.Equal(max + 20, pc.baseStats.stats.MaxHealth);
+		Assert.Equal(30, pc.baseStats.stats.Health);
+		Engine.RunFrames(40);  // the buff ends, and the wound stays
+		Assert.Equal(max, pc.baseStats.stats.MaxHealth);
+		Assert.Equal(30, pc.baseStats.stats.Health);
 	}
 
 	// ---- J24 shared skill framework ----
