@@ -621,42 +621,44 @@ public class CookingManager : MonoBehaviour
 			{
 				// Maps the Stat value to the StatNames used by the event; Charm becomes Charisma.
 				StatNames statName = StatNames.Agility;
+				// A percentage effect adds that share of the player's current stat.
+				int amount = effect.mode == StatMode.Percentage ? player.stats.GetStat(effect.stat) * effect.value / 100 : effect.value;
 				switch(effect.stat)
 				{
 					case Stat.Agility:
                         statName = StatNames.Agility;
-						player.stats.agility += effect.value;
+						player.stats.agility += amount;
 						break;
 					case Stat.Charm:
                         statName = StatNames.Charisma;
-                        player.stats.charisma += effect.value;
+                        player.stats.charisma += amount;
 						break;
 					case Stat.Endurance:
                         statName = StatNames.Endurance;
-                        player.stats.endurance += effect.value;
+                        player.stats.endurance += amount;
 						break;
 					case Stat.Faith:
                         statName = StatNames.Faith;
-                        player.stats.faith += effect.value;
+                        player.stats.faith += amount;
 						break;
 					case Stat.Intellect:
                         statName = StatNames.Intellect;
-                        player.stats.intellect += effect.value;
+                        player.stats.intellect += amount;
 						break;
 					case Stat.Spirit:
                         statName = StatNames.Spirit;
-                        player.stats.spirit += effect.value;
+                        player.stats.spirit += amount;
 						break;
 					case Stat.Strength:
                         statName = StatNames.Strength;
-                        player.stats.strength += effect.value;
+                        player.stats.strength += amount;
 						break;
 				}
                 // Queues one event per player per effect: two players and a one-effect recipe
                 // queue two events. They appear only when showCookingResultDialog dispatches them.
                 EventData eventData = new EventData(EventDataType.ShowStatChange, EventEndTrigger.Immediate);
                 eventData.dominantPlayer = player.playerNumber;
-                eventData.statAmount = effect.value;
+                eventData.statAmount = amount;
                 eventData.statToChange = statName;
                 cookingResultEvents.Add(eventData);
 			}

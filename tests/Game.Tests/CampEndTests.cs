@@ -62,13 +62,15 @@ public class CampEndTests : System.IDisposable
 		Assert.Equal(pd.playerName, UIManager.Instance.campStatPanels[0].playerName.text);
 	}
 
-	[Fact]
-	public void CampNightWithACookEndsInADishAndTheWorldMap()
+	[Theory]
+	[InlineData(StatMode.Normal, 1)]
+	[InlineData(StatMode.Percentage, 50)]
+	public void CampNightWithACookEndsInADishAndTheWorldMap(StatMode mode, int value)
 	{
 		PlayerData pd = Run("CampDesert");
 		Until(() => UIManager.Instance.campPanel.gameObject.activeSelf, 300);
 		GameObject cook = GameObject.Find("Cooking");
-		int strength = pd.stats.strength;
+		int strength = pd.stats.strength, camped = CampManager.campedTimes;
 
 		Input.SetKey(KeyCode.W, true);
 		Hold(KeyCode.A, () => pd.controls.interactables.Contains(cook));
@@ -80,13 +82,14 @@ public class CampEndTests : System.IDisposable
 		WorldCombatTests.Press(KeyCode.D);
 		WorldCombatTests.Press(KeyCode.E);  // Ice
 		Assert.Equal("ChilledFish", CookingManager.Instance.currentRecipe.resultDish.name);
+		CookingManager.Instance.currentRecipe.resultDish.recipes[0].effects[0] = new StatValuePair { stat = Stat.Strength, mode = mode, value = value };
 		Answer("CookConfirm", "Root");  // Cook
 		Answer("CookConfirm", "Answer0");  // the pot bubbles
 		Until(() => UIManager.Instance.cookingPanel.cookingAnimationPanel.activeSelf, 300);
-		Assert.Equal(strength + 1, pd.stats.strength);
+		Assert.Equal(strength + (mode == StatMode.Percentage ? strength / 2 : 1), pd.stats.strength);
 		Answer("CookNew", "Root");  // the Mixing clip's end brings the new recipe's dialogue
 		Until(() => UIManager.IsWorldMapShown(), 900);
-		Assert.Equal(1, CampManager.campedTimes);
+		Assert.Equal(camped + 1, CampManager.campedTimes);
 		Assert.True(CookingManager.Instance.isRecipeUnlocked(CookingManager.Instance.currentRecipe.ingredient1, CookingManager.Instance.currentRecipe.ingredient2));
 	}
 
