@@ -22,7 +22,7 @@ public class DialogueManager : MonoBehaviour
         {
             if (instance == null)
             {
-                instance = new DialogueManager();
+                instance = new GameObject("DialogueManager").AddComponent<DialogueManager>();
             }
             return instance;
         }
@@ -136,6 +136,7 @@ public class DialogueManager : MonoBehaviour
     public static void ShowNextNode(int choice)
     {
         Debug.Log("ShowNextNode");
+        Instance.choice = choice;
 
         if (Instance == null)
         {
