@@ -1564,8 +1564,7 @@ public class MapGenerator : MonoBehaviour
         {
             if (mapGenData.mapNodes[i].nodeType == NodeType.side)
             {
-                // Every side node becomes a deadend here, before chunks are given out.
-                mapGenData.mapNodes[i].nodeType = NodeType.deadend;
+                // Side nodes stay side nodes, for CreatePathLoops; the chunk put on each is the deadend.
                 nodeList.Add(mapGenData.mapNodes[i]);
             }
         }
