@@ -1656,7 +1656,7 @@ public partial class PlayerControls : BaseMovementManager
     {
         if (GameSync.IsServer())
         {
-            CallRpcRemoteCall2Integers(RPCType.SetBossActive, index, active ? 1 : 0);
+            CallRpcRemoteCall2Integers(RPCType.SetArenaObjectActive, index, active ? 1 : 0);
         }
     }
 
