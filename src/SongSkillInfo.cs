@@ -18,7 +18,7 @@ public class SongSkillInfo : AttackSkillInfo
         if (playedNotes.Count != notes.Count) return false;
         for (int i = 0; i < notes.Count; i++)
         {
-            return false;
+            if (playedNotes[i].noteIndex != (int)notes[i]) return false;
         }
 
         return true;
