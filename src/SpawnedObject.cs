@@ -129,6 +129,8 @@ public class SpawnedObject : MonoBehaviour
 
     protected virtual void Tick()
     {
+        // Removes bodies destroyed since the last tick.
+        rigidbodies.RemoveAll(rb => rb == null);
         if (applyOnTick)
         {
             foreach (Rigidbody2D rb in rigidbodies)
@@ -136,8 +138,6 @@ public class SpawnedObject : MonoBehaviour
                 ApplyEffect(rb.GetComponent<BaseMovementManager>());
             }
         }
-        // Removes bodies destroyed since the last tick.
-        rigidbodies.RemoveAll(rb => rb == null);
         tickTimer = 0;
 
         if ( abm )
