@@ -7,7 +7,7 @@ public class LavaGiant_ArmBlade : SkillBasicMeleeAttack
 		LavaGiantControls lgc = baseMovementManager as LavaGiantControls;
 
 		float angle =Vector2.Angle(Vector2.right, lgc.AimingInput);
-		angle *= -1;
+		angle *= Mathf.Sign(lgc.AimingInput.y);
 		lgc.SetArmBladeAngle(angle);
 
 		return base.ActivateSkill(baseMovementManager, aggregateData);
