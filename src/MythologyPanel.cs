@@ -52,10 +52,12 @@ public class MythologyPanel : BasePanel {
         // Each current-trait slot takes the first trait in pData.traits whose id is not yet shown,
         // and the break stops at that match. A trait whose id is already used hides the slot until
         // an unused one turns up. With traits A, A, B and three slots, slot 0 gets A, slot 1 skips
-        // the second A and gets B, and slot 2 finds every id used and stays hidden.
+        // the second A and gets B, and slot 2 finds every id used and stays hidden, as every slot
+        // does when there are no traits.
         List<Trait> currentTraits = new List<Trait>();
         for (int i = 0; i < currentTraitControllers.Count; i++) {
             Debug.LogWarning("Trait Controller " + i + ": adding new trait");
+            currentTraitControllers[i].gameObject.SetActive(false);
             for (int j = 0; j < pData.traits.Count; j++) {
                 Debug.Log("Checking for " + pData.traits[j].id);
                 if (!currentTraits.Exists(t => t.id == pData.traits[j].id)) {

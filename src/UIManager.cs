@@ -883,7 +883,7 @@ public class UIManager : MonoBehaviour {
 		}
 		// Disable input modules for other player panels
 		for (int i = 0; i < Instance.inputModules.Length; i++) {
-			if (i != pData.playerNumber) {
+			if (i != pData.playerNumber - 1) {
 				Instance.inputModules [i].enabled = false;
 			}
 		}

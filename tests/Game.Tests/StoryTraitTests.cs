@@ -101,6 +101,13 @@ public class StoryTraitTests
 		Assert.Same(ResourceLoader.Instance.traitSprites["kindIcon"], shown.startingTraitControllers[1].traitIcon.sprite);
 		Assert.False(shown.startingTraitControllers[2].gameObject.activeSelf);
 		Assert.Same(ResourceLoader.Instance.traitSprites["wiseIcon"], shown.currentTraitControllers[0].traitIcon.sprite);
+		Assert.True(UIManager.Instance.inputModules[0].enabled);  // player 1's own input module
+
+		// Shown again once the hero has no traits: the slots no longer show the old ones.
+		UIManager.CloseMythologyPanel();
+		p.traits.Clear();
+		UIManager.ShowMythologyPanel(p);
+		Assert.False(shown.currentTraitControllers[0].gameObject.activeSelf);
 	}
 
 	// Boots to the hub with a keyboard hero for each given key (E: player 1, Return: player 2) and loads the desert home town.
